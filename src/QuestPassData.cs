@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Static holder for the previewed stage's settings and match mode; values last until overwritten.
 /// </summary>
-public class QuestPassPreviewData {
+public class QuestPassData {
 	public static int difficulty = 0;
 	
 	/// <summary>

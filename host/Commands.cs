@@ -1,0 +1,279 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityStandIn;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// The start's commands: load, run, call, click, set, show, quit (README.md).
+/// </summary>
+public sealed class Commands
+{
+    const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+    public bool Quit { get; private set; }
+    TextWriter output;
+
+    public void Run(string line, TextWriter output)
+    {
+        this.output = output;
+        line = line.Trim();
+        if (line.Length == 0 || line.StartsWith("#")) return;
+        string[] parts = line.Split(new[] { ' ', '\t' }, 2, StringSplitOptions.RemoveEmptyEntries);
+        string rest = parts.Length > 1 ? parts[1].Trim() : "";
+        try
+        {
+            switch (parts[0])
+            {
+                case "load": Load(rest); break;
+                case "run": Player.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+                case "call": Call(rest); break;
+                case "click": Click(rest); break;
+                case "set": Set(rest); break;
+                case "show": Show(rest); break;
+                case "quit": Quit = true; break;
+                default: output.WriteLine("unknown command: " + parts[0]); break;
+            }
+        }
+        catch (Exception e) when (!(e is OutOfMemoryException))
+        {
+            if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+            output.WriteLine("error: " + e.GetType().Name + ": " + e.Message);
+        }
+        Player.EndOfFrame();
+    }
+
+    static void Load(string scene)
+    {
+        if (int.TryParse(scene, out int index)) Application.LoadLevel(index);
+        else Application.LoadLevel(scene);
+    }
+
+    // ---- call TYPE.METHOD [ARG...] ----------------------------------------------------------
+
+    void Call(string rest)
+    {
+        string[] words = Words(rest);
+        int dot = words[0].LastIndexOf('.');
+        if (dot < 0) throw new ArgumentException("call TYPE.METHOD [ARG...]");
+        Type type = FindType(words[0].Substring(0, dot));
+        string name = words[0].Substring(dot + 1);
+        string[] args = words.Skip(1).ToArray();
+        Object target = FirstActive(type);
+        foreach (MethodInfo m in type.GetMethods(Any).Where(m => m.Name == name).OrderBy(m => m.IsStatic ? 1 : 0))
+        {
+            if (!m.IsStatic && target == null) continue;
+            object[] values = Convert(m.GetParameters(), args);
+            if (values == null) continue;
+            object result = m.Invoke(m.IsStatic ? null : target, values);
+            if (result is IEnumerator routine)
+            {
+                MonoBehaviour runner = (target as MonoBehaviour) ?? CoroutineRunner();
+                runner.StartCoroutine(routine);
+            }
+            else if (m.ReturnType != typeof(void)) output.WriteLine(Describe(result));
+            return;
+        }
+        throw new MissingMethodException(target == null && type.GetMethods(Any).Any(m => m.Name == name && !m.IsStatic)
+            ? "no active " + type.Name : type.Name + "." + name + " takes other arguments");
+    }
+
+    static MonoBehaviour CoroutineRunner()
+    {
+        GameObject go = GameObject.Find("(host coroutines)");
+        if (go == null)
+        {
+            go = new GameObject("(host coroutines)") { hideFlags = HideFlags.HideInHierarchy };
+            Object.DontDestroyOnLoad(go);
+            go.AddComponent<HostCoroutines>();
+        }
+        return go.GetComponent<HostCoroutines>();
+    }
+
+    static object[] Convert(ParameterInfo[] ps, string[] args)
+    {
+        if (args.Length > ps.Length || args.Length < ps.Count(p => !p.IsOptional)) return null;
+        object[] values = new object[ps.Length];
+        for (int i = 0; i < ps.Length; i++)
+        {
+            if (i >= args.Length) { values[i] = ps[i].DefaultValue; continue; }
+            if (!TryConvert(args[i], ps[i].ParameterType, out values[i])) return null;
+        }
+        return values;
+    }
+
+    static bool TryConvert(string text, Type t, out object value)
+    {
+        value = null;
+        try
+        {
+            if (t == typeof(string)) value = text == "null" ? null : text;
+            else if (t.IsEnum) value = Enum.Parse(t, text, true);
+            else if (t == typeof(bool)) value = bool.Parse(text);
+            else if (t == typeof(GameObject)) value = GameObject.Find(text);
+            else if (typeof(Component).IsAssignableFrom(t)) value = GameObject.Find(text)?.GetComponent(t);
+            else if (t.IsPrimitive || t == typeof(decimal)) value = System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
+            else if (t.IsArray && t.GetElementType() == typeof(string)) value = text.Split(',');
+            else return text == "null" && !t.IsValueType;
+            return true;
+        }
+        catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException) { return false; }
+    }
+
+    // ---- click NAME -------------------------------------------------------------------------
+
+    /// <summary>What NGUI's camera does with a click: UIEventListener.onClick, each UIButton's onClick, then OnClick.</summary>
+    void Click(string name)
+    {
+        GameObject go = GameObject.Find(name);
+        if (go == null) { output.WriteLine("no active object " + name); return; }
+        UIButton[] buttons = go.GetComponents<UIButton>();
+        if (buttons.Any(b => !b.isEnabled)) { output.WriteLine(name + " is disabled"); return; }
+        UIEventListener listener = go.GetComponents<UIEventListener>().FirstOrDefault();
+        if (listener != null && listener.onClick != null) listener.onClick(go);
+        foreach (UIButton b in buttons)
+        {
+            UIButton.current = b;
+            EventDelegate.Execute(b.onClick);
+            UIButton.current = null;
+        }
+        if (go) go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+    }
+
+    // ---- set TYPE.FIELD VALUE ---------------------------------------------------------------
+
+    void Set(string rest)
+    {
+        string[] parts = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+        string text = parts.Length > 1 ? Unquote(parts[1].Trim()) : "";
+        int dot = parts[0].LastIndexOf('.');
+        Type type = FindType(parts[0].Substring(0, dot));
+        string name = parts[0].Substring(dot + 1);
+        Object target = FirstActive(type);
+        FieldInfo field = type.GetField(name, Any);
+        PropertyInfo prop = field == null ? type.GetProperty(name, Any) : null;
+        if (field == null && prop == null) throw new MissingFieldException(type.Name + "." + name);
+        bool isStatic = field != null ? field.IsStatic : prop.GetGetMethod(true).IsStatic;
+        if (!isStatic && target == null) throw new MissingMemberException("no active " + type.Name);
+        object holder = isStatic ? null : target;
+        object current = field != null ? field.GetValue(holder) : prop.GetValue(holder);
+        switch (current)
+        {
+            case UIInput input: input.value = text; return;
+            case UIToggle toggle: toggle.value = bool.Parse(text); return;
+            case UIPopupList list: list.value = text; return;
+            case UIProgressBar bar: bar.value = float.Parse(text, CultureInfo.InvariantCulture); return;
+        }
+        Type vt = field != null ? field.FieldType : prop.PropertyType;
+        if (!TryConvert(text, vt, out object value)) throw new FormatException("\"" + text + "\" is no " + vt.Name);
+        if (field != null) field.SetValue(holder, value); else prop.SetValue(holder, value);
+    }
+
+    // ---- show [NAME] ------------------------------------------------------------------------
+
+    void Show(string name)
+    {
+        if (name.Length > 0)
+        {
+            GameObject go = GameObject.Find(name);
+            if (go == null) { output.WriteLine("no active object " + name); return; }
+            Print(go, 0);
+            return;
+        }
+        foreach (GameObject root in Player.Roots)
+            if (root.activeInHierarchy) Print(root, 0);
+    }
+
+    void Print(GameObject go, int depth)
+    {
+        if ((go.hideFlags & HideFlags.HideInHierarchy) != 0) return;
+        List<string> parts = new List<string>();
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            if (c is Transform) continue;
+            string text = Text(c);
+            parts.Add(text == null ? c.GetType().Name : c.GetType().Name + " " + text);
+        }
+        output.WriteLine(new string(' ', depth * 2) + go.name + (parts.Count > 0 ? " [" + string.Join(", ", parts) + "]" : ""));
+        foreach (Transform child in go.transform)
+            if (child.gameObject.activeSelf) Print(child.gameObject, depth + 1);
+    }
+
+    static string Text(Component c)
+    {
+        switch (c)
+        {
+            case UILabel l: return Quote(l.text) + Alpha(l);
+            case UIInput i: return Quote(i.value);
+            case UISprite s: return s.spriteName.Length > 0 ? Quote(s.spriteName) + Alpha(s) : null;
+            case UIToggle t: return t.value ? "on" : "off";
+            case UIPopupList p: return Quote(p.value);
+            case UIProgressBar b: return b.value.ToString("0.##", CultureInfo.InvariantCulture);
+            case UIButton b: return b.isEnabled ? null : "disabled";
+            case Behaviour b: return b.enabled ? null : "disabled";
+        }
+        return null;
+    }
+
+    // ---- helpers ----------------------------------------------------------------------------
+
+    static string Alpha(UIWidget w) { return w.alpha < 1f ? " alpha " + w.alpha.ToString("0.00", CultureInfo.InvariantCulture) : ""; }
+    static string Quote(string s) { return "\"" + (s ?? "").Replace("\r", "").Replace("\n", "\\n") + "\""; }
+    static string Unquote(string s) { return s.Length >= 2 && s[0] == '"' && s[s.Length - 1] == '"' ? s.Substring(1, s.Length - 2) : s; }
+
+    static string[] Words(string s)
+    {
+        List<string> words = new List<string>();
+        int i = 0;
+        while (i < s.Length)
+        {
+            if (char.IsWhiteSpace(s[i])) { i++; continue; }
+            if (s[i] == '"')
+            {
+                int end = s.IndexOf('"', i + 1);
+                if (end < 0) end = s.Length;
+                words.Add(s.Substring(i + 1, end - i - 1));
+                i = end + 1;
+                continue;
+            }
+            int start = i;
+            while (i < s.Length && !char.IsWhiteSpace(s[i])) i++;
+            words.Add(s.Substring(start, i - start));
+        }
+        return words.ToArray();
+    }
+
+    static string Describe(object value)
+    {
+        if (value == null) return "null";
+        if (value is string s) return s;
+        if (value is IEnumerable e) return string.Join(", ", e.Cast<object>().Select(Describe));
+        return System.Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>A type by name: the game's first, then the stand-ins' (nested types as Outer.Inner).</summary>
+    static Type FindType(string name)
+    {
+        IEnumerable<Assembly> assemblies = new[] { typeof(SystemSFX).Assembly, typeof(Object).Assembly };
+        foreach (Assembly a in assemblies)
+            foreach (Type t in a.GetTypes())
+                if (t.Name == name || t.FullName == name || t.FullName.Replace('+', '.') == name) return t;
+        throw new TypeLoadException("no type " + name);
+    }
+
+    static Object FirstActive(Type type)
+    {
+        if (!typeof(Component).IsAssignableFrom(type)) return null;
+        foreach (GameObject root in Player.Roots)
+            foreach (Component c in root.GetComponentsInChildren<Component>())
+                if (type.IsInstanceOfType(c)) return c;
+        return null;
+    }
+}
+
+/// <summary>Runs the coroutines that a static method called by the host returns.</summary>
+public sealed class HostCoroutines : MonoBehaviour { }

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+/// <summary>
+/// The shared player of system sounds: one object, kept across scenes, made on first use.
+/// </summary>
+public class SystemSFX : MonoBehaviour {
+	private static SystemSFX instance;
+	private AudioSource source;
+
+	public static SystemSFX GetInstance() {
+		if (instance == null) {
+			GameObject go = new GameObject("SystemSFX");
+			DontDestroyOnLoad(go);
+			instance = go.AddComponent<SystemSFX>();
+			instance.source = go.AddComponent<AudioSource>();
+		}
+		return instance;
+	}
+
+	/// <summary>
+	/// Plays the clip at that resource path once, over whatever is playing.
+	/// </summary>
+	public void Play(string path) {
+		AudioClip clip = Resources.Load<AudioClip>(path);
+		if (clip != null) {
+			source.PlayOneShot(clip);
+		}
+	}
+}

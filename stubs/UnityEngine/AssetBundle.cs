@@ -1,0 +1,84 @@
+// Stand-in for Unity's AssetBundle, in the stand-in's own format: a zip archive of named assets.
+// A TextAsset gets the entry's text; any other type a blank placeholder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class AssetBundle : Object
+    {
+        readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+
+        public static AssetBundle CreateFromMemoryImmediate(byte[] binary)
+        {
+            if (binary == null || binary.Length == 0) return null;
+            try
+            {
+                AssetBundle b = new AssetBundle();
+                using (ZipArchive zip = new ZipArchive(new MemoryStream(binary), ZipArchiveMode.Read))
+                    foreach (ZipArchiveEntry e in zip.Entries)
+                    {
+                        if (e.FullName.EndsWith("/")) continue;
+                        using (Stream s = e.Open()) using (MemoryStream m = new MemoryStream()) { s.CopyTo(m); b.entries[e.FullName] = m.ToArray(); }
+                    }
+                return b;
+            }
+            catch (InvalidDataException) { Debug.LogError("The AssetBundle can't be loaded: not a bundle"); return null; }
+        }
+        public static AssetBundle LoadFromMemory(byte[] binary) { return CreateFromMemoryImmediate(binary); }
+        public static AssetBundle CreateFromFile(string path) { return File.Exists(path) ? CreateFromMemoryImmediate(File.ReadAllBytes(path)) : null; }
+        public static AssetBundle LoadFromFile(string path) { return CreateFromFile(path); }
+
+        string Key(string name)
+        {
+            if (entries.ContainsKey(name)) return name;
+            return entries.Keys.FirstOrDefault(k => Path.GetFileNameWithoutExtension(k).Equals(Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase)
+                && (Path.GetDirectoryName(name) == "" || k.StartsWith(Path.GetDirectoryName(name).Replace('\\', '/'), StringComparison.OrdinalIgnoreCase)));
+        }
+
+        public bool Contains(string name) { return Key(name) != null; }
+        public Object Load(string name) { return Load(name, typeof(Object)); }
+        public Object Load(string name, Type type)
+        {
+            string key = Key(name);
+            if (key == null) return null;
+            return Make(key, type);
+        }
+        public Object LoadAsset(string name) { return Load(name); }
+        public Object LoadAsset(string name, Type type) { return Load(name, type); }
+        public T LoadAsset<T>(string name) where T : Object { return Load(name, typeof(T)) as T; }
+        public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = Load(name, type), done = true }; }
+        public Object[] LoadAll() { return LoadAll(typeof(Object)); }
+        public Object[] LoadAll(Type type)
+        {
+            return entries.Keys.Select(k => Make(k, type)).Where(o => o != null && type.IsInstanceOfType(o)).ToArray();
+        }
+        public Object mainAsset { get { return entries.Count > 0 ? Make(entries.Keys.First(), typeof(Object)) : null; } }
+        public string[] GetAllAssetNames() { return entries.Keys.ToArray(); }
+        public void Unload(bool unloadAllLoadedObjects) { }
+
+        static readonly string[] textKinds = { ".txt", ".json", ".bytes", ".xml", ".csv" };
+        Object Make(string key, Type type)
+        {
+            string asset = Path.GetFileNameWithoutExtension(key);
+            bool isText = textKinds.Contains(Path.GetExtension(key).ToLowerInvariant());
+            if (isText && (type == typeof(Object) || type == typeof(TextAsset))) return new TextAsset(entries[key]) { name = asset };
+            if (type == typeof(TextAsset)) return null;
+            if (type == typeof(Object))
+            {
+                string ext = Path.GetExtension(key).ToLowerInvariant();
+                type = ext == ".png" || ext == ".jpg" ? typeof(Texture2D) : ext == ".mp3" || ext == ".ogg" || ext == ".wav" ? typeof(AudioClip)
+                    : ext == ".mat" ? typeof(Material) : ext == ".anim" ? typeof(AnimationClip) : typeof(GameObject);
+            }
+            return Resources.Blank(type, asset);
+        }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+}

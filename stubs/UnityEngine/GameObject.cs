@@ -1,0 +1,154 @@
+// Stand-in for Unity's GameObject: components, activation (with OnEnable/OnDisable down the
+// hierarchy), messages, and lookup by name. A placeholder object (scene or prefab content that is
+// not written) adds what GetComponent asks of it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityStandIn;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool selfActive = true;
+        internal bool keepOnLoad;
+        internal bool isAsset;
+        Transform tr;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, false) { }
+        public GameObject(string name, params Type[] types) : this(name, false)
+        {
+            foreach (Type t in types) AddComponent(t);
+        }
+        internal GameObject(string name, bool asset)
+        {
+            this.name = name;
+            isAsset = asset;
+            tr = new Transform();
+            tr.Attach(this);
+            components.Add(tr);
+            if (!asset) Player.AddRoot(this);
+        }
+
+        public Transform transform { get { return tr; } }
+        public GameObject gameObject { get { return this; } }
+        public string tag { get; set; } = "Untagged";
+        public int layer { get; set; }
+        public bool activeSelf { get { return selfActive; } }
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (destroyed || isAsset) return false;
+                for (Transform t = tr; t != null; t = t.parent)
+                    if (!t.gameObject.selfActive) return false;
+                return !tr.root.gameObject.isAsset;
+            }
+        }
+        [Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
+        public Renderer renderer { get { return GetComponent<Renderer>(); } }
+        public bool CompareTag(string t) { return tag == t; }
+
+        public void SetActive(bool value)
+        {
+            if (selfActive == value) return;
+            if (value)
+            {
+                selfActive = true;
+                if (activeInHierarchy) Player.Activated(this);
+            }
+            else
+            {
+                bool was = activeInHierarchy;
+                selfActive = false;
+                if (was) Player.Deactivated(this);
+            }
+        }
+
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        public Component AddComponent(Type type) { return Player.AddComponent(this, type, false); }
+
+        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components)
+                if (type.IsInstanceOfType(c)) return c;
+            if (placeholder && !destroyed && Placeholders.CanAdd(type)) return Player.AddComponent(this, type, true);
+            return null;
+        }
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in components)
+                if (c.GetType().Name == type) return c;
+            return null;
+        }
+        public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
+        public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
+
+        public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
+        public Component GetComponentInChildren(Type type)
+        {
+            foreach (GameObject go in tr.Walk())
+            {
+                if (!go.activeInHierarchy && go != this) continue;
+                foreach (Component c in go.components)
+                    if (type.IsInstanceOfType(c)) return c;
+            }
+            if (placeholder && !destroyed && Placeholders.CanAdd(type)) return Player.AddComponent(this, type, true);
+            return null;
+        }
+        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            List<T> list = new List<T>();
+            foreach (GameObject go in tr.Walk())
+            {
+                if (!includeInactive && !go.activeInHierarchy) continue;
+                list.AddRange(go.components.OfType<T>());
+            }
+            return list.ToArray();
+        }
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = tr; t != null; t = t.parent)
+                foreach (Component c in t.gameObject.components)
+                    if (c is T found) return found;
+            return default(T);
+        }
+
+        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = Messages.Send(this, methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            for (Transform t = tr; t != null; t = t.parent) Messages.Send(t.gameObject, methodName, value);
+        }
+        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (GameObject go in tr.Walk().ToList())
+                if (go.activeInHierarchy) Messages.Send(go, methodName, value);
+        }
+
+        /// <summary>An active object by name, or by path ("A/B", "/Root/B").</summary>
+        public static GameObject Find(string name) { return Player.FindActive(name); }
+        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            return Player.AllActiveObjects().FirstOrDefault(g => g.tag == tag);
+        }
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            return Player.AllActiveObjects().Where(g => g.tag == tag).ToArray();
+        }
+    }
+
+    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+}
