@@ -60,14 +60,14 @@ public sealed class Commands
         string[] words = Words(rest);
         int dot = words[0].LastIndexOf('.');
         if (dot < 0) throw new ArgumentException("call TYPE.METHOD [ARG...]");
-        Type type = FindType(words[0].Substring(0, dot));
+        object target = Resolve(words[0].Substring(0, dot), out Type type);
         string name = words[0].Substring(dot + 1);
         string[] args = words.Skip(1).ToArray();
-        Object target = FirstActive(type);
         foreach (MethodInfo m in type.GetMethods(Any).Where(m => m.Name == name).OrderBy(m => m.IsStatic ? 1 : 0))
         {
             if (!m.IsStatic && target == null) continue;
-            object[] values = Convert(m.GetParameters(), args);
+            ParameterInfo[] ps = m.GetParameters();
+            object[] values = Convert(ps, args);
             if (values == null) continue;
             object result = m.Invoke(m.IsStatic ? null : target, values);
             if (result is IEnumerator routine)
@@ -76,10 +76,41 @@ public sealed class Commands
                 runner.StartCoroutine(routine);
             }
             else if (m.ReturnType != typeof(void)) output.WriteLine(Describe(result));
+            for (int i = 0; i < ps.Length; i++)
+                if (ps[i].IsOut) output.WriteLine(ps[i].Name + " = " + Describe(values[i]));
             return;
         }
         throw new MissingMethodException(target == null && type.GetMethods(Any).Any(m => m.Name == name && !m.IsStatic)
             ? "no active " + type.Name : type.Name + "." + name + " takes other arguments");
+    }
+
+    /// <summary>
+    /// What a call or set acts on: the first active TYPE (or the singleton of a plain class); or,
+    /// for TYPE.MEMBER[.MEMBER...], the value that static member chain leads to.
+    /// </summary>
+    static object Resolve(string path, out Type type)
+    {
+        string[] parts = path.Split('.');
+        for (int n = parts.Length; n > 0; n--)
+        {
+            Type t = TryFindType(string.Join(".", parts.Take(n)));
+            if (t == null) continue;
+            type = t;
+            object value = n == parts.Length ? FirstActive(t) : null;
+            for (int i = n; i < parts.Length; i++)
+            {
+                const BindingFlags flags = Any;
+                FieldInfo f = type.GetField(parts[i], flags);
+                PropertyInfo p = f == null ? type.GetProperty(parts[i], flags) : null;
+                if (f == null && p == null) throw new MissingMemberException(type.Name + "." + parts[i]);
+                object holder = (f != null ? f.IsStatic : p.GetGetMethod(true).IsStatic) ? null : (value ?? FirstActive(type));
+                value = f != null ? f.GetValue(holder) : p.GetValue(holder);
+                if (value == null) throw new NullReferenceException(string.Join(".", parts.Take(i + 1)) + " is null");
+                type = value.GetType();
+            }
+            return value;
+        }
+        throw new TypeLoadException("no type " + path);
     }
 
     static MonoBehaviour CoroutineRunner()
@@ -94,16 +125,36 @@ public sealed class Commands
         return go.GetComponent<HostCoroutines>();
     }
 
+    /// <summary>The arguments as the parameters' types: out parameters take none, a params array the rest.</summary>
     static object[] Convert(ParameterInfo[] ps, string[] args)
     {
-        if (args.Length > ps.Length || args.Length < ps.Count(p => !p.IsOptional)) return null;
         object[] values = new object[ps.Length];
+        int a = 0;
         for (int i = 0; i < ps.Length; i++)
         {
-            if (i >= args.Length) { values[i] = ps[i].DefaultValue; continue; }
-            if (!TryConvert(args[i], ps[i].ParameterType, out values[i])) return null;
+            ParameterInfo p = ps[i];
+            if (p.IsOut) continue;
+            if (p.IsDefined(typeof(ParamArrayAttribute)))
+            {
+                Type et = p.ParameterType.GetElementType();
+                Array extra = Array.CreateInstance(et, Math.Max(0, args.Length - a));
+                for (int j = 0; a < args.Length; j++, a++)
+                {
+                    if (!TryConvert(args[a], et, out object v)) return null;
+                    extra.SetValue(v, j);
+                }
+                values[i] = extra;
+                continue;
+            }
+            if (a >= args.Length)
+            {
+                if (!p.IsOptional) return null;
+                values[i] = p.DefaultValue;
+                continue;
+            }
+            if (!TryConvert(args[a++], p.ParameterType, out values[i])) return null;
         }
-        return values;
+        return a == args.Length ? values : null;
     }
 
     static bool TryConvert(string text, Type t, out object value)
@@ -151,9 +202,8 @@ public sealed class Commands
         string[] parts = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
         string text = parts.Length > 1 ? Unquote(parts[1].Trim()) : "";
         int dot = parts[0].LastIndexOf('.');
-        Type type = FindType(parts[0].Substring(0, dot));
+        object target = Resolve(parts[0].Substring(0, dot), out Type type);
         string name = parts[0].Substring(dot + 1);
-        Object target = FirstActive(type);
         FieldInfo field = type.GetField(name, Any);
         PropertyInfo prop = field == null ? type.GetProperty(name, Any) : null;
         if (field == null && prop == null) throw new MissingFieldException(type.Name + "." + name);
@@ -247,27 +297,42 @@ public sealed class Commands
         return words.ToArray();
     }
 
+    /// <summary>A returned value: text as it is, numbers and engine objects by name, data objects as JSON.</summary>
     static string Describe(object value)
     {
         if (value == null) return "null";
         if (value is string s) return s;
-        if (value is IEnumerable e) return string.Join(", ", e.Cast<object>().Select(Describe));
-        return System.Convert.ToString(value, CultureInfo.InvariantCulture);
+        if (value is Object o) return o ? o.name : "null";
+        Type t = value.GetType();
+        if (t.IsPrimitive || t.IsEnum || value is decimal) return System.Convert.ToString(value, CultureInfo.InvariantCulture);
+        return LitJson.JsonMapper.ToJson(value);
     }
 
     /// <summary>A type by name: the game's first, then the stand-ins' (nested types as Outer.Inner).</summary>
-    static Type FindType(string name)
+    static Type TryFindType(string name)
     {
         IEnumerable<Assembly> assemblies = new[] { typeof(SystemSFX).Assembly, typeof(Object).Assembly };
         foreach (Assembly a in assemblies)
             foreach (Type t in a.GetTypes())
-                if (t.Name == name || t.FullName == name || t.FullName.Replace('+', '.') == name) return t;
-        throw new TypeLoadException("no type " + name);
+                if (t.FullName == name || t.FullName.Replace('+', '.') == name) return t;
+        foreach (Assembly a in assemblies)
+            foreach (Type t in a.GetTypes())
+                if (t.Name == name && !t.IsNested) return t;
+        return null;
     }
 
-    static Object FirstActive(Type type)
+    /// <summary>The first active component of the type; for a plain class, its singleton (instance or GetInstance()).</summary>
+    static object FirstActive(Type type)
     {
-        if (!typeof(Component).IsAssignableFrom(type)) return null;
+        if (!typeof(Component).IsAssignableFrom(type))
+        {
+            PropertyInfo p = type.GetProperty("instance", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+            if (p != null && p.PropertyType == type) return p.GetValue(null);
+            FieldInfo f = type.GetField("instance", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+            if (f != null && f.FieldType == type && f.GetValue(null) != null) return f.GetValue(null);
+            MethodInfo g = type.GetMethod("GetInstance", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
+            return g != null && g.ReturnType == type ? g.Invoke(null, null) : null;
+        }
         foreach (GameObject root in Player.Roots)
             foreach (Component c in root.GetComponentsInChildren<Component>())
                 if (type.IsInstanceOfType(c)) return c;

@@ -10,7 +10,28 @@ public static class Scenes
 {
     public static void Register()
     {
+        Player.RegisterScene("Title", Title);
+        Player.RegisterScene("Op", Op);
+        Player.RegisterScene("UISystemGen", Lobby);
         Player.RegisterScene("Widgets", Widgets);
+    }
+
+    /// <summary>The title screen: InitMode.</summary>
+    static void Title()
+    {
+        Player.Add<InitMode>(new GameObject("InitMode"));
+    }
+
+    /// <summary>The loading screen: InitPrefab, which loads the lobby additively.</summary>
+    static void Op()
+    {
+        Player.Add<InitPrefab>(new GameObject("InitPrefab"));
+    }
+
+    /// <summary>The lobby's root, "____GameObject".</summary>
+    static void Lobby()
+    {
+        Player.Add<BaseLobbyMode>(new GameObject("____GameObject"));
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityStandIn;
+using GameServer;
 
 /// <summary>
 /// One run of the program: a fresh data folder, the scenes registered, scene 0 loaded. The commands
@@ -14,6 +15,8 @@ public sealed class World : IDisposable
     readonly bool ownDataDir;
 
     public string Started { get; private set; }
+    /// <summary>The game server stand-in, started in-process.</summary>
+    public Server Server { get; private set; }
     public bool Quit { get { return commands.Quit; } }
 
     /// <param name="dataDir">Application.persistentDataPath; null for a new folder under the temp folder.</param>
@@ -24,6 +27,9 @@ public sealed class World : IDisposable
         this.dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
         Player.Log = log ?? TextWriter.Null;
         Player.Reset(this.dataDir);
+        Uri configured = new Uri(SystemConfig.instance.global["game_server_url"]);
+        Server = new Server(configured.Port);
+        SystemConfig.instance.global["game_server_url"] = Server.Url + "api/";
         Scenes.Register();
         Started = Exec("load 0");
     }
@@ -39,6 +45,7 @@ public sealed class World : IDisposable
     public void Dispose()
     {
         Player.Reset(null);
+        Server.Dispose();
         if (ownDataDir)
         {
             try { Directory.Delete(dataDir, true); } catch (IOException) { }

@@ -18,10 +18,10 @@ public class SystemSFX : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Plays the clip at that resource path once, over whatever is playing.
+	/// Plays the clip at that path once, over whatever is playing.
 	/// </summary>
 	public void Play(string path) {
-		AudioClip clip = Resources.Load<AudioClip>(path);
+		AudioClip clip = AssetManager.GetInstance().LoadAudioClip(path);
 		if (clip != null) {
 			source.PlayOneShot(clip);
 		}

@@ -9,7 +9,7 @@ public class BuildTests
     {
         using (Run run = new Run())
         {
-            string shown = run.Do("show");
+            string shown = run.Do("load Widgets", "show");
             Assert.Contains("NameInput [UIInput \"\", InputTextNum]", shown);
             // InputTextNum.displayer is not written: a placeholder label under the input holds it.
             Assert.Contains("  displayer [UILabel \"0/12\"]", shown);
@@ -21,7 +21,7 @@ public class BuildTests
     {
         using (Run run = new Run())
         {
-            string shown = run.Do("set InputTextNum.container \"Knights\"", "show NameInput");
+            string shown = run.Do("load Widgets", "set InputTextNum.container \"Knights\"", "show NameInput");
             Assert.Contains("displayer [UILabel \"7/12\"]", shown);
         }
     }
@@ -32,7 +32,7 @@ public class BuildTests
         using (Run run = new Run())
         {
             // alpha = |sin(2t)|: near 0.84 at t = 0.5 s, near 0 at t = pi/2 s.
-            Assert.Contains("alpha 0.84", run.Do("run 0.5", "show Caption"));
+            Assert.Contains("alpha 0.84", run.Do("load Widgets", "run 0.5", "show Caption"));
             Assert.Contains("alpha 0.0", run.Do("run 1.07", "show Caption"));
         }
     }

@@ -33,11 +33,26 @@ public sealed class Run : IDisposable
     /// <summary>What the start printed (scene 0 loaded).</summary>
     public string Started { get; }
 
-    public Run()
+    /// <param name="dataDir">The device's data folder, kept by the caller (null: a new one for this run).</param>
+    public Run(string dataDir = null)
     {
         Type type = context.LoadFromAssemblyPath(Path.Combine(Bin, "Host.dll")).GetType("World");
-        world = Activator.CreateInstance(type, new object[] { null, TextWriter.Synchronized(log) });
+        world = Activator.CreateInstance(type, new object[] { dataDir, TextWriter.Synchronized(log) });
         Started = world.Started;
+    }
+
+    /// <summary>The game server stand-in of this run.</summary>
+    public dynamic Server { get { return world.Server; } }
+
+    /// <summary>What the server holds at a dotted path ("users.0.gold"), as JSON.</summary>
+    public string Holds(string path = "") { return (string)world.Server.Dump(path); }
+
+    /// <summary>How many times the server answered that call.</summary>
+    public int Calls(string name)
+    {
+        int n = 0;
+        foreach (string c in world.Server.Log) if (c == name) n++;
+        return n;
     }
 
     /// <summary>Runs the command lines, as typed at the start, and returns what they printed.</summary>

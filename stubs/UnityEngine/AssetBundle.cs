@@ -60,20 +60,12 @@ namespace UnityEngine
         public string[] GetAllAssetNames() { return entries.Keys.ToArray(); }
         public void Unload(bool unloadAllLoadedObjects) { }
 
-        static readonly string[] textKinds = { ".txt", ".json", ".bytes", ".xml", ".csv" };
         Object Make(string key, Type type)
         {
-            string asset = Path.GetFileNameWithoutExtension(key);
-            bool isText = textKinds.Contains(Path.GetExtension(key).ToLowerInvariant());
-            if (isText && (type == typeof(Object) || type == typeof(TextAsset))) return new TextAsset(entries[key]) { name = asset };
-            if (type == typeof(TextAsset)) return null;
-            if (type == typeof(Object))
-            {
-                string ext = Path.GetExtension(key).ToLowerInvariant();
-                type = ext == ".png" || ext == ".jpg" ? typeof(Texture2D) : ext == ".mp3" || ext == ".ogg" || ext == ".wav" ? typeof(AudioClip)
-                    : ext == ".mat" ? typeof(Material) : ext == ".anim" ? typeof(AnimationClip) : typeof(GameObject);
-            }
-            return Resources.Blank(type, asset);
+            Type kind = Resources.KindOf(Path.GetExtension(key));
+            if (kind == typeof(TextAsset) && (type == typeof(Object) || type == typeof(TextAsset)))
+                return new TextAsset(entries[key]) { name = Path.GetFileNameWithoutExtension(key) };
+            return Resources.Typed(kind, type, Path.GetFileNameWithoutExtension(key));
         }
     }
 

@@ -57,7 +57,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Material() { }
+        public Material() { shader = Shader.Find("Diffuse"); }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; }
         public Shader shader { get; set; }

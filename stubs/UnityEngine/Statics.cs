@@ -140,16 +140,21 @@ namespace UnityEngine
     {
         static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", "" };
 
-        /// <summary>A TextAsset from Resources/ (the path without or with its extension); else a blank placeholder.</summary>
+        /// <summary>An asset from Resources/ in the output folder, found by its path without extension:
+        /// a text file gives a TextAsset; a blank art file (.png, .ogg, .prefab...) a blank asset of its
+        /// kind. Any other type asked for, or a missing file, gives a blank placeholder.</summary>
         public static Object Load(string path) { return Load(path, null); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path, Type type)
         {
-            string file = TextFile(path);
-            if (file != null && (type == null || type.IsAssignableFrom(typeof(TextAsset))))
-                return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(path) };
+            string file = Find(path);
+            Type kind = file != null ? KindOf(Path.GetExtension(file)) : null;
+            string name = Path.GetFileName(path);
+            if (kind == typeof(TextAsset) && (type == null || type.IsAssignableFrom(typeof(TextAsset))))
+                return new TextAsset(File.ReadAllBytes(file)) { name = name };
             if (type == typeof(TextAsset)) return null;
-            return Blank(type ?? typeof(GameObject), Path.GetFileName(path));
+            if (kind != null && kind != typeof(TextAsset)) return Typed(kind, type ?? typeof(Object), name);
+            return Blank(type ?? typeof(GameObject), name);
         }
         public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
         public static Object[] LoadAll(string path) { return new Object[0]; }
@@ -157,14 +162,38 @@ namespace UnityEngine
         public static void UnloadAsset(Object asset) { }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
 
-        static string TextFile(string path)
+        static string Find(string path)
         {
             string root = Path.Combine(Player.DataPath, "Resources");
-            foreach (string ext in textExtensions)
+            string exact = Path.Combine(root, path);
+            if (File.Exists(exact)) return exact;
+            string dir = Path.GetDirectoryName(exact);
+            if (!Directory.Exists(dir)) return null;
+            string[] found = Directory.GetFiles(dir, Path.GetFileName(path) + ".*");
+            Array.Sort(found, StringComparer.Ordinal);
+            return found.Length > 0 ? found[0] : null;
+        }
+
+        /// <summary>The kind of asset a file of that extension holds.</summary>
+        internal static Type KindOf(string extension)
+        {
+            switch (extension.ToLowerInvariant())
             {
-                string f = Path.Combine(root, path + ext);
-                if (File.Exists(f)) return f;
+                case ".txt": case ".json": case ".bytes": case ".xml": case ".csv": return typeof(TextAsset);
+                case ".png": case ".jpg": case ".tga": return typeof(Texture2D);
+                case ".mp3": case ".ogg": case ".wav": return typeof(AudioClip);
+                case ".mat": return typeof(Material);
+                case ".anim": return typeof(AnimationClip);
+                default: return typeof(GameObject);
             }
+        }
+
+        /// <summary>A blank asset of the file's kind if the type asked for takes it (a component is looked
+        /// for on a prefab); else null.</summary>
+        internal static Object Typed(Type kind, Type wanted, string name)
+        {
+            if (wanted == typeof(Object) || wanted.IsAssignableFrom(kind)) return Blank(kind, name);
+            if (kind == typeof(GameObject) && typeof(Component).IsAssignableFrom(wanted)) return Blank(wanted, name);
             return null;
         }
 

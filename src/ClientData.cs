@@ -1,0 +1,199 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using LitJson;
+
+/// <summary>
+/// The client's data: the player's data from the server, the local login cache, and the master
+/// data (static tables) loaded once the downloads are done.
+/// </summary>
+public class ClientData {
+	private static ClientData _instance;
+
+	public static ClientData instance {
+		get {
+			if (_instance == null) {
+				_instance = new ClientData();
+			}
+			return _instance;
+		}
+	}
+
+	/// <summary>
+	/// What the server says of the client: the version it needs, where the files are, the store.
+	/// </summary>
+	public class ClientInfo {
+		public string game_server_version { get; set; }
+		public string fileurl { get; set; }
+		public string googleplay { get; set; }
+	}
+
+	/// <summary>
+	/// An event that changes a rule for a while, such as a multiplier in per mille.
+	/// </summary>
+	public class ActivityDataObject {
+		public string type { get; set; }
+		public int value { get; set; }
+	}
+
+	/// <summary>
+	/// One of the shop's goods: what it is, the currency it costs and the price.
+	/// </summary>
+	public class ShopItem {
+		public int id { get; set; }
+		public ShopItemType type { get; set; }
+		public Currency currency { get; set; }
+		public int price { get; set; }
+	}
+
+	public ClientInfo clientInfo;
+	public string cacheBetaCode = string.Empty;
+	public string TransferID = string.Empty;
+
+	/// <summary>
+	/// The player's data as the server last sent it; null before the login.
+	/// </summary>
+	public UserDataObject UserData;
+
+	/// <summary>
+	/// The login kept on this device ("userDataCache"): the player's id and public id.
+	/// </summary>
+	public LocalDataCacheObject LocalDataCache;
+
+	public List<KnightsGuildBuilding> guildBuildings_ = new List<KnightsGuildBuilding>();
+	public KnightsGuildObject knightsGuild_;
+
+	/// <summary>
+	/// The borrowed ally's data for the stage being played.
+	/// </summary>
+	public UserDataObject allyUserCache;
+
+	public List<ActivityDataObject> activityContent = new List<ActivityDataObject>();
+	public List<ShopItem> shopContent = new List<ShopItem>();
+
+	// ---- master data -----------------------------------------------------------------------
+
+	public Dictionary<string, string> StaticRuleConfig = new Dictionary<string, string>();
+	public ClassObject[] StaticClassData = new ClassObject[0];
+	public WeaponDesignTable weaponDesignTable;
+	public WeaponCostDesignTable weaponCostDesignTable;
+	public WeaponLvUpDesignTable weaponLvUpDesignTable;
+	public ConstDesignTable constDesignTable;
+	public static ExtIconsMap extIconsMap;
+
+	private static Dictionary<int, UnitDataObject> unitData = new Dictionary<int, UnitDataObject>();
+	private static UnitDataObject[] unitDataList = new UnitDataObject[0];
+	private static LevelInfoObject[] levelInfos = new LevelInfoObject[0];
+	private static Dictionary<int, UnitPromotionObject> promotions = new Dictionary<int, UnitPromotionObject>();
+	private static List<GuildBuilding> guildBuildingData = new List<GuildBuilding>();
+
+	/// <summary>
+	/// Loads the static tables, through AssetManager, after the downloads are done.
+	/// </summary>
+	public void SetupMasterData() {
+		AssetManager assets = AssetManager.GetInstance();
+		unitDataList = Parse<UnitDataObject[]>(assets.LoadTXT("StaticData/Unit.txt")) ?? new UnitDataObject[0];
+		unitData = new Dictionary<int, UnitDataObject>();
+		foreach (UnitDataObject u in unitDataList) {
+			unitData[u.id] = u;
+		}
+		levelInfos = Parse<LevelInfoObject[]>(assets.LoadTXT("StaticData/LevelInfo.txt")) ?? new LevelInfoObject[0];
+		promotions = new Dictionary<int, UnitPromotionObject>();
+		foreach (UnitPromotionObject p in Parse<UnitPromotionObject[]>(assets.LoadTXT("StaticData/UnitPromotion.txt")) ?? new UnitPromotionObject[0]) {
+			promotions[p.id] = p;
+		}
+		StaticClassData = Parse<ClassObject[]>(assets.LoadTXT("StaticData/Class.txt")) ?? new ClassObject[0];
+		guildBuildingData = Parse<List<GuildBuilding>>(assets.LoadTXT("StaticData/GuildBuilding.txt")) ?? new List<GuildBuilding>();
+		StaticRuleConfig = Parse<Dictionary<string, string>>(assets.LoadTXT("StaticData/RuleConfig.txt")) ?? new Dictionary<string, string>();
+		extIconsMap = Parse<ExtIconsMap>(assets.LoadTXT("StaticData/ExtIconsMap.txt")) ?? new ExtIconsMap();
+		weaponDesignTable = WeaponDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Weapon_C.json"));
+		weaponCostDesignTable = WeaponCostDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponCost.json"));
+		weaponLvUpDesignTable = WeaponLvUpDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponLvUp.json"));
+		constDesignTable = ConstDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Const.json"));
+	}
+
+	/// <summary>
+	/// An empty or missing table reads as null.
+	/// </summary>
+	private static T Parse<T>(string json) {
+		if (string.IsNullOrEmpty(json)) {
+			return default(T);
+		}
+		return JsonMapper.ToObject<T>(json);
+	}
+
+	public static UnitDataObject GetUnitData(int id) {
+		UnitDataObject u;
+		return unitData.TryGetValue(id, out u) ? u : null;
+	}
+
+	public static UnitDataObject[] GetUnitDataList() {
+		return unitDataList;
+	}
+
+	/// <summary>
+	/// Units the gacha can give: neither the player's main unit nor a monster.
+	/// </summary>
+	public static bool IsRecruitableUnitID(int id) {
+		return id >= 2000 && !UnitDataObject.IsMonster(id);
+	}
+
+	/// <summary>
+	/// The row of that level; levels past the table read the last row.
+	/// </summary>
+	public static LevelInfoObject GetLevelInfo(int level) {
+		foreach (LevelInfoObject l in levelInfos) {
+			if (l.Level == level) {
+				return l;
+			}
+		}
+		return levelInfos.Length > 0 ? levelInfos[levelInfos.Length - 1] : null;
+	}
+
+	public static UnitPromotionObject GetPromotionObject(int unitID) {
+		UnitPromotionObject p;
+		return promotions.TryGetValue(unitID, out p) ? p : null;
+	}
+
+	public static GuildBuilding GetGuildBuildingStaticData(Predicate<GuildBuilding> match) {
+		return guildBuildingData.Find(match);
+	}
+
+	public ClassObject GetClassData(int classID) {
+		return classID >= 0 && classID < StaticClassData.Length ? StaticClassData[classID] : null;
+	}
+
+	public ActivityDataObject GetActivityDataObject(Predicate<ActivityDataObject> match) {
+		return activityContent.Find(match);
+	}
+
+	public ShopItem GetShopContent(ShopItemType type, int id) {
+		return shopContent.Find(s => s.type == type && s.id == id);
+	}
+
+	/// <summary>
+	/// The player's unit of that id, or null.
+	/// </summary>
+	public UnitObject GetUnit(int unitID) {
+		return UserData != null ? UserData.GetUnitObjByID(unitID) : null;
+	}
+
+	/// <summary>
+	/// How many of that skill the player holds.
+	/// </summary>
+	public int GetSkillNum(int skillID) {
+		return UserData != null && UserData.skills != null ? UserData.GetSkillCount(skillID) : 0;
+	}
+
+	/// <summary>
+	/// The server's clock in Japan time (UTC+9), as this device estimates it.
+	/// </summary>
+	public static DateTime GetApproxServerTime(bool log = false) {
+		DateTime now = DateTime.UtcNow.AddHours(9);
+		if (log) {
+			Debug.Log("Approx server time: " + now);
+		}
+		return now;
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// What a price is paid in.
+/// </summary>
+public enum Currency {
+	Gold,
+	Gem,
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// A knights guild as the server lists it.
+/// </summary>
+public class KnightsGuildObject {
+}

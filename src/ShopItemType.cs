@@ -1,0 +1,7 @@
+/// <summary>
+/// What kind of goods a shop entry sells.
+/// </summary>
+public enum ShopItemType {
+	Item,
+	Skill,
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// A piece of master data the server sends with the player's data at load time.
+/// </summary>
+public class WebMasterData {
+}
