@@ -42,7 +42,8 @@ public sealed class Commands
         catch (Exception e) when (!(e is OutOfMemoryException))
         {
             if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-            output.WriteLine("error: " + e.GetType().Name + ": " + e.Message);
+            string at = (e.StackTrace ?? "").Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Length > 0) ?? "";
+            output.WriteLine("error: " + e.GetType().Name + ": " + e.Message + (at.Length > 0 ? " " + at : ""));
         }
         Player.EndOfFrame();
     }
@@ -90,13 +91,20 @@ public sealed class Commands
     /// </summary>
     static object Resolve(string path, out Type type)
     {
+        int nth = 1;
+        int hash = path.IndexOf('#');
+        if (hash > 0)
+        {
+            nth = int.Parse(path.Substring(hash + 1), CultureInfo.InvariantCulture);
+            path = path.Substring(0, hash);
+        }
         string[] parts = path.Split('.');
         for (int n = parts.Length; n > 0; n--)
         {
             Type t = TryFindType(string.Join(".", parts.Take(n)));
             if (t == null) continue;
             type = t;
-            object value = n == parts.Length ? FirstActive(t) : null;
+            object value = n == parts.Length ? FirstActive(t, nth) : null;
             for (int i = n; i < parts.Length; i++)
             {
                 const BindingFlags flags = Any;
@@ -169,6 +177,7 @@ public sealed class Commands
             else if (typeof(Component).IsAssignableFrom(t)) value = GameObject.Find(text)?.GetComponent(t);
             else if (t.IsPrimitive || t == typeof(decimal)) value = System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
             else if (t.IsArray && t.GetElementType() == typeof(string)) value = text.Split(',');
+            else if (t == typeof(List<int>)) value = text.Length == 0 ? new List<int>() : text.Split(',').Select(int.Parse).ToList();
             else return text == "null" && !t.IsValueType;
             return true;
         }
@@ -322,7 +331,7 @@ public sealed class Commands
     }
 
     /// <summary>The first active component of the type; for a plain class, its singleton (instance or GetInstance()).</summary>
-    static object FirstActive(Type type)
+    static object FirstActive(Type type, int nth = 1)
     {
         if (!typeof(Component).IsAssignableFrom(type))
         {
@@ -335,7 +344,7 @@ public sealed class Commands
         }
         foreach (GameObject root in Player.Roots)
             foreach (Component c in root.GetComponentsInChildren<Component>())
-                if (type.IsInstanceOfType(c)) return c;
+                if (type.IsInstanceOfType(c) && --nth == 0) return c;
         return null;
     }
 }

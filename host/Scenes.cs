@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityStandIn;
 
@@ -28,10 +31,107 @@ public static class Scenes
         Player.Add<InitPrefab>(new GameObject("InitPrefab"));
     }
 
-    /// <summary>The lobby's root, "____GameObject".</summary>
+    /// <summary>
+    /// The lobby's root, "____GameObject", and one object per page with its URL, closed until a URL
+    /// opens it. The home page's ticker has its two labels; the sorting and filter pages their key
+    /// buttons; a page that is left with a back button has one (BackButton, to the home page).
+    /// </summary>
     static void Lobby()
     {
-        Player.Add<BaseLobbyMode>(new GameObject("____GameObject"));
+        GameObject root = new GameObject("____GameObject");
+        Player.Add<BaseLobbyMode>(root);
+        Player.Add<ButtonSFX>(root);
+        HomePage home = Page<HomePage>(root, "HomePage", "/homepage");
+        home.marqueeLabels = new[] { Child<UILabel>(home, "Marquee0"), Child<UILabel>(home, "Marquee1") };
+        Page<BottomIconPage>(root, "BottomIconPage", "/bottomicon/");
+        Page<UIFramePage>(root, "BgPage", "/bgpage");
+        Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
+        Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
+
+        UISortingPage sorting = Page<UISortingPage>(root, "SortingPage", "/sortingpage");
+        sorting.UnitBtnList = Keys(sorting.UnitGrid, "ID", "Level", "Rare", "Seniority", "LimitBreak", "Attack", "HP");
+        sorting.SkillBtnList = Keys(sorting.SkillGrid, "ID", "Rare", "Seniority", "NumPossessed");
+        sorting.WeaponBtnList = Keys(sorting.WeaponGrid, "ID", "Level", "Rare");
+        sorting.GuildBtnList = Keys(sorting.GuildGrid, "ID", "Level", "Member");
+        sorting.UnitGrid.transform.parent = sorting.ForUnits.transform;
+        sorting.SkillGrid.transform.parent = sorting.ForSkills.transform;
+        sorting.WeaponGrid.transform.parent = sorting.ForWeapons.transform;
+        sorting.GuildGrid.transform.parent = sorting.ForGuilds.transform;
+        BackButton(sorting);
+
+        UIFilterPage filter = Page<UIFilterPage>(root, "FilterPage", "/filterpage");
+        Set(filter, "rareButtons", Filters(filter, "Rare", 1, 5, (v, i) => v.rare = i));
+        Set(filter, "skillTypeButtons", Filters(Get<UIGrid>(filter, "forSkillGrid"), "SkillType", 0, 7, (v, i) => v.skillType = (Skill.Type)i));
+        Set(filter, "unitElementButtons", Filters(Get<UIGrid>(filter, "forUnitGrid"), "Element", 0, 4, (v, i) => v.elementType = i));
+        Set(filter, "weaponTypeButtons", Filters(Get<UIGrid>(filter, "forWeaponGrid"), "WeaponType", 1, 4, (v, i) => v.weaponType = i));
+        Get<UIGrid>(filter, "forSkillGrid").transform.parent = Get<GameObject>(filter, "forSkillType").transform;
+        Get<UIGrid>(filter, "forUnitGrid").transform.parent = Get<GameObject>(filter, "forUnitElement").transform;
+        Get<UIGrid>(filter, "forWeaponGrid").transform.parent = Get<GameObject>(filter, "forWeaponType").transform;
+        BackButton(filter);
+    }
+
+    static T Page<T>(GameObject root, string name, string url) where T : UIFramePage
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = root.transform;
+        go.SetActive(false);
+        T page = Player.Add<T>(go);
+        page.URL = url;
+        return page;
+    }
+
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return Player.Add<T>(go);
+    }
+
+    /// <summary>The key buttons of a sorting list, named after their keys, each with its label and sprite.</summary>
+    static List<UIButton> Keys(UIGrid grid, params string[] keys)
+    {
+        List<UIButton> buttons = new List<UIButton>();
+        foreach (string key in keys)
+        {
+            UIButton b = Child<UIButton>(grid, key);
+            Child<UILabel>(b, "Label").text = key;
+            Child<UISprite>(b, "Background");
+            buttons.Add(b);
+        }
+        return buttons;
+    }
+
+    /// <summary>Filter buttons for the values from..to, each with its FilterBtnValue and sprite.</summary>
+    static List<UIButton> Filters(Component parent, string name, int from, int to, Action<FilterBtnValue, int> value)
+    {
+        List<UIButton> buttons = new List<UIButton>();
+        for (int i = from; i <= to; i++)
+        {
+            UIButton b = Child<UIButton>(parent, name + i);
+            value(b.gameObject.AddComponent<FilterBtnValue>(), i);
+            Child<UISprite>(b, "Background");
+            buttons.Add(b);
+        }
+        return buttons;
+    }
+
+    /// <summary>A page's back button: to the home page, closing the page, also on the back key.</summary>
+    static void BackButton(UIFramePage page)
+    {
+        ButtonController back = Child<ButtonController>(page, "BackButton");
+        back.location = page;
+        Set(back, "useBackKey", true);
+    }
+
+    static T Get<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+    }
+
+    /// <summary>Sets a serialized private field, as the scene would.</summary>
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 
     /// <summary>

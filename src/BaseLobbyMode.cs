@@ -1,9 +1,12 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
+using LitJson;
 
 /// <summary>
 /// The lobby's root, on "____GameObject" of the scene "UISystemGen", kept across scenes once the
-/// loading screen is done: the message and connecting dialogs, and the way back from a stage.
+/// loading screen is done. It logs the player in, fetches the lobby's news, opens the home page,
+/// and holds the lobby's dialogs: the message box, the connecting overlay and the progress window.
 /// </summary>
 public class BaseLobbyMode : MonoBehaviour {
 	public static BaseLobbyMode instance;
@@ -12,25 +15,154 @@ public class BaseLobbyMode : MonoBehaviour {
 	/// </summary>
 	public static bool isPreloaded = false;
 
+	public static string sortingPageURL = "/sortingpage";
+	public static string filterPageURL = "/filterpage";
+	public static string homePageURL = "/homepage";
+
 	public MessageBox MessageBox;
 	public GameObject ConnectingPage;
+	public Window WindowPage;
+
+	/// <summary>
+	/// Set when the lobby comes back from a quest, so the home page reloads its banners.
+	/// </summary>
+	[HideInInspector]
+	public bool isUseBackQuestURL = false;
 
 	void Awake() {
 		instance = this;
+		ConnectingPage.SetActive(false);
+		WindowPage.gameObject.SetActive(false);
 	}
 
 	IEnumerator Start() {
+		GlobalStates.CurrentMode = GlobalStates.Mode.LobbyMode;
+		yield return StartCoroutine(UpdateUserData(false));
+		yield return StartCoroutine(UpdateActivityList());
 		yield return Resources.UnloadUnusedAssets();
 		// The loading screen waits for this before it lets the player click through.
 		InitPrefab.WaitResUnload = false;
+		GoHomePage();
 	}
 
 	/// <summary>
-	/// Back in the lobby after a stage.
+	/// Back in the lobby after a stage: the player's data again, then the home page.
 	/// </summary>
 	public static void Renew() {
 		GlobalStates.CurrentMode = GlobalStates.Mode.LobbyMode;
+		instance.isUseBackQuestURL = true;
+		instance.StartCoroutine(instance.RenewProcess());
 	}
+
+	private IEnumerator RenewProcess() {
+		yield return StartCoroutine(UpdateUserData(false));
+		GoHomePage();
+	}
+
+	/// <summary>
+	/// Fetches the player's data (the login): with the device's login cache its id, else "none",
+	/// for which the server gives the player's account; the cache is written from the answer.
+	/// </summary>
+	public IEnumerator UpdateUserData(bool showConnecting = true) {
+		if (showConnecting) {
+			OpenConnectingPage();
+		}
+		IEnumerator e = OnlyUpdateUserData();
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (showConnecting) {
+			CloseConnectingPage();
+		}
+	}
+
+	public IEnumerator OnlyUpdateUserData() {
+		ClientData data = ClientData.instance;
+		if (data.LocalDataCache == null && LocalFileHandler.instance.FileExsist("userDataCache")) {
+			data.LocalDataCache = JsonMapper.ToObject<LocalDataCacheObject>(LocalFileHandler.instance.Load("userDataCache"));
+		}
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UID", data.LocalDataCache != null ? data.LocalDataCache.seqID : "none");
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("GetUserData", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed) {
+			OpenMsg(Caption.Get("Error"), "Error " + SRO.Result, null);
+			yield break;
+		}
+		data.UserData = JsonMapper.ToObject<UserDataObject>(SRO.Result);
+		if (data.LocalDataCache == null || data.LocalDataCache.seqID != data.UserData.UID) {
+			data.LocalDataCache = new LocalDataCacheObject();
+			data.LocalDataCache.seqID = data.UserData.UID;
+			data.LocalDataCache.publicID = data.UserData.publicID;
+			LocalFileHandler.instance.Save("userDataCache", JsonMapper.ToJson(data.LocalDataCache));
+		}
+	}
+
+	/// <summary>
+	/// The home page's news: event banners, ticker texts and named web addresses.
+	/// </summary>
+	private IEnumerator UpdateActivityList() {
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UID", ClientData.instance.LocalDataCache != null ? ClientData.instance.LocalDataCache.seqID : "none");
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("GetActivityList", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed) {
+			yield break;
+		}
+		ActivityList list = JsonMapper.ToObject<ActivityList>(SRO.Result);
+		ClientData.instance.activityInfos = list.activityInfos ?? new ActivityInfo[0];
+		ClientData.instance.marqueeInfos = list.marqueeInfos ?? new MarqueeInfo[0];
+		ClientData.instance.webAnnoURLs = list.webAnnoURLs ?? new Dictionary<string, string>();
+	}
+
+	private class ActivityList {
+		public ActivityInfo[] activityInfos { get; set; }
+		public MarqueeInfo[] marqueeInfos { get; set; }
+		public Dictionary<string, string> webAnnoURLs { get; set; }
+	}
+
+	// ---- pages -------------------------------------------------------------------------------
+
+	public void GoHomePage() {
+		UIFrameManager.GoURL(homePageURL);
+	}
+
+	public void CloseHomePage() {
+		UIFrameManager.CloseURL(homePageURL);
+	}
+
+	public GachaContentPage GetGachaPage() {
+		return GetComponentInChildren<GachaContentPage>(true);
+	}
+
+	/// <summary>
+	/// Readies the sorting page for the page whose sort button is pressed; the button's URL opens
+	/// it.
+	/// </summary>
+	public void OpenSortingPage(UIFramePage parent, string defaultKey, UIFramePage.SendBack back) {
+		UISortingPage page = UIFrameManager.GetPageFromURL(sortingPageURL) as UISortingPage;
+		if (page != null) {
+			page.Setup(parent, defaultKey, back);
+		}
+	}
+
+	/// <summary>
+	/// Readies the filter page with the opener's current choice; the button's URL opens it.
+	/// </summary>
+	public void OpenFilterPage(List<int> rares, List<int> values, bool noShowLv, bool noShowNotHave, UIFilterPage.NeedUpdate callback, List<int> showValues = null) {
+		UIFilterPage page = UIFrameManager.GetPageFromURL(filterPageURL) as UIFilterPage;
+		if (page != null) {
+			page.SetUp(rares, values, noShowLv, noShowNotHave, callback, showValues ?? new List<int>());
+		}
+	}
+
+	// ---- dialogs -----------------------------------------------------------------------------
 
 	public void OpenConnectingPage() {
 		ConnectingPage.SetActive(true);
@@ -42,5 +174,39 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	public void OpenMsg(string title, string msg, MessageBox.Callback ok) {
 		MessageBox.Show(title, msg, ok, false);
+	}
+
+	/// <summary>
+	/// A question with two answers, each with its own label and callback.
+	/// </summary>
+	public void OpenMsgSetYesNo(string title, string msg, string yes, string no, MessageBox.Callback onYes, MessageBox.Callback onNo) {
+		MessageBox.Show(title, msg, onYes, onNo);
+		MessageBox.okButton.GetComponentInChildren<UILabel>().text = yes;
+		MessageBox.cancelButton.GetComponentInChildren<UILabel>().text = no;
+	}
+
+	/// <summary>
+	/// A message box or the progress window is up, so the back key waits.
+	/// </summary>
+	public bool isWindowOpen() {
+		return MessageBox.gameObject.activeSelf || WindowPage.gameObject.activeSelf;
+	}
+
+	public void OpenWindowPage(string title, string msg) {
+		WindowPage.Open(false);
+		WindowPage.Title(title);
+		WindowPage.Message(msg, 0f);
+	}
+
+	public void SetWindowMsg(string msg) {
+		WindowPage.messageLabel.text = msg;
+	}
+
+	public void SetWindowProgress(float progress) {
+		WindowPage.progressBar.value = progress;
+	}
+
+	public void CloseWindowPage() {
+		WindowPage.Close();
 	}
 }

@@ -40,6 +40,13 @@ public class ClientData {
 	/// <summary>
 	/// One of the shop's goods: what it is, the currency it costs and the price.
 	/// </summary>
+	/// <summary>
+	/// Switches from the master data: lobby buttons shown or hidden by their object's name.
+	/// </summary>
+	public class MasterDataSwitcher {
+		public Dictionary<string, bool> homeButtonSwitch { get; set; }
+	}
+
 	public class ShopItem {
 		public int id { get; set; }
 		public ShopItemType type { get; set; }
@@ -70,6 +77,13 @@ public class ClientData {
 	public UserDataObject allyUserCache;
 
 	public List<ActivityDataObject> activityContent = new List<ActivityDataObject>();
+
+	/// <summary>
+	/// The lobby's news from the server: event banners, ticker texts and named web addresses.
+	/// </summary>
+	public ActivityInfo[] activityInfos = new ActivityInfo[0];
+	public MarqueeInfo[] marqueeInfos = new MarqueeInfo[0];
+	public Dictionary<string, string> webAnnoURLs = new Dictionary<string, string>();
 	public List<ShopItem> shopContent = new List<ShopItem>();
 
 	// ---- master data -----------------------------------------------------------------------
@@ -87,6 +101,8 @@ public class ClientData {
 	private static LevelInfoObject[] levelInfos = new LevelInfoObject[0];
 	private static Dictionary<int, UnitPromotionObject> promotions = new Dictionary<int, UnitPromotionObject>();
 	private static List<GuildBuilding> guildBuildingData = new List<GuildBuilding>();
+	private static KnightsGuildSetting guildSetting;
+	private static MasterDataSwitcher masterDataSwitcher;
 
 	/// <summary>
 	/// Loads the static tables, through AssetManager, after the downloads are done.
@@ -111,6 +127,16 @@ public class ClientData {
 		weaponCostDesignTable = WeaponCostDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponCost.json"));
 		weaponLvUpDesignTable = WeaponLvUpDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponLvUp.json"));
 		constDesignTable = ConstDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Const.json"));
+		guildSetting = Parse<KnightsGuildSetting>(assets.LoadTXT("StaticData/GuildSetting.txt"));
+		masterDataSwitcher = Parse<MasterDataSwitcher>(assets.LoadTXT("StaticData/MasterDataSwitcher.txt"));
+	}
+
+	public static MasterDataSwitcher GetMasterData() {
+		return masterDataSwitcher;
+	}
+
+	public static KnightsGuildSetting GetGuildSetting() {
+		return guildSetting;
 	}
 
 	/// <summary>

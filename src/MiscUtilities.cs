@@ -1,7 +1,12 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Globalization;
+
 /// <summary>
 /// Small helpers shared by the pages.
 /// </summary>
-public class MiscUtilities {
+public static class MiscUtilities {
 	/// <summary>
 	/// True when any bit of flag is set in value.
 	/// </summary>
@@ -14,5 +19,46 @@ public class MiscUtilities {
 	/// </summary>
 	public static bool IsInvalidFloat(float f) {
 		return float.IsNaN(f) || float.IsInfinity(f);
+	}
+
+	/// <summary>
+	/// Wraps value into min up to (not including) max: WrapInt(3, 3, 0) is 0, WrapInt(-1, 3, 0) is 2.
+	/// </summary>
+	public static int WrapInt(int value, int max, int min) {
+		int range = max - min;
+		if (range <= 0) {
+			return min;
+		}
+		return ((value - min) % range + range) % range + min;
+	}
+
+	/// <summary>
+	/// Puts a transform at its parent's origin, unrotated and unscaled.
+	/// </summary>
+	public static void ResetLocalTransformation(this Transform t) {
+		t.localPosition = Vector3.zero;
+		t.localRotation = Quaternion.identity;
+		t.localScale = Vector3.one;
+	}
+
+	/// <summary>
+	/// Waits that many seconds, then calls the action; run it as a coroutine.
+	/// </summary>
+	public static IEnumerator DelayedLambda0Arg(float seconds, Action action) {
+		yield return new WaitForSeconds(seconds);
+		action();
+	}
+
+	/// <summary>
+	/// now within begin and end, given as "yyyy-MM-dd HH:mm:ss"; an empty bound is open.
+	/// </summary>
+	public static bool IsInTime(DateTime now, string begin, string end) {
+		if (!string.IsNullOrEmpty(begin) && now < DateTime.Parse(begin, CultureInfo.InvariantCulture)) {
+			return false;
+		}
+		if (!string.IsNullOrEmpty(end) && now > DateTime.Parse(end, CultureInfo.InvariantCulture)) {
+			return false;
+		}
+		return true;
 	}
 }

@@ -24,4 +24,17 @@ public class QuestObject {
 	public List<UnitSlot> allies { get; set; }
 	public List<EventSlot> events { get; set; }
 	public List<KnightsGuildBuilding> enemyGuildBuildings { get; set; }
+
+	/// <summary>
+	/// The quest of that stage in that area, from StaticData/QuestData/{area}.txt; null when there
+	/// is none.
+	/// </summary>
+	public static QuestObject GetQuestObject(int stageID, int areaID) {
+		string text = AssetManager.GetInstance().LoadTXT("StaticData/QuestData/" + areaID + ".txt");
+		if (string.IsNullOrEmpty(text)) {
+			return null;
+		}
+		List<QuestObject> quests = LitJson.JsonMapper.ToObject<List<QuestObject>>(text);
+		return stageID >= 1 && stageID <= quests.Count ? quests[stageID - 1] : null;
+	}
 }

@@ -63,6 +63,12 @@ public sealed class Run : IDisposable
         return printed.ToString();
     }
 
+    /// <summary>From the title to the lobby's home page, as a player does it with no login on the device.</summary>
+    public string ToLobby()
+    {
+        return Do("run 8", "call InitMode.Go", "click cancelButton", "run 5", "call InitPrefab.ComicClicked", "run 1");
+    }
+
     /// <summary>What Debug and the device stand-ins printed so far.</summary>
     public string Log { get { return log.ToString(); } }
 

@@ -92,11 +92,11 @@ public class StartupTests
             Assert.InRange(int.Parse(counting.Groups[1].Value), 1, 15);
             string shown = run.Do("run 2", "show");
             Assert.Contains("debugLabel [UILabel \"100%\"]", shown);
-            Assert.Contains("____GameObject [BaseLobbyMode]", shown);
+            Assert.Contains("____GameObject [BaseLobbyMode", shown);
             Assert.Contains("  comicClickMsg", shown);
             Assert.Contains("  GO", shown);
             shown = run.Do("call InitPrefab.ComicClicked", "run 0.5", "load Title", "show");
-            Assert.Contains("____GameObject [BaseLobbyMode]", shown);
+            Assert.Contains("____GameObject [BaseLobbyMode", shown);
             Assert.DoesNotContain("InitPrefab", shown);
         }
     }

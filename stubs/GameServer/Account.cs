@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the calls of start-up and the player's account.
+// Stand-in for the game's server: the calls of start-up, the login and the lobby's news.
 using LitJson;
 
 namespace GameServer
@@ -12,6 +12,22 @@ namespace GameServer
             JsonData info = State["clientInfo"];
             info["fileurl"] = Url + "files/";
             return info.ToJson();
+        }
+
+        /// <summary>The player's data; "none" (no login on the device yet) gives the player's own account.</summary>
+        [Call]
+        string GetUserData(JsonData req)
+        {
+            return User(Str(req, "UID")).ToJson();
+        }
+
+        /// <summary>The lobby's news: banners (their images served from files/banner/), ticker texts, web addresses.</summary>
+        [Call]
+        string GetActivityList(JsonData req)
+        {
+            JsonData news = JsonMapper.ToObject(State["news"].ToJson());
+            foreach (JsonData a in news["activityInfos"]) a["bannerURL"] = Url + "files/banner/" + (string)a["bannerURL"];
+            return news.ToJson();
         }
     }
 }

@@ -49,6 +49,7 @@ namespace UnityEngine
         }
         [Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
+        public Collider collider { get { return GetComponent<Collider>(); } }
         public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
@@ -88,11 +89,13 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
 
         public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-        public Component GetComponentInChildren(Type type)
+        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
+        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
+        public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             foreach (GameObject go in tr.Walk())
             {
-                if (!go.activeInHierarchy && go != this) continue;
+                if (!includeInactive && !go.activeInHierarchy && go != this) continue;
                 foreach (Component c in go.components)
                     if (type.IsInstanceOfType(c)) return c;
             }

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+/// <summary>
+/// A lobby page: UIFrameManager finds it by its URL, makes it active and calls OnOpen with the
+/// URL's parts; closing calls OnClose and hides it. A page that a sorting page serves gets the
+/// chosen key in sortingKey.
+/// </summary>
+public class UIFramePage : MonoBehaviour {
+	public delegate void SendBack();
+
+	public string URL;
+
+	/// <summary>
+	/// The sort key the sorting page chose for this page.
+	/// </summary>
+	[HideInInspector]
+	public string sortingKey;
+
+	/// <summary>
+	/// Called when this page closes, for the page that opened it.
+	/// </summary>
+	public SendBack Back;
+
+	/// <summary>
+	/// param is the URL split at '/': "/sortingpage/units" gives "", "sortingpage", "units".
+	/// </summary>
+	public virtual void OnOpen(string[] param) {
+	}
+
+	public virtual void OnClose() {
+	}
+
+	/// <summary>
+	/// Shows the caption of sortingKey; pages with a sort button override it.
+	/// </summary>
+	public virtual void RefreshSortCap() {
+	}
+}

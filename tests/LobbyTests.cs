@@ -1,0 +1,122 @@
+using System.Threading;
+using Xunit;
+
+/// <summary>The lobby: home page, navigation by URL, sorting and filter pages.</summary>
+public class LobbyTests
+{
+    [Fact]
+    public void HomeShowsTheServersBannersTickerAndProgressGatedButtons()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            string home = run.Do("show HomePage");
+            // Two of the three banners are in their time window; the first dot is lit.
+            Assert.Contains("contentLabel [UILabel \"Summer gacha\"]", home);
+            Assert.Contains("contentLabel [UILabel \"Event notes\"]", home);
+            Assert.DoesNotContain("Old event", home);
+            Assert.Contains("bannerIdxPrefab(Clone) [UISprite \"board_pagination01\"]\n    bannerIdxPrefab(Clone) [UISprite \"board_pagination00\"]", home);
+            // Progress 2-5 keeps the song button locked; the main unit's level opens the guilds.
+            Assert.Contains("stageLabel [UILabel \"2-5\"]", home);
+            Assert.Contains("songButton [Collider, UIButton disabled]", home);
+            Assert.Contains("knightsGuildButton [Collider, UIButton]", home);
+            // The banners move on after five seconds of the system clock.
+            Thread.Sleep(5100);
+            Assert.Contains("bannerIdxPrefab(Clone) [UISprite \"board_pagination00\"]\n  bannerIdxPrefab(Clone) [UISprite \"board_pagination01\"]",
+                run.Do("run 0.1", "show HomePage/bannerIdxGrid"));
+        }
+    }
+
+    [Fact]
+    public void TickerLabelsTakeTurnsThroughTheTextsInTheirWindow()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            Assert.Contains("Marquee0 [UILabel \"\"]\n  Marquee1 [UILabel \"Maintenance is over.\"]", run.Do("show HomePage"));
+            Assert.Contains("Marquee0 [UILabel \"Welcome, knights!\"]", run.Do("run 7", "show HomePage/Marquee0"));
+            Assert.Contains("Marquee1 [UILabel \"Maintenance is over.\"]", run.Do("run 7", "show HomePage/Marquee1"));
+            Assert.DoesNotContain("Expired notice", run.Do("run 7", "show HomePage"));
+        }
+    }
+
+    [Fact]
+    public void BannerWithAPageURLOpensThePageAndAWebAddressTheWebView()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            string shown = run.Do("call ActivityCard#2.OpenWebViewForMore", "show HomePage/webView");
+            Assert.Contains("[WebView] https://news.example/event?uid=U0001", run.Log);
+            Assert.Contains("webView [WebViewPage]", shown);
+            shown = run.Do("call ActivityCard.OpenWebViewForMore", "show");
+            Assert.Contains("GachaContentPage [GachaContentPage]", shown);
+            Assert.DoesNotContain("HomePage [HomePage]", shown);
+        }
+    }
+
+    [Fact]
+    public void BackButtonAndBackKeyGoHomeClosingTheirPageUnlessAWindowIsOpen()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            string shown = run.Do("call UIFrameManager.GoURL /sortingpage/units", "call ButtonController.OnIconClick", "run 0.6", "show");
+            Assert.DoesNotContain("SortingPage", shown);
+            Assert.Contains("HomePage [HomePage]", shown);
+            run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /sortingpage/units", "call BaseLobbyMode.OpenMsg Note Hello null");
+            Assert.Contains("SortingPage [UISortingPage]", run.Do("call Keyboard.Press Escape", "run 0.6", "show"));
+            shown = run.Do("click okButton", "call Keyboard.Press Escape", "run 0.6", "show");
+            Assert.DoesNotContain("SortingPage", shown);
+            Assert.Contains("HomePage [HomePage]", shown);
+        }
+    }
+
+    [Fact]
+    public void SortingPageBlocksKeysOfTheModeMarksTheChosenKeyAndCloses()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            string shown = run.Do("call BaseLobbyMode.OpenSortingPage HomePage Level null", "call UIFrameManager.GoURL /sortingpage/friends", "show SortingPage");
+            Assert.Contains("Seniority [UIButton disabled]", shown);
+            Assert.Contains("LimitBreak [UIButton disabled]", shown);
+            Assert.DoesNotContain("ID [UIButton", shown);
+            Assert.Contains("Level [UIButton]\n        Label [UILabel \"Level\"]\n        Background [UISprite \"button_01\"]\n        SelectSprite", shown);
+            Assert.DoesNotContain("SortingPage", run.Do("call UISortingPage.SelectSortKey UnitGrid/Rare", "show"));
+            Assert.Contains("Rare [UIButton]\n        Label [UILabel \"Rare\"]\n        Background [UISprite \"button_01\"]\n        SelectSprite",
+                run.Do("call UIFrameManager.GoURL /sortingpage/units", "show SortingPage"));
+        }
+    }
+
+    [Fact]
+    public void FilterPageTogglesRaritiesValuesAndTheDontShowSwitches()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            string shown = run.Do("call BaseLobbyMode.OpenFilterPage 1,2 3 False False null", "call UIFrameManager.GoURL /filterpage/unit",
+                "call UIFilterPage.OnClickRareButton Rare3", "call UIFilterPage.OnClickRareButton Rare1",
+                "call UIFilterPage.OnClickValueButton Element3", "call UIFilterPage.OnClickNotShowLvButton", "show FilterPage");
+            Assert.Contains("Rare1 [UIButton, FilterBtnValue]\n    Background [UISprite \"button_01\"]", shown);
+            Assert.Contains("Rare3 [UIButton, FilterBtnValue]\n    Background [UISprite \"button_02\"]", shown);
+            Assert.Contains("Element3 [UIButton, FilterBtnValue]\n        Background [UISprite \"button_01\"]", shown);
+            Assert.Contains("notShowLvUnitButton [UIButton, UISprite \"button_02\"]", shown);
+            Assert.DoesNotContain("FilterPage", run.Do("call UIFilterPage.OnClickClose", "show"));
+        }
+    }
+
+    [Fact]
+    public void URLsFindThePageByWholePathPartsAndTheRestIsItsParameters()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            Assert.Equal("SortingPage\n", run.Do("call UIFrameManager.GetPageFromURL /sortingpage/units"));
+            Assert.Equal("BgPage\n", run.Do("call UIFrameManager.GetPageFromURL /bgpage/homepage"));
+            Assert.Equal("null\n", run.Do("call UIFrameManager.GetPageFromURL /sortingpagex"));
+            Assert.Equal("null\n", run.Do("call UIFrameManager.GetPageFromURL /nosuchpage/"));
+            Assert.Contains("No page for URL /nosuchpage/", run.Do("call UIFrameManager.GoURL /nosuchpage/") + run.Log);
+        }
+    }
+}
