@@ -76,6 +76,18 @@ public class ClientData {
 	/// </summary>
 	public UserDataObject allyUserCache;
 
+	/// <summary>
+	/// Other players' data as the server last sent it: friends, raid members, and any by UID.
+	/// </summary>
+	public List<UserDataObject> friendUserDataCache = new List<UserDataObject>();
+	public List<UserDataObject> raidUserDataCache = new List<UserDataObject>();
+	public Dictionary<string, UserDataObject> userDataCache = new Dictionary<string, UserDataObject>();
+
+	/// <summary>
+	/// The player's weapons and the requests that change them.
+	/// </summary>
+	public WeaponSystem weaponSystem = new WeaponSystem();
+
 	public List<ActivityDataObject> activityContent = new List<ActivityDataObject>();
 
 	/// <summary>
@@ -203,6 +215,72 @@ public class ClientData {
 	/// </summary>
 	public UnitObject GetUnit(int unitID) {
 		return UserData != null ? UserData.GetUnitObjByID(unitID) : null;
+	}
+
+	/// <summary>
+	/// The player's own data for the player's UID, else that player's data as last fetched, or null.
+	/// </summary>
+	public UserDataObject GetUserDataWithUID(string uid) {
+		if (UserData != null && UserData.UID == uid) {
+			return UserData;
+		}
+		UserDataObject u;
+		return uid != null && userDataCache.TryGetValue(uid, out u) ? u : null;
+	}
+
+	/// <summary>
+	/// How much the player holds of a resource named as the server names it: "gold", "gem",
+	/// "karma", or the id of an "item" or "skill".
+	/// </summary>
+	public int GetAnyNum(string type, int id) {
+		if (UserData == null) {
+			return 0;
+		}
+		switch (type) {
+		case "gold": return UserData.gold;
+		case "gem": return UserData.gem;
+		case "karma": return UserData.karma;
+		case "item": return GetItemNum(id);
+		case "skill": return GetSkillNum(id);
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// Sets what the player holds of a resource (as GetAnyNum names it) to the server's total.
+	/// </summary>
+	public void SetAnyNum(string type, int id, int num) {
+		switch (type) {
+		case "gold": UserData.gold = num; break;
+		case "gem": UserData.gem = num; break;
+		case "karma": UserData.karma = num; break;
+		case "item": SetStack(UserData.items, id, num); break;
+		case "skill": SetStack(UserData.skills, id, num); break;
+		}
+	}
+
+	private static void SetStack(List<ObjectContainer> stacks, int id, int num) {
+		ObjectContainer stack = stacks.Find(o => o.id == id);
+		if (stack == null) {
+			stack = new ObjectContainer();
+			stack.id = id;
+			stacks.Add(stack);
+		}
+		stack.num = num;
+	}
+
+	/// <summary>
+	/// The caption key of a resource type: "item" gives "Item" (an item's name is "Item_" and its id).
+	/// </summary>
+	public static string GetCaptionKeyByType(string type) {
+		return string.IsNullOrEmpty(type) ? string.Empty : char.ToUpper(type[0]) + type.Substring(1);
+	}
+
+	/// <summary>
+	/// How many of that item the player holds.
+	/// </summary>
+	public int GetItemNum(int itemID) {
+		return UserData != null && UserData.items != null ? UserData.GetItemCount(itemID) : 0;
 	}
 
 	/// <summary>

@@ -11,6 +11,10 @@ public class UnitObject {
 	public int skill1 { get; set; }
 	public int skill2 { get; set; }
 	public int skill3 { get; set; }
+	/// <summary>
+	/// The uuid of the equipped weapon the unit fights with; empty for none.
+	/// </summary>
+	public string weapon { get; set; }
 
 	/// <summary>
 	/// The highest level whose experience, on the unit's experience curve, the unit has reached.
