@@ -17,6 +17,9 @@ public static class Scenes
         Player.RegisterScene("Op", Op);
         Player.RegisterScene("UISystemGen", Lobby);
         Player.RegisterScene("Widgets", Widgets);
+        Player.RegisterScene("Stage", Stage);
+        Player.RegisterScene("BattleResult", BattleResult);
+        Player.RegisterScene("UISystem", Op);
     }
 
     /// <summary>The title screen: InitMode.</summary>
@@ -132,6 +135,37 @@ public static class Scenes
     static void Set(object target, string field, object value)
     {
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+
+    /// <summary>
+    /// The battle: StageMode (its menus, buff views and tip closed, as the scene holds them), the
+    /// SceneController with its panel and camera, the map, the holder of the battle's passing things
+    /// and the boards of the battle's UI: the skill's name, the combo total, the passive skills, the
+    /// units' lines and the thumbnails of the player's units.
+    /// </summary>
+    static void Stage()
+    {
+        Player.Add<SceneController>(new GameObject("SceneController"));
+        Player.Add<MapContainer>(new GameObject("Map"));
+        Player.Add<TrashMan>(new GameObject("TrashMan"));
+        GameObject ui = new GameObject("BattleUI");
+        foreach (Type board in new[] { typeof(SkillBoard), typeof(TotalComboPanel), typeof(UIPSkillPanel), typeof(LineScript), typeof(BattleThumbnail) })
+        {
+            GameObject go = new GameObject(board.Name);
+            go.transform.parent = ui.transform;
+            Player.Add(go, board);
+        }
+        StageMode stage = Player.Add<StageMode>(new GameObject("StageMode"));
+        stage.UIMenuObject.SetActive(false);
+        stage.UIBuffViewObject.SetActive(false);
+        stage.UIBuffRelationObject.SetActive(false);
+        stage.Tips.gameObject.SetActive(false);
+    }
+
+    /// <summary>The battle's result, loaded with the battle: "UIBattleResultScene" with its StageClearPanel.</summary>
+    static void BattleResult()
+    {
+        Player.Add<StageClearPanel>(new GameObject("UIBattleResultScene"));
     }
 
     /// <summary>

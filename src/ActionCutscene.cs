@@ -2300,10 +2300,10 @@ public class ActionCutscene
         u.Lv = caster.Lv;
         u.isSummoned = true;
 
-        // A unit that spawns on the enemy faction is moved to the player faction.
-        if (u.Team == Unit.Faction.Enemy)
+        // A unit summoned for team 2 (the value of Faction.Enemy) is moved to team 0 (Faction.Player's).
+        if (u.Team == (int)Unit.Faction.Enemy)
         {
-            u.Team = Unit.Faction.Player;
+            u.Team = (int)Unit.Faction.Player;
         }
     }
     #endregion

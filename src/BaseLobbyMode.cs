@@ -97,7 +97,7 @@ public class BaseLobbyMode : MonoBehaviour {
 			data.LocalDataCache = new LocalDataCacheObject();
 			data.LocalDataCache.seqID = data.UserData.UID;
 			data.LocalDataCache.publicID = data.UserData.publicID;
-			LocalFileHandler.instance.Save("userDataCache", JsonMapper.ToJson(data.LocalDataCache));
+			LocalFileHandler.instance.Save(JsonMapper.ToJson(data.LocalDataCache), "userDataCache");
 		}
 	}
 

@@ -98,6 +98,33 @@ public class ClientData {
 	public Dictionary<string, string> webAnnoURLs = new Dictionary<string, string>();
 	public List<ShopItem> shopContent = new List<ShopItem>();
 
+	// ---- battle ----------------------------------------------------------------------------
+
+	/// <summary>
+	/// A unit class's sounds and the animation set its units use.
+	/// </summary>
+	public class ClassConfig {
+		/// <summary>
+		/// The sounds' paths; an empty one takes the common sound.
+		/// </summary>
+		public class SFX {
+			public string Jump = string.Empty, fall = string.Empty, step = string.Empty, whoop = string.Empty;
+			public string hit = string.Empty, block = string.Empty, critical = string.Empty;
+		}
+
+		public SFX sfx = new SFX();
+		public string animation;
+	}
+
+	/// <summary>
+	/// The stage saved on this device for going on with it ("RC_TacticsSave"); empty for none.
+	/// </summary>
+	public string saveString = string.Empty;
+	public AnimSetting StaticAnimSetting = new AnimSetting();
+	public GuildDungeonSystem guildDungeon = new GuildDungeonSystem();
+	public KnightGuildArenaSystem kgArena = new KnightGuildArenaSystem();
+	private static Dictionary<int, UnitDataObject> propData;
+
 	// ---- master data -----------------------------------------------------------------------
 
 	public Dictionary<string, string> StaticRuleConfig = new Dictionary<string, string>();
@@ -299,5 +326,92 @@ public class ClientData {
 			Debug.Log("Approx server time: " + now);
 		}
 		return now;
+	}
+
+	/// <summary>
+	/// The server's note of the stage being played (its chests), sent with the player's data.
+	/// </summary>
+	public StageCache stageCache {
+		get { return UserData != null ? UserData.stageCache : null; }
+	}
+
+	/// <summary>
+	/// The class's config: the common sounds and the class's animation set ("Class" and its id);
+	/// null for an unknown class.
+	/// </summary>
+	public ClassConfig BakeClassConfig(int classID) {
+		if (GetClassData(classID) == null) {
+			return null;
+		}
+		ClassConfig config = new ClassConfig();
+		config.animation = "Class" + classID;
+		return config;
+	}
+
+	/// <summary>
+	/// A map prop's data (a unit that stands still and can be broken), from StaticData/Prop.txt.
+	/// </summary>
+	public static UnitDataObject GetPropData(int id) {
+		if (propData == null) {
+			propData = new Dictionary<int, UnitDataObject>();
+			foreach (UnitDataObject p in Parse<UnitDataObject[]>(AssetManager.GetInstance().LoadTXT("StaticData/Prop.txt")) ?? new UnitDataObject[0]) {
+				p.isProp = true;
+				propData[p.id] = p;
+			}
+		}
+		UnitDataObject prop;
+		return propData.TryGetValue(id, out prop) ? prop : null;
+	}
+
+	/// <summary>
+	/// Uses one of the player's stock of a skill; the count left, or -1 when none was held.
+	/// </summary>
+	public int ConsumeSkill(int skillID) {
+		ObjectContainer stack = UserData != null && UserData.skills != null ? UserData.skills.Find(o => o.id == skillID) : null;
+		if (stack == null || stack.num <= 0) {
+			return -1;
+		}
+		stack.num--;
+		return stack.num;
+	}
+
+	// A battle unit's combat values ("SS"): its physical attack and defence; its magic attack and
+	// defence, heal and recovery, which mix its values by the battle's constants; its hit, dodge
+	// and critical rates. The UnitObject is the lobby's unit, unused while a battle unit is given.
+
+	public static int GetSSPAtk(UnitObject uo, Unit u) {
+		return u.Attack;
+	}
+
+	public static int GetSS_PDef(UnitObject uo, Unit u) {
+		return u.Deffence;
+	}
+
+	public static int GetSS_MagAtk(UnitObject uo, Unit u) {
+		return (int)(u.MagicPower * BattleLogic.C_matk + u.Attack * BattleLogic.C_matkBonus);
+	}
+
+	public static int GetSS_MagDef(UnitObject uo, Unit u) {
+		return (int)(u.Deffence * BattleLogic.C_mdef + u.MagicPower * BattleLogic.C_mdefBounus);
+	}
+
+	public static int GetSS_Heal(UnitObject uo, Unit u) {
+		return (int)(u.MagicPower * BattleLogic.C_heal + u.Deffence * BattleLogic.C_healBounus);
+	}
+
+	public static int GetSS_Recover(UnitObject uo, Unit u) {
+		return (int)((int)u.MaxHP * BattleLogic.C_recover + u.Deffence * BattleLogic.C_recDefBonus);
+	}
+
+	public static int GetSS_HitRate(UnitObject uo, Unit u) {
+		return u.HitRate;
+	}
+
+	public static int GetSS_DodgeRate(UnitObject uo, Unit u) {
+		return u.Dodge;
+	}
+
+	public static int GetSS_CriRate(UnitObject uo, Unit u) {
+		return u.Critical;
 	}
 }

@@ -32,7 +32,7 @@ public class LocalFileHandler {
 		return FileExsist(name) ? File.ReadAllText(PathOf(name), Encoding.UTF8) : string.Empty;
 	}
 
-	public void Save(string name, string text) {
+	public void Save(string text, string name) {
 		File.WriteAllText(PathOf(name), text, new UTF8Encoding(false));
 	}
 

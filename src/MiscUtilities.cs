@@ -15,6 +15,13 @@ public static class MiscUtilities {
 	}
 
 	/// <summary>
+	/// The one of a and b farther from 0: AbsMax(-5, 3) is -5.
+	/// </summary>
+	public static int AbsMax(int a, int b) {
+		return Mathf.Abs(a) >= Mathf.Abs(b) ? a : b;
+	}
+
+	/// <summary>
 	/// NaN or infinity.
 	/// </summary>
 	public static bool IsInvalidFloat(float f) {

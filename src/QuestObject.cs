@@ -9,6 +9,26 @@ public class QuestObject {
 	/// </summary>
 	public class UnitSlot {
 		public int id { get; set; }
+		public int x { get; set; }
+		public int y { get; set; }
+		/// <summary>
+		/// The facing, 0 to 7 in eighths of a turn.
+		/// </summary>
+		public int dir { get; set; }
+		/// <summary>
+		/// The unit's level at each difficulty.
+		/// </summary>
+		public List<int> levels { get; set; }
+		/// <summary>
+		/// How an enemy decides (AI.AIType).
+		/// </summary>
+		public int ai { get; set; }
+	}
+
+	/// <summary>
+	/// Values a stage sets on one of its units in place of the unit's own.
+	/// </summary>
+	public class UnitOverride {
 	}
 
 	/// <summary>
@@ -16,6 +36,10 @@ public class QuestObject {
 	/// </summary>
 	public class EventSlot {
 		public string eventID { get; set; }
+		/// <summary>
+		/// The turn it runs at (0: before the battle begins).
+		/// </summary>
+		public int turn { get; set; }
 	}
 
 	public string theme { get; set; }
@@ -24,17 +48,51 @@ public class QuestObject {
 	public List<UnitSlot> allies { get; set; }
 	public List<EventSlot> events { get; set; }
 	public List<KnightsGuildBuilding> enemyGuildBuildings { get; set; }
+	public int width { get; set; }
+	public int height { get; set; }
+	/// <summary>
+	/// The cells column by column: heights, and kinds (99 can't be passed).
+	/// </summary>
+	public List<int> map { get; set; }
+	public List<int> map_element { get; set; }
+	/// <summary>
+	/// The win and lose conditions (QuestConditionType) and, for each, its values in pairs.
+	/// </summary>
+	public List<int> conditionTypes { get; set; }
+	public List<List<int>> conditions { get; set; }
+	public int MaxTurn { get; set; }
+	/// <summary>
+	/// Cells holding a chest, as x, y pairs.
+	/// </summary>
+	public List<int> chests { get; set; }
+	/// <summary>
+	/// Bit 1: fallen units skip their death animation once the stage is decided.
+	/// </summary>
+	public int miscFlag { get; set; }
+
+	private static Dictionary<int, List<QuestObject>> areas = new Dictionary<int, List<QuestObject>>();
 
 	/// <summary>
-	/// The quest of that stage in that area, from StaticData/QuestData/{area}.txt; null when there
-	/// is none.
+	/// The quest of that stage in that area, from StaticData/QuestData/{area}.txt, where stage n is
+	/// the n-th entry counting from 0 (the tutorial is stage 0 of area 0); null when there is none.
+	/// The area's quests are read once and kept: a battle changes its quest (its events), so the
+	/// battle's end reads them again with ForceLoadQuests.
 	/// </summary>
 	public static QuestObject GetQuestObject(int stageID, int areaID) {
-		string text = AssetManager.GetInstance().LoadTXT("StaticData/QuestData/" + areaID + ".txt");
-		if (string.IsNullOrEmpty(text)) {
-			return null;
+		List<QuestObject> quests;
+		if (!areas.TryGetValue(areaID, out quests)) {
+			quests = ForceLoadQuests(areaID);
 		}
-		List<QuestObject> quests = LitJson.JsonMapper.ToObject<List<QuestObject>>(text);
-		return stageID >= 1 && stageID <= quests.Count ? quests[stageID - 1] : null;
+		return quests != null && stageID >= 0 && stageID < quests.Count ? quests[stageID] : null;
+	}
+
+	/// <summary>
+	/// Reads the area's quests again from the file.
+	/// </summary>
+	public static List<QuestObject> ForceLoadQuests(int areaID) {
+		string text = AssetManager.GetInstance().LoadTXT("StaticData/QuestData/" + areaID + ".txt");
+		List<QuestObject> quests = string.IsNullOrEmpty(text) ? null : LitJson.JsonMapper.ToObject<List<QuestObject>>(text);
+		areas[areaID] = quests;
+		return quests;
 	}
 }

@@ -26,4 +26,19 @@ public class SystemSFX : MonoBehaviour {
 			source.PlayOneShot(clip);
 		}
 	}
+
+	public void Play(AudioClip clip) {
+		if (clip != null) {
+			source.PlayOneShot(clip);
+		}
+	}
+
+	/// <summary>
+	/// Plays the clip from a unit's own sound source.
+	/// </summary>
+	public void Play(AudioSource from, AudioClip clip) {
+		if (from != null && clip != null) {
+			from.PlayOneShot(clip);
+		}
+	}
 }

@@ -105,7 +105,7 @@ public partial class Unit : MonoBehaviour {
 			Lv = -2;
 		}
 
-		public EquipSkill(int id, int count, int lv = -2)
+		public EquipSkill(int id, int count = -2, int lv = -2)
 		{
 			this.skill = Skill.GetSkill(id);
 			Num = count;

@@ -80,6 +80,7 @@ namespace UnityEngine
     }
     public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+    public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
 
     public class Renderer : Component
     {
@@ -141,6 +142,7 @@ namespace UnityEngine
         public string name;
         public float speed = 1f;
         public float time;
+        public float normalizedTime;
         public float length;
         public bool enabled;
         public WrapMode wrapMode;
@@ -155,6 +157,7 @@ namespace UnityEngine
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
+        public AnimationCullingType cullingType { get; set; }
         public bool isPlaying { get { return playing != null; } }
         public AnimationState this[string name]
         {

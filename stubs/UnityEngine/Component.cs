@@ -20,6 +20,7 @@ namespace UnityEngine
         public Camera camera { get { return GetComponent<Camera>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
+        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
         public Component GetComponent(Type type) { return owner.GetComponent(type); }

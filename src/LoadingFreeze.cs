@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// The Stage scene's cover shown while something loads.
+/// </summary>
+public class LoadingFreeze : MonoBehaviour {
+}

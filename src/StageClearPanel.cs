@@ -1,0 +1,52 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// The battle's result: cleared or failed and what the server gave for it; OK goes back to the
+/// lobby (to the title's loading screen after the tutorial).
+/// </summary>
+public class StageClearPanel : MonoBehaviour {
+	/// <summary>
+	/// A unit of the player's side and the HP it ended with.
+	/// </summary>
+	public class RemainedHP {
+		public int unitID;
+		public int hp;
+	}
+
+	public UILabel TitleLabel;
+	public UILabel RewardLabel;
+
+	/// <summary>
+	/// Every unit the player's side brought, fallen ones at 0.
+	/// </summary>
+	public static List<RemainedHP> GetAllRemainedHPList() {
+		List<RemainedHP> list = new List<RemainedHP>();
+		foreach (Unit u in SceneController.GetInstance().FieldUnits) {
+			if (u != null && u.Team == 0) {
+				RemainedHP r = new RemainedHP();
+				r.unitID = u.UnitID;
+				r.hp = Mathf.Max(0, (int)u.HP);
+				list.Add(r);
+			}
+		}
+		return list;
+	}
+
+	public void Show(bool cleared, string reward) {
+		TitleLabel.text = Caption.Get(cleared ? "StageClear" : "StageFailed");
+		RewardLabel.text = reward;
+		gameObject.SetActive(true);
+	}
+
+	public void OnClickOK() {
+		SceneController.GetInstance().ReleaseVFXCache();
+		if (GlobalStates.tutorial) {
+			InitPrefab.Close();
+			Application.LoadLevel("Op");
+		}
+		else {
+			Application.LoadLevel("UISystem");
+		}
+	}
+}

@@ -1,0 +1,71 @@
+// Stand-in for the game's server: the calls of a battle. The stage being played is the player's
+// stageCache (area, stage, difficulty, AP cost, reward gold and experience), noted when the player
+// chose it; it is confirmed (its AP paid) when the battle starts and cleared with the result.
+using LitJson;
+
+namespace GameServer
+{
+    public sealed partial class Server
+    {
+        /// <summary>The battle starts: the stage's AP cost is paid; no stage, a stage already started or too little AP refuses.</summary>
+        [Call]
+        string ConfirmCreateStage(JsonData req)
+        {
+            JsonData user = User(Str(req, "UID"));
+            JsonData stage = Stage(user);
+            if ((bool)stage["confirmed"]) throw new Refused("error_StageStarted");
+            int ap = int.Parse((string)user["AP"]);
+            int cost = Int(stage, "cost");
+            if (ap < cost) throw new Refused("error_NotEnoughAP");
+            user["AP"] = (ap - cost).ToString();
+            stage["confirmed"] = true;
+            return ((string)user["AP"]);
+        }
+
+        /// <summary>
+        /// The battle's result for the started stage: the skills left (skillLog) are the player's; a
+        /// clear marks the stage's difficulty passed and gives its gold, and its experience to each
+        /// unit the player brought. The stage is then over. The reply: the gold and experience given.
+        /// </summary>
+        [Call]
+        string CommitBattleResult(JsonData req)
+        {
+            JsonData user = User(Str(req, "UID"));
+            JsonData stage = Stage(user);
+            if (!(bool)stage["confirmed"]) throw new Refused("error_NoStage");
+            if (req.ContainsKey("skillLog")) user["skills"] = JsonMapper.ToObject((string)req["skillLog"]);
+            JsonData reply = Obj();
+            reply["gold"] = 0;
+            reply["exp"] = 0;
+            if (Str(req, "result") == "true")
+            {
+                JsonData passed = user["questComplete"];
+                string area = Int(stage, "areaID").ToString();
+                int index = Int(stage, "stageID");
+                if (!passed.ContainsKey(area)) passed[area] = Arr();
+                while (passed[area].Count <= index) passed[area].Add(0);
+                passed[area][index] = Int(passed[area], index) | (1 << Int(stage, "difficulty"));
+                user["gold"] = Int(user, "gold") + Int(stage, "gold");
+                foreach (JsonData hp in req["hpList"])
+                    foreach (JsonData unit in user["units"])
+                        if (Int(unit, "id") == Int(hp, "unitID")) unit["exp"] = Int(unit, "exp") + Int(stage, "exp");
+                reply["gold"] = Int(stage, "gold");
+                reply["exp"] = Int(stage, "exp");
+            }
+            ((System.Collections.IDictionary)user).Remove("stageCache");
+            return reply.ToJson();
+        }
+
+        JsonData Stage(JsonData user)
+        {
+            if (!user.ContainsKey("stageCache") || user["stageCache"] == null) throw new Refused("error_NoStage");
+            return user["stageCache"];
+        }
+
+        static int Int(JsonData array, int i)
+        {
+            JsonData v = array[i];
+            return v.IsInt ? (int)v : (int)(long)v;
+        }
+    }
+}
