@@ -178,6 +178,8 @@ public sealed class Commands
             else if (t.IsPrimitive || t == typeof(decimal)) value = System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
             else if (t.IsArray && t.GetElementType() == typeof(string)) value = text.Split(',');
             else if (t == typeof(List<int>)) value = text.Length == 0 ? new List<int>() : text.Split(',').Select(int.Parse).ToList();
+            else if (t.IsValueType && t.GetConstructor(new[] { typeof(int), typeof(int) }) != null && text.Contains(','))
+                value = Activator.CreateInstance(t, text.Split(',').Select(int.Parse).Cast<object>().ToArray());
             else return text == "null" && !t.IsValueType;
             return true;
         }

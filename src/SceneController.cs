@@ -277,10 +277,11 @@ public class SceneController : MonoBehaviour {
 	// ---- turns -----------------------------------------------------------------------------
 
 	/// <summary>
-	/// Ends the player's turn: the other sides act in the turn order (guests, neutrals, enemies),
-	/// then the next turn begins with the player's side.
+	/// Ends the player's turn, unless the stage is decided: the other sides act in the turn order
+	/// (guests, neutrals, enemies), then the next turn begins with the player's side.
 	/// </summary>
 	public void EndTurn() {
+		CheckWinLoseCondition();
 		if (!IsPlayerTurn) {
 			return;
 		}
