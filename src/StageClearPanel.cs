@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The battle's result: cleared or failed and what the server gave for it; OK goes back to the
-/// lobby (to the title's loading screen after the tutorial).
+/// lobby (to the title's loading screen after the tutorial, which is then over).
 /// </summary>
 public class StageClearPanel : MonoBehaviour {
 	/// <summary>
@@ -42,6 +42,7 @@ public class StageClearPanel : MonoBehaviour {
 	public void OnClickOK() {
 		SceneController.GetInstance().ReleaseVFXCache();
 		if (GlobalStates.tutorial) {
+			GlobalStates.tutorial = false;
 			InitPrefab.Close();
 			Application.LoadLevel("Op");
 		}

@@ -135,6 +135,8 @@ public class BattleTests
         {
             Assert.Contains("UIMenuObject", run.Do("call Keyboard.Press Escape", "run 1", "show StageMode"));
             Assert.DoesNotContain("UIMenuObject", run.Do("call Keyboard.Press Escape", "run 1", "show StageMode"));
+            Assert.Contains("UIBuffRelationObject [UIPanel]", run.Do("call StageMode.OpenBuffRelation", "run 1", "show StageMode"));
+            Assert.DoesNotContain("UIBuffRelationObject", run.Do("call StageMode.CloseBuffRelation", "run 1", "show StageMode"));
             // The Hero puts Guard Down (Weaken) on the Goblin; the unit view shows the selected unit's buffs.
             run.Do("click Grid_0_1", "click Grid_2_1", "run 3", "click Skill_9", "click Grid_3_1", "click Action_OK", "run 15", "click Grid_0_2");
             Assert.Contains("TitleLabel [UILabel \"Knight_1\"]", run.Do("call StageMode.OpenUnitBuffView", "show UIBuffViewObject"));

@@ -7,19 +7,22 @@ namespace GameServer
 {
     public sealed partial class Server
     {
-        /// <summary>The battle starts: the stage's AP cost is paid; no stage, a stage already started or too little AP refuses.</summary>
+        /// <summary>
+        /// The battle starts: the stage's AP cost is paid, once (a battle going on again after an
+        /// interruption pays nothing); no stage or too little AP refuses. The reply: the AP left.
+        /// </summary>
         [Call]
         string ConfirmCreateStage(JsonData req)
         {
             JsonData user = User(Str(req, "UID"));
             JsonData stage = Stage(user);
-            if ((bool)stage["confirmed"]) throw new Refused("error_StageStarted");
+            if ((bool)stage["confirmed"]) return (string)user["AP"];
             int ap = int.Parse((string)user["AP"]);
             int cost = Int(stage, "cost");
             if (ap < cost) throw new Refused("error_NotEnoughAP");
             user["AP"] = (ap - cost).ToString();
             stage["confirmed"] = true;
-            return ((string)user["AP"]);
+            return (string)user["AP"];
         }
 
         /// <summary>
