@@ -178,6 +178,8 @@ public sealed class Commands
             else if (t.IsPrimitive || t == typeof(decimal)) value = System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
             else if (t.IsArray && t.GetElementType() == typeof(string)) value = text.Split(',');
             else if (t == typeof(List<int>)) value = text.Length == 0 ? new List<int>() : text.Split(',').Select(int.Parse).ToList();
+            else if (t == typeof(List<string>)) value = text.Split(',').ToList();
+            else if (text == "new" && t.IsClass && t.GetConstructor(Type.EmptyTypes) != null) value = Activator.CreateInstance(t);
             else return text == "null" && !t.IsValueType;
             return true;
         }

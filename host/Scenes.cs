@@ -45,7 +45,7 @@ public static class Scenes
         home.marqueeLabels = new[] { Child<UILabel>(home, "Marquee0"), Child<UILabel>(home, "Marquee1") };
         Page<BottomIconPage>(root, "BottomIconPage", "/bottomicon/");
         Page<UIFramePage>(root, "BgPage", "/bgpage");
-        Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
+        SwitchContentPage right = Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
         Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
 
         UISortingPage sorting = Page<UISortingPage>(root, "SortingPage", "/sortingpage");
@@ -63,11 +63,100 @@ public static class Scenes
         Set(filter, "rareButtons", Filters(filter, "Rare", 1, 5, (v, i) => v.rare = i));
         Set(filter, "skillTypeButtons", Filters(Get<UIGrid>(filter, "forSkillGrid"), "SkillType", 0, 7, (v, i) => v.skillType = (Skill.Type)i));
         Set(filter, "unitElementButtons", Filters(Get<UIGrid>(filter, "forUnitGrid"), "Element", 0, 4, (v, i) => v.elementType = i));
-        Set(filter, "weaponTypeButtons", Filters(Get<UIGrid>(filter, "forWeaponGrid"), "WeaponType", 1, 4, (v, i) => v.weaponType = i));
+        Array weaponTypes = Enum.GetValues(typeof(WeaponType));
+        Set(filter, "weaponTypeButtons", Filters(Get<UIGrid>(filter, "forWeaponGrid"), "WeaponType", 0, weaponTypes.Length - 1, (v, i) => v.weaponType = (int)weaponTypes.GetValue(i)));
         Get<UIGrid>(filter, "forSkillGrid").transform.parent = Get<GameObject>(filter, "forSkillType").transform;
         Get<UIGrid>(filter, "forUnitGrid").transform.parent = Get<GameObject>(filter, "forUnitElement").transform;
         Get<UIGrid>(filter, "forWeaponGrid").transform.parent = Get<GameObject>(filter, "forWeaponType").transform;
         BackButton(filter);
+
+        Backpack(root, right);
+        WeaponDetail(root);
+    }
+
+    /// <summary>
+    /// The backpack: its tab page ("/backpackpage/", with the back button) and one BackpackPage a
+    /// tab (skills, items, weapons), each with its sort and filter buttons and, for the recycling
+    /// grids, the grid inside its scroll view with a scroll bar. The right page's "backpack"
+    /// content holds the chosen skill's or item's labels, the AP card and the use button.
+    /// </summary>
+    static void Backpack(GameObject root, SwitchContentPage right)
+    {
+        TabPage tabs = Page<TabPage>(root, "BackpackPage", "/backpackpage/");
+        tabs.tabURLs = new[] { "/backpackskillpage/", "/backpackitempage/", "/backpackweaponpage/" };
+        BackButton(tabs);
+        string[][] kinds = { new[] { "BackpackSkillPage", "/backpackskillpage/", "skills", "skill" },
+            new[] { "BackpackItemPage", "/backpackitempage/", "skills", "skill" },
+            new[] { "BackpackWeaponPage", "/backpackweaponpage/", "weapons", "weapon" } };
+        for (int k = 0; k < kinds.Length; k++)
+        {
+            string[] kind = kinds[k];
+            BackpackPage page = Page<BackpackPage>(root, kind[0], kind[1]);
+            foreach (GameObject placeholder in new[] { page.ActiveSelectCard, page.scPrefab, page.icPrefab }) UnityEngine.Object.Destroy(placeholder);
+            page.ActiveSelectCard = null;
+            page.scPrefab = k == 2 ? Prefab<WeaponsCard>(page, "WeaponCard") : Prefab<StuffsCard>(page, "SkillCard");
+            page.icPrefab = Prefab<ItemCard>(page, "ItemCard");
+            page.RootTabPage = tabs;
+            page.RightPage = right;
+            page.GoBackBtn = tabs.GetComponentInChildren<ButtonController>(true);
+            page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/" + kind[2];
+            page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/" + kind[3];
+            page.sortBtn.location = page.filterBtn.location = null;
+            page.recycleGrid.transform.parent = page.recycleScrollView.transform;
+            page.recycleScrollView.verticalScrollBar = Child<UIScrollBar>(page.recycleScrollView, "ScrollBar");
+            page.recycleScrollView.verticalScrollBar.value = 0f;
+        }
+        GameObject content = new GameObject("backpack");
+        content.transform.parent = right.transform;
+        foreach (Component c in new Component[] { right.backpackNameLabel, right.backpackInfoLabel, right.backpackNumLabel, right.apRecoverCard, right.apLabel, right.useButton.transform })
+            c.transform.parent = content.transform;
+    }
+
+    /// <summary>
+    /// The weapon detail page with its label rows (7 attributes, 3 tip costs), its 5 reform and 3
+    /// enchant slots, its tip (closed) holding the tip's parts, its skill panel closed; its status
+    /// page ("/weapondetailstatus/"); the equip page with its unit card.
+    /// </summary>
+    static void WeaponDetail(GameObject root)
+    {
+        WeaponDetailPage detail = Page<WeaponDetailPage>(root, "WeaponDetailPage", "/weapondetailpage/");
+        detail.AttributeTypeLabel = Rows<UILabel>(detail.StatusPage, "AttributeType", 7);
+        detail.AttributeNumLabel = Rows<UILabel>(detail.StatusPage, "AttributeNum", 7);
+        detail.Reformlists = Rows<UIReformList>(detail.ReformPage, "Reform", 5);
+        detail.EnchantLists = Rows<UIEnchantList>(detail.EnchantPage, "Enchant", 3);
+        detail.tipCostNameLabel = Rows<UILabel>(detail.tipPowerupPage, "CostName", 3);
+        detail.tipCostNumLabel = Rows<UILabel>(detail.tipPowerupPage, "CostNum", 3);
+        foreach (Component c in new Component[] { detail.tipPowerupPage.transform, detail.tipEnchantPage.transform, detail.tipTiltleLabel, detail.tipContentLabel })
+            c.transform.parent = detail.tipPage.transform;
+        detail.tipEnchantAttrOldLabel.transform.parent = detail.tipEnchantAttrNewLabel.transform.parent = detail.tipEnchantPage.transform;
+        detail.tipPage.SetActive(false);
+        detail.skillDetailObj.gameObject.SetActive(false);
+        Page<UIFramePage>(root, "WeaponDetailStatus", "/weapondetailstatus/");
+        EquipWeaponPage equip = Page<EquipWeaponPage>(root, "EquipWeaponPage", "/equipweaponpage/");
+        UnityEngine.Object.Destroy(equip.unitCardPrefab);
+        equip.unitCardPrefab = Prefab<UnitsCard>(equip, "UnitCard");
+        equip.unitCardPrefab.AddComponent<UIButton>();
+        BackButton(equip);
+    }
+
+    /// <summary>A card prefab: an inactive object with the card (its own fields placeholders, its selection frame hidden) and its recycle item.</summary>
+    static GameObject Prefab<T>(Component owner, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = owner.transform;
+        go.SetActive(false);
+        Player.Add<T>(go);
+        go.AddComponent<UIRecycleScrollViewItem>();
+        Transform selector = go.transform.Find("selector");
+        if (selector != null) selector.gameObject.SetActive(false);
+        return go;
+    }
+
+    static T[] Rows<T>(GameObject parent, string name, int count) where T : Component
+    {
+        T[] rows = new T[count];
+        for (int i = 0; i < count; i++) rows[i] = Child<T>(parent.transform, name + i);
+        return rows;
     }
 
     static T Page<T>(GameObject root, string name, string url) where T : UIFramePage

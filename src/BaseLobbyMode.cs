@@ -162,6 +162,60 @@ public class BaseLobbyMode : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Shows the tutorial of that key the first time it is asked for on this device (the
+	/// tutorials' content is not here: it is noted in the log).
+	/// </summary>
+	public void TriggerTutorial(string key) {
+		if (PlayerPrefs.GetInt(key, 0) == 0) {
+			PlayerPrefs.SetInt(key, 1);
+			PlayerPrefs.Save();
+			Debug.Log("Tutorial " + key);
+		}
+	}
+
+	/// <summary>
+	/// Plays the animation of a unit's limit being broken, shown when a page opens after one (the
+	/// animation's art is not here).
+	/// </summary>
+	public void PlayBreakLimitKeyAnimation() {
+	}
+
+	public delegate void UseItemCallback(string result);
+
+	/// <summary>
+	/// Uses num of an item (useType "use"): on the player, or on the unit or skill named (-1 for
+	/// none); then the player's data is fetched again. A refusal is shown and handed to onError.
+	/// </summary>
+	public IEnumerator UseItem(int itemID, int num, string useType, int unitID, int skillID, UseItemCallback onDone, UseItemCallback onError) {
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("itemID", itemID);
+		param.Add("num", num);
+		param.Add("type", useType);
+		param.Add("unitID", unitID);
+		param.Add("skillID", skillID);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("UseItem", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed || SRO.Result.StartsWith("error")) {
+			string msg = Caption.Get(SRO.Result);
+			OpenMsg(Caption.Get("Error"), msg, null);
+			if (onError != null) {
+				onError(msg);
+			}
+			yield break;
+		}
+		e = OnlyUpdateUserData();
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (onDone != null) {
+			onDone(SRO.Result);
+		}
+	}
+
 	// ---- dialogs -----------------------------------------------------------------------------
 
 	public void OpenConnectingPage() {

@@ -88,6 +88,11 @@ public class ClientData {
 	/// </summary>
 	public WeaponSystem weaponSystem = new WeaponSystem();
 
+	/// <summary>
+	/// The player's own avatar, as others see it.
+	/// </summary>
+	public AvatarObject AvatarData = new AvatarObject();
+
 	public List<ActivityDataObject> activityContent = new List<ActivityDataObject>();
 
 	/// <summary>
@@ -115,6 +120,8 @@ public class ClientData {
 	private static List<GuildBuilding> guildBuildingData = new List<GuildBuilding>();
 	private static KnightsGuildSetting guildSetting;
 	private static MasterDataSwitcher masterDataSwitcher;
+	private static List<ItemEffectInfo> itemEffects = new List<ItemEffectInfo>();
+	public const int ItemEffectAP = 1;
 
 	/// <summary>
 	/// Loads the static tables, through AssetManager, after the downloads are done.
@@ -141,6 +148,7 @@ public class ClientData {
 		constDesignTable = ConstDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Const.json"));
 		guildSetting = Parse<KnightsGuildSetting>(assets.LoadTXT("StaticData/GuildSetting.txt"));
 		masterDataSwitcher = Parse<MasterDataSwitcher>(assets.LoadTXT("StaticData/MasterDataSwitcher.txt"));
+		itemEffects = Parse<List<ItemEffectInfo>>(assets.LoadTXT("StaticData/ItemEffect.txt")) ?? new List<ItemEffectInfo>();
 	}
 
 	public static MasterDataSwitcher GetMasterData() {
@@ -281,6 +289,28 @@ public class ClientData {
 	/// </summary>
 	public int GetItemNum(int itemID) {
 		return UserData != null && UserData.items != null ? UserData.GetItemCount(itemID) : 0;
+	}
+
+	/// <summary>
+	/// The player's own record of that skill (its level), or null.
+	/// </summary>
+	public SkillObject GetSkill(int skillID) {
+		return UserData != null && UserData.skillObjs != null ? UserData.skillObjs.Find(s => s.id == skillID) : null;
+	}
+
+	/// <summary>
+	/// The effect of using that item, from StaticData/ItemEffect.txt; null for an item without one.
+	/// </summary>
+	public static ItemEffectInfo GetItemEffectInfo(int itemID) {
+		return itemEffects.Find(e => e.itemID == itemID);
+	}
+
+	/// <summary>
+	/// An item whose use gives the player AP (effect type ItemEffectAP).
+	/// </summary>
+	public static bool IsAPRecoverItem(int itemID) {
+		ItemEffectInfo effect = GetItemEffectInfo(itemID);
+		return effect != null && effect.effectType != null && Array.IndexOf(effect.effectType, ItemEffectAP) >= 0;
 	}
 
 	/// <summary>

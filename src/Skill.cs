@@ -19,9 +19,17 @@ public class Skill {
 
 	private static List<Skill> skills;
 
+	/// <summary>
+	/// The index of the combo attack, the skill a weapon's combo level raises.
+	/// </summary>
+	public const int ComboSkillIndex = 3;
+
 	public int id { get; set; }
 	public string name { get; set; }
 	public Type skillType { get; set; }
+	public int Element { get; set; }
+	public int Rare { get; set; }
+	public int maxLv { get; set; }
 	/// <summary>
 	/// The skill's strength; for a summon, the summoned unit's id.
 	/// </summary>
@@ -34,6 +42,31 @@ public class Skill {
 	/// The units that alone may equip the skill; empty for any unit whose class allows it.
 	/// </summary>
 	public List<int> equipedUnits { get; set; }
+
+	/// <summary>
+	/// The skill's name as the player's language gives it.
+	/// </summary>
+	public string Name {
+		get { return Caption.Get("Skill_" + id); }
+	}
+
+	public int GetMaxLv() {
+		return maxLv;
+	}
+
+	/// <summary>
+	/// A value to sort by, named as the sorting page's keys: "Rare", "SkillType", "Element",
+	/// "Power"; 0 for other keys.
+	/// </summary>
+	public int GetPropertyByStr(string key) {
+		switch (key) {
+		case "Rare": return Rare;
+		case "SkillType": return (int)skillType;
+		case "Element": return Element;
+		case "Power": return Power;
+		}
+		return 0;
+	}
 
 	/// <summary>
 	/// -1 until the table is loaded, which the first GetSkill does.

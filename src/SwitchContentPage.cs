@@ -1,15 +1,99 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
 /// The lobby's right-hand page: it shows the one child named by the URL's third part,
-/// "/switchcontentpage/backpack/" shows "backpack", and hides the others.
+/// "/switchcontentpage/backpack/" shows "backpack", and hides the others. The backpack's child
+/// shows the chosen skill or item; an AP recovery item can be used from there.
 /// </summary>
 public class SwitchContentPage : UIFramePage {
+	public UISprite portraitSprite;
+	public UnitsCard leaderCard;
+	public UILabel backpackNameLabel;
+	public UILabel backpackInfoLabel;
+	public UILabel backpackNumLabel;
+	public APRecoverCard apRecoverCard;
+	public UILabel apLabel;
+	public GameObject useButton;
+
+	private string shownContent = string.Empty;
+	private GameObject displayObject;
+	private int backpackID;
+	private BackpackPage backpack;
+
 	public override void OnOpen(string[] param) {
 		string content = param.Length > 2 ? param[2] : string.Empty;
+		shownContent = content;
 		foreach (Transform child in transform) {
 			child.gameObject.SetActive(child.name == content);
 		}
 		base.OnOpen(param);
+	}
+
+	/// <summary>
+	/// Shows a copy of the chosen card in the content shown.
+	/// </summary>
+	public void SetDisplayObject(GameObject target) {
+		if (displayObject != null) {
+			Destroy(displayObject);
+		}
+		Transform content = transform.Find(shownContent);
+		displayObject = Instantiate(target) as GameObject;
+		displayObject.name = "Display";
+		displayObject.transform.parent = content != null ? content : transform;
+	}
+
+	/// <summary>
+	/// The portrait of that icon id, and the leader unit of the player of that UID (none for "").
+	/// </summary>
+	public void SetupPortraits(int iconID, string leaderUID) {
+		portraitSprite.spriteName = "portrait_" + iconID;
+		UserDataObject user = string.IsNullOrEmpty(leaderUID) ? null : ClientData.instance.GetUserDataWithUID(leaderUID);
+		UnitObject leader = user != null ? user.GetLeader() : null;
+		leaderCard.gameObject.SetActive(leader != null);
+		if (leader != null) {
+			leaderCard.Setup(leader.id, UnitCardType.onlyhead);
+		}
+	}
+
+	/// <summary>
+	/// The chosen skill or item of the backpack: name, description and how many the player
+	/// holds; an AP recovery item also shows its card, the player's AP and the use button.
+	/// </summary>
+	public void SetupBackpackContent(int id, ShopItemType type, BackpackPage page) {
+		backpackID = id;
+		backpack = page;
+		string key = type == ShopItemType.Skill ? "Skill_" : "Item_";
+		int num = type == ShopItemType.Skill ? ClientData.instance.GetSkillNum(id) : ClientData.instance.GetItemNum(id);
+		backpackNameLabel.text = Caption.Get(key + id);
+		backpackInfoLabel.text = Caption.Get(key + "Info_" + id);
+		backpackNumLabel.text = "x" + num;
+		bool ap = type == ShopItemType.Item && ClientData.IsAPRecoverItem(id);
+		apRecoverCard.gameObject.SetActive(false);
+		if (ap) {
+			apRecoverCard.Setup(id, ObjectType.Item);
+			apRecoverCard.gameObject.SetActive(true);
+			apRecoverCard.Select(true);
+			apLabel.text = "AP " + ClientData.instance.UserData.GetAP() + "/" + ClientData.instance.UserData.GetAPMax();
+		}
+		apLabel.gameObject.SetActive(ap);
+		useButton.SetActive(ap && num > 0);
+	}
+
+	/// <summary>
+	/// Uses one of the chosen item, then shows the backpack's items again.
+	/// </summary>
+	public void UseBackpackItem() {
+		StartCoroutine(UsingBackpackItem());
+	}
+
+	private IEnumerator UsingBackpackItem() {
+		BaseLobbyMode.instance.OpenConnectingPage();
+		IEnumerator e = BaseLobbyMode.instance.UseItem(backpackID, 1, "use", -1, -1, null, null);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		BaseLobbyMode.instance.CloseConnectingPage();
+		backpack.openList("backpackitempage");
 	}
 }

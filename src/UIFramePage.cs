@@ -11,10 +11,25 @@ public class UIFramePage : MonoBehaviour {
 	public string URL;
 
 	/// <summary>
+	/// The URL that closes the page where it stands: the tab page that shows it, else its own.
+	/// </summary>
+	public string positionURL {
+		get { return string.IsNullOrEmpty(location) ? URL : location; }
+		set { location = value; }
+	}
+	private string location;
+
+	/// <summary>
 	/// The sort key the sorting page chose for this page.
 	/// </summary>
 	[HideInInspector]
 	public string sortingKey;
+
+	/// <summary>
+	/// The caption of sortingKey, as RefreshSortCap last made it.
+	/// </summary>
+	[HideInInspector]
+	public string sortCap;
 
 	/// <summary>
 	/// Called when this page closes, for the page that opened it.
@@ -31,8 +46,9 @@ public class UIFramePage : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Shows the caption of sortingKey; pages with a sort button override it.
+	/// Makes the caption of sortingKey (sortCap); pages with a sort button override it to show it.
 	/// </summary>
 	public virtual void RefreshSortCap() {
+		sortCap = Caption.Get(sortingKey);
 	}
 }

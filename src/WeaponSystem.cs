@@ -1486,7 +1486,7 @@ public class WeaponSystem {
 			SetWeapon(weapon, uuid, unitID);
 			wro.Done(0);
 		} else {
-			string errorCode = JsonMapper.ToObject<string>(sro.Result);
+			string errorCode = sro.Result;
 			wro.Done(errorCode);
 		}
 	}
@@ -1524,7 +1524,7 @@ public class WeaponSystem {
 			SetWeapon(weapon, uuid);
 			wro.Done(0);
 		} else {
-			string errorCode = JsonMapper.ToObject<string>(sro.Result);
+			string errorCode = sro.Result;
 			wro.Done(errorCode);
 		}
 	}
@@ -1569,7 +1569,7 @@ public class WeaponSystem {
 			}
 			wro.Done(0);
 		} else {
-			string errorCode = JsonMapper.ToObject<string>(sro.Result);
+			string errorCode = sro.Result;
 			wro.Done(errorCode);
 		}
 	}
