@@ -92,7 +92,8 @@ public static class Scenes
         {
             string[] kind = kinds[k];
             BackpackPage page = Page<BackpackPage>(root, kind[0], kind[1]);
-            foreach (GameObject placeholder in new[] { page.ActiveSelectCard, page.scPrefab, page.icPrefab }) UnityEngine.Object.Destroy(placeholder);
+            foreach (GameObject placeholder in new[] { page.ActiveSelectCard, page.scPrefab, page.icPrefab, page.RightPage.gameObject, page.GoBackBtn.gameObject })
+                UnityEngine.Object.Destroy(placeholder);
             page.ActiveSelectCard = null;
             page.scPrefab = k == 2 ? Prefab<WeaponsCard>(page, "WeaponCard") : Prefab<StuffsCard>(page, "SkillCard");
             page.icPrefab = Prefab<ItemCard>(page, "ItemCard");

@@ -856,7 +856,7 @@ public class WeaponSystem {
 	/// <param name="type">Type.</param>
 	/// <param name="weapons">Weapons.</param>
 	private void SortWeapons(WeaponListSortType type, ref List<WeaponObject> weapons) {
-		if(type == WeaponListSortType.NONE) {
+		if(type == WeaponListSortType.NONE || type == WeaponListSortType.Seniority) {
 			return;
 		}
 
