@@ -39,13 +39,14 @@ public static class Scenes
     static void Lobby()
     {
         GameObject root = new GameObject("____GameObject");
-        Player.Add<BaseLobbyMode>(root);
+        BaseLobbyMode lobby = Player.Add<BaseLobbyMode>(root);
+        lobby.InputMsg.InputBox.label = Child<UILabel>(lobby.InputMsg.InputBox, "Label");
         Player.Add<ButtonSFX>(root);
         HomePage home = Page<HomePage>(root, "HomePage", "/homepage");
         home.marqueeLabels = new[] { Child<UILabel>(home, "Marquee0"), Child<UILabel>(home, "Marquee1") };
         Page<BottomIconPage>(root, "BottomIconPage", "/bottomicon/");
         Page<UIFramePage>(root, "BgPage", "/bgpage");
-        Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
+        SwitchContentPage right = Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
         Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
 
         UISortingPage sorting = Page<UISortingPage>(root, "SortingPage", "/sortingpage");
@@ -68,6 +69,70 @@ public static class Scenes
         Get<UIGrid>(filter, "forUnitGrid").transform.parent = Get<GameObject>(filter, "forUnitElement").transform;
         Get<UIGrid>(filter, "forWeaponGrid").transform.parent = Get<GameObject>(filter, "forWeaponType").transform;
         BackButton(filter);
+        Knights(root, home, right);
+    }
+
+    /// <summary>
+    /// The knights guilds: the frame ("/knightspage/", opened by the home page's guild button) with
+    /// its back button and the pages it shows, wired to each other and to their URLs as the scene
+    /// has them; the buttons that the pages' code only names are wired to their handlers.
+    /// </summary>
+    static void Knights(GameObject root, HomePage home, SwitchContentPage right)
+    {
+        KnightsTabPage tab = Page<KnightsTabPage>(root, "KnightsTabPage", "/knightspage/");
+        KnightsFreeMainPage free = Page<KnightsFreeMainPage>(root, "KnightsFreeMainPage", "/knightsfreemain/");
+        KnightsSelectIconPage icons = Page<KnightsSelectIconPage>(root, "KnightsSelectIconPage", "/knightsselecticon/");
+        KnightsInfoPage info = Page<KnightsInfoPage>(root, "KnightsInfoPage", "/knightsinfo/");
+        Go(home.knightsGuildButton, home, tab.URL);
+
+        free.knigthsTabURL = tab.URL;
+        free.knightsSelectIconURL = icons.URL;
+        free.selectIconPage = Wire(free.selectIconPage, icons);
+        icons.freeMainPage = Wire(icons.freeMainPage, free);
+        free.createButtonCtrl.location = free;
+        free.createButtonCtrl.goURL = icons.URL;
+        On(free.createButtonCtrl.gameObject, free, "CreateKnights");
+        Counter(free.InputBox);
+
+        Go(info.changeIconButton.gameObject, info, icons.URL);
+        Go(info.settingButton.gameObject, info, "/knightssetting/");
+        info.noticeBoardInput.label = Child<UILabel>(info.noticeBoardInput, "Label");
+        info.RightPage = Wire(info.RightPage, right);
+        info.fullVerWebView = Wire(info.fullVerWebView, home.fullVerWebView);
+        // The guild's portraits on the right page, shown with its content "knights".
+        GameObject knights = new GameObject("knights");
+        knights.transform.parent = right.transform;
+        right.portrait.transform.parent = knights.transform;
+        right.portraitName.transform.parent = knights.transform;
+    }
+
+    /// <summary>Points a field at the scene's own object in place of its blank placeholder, which goes.</summary>
+    static T Wire<T>(T placeholder, T real) where T : Component
+    {
+        UnityEngine.Object.DestroyImmediate(placeholder.gameObject);
+        return real;
+    }
+
+    /// <summary>The input's character count (InputTextNum), following what is typed.</summary>
+    static void Counter(UIInput input)
+    {
+        input.onChange.Add(new EventDelegate(input.GetComponent<InputTextNum>() ?? Player.Add<InputTextNum>(input.gameObject), "UpdateDisplay"));
+    }
+
+    /// <summary>A button whose ButtonController closes location and goes to url when clicked.</summary>
+    static void Go(GameObject button, UIFramePage location, string url)
+    {
+        ButtonController go = button.GetComponent<ButtonController>() ?? Player.Add<ButtonController>(button);
+        go.location = location;
+        go.goURL = url;
+        On(button, go, "OnIconClick");
+    }
+
+    /// <summary>A button that calls the target's method when clicked.</summary>
+    static void On(GameObject button, MonoBehaviour target, string method)
+    {
+        UIButton b = button.GetComponent<UIButton>() ?? Player.Add<UIButton>(button);
+        b.onClick.Add(new EventDelegate(target, method));
     }
 
     static T Page<T>(GameObject root, string name, string url) where T : UIFramePage

@@ -20,6 +20,7 @@ public class BaseLobbyMode : MonoBehaviour {
 	public static string homePageURL = "/homepage";
 
 	public MessageBox MessageBox;
+	public MessagePage InputMsg;
 	public GameObject ConnectingPage;
 	public Window WindowPage;
 
@@ -33,6 +34,7 @@ public class BaseLobbyMode : MonoBehaviour {
 		instance = this;
 		ConnectingPage.SetActive(false);
 		WindowPage.gameObject.SetActive(false);
+		InputMsg.gameObject.SetActive(false);
 	}
 
 	IEnumerator Start() {
@@ -137,6 +139,21 @@ public class BaseLobbyMode : MonoBehaviour {
 		UIFrameManager.CloseURL(homePageURL);
 	}
 
+	public WebViewPage GetHomePageWebView() {
+		return GetComponentInChildren<HomePage>(true).fullVerWebView;
+	}
+
+	/// <summary>
+	/// Starts a lobby tutorial, named by its file, the first time it is triggered on this device.
+	/// </summary>
+	public void TriggerTutorial(string file) {
+		if (ClientFlag.Get(file) > 0) {
+			return;
+		}
+		ClientFlag.Set(file, 1);
+		Debug.Log("Tutorial " + file);
+	}
+
 	public GachaContentPage GetGachaPage() {
 		return GetComponentInChildren<GachaContentPage>(true);
 	}
@@ -174,6 +191,18 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	public void OpenMsg(string title, string msg, MessageBox.Callback ok) {
 		MessageBox.Show(title, msg, ok, false);
+	}
+
+	/// <summary>
+	/// A dialog that asks for a text of at most limit characters; defaultText stands in the box
+	/// until the player types, and showCount shows the character count.
+	/// </summary>
+	public void OpenInputMsg(string title, string msg, MessagePage.Callback ok, MessagePage.Callback cancel, string defaultText, int limit, bool showCount) {
+		InputMsg.InputBox.characterLimit = limit;
+		InputMsg.InputBox.value = string.Empty;
+		InputMsg.InputBox.defaultText = defaultText;
+		InputMsg.Setup(title, msg, ok, cancel);
+		InputMsg.InputBox.GetComponent<InputTextNum>().SetVisiable(showCount);
 	}
 
 	/// <summary>

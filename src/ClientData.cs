@@ -76,6 +76,12 @@ public class ClientData {
 	/// </summary>
 	public UserDataObject allyUserCache;
 
+	/// <summary>
+	/// Other players' avatars as FetchAvatar last got them; null before the first fetch.
+	/// </summary>
+	public List<AvatarObject> FetchAvatarCache;
+	private List<UserDataObject> fetchUserDataCache = new List<UserDataObject>();
+
 	public List<ActivityDataObject> activityContent = new List<ActivityDataObject>();
 
 	/// <summary>
@@ -102,6 +108,8 @@ public class ClientData {
 	private static Dictionary<int, UnitPromotionObject> promotions = new Dictionary<int, UnitPromotionObject>();
 	private static List<GuildBuilding> guildBuildingData = new List<GuildBuilding>();
 	private static KnightsGuildSetting guildSetting;
+	private static List<GuildAchievement> guildAchievements = new List<GuildAchievement>();
+	private static List<KnightsGuildLevelUp> guildLevelUps = new List<KnightsGuildLevelUp>();
 	private static MasterDataSwitcher masterDataSwitcher;
 
 	/// <summary>
@@ -128,6 +136,8 @@ public class ClientData {
 		weaponLvUpDesignTable = WeaponLvUpDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponLvUp.json"));
 		constDesignTable = ConstDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Const.json"));
 		guildSetting = Parse<KnightsGuildSetting>(assets.LoadTXT("StaticData/GuildSetting.txt"));
+		guildAchievements = Parse<List<GuildAchievement>>(assets.LoadTXT("StaticData/GuildAchievement.txt")) ?? new List<GuildAchievement>();
+		guildLevelUps = Parse<List<KnightsGuildLevelUp>>(assets.LoadTXT("StaticData/GuildLevelUp.txt")) ?? new List<KnightsGuildLevelUp>();
 		masterDataSwitcher = Parse<MasterDataSwitcher>(assets.LoadTXT("StaticData/MasterDataSwitcher.txt"));
 	}
 
@@ -137,6 +147,17 @@ public class ClientData {
 
 	public static KnightsGuildSetting GetGuildSetting() {
 		return guildSetting;
+	}
+
+	public static List<GuildAchievement> GetGuildAchievement() {
+		return guildAchievements;
+	}
+
+	/// <summary>
+	/// The guild levels in rising order of their guild points.
+	/// </summary>
+	public static List<KnightsGuildLevelUp> GetGuildLevelUp() {
+		return guildLevelUps;
 	}
 
 	/// <summary>
@@ -184,6 +205,62 @@ public class ClientData {
 
 	public static GuildBuilding GetGuildBuildingStaticData(Predicate<GuildBuilding> match) {
 		return guildBuildingData.Find(match);
+	}
+
+	/// <summary>
+	/// Fetches those players' avatars ("GetAvatars") into FetchAvatarCache, in place of any older
+	/// ones of the same players.
+	/// </summary>
+	public IEnumerator FetchAvatar(List<string> UIDs, ServerResponseObject SRO) {
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UIDs", UIDs);
+		IEnumerator e = ServerUtil.RESTCall("GetAvatars", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed) {
+			Debug.LogWarning("GetAvatars failed!!!");
+			yield break;
+		}
+		if (FetchAvatarCache == null) {
+			FetchAvatarCache = new List<AvatarObject>();
+		}
+		foreach (AvatarObject ao in JsonMapper.ToObject<List<AvatarObject>>(SRO.Result)) {
+			FetchAvatarCache.RemoveAll(a => a.UID == ao.UID);
+			FetchAvatarCache.Add(ao);
+		}
+	}
+
+	/// <summary>
+	/// Fetches those players' data ("GetUserDataList") without the collections named in ignore
+	/// (see UserDataObject.GetIgnoreCollectionNames), in place of any older data of the same
+	/// players.
+	/// </summary>
+	public IEnumerator FetchUserData(List<string> UIDs, string[] ignore) {
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UIDs", UIDs);
+		param.Add("ignore", ignore);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("GetUserDataList", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed) {
+			Debug.LogWarning("GetUserDataList failed!!!");
+			yield break;
+		}
+		foreach (UserDataObject u in JsonMapper.ToObject<List<UserDataObject>>(SRO.Result)) {
+			fetchUserDataCache.RemoveAll(d => d.UID == u.UID);
+			fetchUserDataCache.Add(u);
+		}
+	}
+
+	public AvatarObject GetAvatarWithUID(string UID) {
+		return FetchAvatarCache != null ? FetchAvatarCache.Find(a => a.UID == UID) : null;
+	}
+
+	public UserDataObject GetUserDataWithUID(string UID) {
+		return fetchUserDataCache.Find(u => u.UID == UID);
 	}
 
 	public ClassObject GetClassData(int classID) {

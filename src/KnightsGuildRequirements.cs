@@ -1,6 +1,7 @@
 /// <summary>
-/// What the knights guilds ask of a player: the level from which they open.
+/// What founding a knights guild costs: an amount of a type ("gold", "item", "karma", "gem").
 /// </summary>
 public class KnightsGuildRequirements {
-	public int enableLevel { get; set; }
+	public string type { get; set; }
+	public int amount { get; set; }
 }

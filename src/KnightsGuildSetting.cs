@@ -1,6 +1,22 @@
+using System.Collections.Generic;
+
 /// <summary>
 /// The knights guilds' rules, from StaticData/GuildSetting.txt.
 /// </summary>
 public class KnightsGuildSetting {
-	public KnightsGuildRequirements Restricts { get; set; }
+	/// <summary>
+	/// The levels from which the guilds open (enableLevel) and a guild may be founded (level), and
+	/// the longest guild name.
+	/// </summary>
+	public class Restrict {
+		public int enableLevel { get; set; }
+		public int level { get; set; }
+		public int nameLen { get; set; }
+	}
+
+	public Restrict Restricts { get; set; }
+	public List<KnightsGuildRequirements> Requirements { get; set; }
+	public List<KnightsGuildPermission> Permission { get; set; }
+	public int ItemLimitPerPage { get; set; }
+	public int NoticeBoardTextLimit { get; set; }
 }

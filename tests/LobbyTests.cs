@@ -19,7 +19,7 @@ public class LobbyTests
             // Progress 2-5 keeps the song button locked; the main unit's level opens the guilds.
             Assert.Contains("stageLabel [UILabel \"2-5\"]", home);
             Assert.Contains("songButton [Collider, UIButton disabled]", home);
-            Assert.Contains("knightsGuildButton [Collider, UIButton]", home);
+            Assert.Contains("knightsGuildButton [ButtonController, UIButton, Collider]", home);
             // The banners move on after five seconds of the system clock.
             Thread.Sleep(5100);
             Assert.Contains("bannerIdxPrefab(Clone) [UISprite \"board_pagination00\"]\n  bannerIdxPrefab(Clone) [UISprite \"board_pagination01\"]",
@@ -61,7 +61,7 @@ public class LobbyTests
         using (Run run = new Run())
         {
             run.ToLobby();
-            string shown = run.Do("call UIFrameManager.GoURL /sortingpage/units", "call ButtonController.OnIconClick", "run 0.6", "show");
+            string shown = run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /sortingpage/units", "call ButtonController.OnIconClick", "run 0.6", "show");
             Assert.DoesNotContain("SortingPage", shown);
             Assert.Contains("HomePage [HomePage]", shown);
             run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /sortingpage/units", "call BaseLobbyMode.OpenMsg Note Hello null");
