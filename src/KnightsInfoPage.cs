@@ -194,6 +194,7 @@ public class KnightsInfoPage : UIFramePage
         {
             // GetGuild opens and closes the connecting page itself; this method then closes it
             // once more on the way out.
+            KnightsTabPage.serverCoolDownTime = 0;
             call = GetGuild();
             while (call.MoveNext())
             {
