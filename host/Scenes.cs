@@ -53,7 +53,7 @@ public static class Scenes
         sorting.UnitBtnList = Keys(sorting.UnitGrid, "ID", "Level", "Rare", "Seniority", "LimitBreak", "Attack", "HP");
         sorting.SkillBtnList = Keys(sorting.SkillGrid, "ID", "Rare", "Seniority", "NumPossessed");
         sorting.WeaponBtnList = Keys(sorting.WeaponGrid, "ID", "Level", "Rare");
-        sorting.GuildBtnList = Keys(sorting.GuildGrid, "ID", "Level", "Member");
+        sorting.GuildBtnList = Keys(sorting.GuildGrid, "GuildCreateTime", "GuildLevel", "GuildMember", "GuildRanking");
         sorting.UnitGrid.transform.parent = sorting.ForUnits.transform;
         sorting.SkillGrid.transform.parent = sorting.ForSkills.transform;
         sorting.WeaponGrid.transform.parent = sorting.ForWeapons.transform;
@@ -83,7 +83,11 @@ public static class Scenes
         KnightsFreeMainPage free = Page<KnightsFreeMainPage>(root, "KnightsFreeMainPage", "/knightsfreemain/");
         KnightsSelectIconPage icons = Page<KnightsSelectIconPage>(root, "KnightsSelectIconPage", "/knightsselecticon/");
         KnightsInfoPage info = Page<KnightsInfoPage>(root, "KnightsInfoPage", "/knightsinfo/");
+        KnightsListViewPage list = Page<KnightsListViewPage>(root, "KnightsListViewPage", "/knightslistview/");
+        KnightsInviteViewPage invites = Page<KnightsInviteViewPage>(root, "KnightsInviteViewPage", "/knightsinviteview/");
         Go(home.knightsGuildButton, home, tab.URL);
+        On(tab.backButton.gameObject, tab.backButton, "OnIconClick");
+        Set(tab.backButton, "useBackKey", true);
 
         free.knigthsTabURL = tab.URL;
         free.knightsSelectIconURL = icons.URL;
@@ -93,6 +97,32 @@ public static class Scenes
         free.createButtonCtrl.goURL = icons.URL;
         On(free.createButtonCtrl.gameObject, free, "CreateKnights");
         Counter(free.InputBox);
+        free.knightsListViewURL = list.URL;
+        free.knightsInviteViewURL = invites.URL;
+        GameObject toList = Child<UIButton>(free, "listViewButton").gameObject;
+        On(toList, free, "OnClickListViewButton");
+        Go(toList, free, list.URL);
+        GameObject toInvites = Child<UIButton>(free, "inviteListButton").gameObject;
+        On(toInvites, free, "OnClickInviteListButton");
+        Go(toInvites, free, invites.URL);
+
+        // The guild list: cards with apply (ApplyJoin) and, on the card, the guild's details (WatchDetail).
+        list.knightsInfoURL = info.URL;
+        list.knightInfoPage = Wire(list.knightInfoPage, info);
+        KnightsInfoCard card = Card(list.knightInfoPrefab);
+        On(card.applyButton, list, "ApplyJoin", new EventDelegate.Parameter(card, "guildObject"));
+        On(card.gameObject, list, "WatchDetail", new EventDelegate.Parameter(card, "guildObject"));
+        On(Child<UIButton>(list, "recommendButton").gameObject, list, "Recommend");
+        Lists(list, list.guildSearchPage, list.sortBtn, list.scrollbar);
+
+        // The invites: cards with accept (AcceptInvite, on the apply button) and decline (DeclineInvite).
+        invites.knightsInfoURL = info.URL;
+        invites.knightInfoPage = Wire(invites.knightInfoPage, info);
+        card = Card(invites.knightInvitePrefab);
+        On(card.applyButton, invites, "AcceptInvite", new EventDelegate.Parameter(card, "guildObject"));
+        On(Child<UIButton>(card, "declineButton").gameObject, invites, "DeclineInvite", new EventDelegate.Parameter(card, null));
+        On(Child<UIButton>(invites, "declineAllButton").gameObject, invites, "DeclineInviteAll");
+        Lists(invites, invites.guildSearchPage, invites.sortBtn, invites.scrollbar);
 
         Go(info.changeIconButton.gameObject, info, icons.URL);
         Go(info.settingButton.gameObject, info, "/knightssetting/");
@@ -104,6 +134,28 @@ public static class Scenes
         knights.transform.parent = right.transform;
         right.portrait.transform.parent = knights.transform;
         right.portraitName.transform.parent = knights.transform;
+    }
+
+    /// <summary>A guild card prefab (not in the scene, so inactive).</summary>
+    static KnightsInfoCard Card(GameObject prefab)
+    {
+        prefab.SetActive(false);
+        return Player.Add<KnightsInfoCard>(prefab);
+    }
+
+    /// <summary>
+    /// A guild list's search button and search dialog (closed, its name input counting characters),
+    /// its sort button (to the sorting page's guild keys) and its scroll bar (paging at the end).
+    /// </summary>
+    static void Lists(UIFramePage page, GuildSearchPage search, ButtonController sort, UIScrollBar scrollbar)
+    {
+        search.gameObject.SetActive(false);
+        Counter(search.nameInput);
+        On(Child<UIButton>(page, "searchButton").gameObject, page, "OpenGuildSearchPage");
+        sort.location = page;
+        sort.goURL = BaseLobbyMode.sortingPageURL + "/guilds";
+        On(sort.gameObject, page, "Sorting");
+        scrollbar.onChange.Add(new EventDelegate(page, "OnScrollbarValueChange"));
     }
 
     /// <summary>Points a field at the scene's own object in place of its blank placeholder, which goes.</summary>
@@ -128,11 +180,11 @@ public static class Scenes
         On(button, go, "OnIconClick");
     }
 
-    /// <summary>A button that calls the target's method when clicked.</summary>
-    static void On(GameObject button, MonoBehaviour target, string method)
+    /// <summary>A button that calls the target's method (with those arguments) when clicked.</summary>
+    static void On(GameObject button, MonoBehaviour target, string method, params EventDelegate.Parameter[] args)
     {
         UIButton b = button.GetComponent<UIButton>() ?? Player.Add<UIButton>(button);
-        b.onClick.Add(new EventDelegate(target, method));
+        b.onClick.Add(new EventDelegate(target, method) { parameters = args });
     }
 
     static T Page<T>(GameObject root, string name, string url) where T : UIFramePage

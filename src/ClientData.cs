@@ -219,7 +219,7 @@ public class ClientData {
 			yield return e.Current;
 		}
 		if (SRO.IsFailed) {
-			Debug.LogWarning("GetAvatars failed!!!");
+			Debug.LogWarning("GetAvatars failed!!! " + SRO.Result);
 			yield break;
 		}
 		if (FetchAvatarCache == null) {
@@ -246,7 +246,7 @@ public class ClientData {
 			yield return e.Current;
 		}
 		if (SRO.IsFailed) {
-			Debug.LogWarning("GetUserDataList failed!!!");
+			Debug.LogWarning("GetUserDataList failed!!! " + SRO.Result);
 			yield break;
 		}
 		foreach (UserDataObject u in JsonMapper.ToObject<List<UserDataObject>>(SRO.Result)) {

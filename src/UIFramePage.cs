@@ -31,8 +31,15 @@ public class UIFramePage : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Shows the caption of sortingKey; pages with a sort button override it.
+	/// The caption of sortingKey, as RefreshSortCap last made it, for the page's sort label.
+	/// </summary>
+	[HideInInspector]
+	public string sortCap;
+
+	/// <summary>
+	/// Makes sortCap, the caption of sortingKey.
 	/// </summary>
 	public virtual void RefreshSortCap() {
+		sortCap = Caption.Get(sortingKey);
 	}
 }

@@ -51,7 +51,7 @@ namespace GameServer
                         JsonData copy = JsonMapper.ToObject(u.ToJson());
                         foreach (JsonData name in req["ignore"])
                             if (Collections.TryGetValue((string)name, out string[] fields))
-                                foreach (string f in fields) copy.Remove(f);
+                                foreach (string f in fields) if (copy.ContainsKey(f)) copy.Remove(f);
                         list.Add(copy);
                     }
             return list.ToJson();

@@ -11,8 +11,29 @@ public class EventDelegate
 {
     public delegate void Callback();
 
+    /// <summary>An argument of the call: obj itself, or its field or property of that name, read at the call.</summary>
+    [Serializable]
+    public class Parameter
+    {
+        public Object obj;
+        public string field;
+        public Parameter() { }
+        public Parameter(Object obj, string field) { this.obj = obj; this.field = field; }
+        public object value
+        {
+            get
+            {
+                string name = this.field;
+                if (obj == null || string.IsNullOrEmpty(name)) return obj;
+                FieldInfo f = obj.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                return f != null ? f.GetValue(obj) : obj.GetType().GetProperty(name).GetValue(obj);
+            }
+        }
+    }
+
     [SerializeField] MonoBehaviour mTarget;
     [SerializeField] string mMethodName;
+    [SerializeField] Parameter[] mParameters;
     [NonSerialized] Callback mCallback;
     public bool oneShot;
 
@@ -22,6 +43,7 @@ public class EventDelegate
 
     public MonoBehaviour target { get { return mTarget; } set { mTarget = value; mCallback = null; } }
     public string methodName { get { return mMethodName; } set { mMethodName = value; mCallback = null; } }
+    public Parameter[] parameters { get { return mParameters; } set { mParameters = value; } }
     public bool isValid { get { return mCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
     public bool isEnabled { get { return mCallback != null || (mTarget != null && mTarget.enabled); } }
 
@@ -41,11 +63,13 @@ public class EventDelegate
             return true;
         }
         if (mTarget == null || string.IsNullOrEmpty(mMethodName)) return false;
+        Parameter[] ps = mParameters ?? new Parameter[0];
         for (Type t = mTarget.GetType(); t != null; t = t.BaseType)
         {
-            MethodInfo m = t.GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+            MethodInfo m = Array.Find(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                x => x.Name == mMethodName && x.GetParameters().Length == ps.Length);
             if (m == null) continue;
-            try { m.Invoke(mTarget, null); }
+            try { m.Invoke(mTarget, Array.ConvertAll(ps, p => p.value)); }
             catch (TargetInvocationException e) { Debug.LogError(e.InnerException.GetType().Name + ": " + e.InnerException.Message); }
             return true;
         }
