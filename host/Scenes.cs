@@ -252,15 +252,11 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Components whose screens come with later parts, each on a bare object: the guild search's
-    /// name input (InputTextNum) and a blinking caption (TwinkLabel).
+    /// Components whose screens come with later parts, each on a bare object: a blinking caption
+    /// (TwinkLabel).
     /// </summary>
     static void Widgets()
     {
-        GameObject name = new GameObject("NameInput");
-        UIInput input = Player.Add<UIInput>(name);
-        input.characterLimit = 12;
-        input.onChange.Add(new EventDelegate(Player.Add<InputTextNum>(name), "UpdateDisplay"));
         GameObject caption = new GameObject("Caption");
         Player.Add<UILabel>(caption).text = "touch";
         Player.Add<TwinkLabel>(caption).Speed = 2f;

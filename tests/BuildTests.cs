@@ -5,28 +5,6 @@ using Xunit;
 public class BuildTests
 {
     [Fact]
-    public void ShowPrintsTheSceneWithThePlaceholdersOfUnwrittenFields()
-    {
-        using (Run run = new Run())
-        {
-            string shown = run.Do("load Widgets", "show");
-            Assert.Contains("NameInput [UIInput \"\", InputTextNum]", shown);
-            // InputTextNum.displayer is not written: a placeholder label under the input holds it.
-            Assert.Contains("  displayer [UILabel \"0/12\"]", shown);
-        }
-    }
-
-    [Fact]
-    public void TypingIntoTheInputShowsCurrentOverLimit()
-    {
-        using (Run run = new Run())
-        {
-            string shown = run.Do("load Widgets", "set InputTextNum.container \"Knights\"", "show NameInput");
-            Assert.Contains("displayer [UILabel \"7/12\"]", shown);
-        }
-    }
-
-    [Fact]
     public void TwinkLabelFollowsVirtualTime()
     {
         using (Run run = new Run())

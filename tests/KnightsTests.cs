@@ -124,4 +124,136 @@ public class KnightsTests
             Assert.Contains("Label [UILabel \"Gather at dawn.\"]", shown);
         }
     }
+
+    [Fact]
+    public void SearchListsTheGuildsThatMatchNameJoinMethodAndDirection()
+    {
+        using (Run run = new Run())
+        {
+            ToGuilds(run);
+            string shown = run.Do("click listViewButton", "run 1", "show itemGrid");
+            Assert.Contains("nameLabel [UILabel \"Round Table\"]", shown);
+            Assert.Contains("infoLabel [UILabel \"Leader：Percival\\nMembers：5/20\\nAim：Leisure\\nJoining：By request\"]", shown);
+            Assert.Contains("commentLabel [UILabel \"Not hiring.\"]\n    applyButton [UIButton disabled, Collider]\n    applyLabel [UILabel \"Not hiring\"]", shown);
+            shown = run.Do("click searchButton", "call GuildSearchPage.ChangeJoin Review", "call GuildSearchPage.ChangeDirection Leisure",
+                "show guildSearchPage/joinLabel", "click YesButton", "run 1", "show itemGrid");
+            Assert.StartsWith("joinLabel [UILabel \"By request\"]", shown);
+            Assert.Contains("nameLabel [UILabel \"Grail Seekers\"]", shown);
+            Assert.DoesNotContain("Round Table", shown);
+            Assert.DoesNotContain("Silent Oaks", shown);
+            // Each open starts unfiltered: the name alone finds the guild of exactly that name.
+            shown = run.Do("click searchButton", "set GuildSearchPage.nameInput \"Round Table\"", "click YesButton", "run 1", "show KnightsListViewPage");
+            Assert.Contains("nameLabel [UILabel \"Round Table\"]", shown);
+            Assert.DoesNotContain("Grail Seekers", shown);
+            shown = run.Do("click searchButton", "set GuildSearchPage.nameInput Round", "click YesButton", "run 1", "show KnightsListViewPage");
+            Assert.Contains("emptyLabelObj", shown);
+            Assert.DoesNotContain("nameLabel", shown);
+        }
+    }
+
+    [Fact]
+    public void TheSearchNameInputCountsItsCharacters()
+    {
+        using (Run run = new Run())
+        {
+            ToGuilds(run);
+            // The counter's label is no part of the code: a placeholder under the input holds it.
+            string shown = run.Do("click listViewButton", "run 1", "click searchButton", "run 0.1", "show guildSearchPage/nameInput");
+            Assert.Contains("nameInput [UIInput \"\", InputTextNum]\n  displayer [UILabel \"0/12\"]", shown);
+            Assert.Contains("displayer [UILabel \"7/12\"]", run.Do("set InputTextNum.container Knights", "show guildSearchPage/nameInput"));
+        }
+    }
+
+    [Fact]
+    public void RecommendedGuildsTakeARequestOrJoinAtOnceWhereOpen()
+    {
+        using (Run run = new Run())
+        {
+            ToGuilds(run);
+            // Hiring and not full, the best ranked first.
+            string shown = run.Do("click listViewButton", "run 1", "click recommendButton", "run 1", "show itemGrid");
+            Assert.Contains("(Clone)1 [KnightsInfoCard, UIButton]\n    infoLabel [UILabel \"Leader：Lancelot", shown);
+            Assert.Contains("(Clone)2 [KnightsInfoCard, UIButton]\n    infoLabel [UILabel \"Leader：Percival", shown);
+            Assert.DoesNotContain("(Clone)3", shown);
+            shown = run.Do("click knightInfoPrefab(Clone)2/applyButton", "show InputMsg");
+            Assert.Contains("titleLabel [UILabel \"Apply to Grail Seekers\"]", shown);
+            Assert.Contains("Label [UILabel \"Hello! May I join?\"]\n    displayer [UILabel \"0/30\"]", shown);
+            shown = run.Do("set MessagePage.InputBox \"I like tea.\"", "click YesButton", "run 1", "show MessageBox");
+            Assert.Contains("messageLabel [UILabel \"Your request was sent.\"]", shown);
+            Assert.Equal("[{\"UID\":\"U0001\",\"guildID\":\"G0003\",\"msg\":\"I like tea.\"}]", run.Holds("guildRequests"));
+            // Round Table is open to all: the player joins and the frame shows the player's guild.
+            shown = run.Do("click okButton", "click knightInfoPrefab(Clone)1/applyButton", "click YesButton", "run 2", "show");
+            Assert.Contains("messageLabel [UILabel \"You joined the guild.\"]", shown);
+            Assert.Contains("memberLabel [UILabel \"Members：13/20\"]", shown);
+            Assert.DoesNotContain("KnightsListViewPage", shown);
+            Assert.Equal("\"G0001\"", run.Holds("users.0.guildID"));
+            Assert.Equal("\"member\"", run.Holds("users.0.guildJob"));
+            Assert.Equal("[]", run.Holds("guildRequests"));
+        }
+    }
+
+    [Fact]
+    public void ARequestToAFullGuildIsRefused()
+    {
+        using (Run run = new Run())
+        {
+            ToGuilds(run);
+            string shown = run.Do("click listViewButton", "run 1", "click knightInfoPrefab(Clone)2/applyButton", "click YesButton", "run 1", "show MessageBox");
+            Assert.Contains("messageLabel [UILabel \"That guild is full.\"]", shown);
+            Assert.Equal("[]", run.Holds("guildRequests"));
+            Assert.Equal("20", run.Holds("guilds.1.memberAmount"));
+        }
+    }
+
+    [Fact]
+    public void InvitesAreListedRefusingRemovesOneAndAcceptingJoins()
+    {
+        using (Run run = new Run())
+        {
+            ToGuilds(run);
+            string shown = run.Do("click inviteListButton", "run 1", "show itemGrid");
+            Assert.Contains("(Clone)1 [KnightsInfoCard]\n    infoLabel [UILabel \"Leader：Percival", shown);
+            // An invite can be accepted even from a guild that is not hiring.
+            Assert.Contains("(Clone)2 [KnightsInfoCard]\n    infoLabel [UILabel \"Leader：Tristan", shown);
+            Assert.Contains("commentLabel [UILabel \"Not hiring.\"]\n    applyButton [UIButton, Collider]", shown);
+            Assert.DoesNotContain("(Clone)1", run.Do("click knightInvitePrefab(Clone)1/declineButton", "run 1", "show itemGrid"));
+            Assert.DoesNotContain("G0003", run.Holds("guildInvites"));
+            shown = run.Do("click knightInvitePrefab(Clone)2/applyButton", "run 2", "show");
+            Assert.Contains("messageLabel [UILabel \"You joined the guild.\"]", shown);
+            Assert.Contains("presidentLabel [UILabel \"Leader：Tristan\"]", shown);
+            Assert.Equal("\"G0004\"", run.Holds("users.0.guildID"));
+            Assert.Equal("[]", run.Holds("guildInvites"));
+        }
+    }
+
+    [Fact]
+    public void RefusingAllInvitesRemovesThemAll()
+    {
+        using (Run run = new Run())
+        {
+            ToGuilds(run);
+            string shown = run.Do("click inviteListButton", "run 1", "click declineAllButton", "run 1", "show itemGrid");
+            Assert.DoesNotContain("KnightsInfoCard", shown);
+            Assert.Equal("[]", run.Holds("guildInvites"));
+            Assert.Equal("\"\"", run.Holds("users.0.guildID"));
+        }
+    }
+
+    [Fact]
+    public void AGuildsDetailsAreReadOnlyAndBackReturnsToTheList()
+    {
+        using (Run run = new Run())
+        {
+            ToGuilds(run);
+            string shown = run.Do("click listViewButton", "run 1", "click knightInfoPrefab(Clone)1", "run 1", "show");
+            Assert.Contains("achievementTitleLabel [UILabel \"Achievements of Round Table\"]", shown);
+            Assert.DoesNotContain("editButton", shown);
+            Assert.DoesNotContain("settingButton", shown);
+            Assert.DoesNotContain("changeIconButton", shown);
+            Assert.DoesNotContain("KnightsListViewPage", shown);
+            shown = run.Do("click KnightsTabPage/backButton", "run 1", "show");
+            Assert.Contains("KnightsListViewPage", shown);
+            Assert.DoesNotContain("KnightsInfoPage", shown);
+        }
+    }
 }
