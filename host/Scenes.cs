@@ -152,7 +152,7 @@ public static class Scenes
         search.gameObject.SetActive(false);
         Counter(search.nameInput);
         On(Child<UIButton>(page, "searchButton").gameObject, page, "OpenGuildSearchPage");
-        sort.location = page;
+        sort.location = null;
         sort.goURL = BaseLobbyMode.sortingPageURL + "/guilds";
         On(sort.gameObject, page, "Sorting");
         scrollbar.onChange.Add(new EventDelegate(page, "OnScrollbarValueChange"));

@@ -15,7 +15,7 @@ public class KnightsSelectIconPage : UIFramePage {
 	public GameObject iconPrefab;
 
 	/// <summary>
-	/// One icon a unit met, named after the unit's id.
+	/// Lists one icon for each unit the player has met, named after the unit's id.
 	/// </summary>
 	public override void OnOpen(string[] param) {
 		List<UnitLibraryObj> units = ClientData.instance.UserData.unitsLibrary ?? new List<UnitLibraryObj>();
