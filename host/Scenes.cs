@@ -39,7 +39,8 @@ public static class Scenes
     static void Lobby()
     {
         GameObject root = new GameObject("____GameObject");
-        Player.Add<BaseLobbyMode>(root);
+        BaseLobbyMode lobby = Player.Add<BaseLobbyMode>(root);
+        lobby.InputMsg.InputBox.label = Child<UILabel>(lobby.InputMsg.InputBox, "Label");
         Player.Add<ButtonSFX>(root);
         HomePage home = Page<HomePage>(root, "HomePage", "/homepage");
         home.marqueeLabels = new[] { Child<UILabel>(home, "Marquee0"), Child<UILabel>(home, "Marquee1") };
@@ -52,7 +53,7 @@ public static class Scenes
         sorting.UnitBtnList = Keys(sorting.UnitGrid, "ID", "Level", "Rare", "Seniority", "LimitBreak", "Attack", "HP");
         sorting.SkillBtnList = Keys(sorting.SkillGrid, "ID", "Rare", "Seniority", "NumPossessed");
         sorting.WeaponBtnList = Keys(sorting.WeaponGrid, "ID", "Level", "Rare");
-        sorting.GuildBtnList = Keys(sorting.GuildGrid, "ID", "Level", "Member");
+        sorting.GuildBtnList = Keys(sorting.GuildGrid, "GuildCreateTime", "GuildLevel", "GuildMember", "GuildRanking");
         sorting.UnitGrid.transform.parent = sorting.ForUnits.transform;
         sorting.SkillGrid.transform.parent = sorting.ForSkills.transform;
         sorting.WeaponGrid.transform.parent = sorting.ForWeapons.transform;
@@ -72,6 +73,7 @@ public static class Scenes
 
         Backpack(root, right);
         WeaponDetail(root);
+        Knights(root, home, right);
     }
 
     /// <summary>
@@ -160,6 +162,121 @@ public static class Scenes
         return rows;
     }
 
+    /// <summary>
+    /// The knights guilds: the frame ("/knightspage/", opened by the home page's guild button) with
+    /// its back button and the pages it shows, wired to each other and to their URLs as the scene
+    /// has them; the buttons that the pages' code only names are wired to their handlers.
+    /// </summary>
+    static void Knights(GameObject root, HomePage home, SwitchContentPage right)
+    {
+        KnightsTabPage tab = Page<KnightsTabPage>(root, "KnightsTabPage", "/knightspage/");
+        KnightsFreeMainPage free = Page<KnightsFreeMainPage>(root, "KnightsFreeMainPage", "/knightsfreemain/");
+        KnightsSelectIconPage icons = Page<KnightsSelectIconPage>(root, "KnightsSelectIconPage", "/knightsselecticon/");
+        KnightsInfoPage info = Page<KnightsInfoPage>(root, "KnightsInfoPage", "/knightsinfo/");
+        KnightsListViewPage list = Page<KnightsListViewPage>(root, "KnightsListViewPage", "/knightslistview/");
+        KnightsInviteViewPage invites = Page<KnightsInviteViewPage>(root, "KnightsInviteViewPage", "/knightsinviteview/");
+        Go(home.knightsGuildButton, home, tab.URL);
+        On(tab.backButton.gameObject, tab.backButton, "OnIconClick");
+        Set(tab.backButton, "useBackKey", true);
+
+        free.knigthsTabURL = tab.URL;
+        free.knightsSelectIconURL = icons.URL;
+        free.selectIconPage = Wire(free.selectIconPage, icons);
+        icons.freeMainPage = Wire(icons.freeMainPage, free);
+        free.createButtonCtrl.location = free;
+        free.createButtonCtrl.goURL = icons.URL;
+        On(free.createButtonCtrl.gameObject, free, "CreateKnights");
+        Counter(free.InputBox);
+        free.knightsListViewURL = list.URL;
+        free.knightsInviteViewURL = invites.URL;
+        GameObject toList = Child<UIButton>(free, "listViewButton").gameObject;
+        On(toList, free, "OnClickListViewButton");
+        Go(toList, free, list.URL);
+        GameObject toInvites = Child<UIButton>(free, "inviteListButton").gameObject;
+        On(toInvites, free, "OnClickInviteListButton");
+        Go(toInvites, free, invites.URL);
+
+        // The guild list: cards with apply (ApplyJoin) and, on the card, the guild's details (WatchDetail).
+        list.knightsInfoURL = info.URL;
+        list.knightInfoPage = Wire(list.knightInfoPage, info);
+        KnightsInfoCard card = Card(list.knightInfoPrefab);
+        On(card.applyButton, list, "ApplyJoin", new EventDelegate.Parameter(card, "guildObject"));
+        On(card.gameObject, list, "WatchDetail", new EventDelegate.Parameter(card, "guildObject"));
+        On(Child<UIButton>(list, "recommendButton").gameObject, list, "Recommend");
+        Lists(list, list.guildSearchPage, list.sortBtn, list.scrollbar);
+
+        // The invites: cards with accept (AcceptInvite, on the apply button) and decline (DeclineInvite).
+        invites.knightsInfoURL = info.URL;
+        invites.knightInfoPage = Wire(invites.knightInfoPage, info);
+        card = Card(invites.knightInvitePrefab);
+        On(card.applyButton, invites, "AcceptInvite", new EventDelegate.Parameter(card, "guildObject"));
+        On(Child<UIButton>(card, "declineButton").gameObject, invites, "DeclineInvite", new EventDelegate.Parameter(card, null));
+        On(Child<UIButton>(invites, "declineAllButton").gameObject, invites, "DeclineInviteAll");
+        Lists(invites, invites.guildSearchPage, invites.sortBtn, invites.scrollbar);
+
+        Go(info.changeIconButton.gameObject, info, icons.URL);
+        Go(info.settingButton.gameObject, info, "/knightssetting/");
+        info.noticeBoardInput.label = Child<UILabel>(info.noticeBoardInput, "Label");
+        info.RightPage = Wire(info.RightPage, right);
+        info.fullVerWebView = Wire(info.fullVerWebView, home.fullVerWebView);
+        // The guild's portraits on the right page, shown with its content "knights".
+        GameObject knights = new GameObject("knights");
+        knights.transform.parent = right.transform;
+        right.portrait.transform.parent = knights.transform;
+        right.portraitName.transform.parent = knights.transform;
+    }
+
+    /// <summary>A guild card prefab (not in the scene, so inactive).</summary>
+    static KnightsInfoCard Card(GameObject prefab)
+    {
+        prefab.SetActive(false);
+        return Player.Add<KnightsInfoCard>(prefab);
+    }
+
+    /// <summary>
+    /// A guild list's search button and search dialog (closed, its name input counting characters),
+    /// its sort button (to the sorting page's guild keys) and its scroll bar (paging at the end).
+    /// </summary>
+    static void Lists(UIFramePage page, GuildSearchPage search, ButtonController sort, UIScrollBar scrollbar)
+    {
+        search.gameObject.SetActive(false);
+        Counter(search.nameInput);
+        On(Child<UIButton>(page, "searchButton").gameObject, page, "OpenGuildSearchPage");
+        sort.location = null;
+        sort.goURL = BaseLobbyMode.sortingPageURL + "/guilds";
+        On(sort.gameObject, page, "Sorting");
+        scrollbar.onChange.Add(new EventDelegate(page, "OnScrollbarValueChange"));
+    }
+
+    /// <summary>Points a field at the scene's own object in place of its blank placeholder, which goes.</summary>
+    static T Wire<T>(T placeholder, T real) where T : Component
+    {
+        UnityEngine.Object.DestroyImmediate(placeholder.gameObject);
+        return real;
+    }
+
+    /// <summary>The input's character count (InputTextNum), following what is typed.</summary>
+    static void Counter(UIInput input)
+    {
+        input.onChange.Add(new EventDelegate(input.GetComponent<InputTextNum>() ?? Player.Add<InputTextNum>(input.gameObject), "UpdateDisplay"));
+    }
+
+    /// <summary>A button whose ButtonController closes location and goes to url when clicked.</summary>
+    static void Go(GameObject button, UIFramePage location, string url)
+    {
+        ButtonController go = button.GetComponent<ButtonController>() ?? Player.Add<ButtonController>(button);
+        go.location = location;
+        go.goURL = url;
+        On(button, go, "OnIconClick");
+    }
+
+    /// <summary>A button that calls the target's method (with those arguments) when clicked.</summary>
+    static void On(GameObject button, MonoBehaviour target, string method, params EventDelegate.Parameter[] args)
+    {
+        UIButton b = button.GetComponent<UIButton>() ?? Player.Add<UIButton>(button);
+        b.onClick.Add(new EventDelegate(target, method) { parameters = args });
+    }
+
     static T Page<T>(GameObject root, string name, string url) where T : UIFramePage
     {
         GameObject go = new GameObject(name);
@@ -225,15 +342,11 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Components whose screens come with later parts, each on a bare object: the guild search's
-    /// name input (InputTextNum) and a blinking caption (TwinkLabel).
+    /// Components whose screens come with later parts, each on a bare object: a blinking caption
+    /// (TwinkLabel).
     /// </summary>
     static void Widgets()
     {
-        GameObject name = new GameObject("NameInput");
-        UIInput input = Player.Add<UIInput>(name);
-        input.characterLimit = 12;
-        input.onChange.Add(new EventDelegate(Player.Add<InputTextNum>(name), "UpdateDisplay"));
         GameObject caption = new GameObject("Caption");
         Player.Add<UILabel>(caption).text = "touch";
         Player.Add<TwinkLabel>(caption).Speed = 2f;

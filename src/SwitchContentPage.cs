@@ -7,8 +7,8 @@ using UnityEngine;
 /// shows the chosen skill or item; an AP recovery item can be used from there.
 /// </summary>
 public class SwitchContentPage : UIFramePage {
-	public UISprite portraitSprite;
-	public UnitsCard leaderCard;
+	public UISprite portrait;
+	public UILabel portraitName;
 	public UILabel backpackNameLabel;
 	public UILabel backpackInfoLabel;
 	public UILabel backpackNumLabel;
@@ -41,19 +41,6 @@ public class SwitchContentPage : UIFramePage {
 		displayObject = Instantiate(target) as GameObject;
 		displayObject.name = "Display";
 		displayObject.transform.parent = content != null ? content : transform;
-	}
-
-	/// <summary>
-	/// The portrait of that icon id, and the leader unit of the player of that UID (none for "").
-	/// </summary>
-	public void SetupPortraits(int iconID, string leaderUID) {
-		portraitSprite.spriteName = "portrait_" + iconID;
-		UserDataObject user = string.IsNullOrEmpty(leaderUID) ? null : ClientData.instance.GetUserDataWithUID(leaderUID);
-		UnitObject leader = user != null ? user.GetLeader() : null;
-		leaderCard.gameObject.SetActive(leader != null);
-		if (leader != null) {
-			leaderCard.Setup(leader.id, UnitCardType.onlyhead);
-		}
 	}
 
 	/// <summary>
@@ -95,5 +82,15 @@ public class SwitchContentPage : UIFramePage {
 		}
 		BaseLobbyMode.instance.CloseConnectingPage();
 		backpack.openList("backpackitempage");
+	}
+
+	/// <summary>
+	/// Shows the portrait of the unit portraitID and the name of the player UID, as last fetched
+	/// (none for an empty id).
+	/// </summary>
+	public void SetupPortraits(int portraitID, string UID) {
+		portrait.spriteName = portraitID.ToString();
+		AvatarObject ao = ClientData.instance.GetAvatarWithUID(UID);
+		portraitName.text = ao != null ? ao.name : string.Empty;
 	}
 }

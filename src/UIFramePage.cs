@@ -26,12 +26,6 @@ public class UIFramePage : MonoBehaviour {
 	public string sortingKey;
 
 	/// <summary>
-	/// The caption of sortingKey, as RefreshSortCap last made it.
-	/// </summary>
-	[HideInInspector]
-	public string sortCap;
-
-	/// <summary>
 	/// Called when this page closes, for the page that opened it.
 	/// </summary>
 	public SendBack Back;
@@ -46,7 +40,13 @@ public class UIFramePage : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Makes the caption of sortingKey (sortCap); pages with a sort button override it to show it.
+	/// The caption of sortingKey, as RefreshSortCap last made it, for the page's sort label.
+	/// </summary>
+	[HideInInspector]
+	public string sortCap;
+
+	/// <summary>
+	/// Makes sortCap, the caption of sortingKey.
 	/// </summary>
 	public virtual void RefreshSortCap() {
 		sortCap = Caption.Get(sortingKey);

@@ -58,7 +58,7 @@ public class WeaponTests
         {
             run.Do("call BackpackPage.Sorting", "run 1", "call UISortingPage.SelectSortKey WeaponGrid/Level", "run 1");
             Assert.Equal("iron_sword 5;iron_sword 3;iron_mace 1;", Cards(run));
-            Assert.Contains("sortKeyLabel [UILabel \"Level\"]", run.Do("show BackpackWeaponPage"));
+            Assert.Contains("sortKeyLabel [UILabel \"Lv\"]", run.Do("show BackpackWeaponPage"));
             run.Do("call BackpackPage.Sorting", "run 1", "call UISortingPage.SelectSortKey WeaponGrid/Rare", "run 1");
             Assert.Equal("iron_mace 1;iron_sword 5;iron_sword 3;", Cards(run));
             string filter = run.Do("call BackpackPage.FilterWeapon", "run 1", "show FilterPage/forWeaponType");
