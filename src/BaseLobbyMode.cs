@@ -186,6 +186,9 @@ public class BaseLobbyMode : MonoBehaviour {
 	public void PlayBreakLimitKeyAnimation() {
 	}
 
+	/// <summary>
+	/// Told how an item use ended: the server's result, or the refusal's message.
+	/// </summary>
 	public delegate void UseItemCallback(string result);
 
 	/// <summary>
