@@ -180,6 +180,8 @@ public sealed class Commands
             else if (t == typeof(List<int>)) value = text.Length == 0 ? new List<int>() : text.Split(',').Select(int.Parse).ToList();
             else if (t.IsValueType && t.GetConstructor(new[] { typeof(int), typeof(int) }) != null && text.Contains(','))
                 value = Activator.CreateInstance(t, text.Split(',').Select(int.Parse).Cast<object>().ToArray());
+            else if (t == typeof(List<string>)) value = text.Split(',').ToList();
+            else if (text == "new" && t.IsClass && t.GetConstructor(Type.EmptyTypes) != null) value = Activator.CreateInstance(t);
             else return text == "null" && !t.IsValueType;
             return true;
         }

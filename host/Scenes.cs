@@ -42,20 +42,21 @@ public static class Scenes
     static void Lobby()
     {
         GameObject root = new GameObject("____GameObject");
-        Player.Add<BaseLobbyMode>(root);
+        BaseLobbyMode lobby = Player.Add<BaseLobbyMode>(root);
+        lobby.InputMsg.InputBox.label = Child<UILabel>(lobby.InputMsg.InputBox, "Label");
         Player.Add<ButtonSFX>(root);
         HomePage home = Page<HomePage>(root, "HomePage", "/homepage");
         home.marqueeLabels = new[] { Child<UILabel>(home, "Marquee0"), Child<UILabel>(home, "Marquee1") };
         Page<BottomIconPage>(root, "BottomIconPage", "/bottomicon/");
         Page<UIFramePage>(root, "BgPage", "/bgpage");
-        Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
+        SwitchContentPage right = Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
         Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
 
         UISortingPage sorting = Page<UISortingPage>(root, "SortingPage", "/sortingpage");
         sorting.UnitBtnList = Keys(sorting.UnitGrid, "ID", "Level", "Rare", "Seniority", "LimitBreak", "Attack", "HP");
         sorting.SkillBtnList = Keys(sorting.SkillGrid, "ID", "Rare", "Seniority", "NumPossessed");
         sorting.WeaponBtnList = Keys(sorting.WeaponGrid, "ID", "Level", "Rare");
-        sorting.GuildBtnList = Keys(sorting.GuildGrid, "ID", "Level", "Member");
+        sorting.GuildBtnList = Keys(sorting.GuildGrid, "GuildCreateTime", "GuildLevel", "GuildMember", "GuildRanking");
         sorting.UnitGrid.transform.parent = sorting.ForUnits.transform;
         sorting.SkillGrid.transform.parent = sorting.ForSkills.transform;
         sorting.WeaponGrid.transform.parent = sorting.ForWeapons.transform;
@@ -66,11 +67,217 @@ public static class Scenes
         Set(filter, "rareButtons", Filters(filter, "Rare", 1, 5, (v, i) => v.rare = i));
         Set(filter, "skillTypeButtons", Filters(Get<UIGrid>(filter, "forSkillGrid"), "SkillType", 0, 7, (v, i) => v.skillType = (Skill.Type)i));
         Set(filter, "unitElementButtons", Filters(Get<UIGrid>(filter, "forUnitGrid"), "Element", 0, 4, (v, i) => v.elementType = i));
-        Set(filter, "weaponTypeButtons", Filters(Get<UIGrid>(filter, "forWeaponGrid"), "WeaponType", 1, 4, (v, i) => v.weaponType = i));
+        Array weaponTypes = Enum.GetValues(typeof(WeaponType));
+        Set(filter, "weaponTypeButtons", Filters(Get<UIGrid>(filter, "forWeaponGrid"), "WeaponType", 0, weaponTypes.Length - 1, (v, i) => v.weaponType = (int)weaponTypes.GetValue(i)));
         Get<UIGrid>(filter, "forSkillGrid").transform.parent = Get<GameObject>(filter, "forSkillType").transform;
         Get<UIGrid>(filter, "forUnitGrid").transform.parent = Get<GameObject>(filter, "forUnitElement").transform;
         Get<UIGrid>(filter, "forWeaponGrid").transform.parent = Get<GameObject>(filter, "forWeaponType").transform;
         BackButton(filter);
+
+        Backpack(root, right);
+        WeaponDetail(root);
+        Knights(root, home, right);
+    }
+
+    /// <summary>
+    /// The backpack: its tab page ("/backpackpage/", with the back button) and one BackpackPage a
+    /// tab (skills, items, weapons), each with its sort and filter buttons and, for the recycling
+    /// grids, the grid inside its scroll view with a scroll bar. The right page's "backpack"
+    /// content holds the chosen skill's or item's labels, the AP card and the use button.
+    /// </summary>
+    static void Backpack(GameObject root, SwitchContentPage right)
+    {
+        TabPage tabs = Page<TabPage>(root, "BackpackPage", "/backpackpage/");
+        tabs.tabURLs = new[] { "/backpackskillpage/", "/backpackitempage/", "/backpackweaponpage/" };
+        BackButton(tabs);
+        string[][] kinds = { new[] { "BackpackSkillPage", "/backpackskillpage/", "skills", "skill" },
+            new[] { "BackpackItemPage", "/backpackitempage/", "skills", "skill" },
+            new[] { "BackpackWeaponPage", "/backpackweaponpage/", "weapons", "weapon" } };
+        for (int k = 0; k < kinds.Length; k++)
+        {
+            string[] kind = kinds[k];
+            BackpackPage page = Page<BackpackPage>(root, kind[0], kind[1]);
+            foreach (GameObject placeholder in new[] { page.ActiveSelectCard, page.scPrefab, page.icPrefab, page.RightPage.gameObject, page.GoBackBtn.gameObject })
+                UnityEngine.Object.Destroy(placeholder);
+            page.ActiveSelectCard = null;
+            page.scPrefab = k == 2 ? Prefab<WeaponsCard>(page, "WeaponCard") : Prefab<StuffsCard>(page, "SkillCard");
+            page.icPrefab = Prefab<ItemCard>(page, "ItemCard");
+            page.RootTabPage = tabs;
+            page.RightPage = right;
+            page.GoBackBtn = tabs.GetComponentInChildren<ButtonController>(true);
+            page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/" + kind[2];
+            page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/" + kind[3];
+            page.sortBtn.location = page.filterBtn.location = null;
+            page.recycleGrid.transform.parent = page.recycleScrollView.transform;
+            page.recycleScrollView.verticalScrollBar = Child<UIScrollBar>(page.recycleScrollView, "ScrollBar");
+            page.recycleScrollView.verticalScrollBar.value = 0f;
+        }
+        GameObject content = new GameObject("backpack");
+        content.transform.parent = right.transform;
+        foreach (Component c in new Component[] { right.backpackNameLabel, right.backpackInfoLabel, right.backpackNumLabel, right.apRecoverCard, right.apLabel, right.useButton.transform })
+            c.transform.parent = content.transform;
+    }
+
+    /// <summary>
+    /// The weapon detail page with its label rows (7 attributes, 3 tip costs), its 5 reform and 3
+    /// enchant slots, its tip (closed) holding the tip's parts, its skill panel closed; its status
+    /// page ("/weapondetailstatus/"); the equip page with its unit card.
+    /// </summary>
+    static void WeaponDetail(GameObject root)
+    {
+        WeaponDetailPage detail = Page<WeaponDetailPage>(root, "WeaponDetailPage", "/weapondetailpage/");
+        detail.AttributeTypeLabel = Rows<UILabel>(detail.StatusPage, "AttributeType", 7);
+        detail.AttributeNumLabel = Rows<UILabel>(detail.StatusPage, "AttributeNum", 7);
+        detail.Reformlists = Rows<UIReformList>(detail.ReformPage, "Reform", 5);
+        detail.EnchantLists = Rows<UIEnchantList>(detail.EnchantPage, "Enchant", 3);
+        detail.tipCostNameLabel = Rows<UILabel>(detail.tipPowerupPage, "CostName", 3);
+        detail.tipCostNumLabel = Rows<UILabel>(detail.tipPowerupPage, "CostNum", 3);
+        foreach (Component c in new Component[] { detail.tipPowerupPage.transform, detail.tipEnchantPage.transform, detail.tipTiltleLabel, detail.tipContentLabel })
+            c.transform.parent = detail.tipPage.transform;
+        detail.tipEnchantAttrOldLabel.transform.parent = detail.tipEnchantAttrNewLabel.transform.parent = detail.tipEnchantPage.transform;
+        detail.tipPage.SetActive(false);
+        detail.skillDetailObj.gameObject.SetActive(false);
+        Page<UIFramePage>(root, "WeaponDetailStatus", "/weapondetailstatus/");
+        EquipWeaponPage equip = Page<EquipWeaponPage>(root, "EquipWeaponPage", "/equipweaponpage/");
+        UnityEngine.Object.Destroy(equip.unitCardPrefab);
+        equip.unitCardPrefab = Prefab<UnitsCard>(equip, "UnitCard");
+        equip.unitCardPrefab.AddComponent<UIButton>();
+        BackButton(equip);
+    }
+
+    /// <summary>A card prefab: an inactive object with the card (its own fields placeholders, its selection frame hidden) and its recycle item.</summary>
+    static GameObject Prefab<T>(Component owner, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = owner.transform;
+        go.SetActive(false);
+        Player.Add<T>(go);
+        go.AddComponent<UIRecycleScrollViewItem>();
+        Transform selector = go.transform.Find("selector");
+        if (selector != null) selector.gameObject.SetActive(false);
+        return go;
+    }
+
+    static T[] Rows<T>(GameObject parent, string name, int count) where T : Component
+    {
+        T[] rows = new T[count];
+        for (int i = 0; i < count; i++) rows[i] = Child<T>(parent.transform, name + i);
+        return rows;
+    }
+
+    /// <summary>
+    /// The knights guilds: the frame ("/knightspage/", opened by the home page's guild button) with
+    /// its back button and the pages it shows, wired to each other and to their URLs as the scene
+    /// has them; the buttons that the pages' code only names are wired to their handlers.
+    /// </summary>
+    static void Knights(GameObject root, HomePage home, SwitchContentPage right)
+    {
+        KnightsTabPage tab = Page<KnightsTabPage>(root, "KnightsTabPage", "/knightspage/");
+        KnightsFreeMainPage free = Page<KnightsFreeMainPage>(root, "KnightsFreeMainPage", "/knightsfreemain/");
+        KnightsSelectIconPage icons = Page<KnightsSelectIconPage>(root, "KnightsSelectIconPage", "/knightsselecticon/");
+        KnightsInfoPage info = Page<KnightsInfoPage>(root, "KnightsInfoPage", "/knightsinfo/");
+        KnightsListViewPage list = Page<KnightsListViewPage>(root, "KnightsListViewPage", "/knightslistview/");
+        KnightsInviteViewPage invites = Page<KnightsInviteViewPage>(root, "KnightsInviteViewPage", "/knightsinviteview/");
+        Go(home.knightsGuildButton, home, tab.URL);
+        On(tab.backButton.gameObject, tab.backButton, "OnIconClick");
+        Set(tab.backButton, "useBackKey", true);
+
+        free.knigthsTabURL = tab.URL;
+        free.knightsSelectIconURL = icons.URL;
+        free.selectIconPage = Wire(free.selectIconPage, icons);
+        icons.freeMainPage = Wire(icons.freeMainPage, free);
+        free.createButtonCtrl.location = free;
+        free.createButtonCtrl.goURL = icons.URL;
+        On(free.createButtonCtrl.gameObject, free, "CreateKnights");
+        Counter(free.InputBox);
+        free.knightsListViewURL = list.URL;
+        free.knightsInviteViewURL = invites.URL;
+        GameObject toList = Child<UIButton>(free, "listViewButton").gameObject;
+        On(toList, free, "OnClickListViewButton");
+        Go(toList, free, list.URL);
+        GameObject toInvites = Child<UIButton>(free, "inviteListButton").gameObject;
+        On(toInvites, free, "OnClickInviteListButton");
+        Go(toInvites, free, invites.URL);
+
+        // The guild list: cards with apply (ApplyJoin) and, on the card, the guild's details (WatchDetail).
+        list.knightsInfoURL = info.URL;
+        list.knightInfoPage = Wire(list.knightInfoPage, info);
+        KnightsInfoCard card = Card(list.knightInfoPrefab);
+        On(card.applyButton, list, "ApplyJoin", new EventDelegate.Parameter(card, "guildObject"));
+        On(card.gameObject, list, "WatchDetail", new EventDelegate.Parameter(card, "guildObject"));
+        On(Child<UIButton>(list, "recommendButton").gameObject, list, "Recommend");
+        Lists(list, list.guildSearchPage, list.sortBtn, list.scrollbar);
+
+        // The invites: cards with accept (AcceptInvite, on the apply button) and decline (DeclineInvite).
+        invites.knightsInfoURL = info.URL;
+        invites.knightInfoPage = Wire(invites.knightInfoPage, info);
+        card = Card(invites.knightInvitePrefab);
+        On(card.applyButton, invites, "AcceptInvite", new EventDelegate.Parameter(card, "guildObject"));
+        On(Child<UIButton>(card, "declineButton").gameObject, invites, "DeclineInvite", new EventDelegate.Parameter(card, null));
+        On(Child<UIButton>(invites, "declineAllButton").gameObject, invites, "DeclineInviteAll");
+        Lists(invites, invites.guildSearchPage, invites.sortBtn, invites.scrollbar);
+
+        Go(info.changeIconButton.gameObject, info, icons.URL);
+        Go(info.settingButton.gameObject, info, "/knightssetting/");
+        info.noticeBoardInput.label = Child<UILabel>(info.noticeBoardInput, "Label");
+        info.RightPage = Wire(info.RightPage, right);
+        info.fullVerWebView = Wire(info.fullVerWebView, home.fullVerWebView);
+        // The guild's portraits on the right page, shown with its content "knights".
+        GameObject knights = new GameObject("knights");
+        knights.transform.parent = right.transform;
+        right.portrait.transform.parent = knights.transform;
+        right.portraitName.transform.parent = knights.transform;
+    }
+
+    /// <summary>A guild card prefab (not in the scene, so inactive).</summary>
+    static KnightsInfoCard Card(GameObject prefab)
+    {
+        prefab.SetActive(false);
+        return Player.Add<KnightsInfoCard>(prefab);
+    }
+
+    /// <summary>
+    /// A guild list's search button and search dialog (closed, its name input counting characters),
+    /// its sort button (to the sorting page's guild keys) and its scroll bar (paging at the end).
+    /// </summary>
+    static void Lists(UIFramePage page, GuildSearchPage search, ButtonController sort, UIScrollBar scrollbar)
+    {
+        search.gameObject.SetActive(false);
+        Counter(search.nameInput);
+        On(Child<UIButton>(page, "searchButton").gameObject, page, "OpenGuildSearchPage");
+        sort.location = null;
+        sort.goURL = BaseLobbyMode.sortingPageURL + "/guilds";
+        On(sort.gameObject, page, "Sorting");
+        scrollbar.onChange.Add(new EventDelegate(page, "OnScrollbarValueChange"));
+    }
+
+    /// <summary>Points a field at the scene's own object in place of its blank placeholder, which goes.</summary>
+    static T Wire<T>(T placeholder, T real) where T : Component
+    {
+        UnityEngine.Object.DestroyImmediate(placeholder.gameObject);
+        return real;
+    }
+
+    /// <summary>The input's character count (InputTextNum), following what is typed.</summary>
+    static void Counter(UIInput input)
+    {
+        input.onChange.Add(new EventDelegate(input.GetComponent<InputTextNum>() ?? Player.Add<InputTextNum>(input.gameObject), "UpdateDisplay"));
+    }
+
+    /// <summary>A button whose ButtonController closes location and goes to url when clicked.</summary>
+    static void Go(GameObject button, UIFramePage location, string url)
+    {
+        ButtonController go = button.GetComponent<ButtonController>() ?? Player.Add<ButtonController>(button);
+        go.location = location;
+        go.goURL = url;
+        On(button, go, "OnIconClick");
+    }
+
+    /// <summary>A button that calls the target's method (with those arguments) when clicked.</summary>
+    static void On(GameObject button, MonoBehaviour target, string method, params EventDelegate.Parameter[] args)
+    {
+        UIButton b = button.GetComponent<UIButton>() ?? Player.Add<UIButton>(button);
+        b.onClick.Add(new EventDelegate(target, method) { parameters = args });
     }
 
     static T Page<T>(GameObject root, string name, string url) where T : UIFramePage
@@ -169,15 +376,11 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Components whose screens come with later parts, each on a bare object: the guild search's
-    /// name input (InputTextNum) and a blinking caption (TwinkLabel).
+    /// Components whose screens come with later parts, each on a bare object: a blinking caption
+    /// (TwinkLabel).
     /// </summary>
     static void Widgets()
     {
-        GameObject name = new GameObject("NameInput");
-        UIInput input = Player.Add<UIInput>(name);
-        input.characterLimit = 12;
-        input.onChange.Add(new EventDelegate(Player.Add<InputTextNum>(name), "UpdateDisplay"));
         GameObject caption = new GameObject("Caption");
         Player.Add<UILabel>(caption).text = "touch";
         Player.Add<TwinkLabel>(caption).Speed = 2f;

@@ -1,5 +1,7 @@
 /// <summary>
-/// How an avatar unit looks: its parts, in place of the ones its data gives.
+/// A player's avatar as others see it: whose it is and the player's name.
 /// </summary>
 public class AvatarObject {
+	public string UID { get; set; }
+	public string name { get; set; }
 }

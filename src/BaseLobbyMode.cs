@@ -20,6 +20,7 @@ public class BaseLobbyMode : MonoBehaviour {
 	public static string homePageURL = "/homepage";
 
 	public MessageBox MessageBox;
+	public MessagePage InputMsg;
 	public GameObject ConnectingPage;
 	public Window WindowPage;
 
@@ -33,6 +34,7 @@ public class BaseLobbyMode : MonoBehaviour {
 		instance = this;
 		ConnectingPage.SetActive(false);
 		WindowPage.gameObject.SetActive(false);
+		InputMsg.gameObject.SetActive(false);
 	}
 
 	IEnumerator Start() {
@@ -137,6 +139,21 @@ public class BaseLobbyMode : MonoBehaviour {
 		UIFrameManager.CloseURL(homePageURL);
 	}
 
+	public WebViewPage GetHomePageWebView() {
+		return GetComponentInChildren<HomePage>(true).fullVerWebView;
+	}
+
+	/// <summary>
+	/// Starts a lobby tutorial, named by its file, the first time it is triggered on this device.
+	/// </summary>
+	public void TriggerTutorial(string file) {
+		if (ClientFlag.Get(file) > 0) {
+			return;
+		}
+		ClientFlag.Set(file, 1);
+		Debug.Log("Tutorial " + file);
+	}
+
 	public GachaContentPage GetGachaPage() {
 		return GetComponentInChildren<GachaContentPage>(true);
 	}
@@ -162,6 +179,51 @@ public class BaseLobbyMode : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Plays the animation of a unit's limit being broken, shown when a page opens after one (the
+	/// animation's art is not here).
+	/// </summary>
+	public void PlayBreakLimitKeyAnimation() {
+	}
+
+	/// <summary>
+	/// Told how an item use ended: the server's result, or the refusal's message.
+	/// </summary>
+	public delegate void UseItemCallback(string result);
+
+	/// <summary>
+	/// Uses num of an item (useType "use"): on the player, or on the unit or skill named (-1 for
+	/// none); then the player's data is fetched again. A refusal is shown and handed to onError.
+	/// </summary>
+	public IEnumerator UseItem(int itemID, int num, string useType, int unitID, int skillID, UseItemCallback onDone, UseItemCallback onError) {
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("itemID", itemID);
+		param.Add("num", num);
+		param.Add("type", useType);
+		param.Add("unitID", unitID);
+		param.Add("skillID", skillID);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("UseItem", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed || SRO.Result.StartsWith("error")) {
+			string msg = Caption.Get(SRO.Result);
+			OpenMsg(Caption.Get("Error"), msg, null);
+			if (onError != null) {
+				onError(msg);
+			}
+			yield break;
+		}
+		e = OnlyUpdateUserData();
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (onDone != null) {
+			onDone(SRO.Result);
+		}
+	}
+
 	// ---- dialogs -----------------------------------------------------------------------------
 
 	public void OpenConnectingPage() {
@@ -174,6 +236,18 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	public void OpenMsg(string title, string msg, MessageBox.Callback ok) {
 		MessageBox.Show(title, msg, ok, false);
+	}
+
+	/// <summary>
+	/// A dialog that asks for a text of at most limit characters; defaultText stands in the box
+	/// until the player types, and showCount shows the character count.
+	/// </summary>
+	public void OpenInputMsg(string title, string msg, MessagePage.Callback ok, MessagePage.Callback cancel, string defaultText, int limit, bool showCount) {
+		InputMsg.InputBox.characterLimit = limit;
+		InputMsg.InputBox.value = string.Empty;
+		InputMsg.InputBox.defaultText = defaultText;
+		InputMsg.Setup(title, msg, ok, cancel);
+		InputMsg.InputBox.GetComponent<InputTextNum>().SetVisiable(showCount);
 	}
 
 	/// <summary>

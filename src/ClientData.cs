@@ -88,6 +88,16 @@ public class ClientData {
 	/// </summary>
 	public WeaponSystem weaponSystem = new WeaponSystem();
 
+	/// <summary>
+	/// The player's own avatar, as others see it.
+	/// </summary>
+	public AvatarObject AvatarData = new AvatarObject();
+
+	/// <summary>
+	/// Other players' avatars as FetchAvatar last got them; null before the first fetch.
+	/// </summary>
+	public List<AvatarObject> FetchAvatarCache;
+
 	public List<ActivityDataObject> activityContent = new List<ActivityDataObject>();
 
 	/// <summary>
@@ -141,7 +151,11 @@ public class ClientData {
 	private static Dictionary<int, UnitPromotionObject> promotions = new Dictionary<int, UnitPromotionObject>();
 	private static List<GuildBuilding> guildBuildingData = new List<GuildBuilding>();
 	private static KnightsGuildSetting guildSetting;
+	private static List<GuildAchievement> guildAchievements = new List<GuildAchievement>();
+	private static List<KnightsGuildLevelUp> guildLevelUps = new List<KnightsGuildLevelUp>();
 	private static MasterDataSwitcher masterDataSwitcher;
+	private static List<ItemEffectInfo> itemEffects = new List<ItemEffectInfo>();
+	public const int ItemEffectAP = 1;
 
 	/// <summary>
 	/// Loads the static tables, through AssetManager, after the downloads are done.
@@ -167,7 +181,10 @@ public class ClientData {
 		weaponLvUpDesignTable = WeaponLvUpDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponLvUp.json"));
 		constDesignTable = ConstDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Const.json"));
 		guildSetting = Parse<KnightsGuildSetting>(assets.LoadTXT("StaticData/GuildSetting.txt"));
+		guildAchievements = Parse<List<GuildAchievement>>(assets.LoadTXT("StaticData/GuildAchievement.txt")) ?? new List<GuildAchievement>();
+		guildLevelUps = Parse<List<KnightsGuildLevelUp>>(assets.LoadTXT("StaticData/GuildLevelUp.txt")) ?? new List<KnightsGuildLevelUp>();
 		masterDataSwitcher = Parse<MasterDataSwitcher>(assets.LoadTXT("StaticData/MasterDataSwitcher.txt"));
+		itemEffects = Parse<List<ItemEffectInfo>>(assets.LoadTXT("StaticData/ItemEffect.txt")) ?? new List<ItemEffectInfo>();
 	}
 
 	public static MasterDataSwitcher GetMasterData() {
@@ -176,6 +193,17 @@ public class ClientData {
 
 	public static KnightsGuildSetting GetGuildSetting() {
 		return guildSetting;
+	}
+
+	public static List<GuildAchievement> GetGuildAchievement() {
+		return guildAchievements;
+	}
+
+	/// <summary>
+	/// The guild levels in rising order of their guild points.
+	/// </summary>
+	public static List<KnightsGuildLevelUp> GetGuildLevelUp() {
+		return guildLevelUps;
 	}
 
 	/// <summary>
@@ -223,6 +251,57 @@ public class ClientData {
 
 	public static GuildBuilding GetGuildBuildingStaticData(Predicate<GuildBuilding> match) {
 		return guildBuildingData.Find(match);
+	}
+
+	/// <summary>
+	/// Fetches those players' avatars ("GetAvatars") into FetchAvatarCache, in place of any older
+	/// ones of the same players.
+	/// </summary>
+	public IEnumerator FetchAvatar(List<string> UIDs, ServerResponseObject SRO) {
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UIDs", UIDs);
+		IEnumerator e = ServerUtil.RESTCall("GetAvatars", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed) {
+			Debug.LogWarning("GetAvatars failed!!! " + SRO.Result);
+			yield break;
+		}
+		if (FetchAvatarCache == null) {
+			FetchAvatarCache = new List<AvatarObject>();
+		}
+		foreach (AvatarObject ao in JsonMapper.ToObject<List<AvatarObject>>(SRO.Result)) {
+			FetchAvatarCache.RemoveAll(a => a.UID == ao.UID);
+			FetchAvatarCache.Add(ao);
+		}
+	}
+
+	/// <summary>
+	/// Fetches those players' data ("GetUserDataList") without the collections named in ignore
+	/// (see UserDataObject.GetIgnoreCollectionNames), in place of any older data of the same
+	/// players.
+	/// </summary>
+	public IEnumerator FetchUserData(List<string> UIDs, string[] ignore) {
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UIDs", UIDs);
+		param.Add("ignore", ignore);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("GetUserDataList", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed) {
+			Debug.LogWarning("GetUserDataList failed!!! " + SRO.Result);
+			yield break;
+		}
+		foreach (UserDataObject u in JsonMapper.ToObject<List<UserDataObject>>(SRO.Result)) {
+			userDataCache[u.UID] = u;
+		}
+	}
+
+	public AvatarObject GetAvatarWithUID(string UID) {
+		return FetchAvatarCache != null ? FetchAvatarCache.Find(a => a.UID == UID) : null;
 	}
 
 	public ClassObject GetClassData(int classID) {
@@ -308,6 +387,28 @@ public class ClientData {
 	/// </summary>
 	public int GetItemNum(int itemID) {
 		return UserData != null && UserData.items != null ? UserData.GetItemCount(itemID) : 0;
+	}
+
+	/// <summary>
+	/// The player's own record of that skill (its level), or null.
+	/// </summary>
+	public SkillObject GetSkill(int skillID) {
+		return UserData != null && UserData.skillObjs != null ? UserData.skillObjs.Find(s => s.id == skillID) : null;
+	}
+
+	/// <summary>
+	/// The effect of using that item, from StaticData/ItemEffect.txt; null for an item without one.
+	/// </summary>
+	public static ItemEffectInfo GetItemEffectInfo(int itemID) {
+		return itemEffects.Find(e => e.itemID == itemID);
+	}
+
+	/// <summary>
+	/// An item whose use gives the player AP (effect type ItemEffectAP).
+	/// </summary>
+	public static bool IsAPRecoverItem(int itemID) {
+		ItemEffectInfo effect = GetItemEffectInfo(itemID);
+		return effect != null && effect.effectType != null && Array.IndexOf(effect.effectType, ItemEffectAP) >= 0;
 	}
 
 	/// <summary>

@@ -25,10 +25,15 @@ public class Skill {
 	public const int UseEnemy = 1, UseAlly = 2, UseDamage = 4, UseHeal = 8, UseBuff = 16, UseDebuff = 32;
 
 	/// <summary>
-	/// The rows of the skills units use without equipping them: the counter, the combo's melee hit
-	/// and its ranged shot.
+	/// The index of the combo attack, the skill a weapon's combo level raises.
 	/// </summary>
-	public const int CounterSkillIndex = 3, ComboSkillIndex = 4, ComboShootSkillIndex = 5;
+	public const int ComboSkillIndex = 3;
+
+	/// <summary>
+	/// The rows of the other skills units use without equipping them: the counter and the combo's
+	/// ranged shot.
+	/// </summary>
+	public const int CounterSkillIndex = 4, ComboShootSkillIndex = 5;
 
 	public enum Type {
 		Attack,
@@ -46,6 +51,9 @@ public class Skill {
 	public int id { get; set; }
 	public string name { get; set; }
 	public Type skillType { get; set; }
+	public int Element { get; set; }
+	public int Rare { get; set; }
+	public int maxLv { get; set; }
 	/// <summary>
 	/// The skill's strength; for a summon, the summoned unit's id.
 	/// </summary>
@@ -113,8 +121,29 @@ public class Skill {
 	/// </summary>
 	public int UniqueFXAnimationTime { get; set; }
 
+	/// <summary>
+	/// The skill's name as the player's language gives it.
+	/// </summary>
 	public string Name {
-		get { return name; }
+		get { return Caption.Get("Skill_" + id); }
+	}
+
+	public int GetMaxLv() {
+		return maxLv;
+	}
+
+	/// <summary>
+	/// A value to sort by, named as the sorting page's keys: "Rare", "SkillType", "Element",
+	/// "Power"; 0 for other keys.
+	/// </summary>
+	public int GetPropertyByStr(string key) {
+		switch (key) {
+		case "Rare": return Rare;
+		case "SkillType": return (int)skillType;
+		case "Element": return Element;
+		case "Power": return Power;
+		}
+		return 0;
 	}
 
 	public int Range {

@@ -1,5 +1,5 @@
 /// <summary>
-/// A skill the player holds, as the server lists it, and its level.
+/// A skill the player holds, as the server lists it, with the level it has reached.
 /// </summary>
 public class SkillObject {
 	public int id { get; set; }

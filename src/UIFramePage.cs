@@ -11,6 +11,15 @@ public class UIFramePage : MonoBehaviour {
 	public string URL;
 
 	/// <summary>
+	/// The URL that closes the page where it stands: the tab page that shows it, else its own.
+	/// </summary>
+	public string positionURL {
+		get { return string.IsNullOrEmpty(location) ? URL : location; }
+		set { location = value; }
+	}
+	private string location;
+
+	/// <summary>
 	/// The sort key the sorting page chose for this page.
 	/// </summary>
 	[HideInInspector]
@@ -31,8 +40,15 @@ public class UIFramePage : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Shows the caption of sortingKey; pages with a sort button override it.
+	/// The caption of sortingKey, as RefreshSortCap last made it, for the page's sort label.
+	/// </summary>
+	[HideInInspector]
+	public string sortCap;
+
+	/// <summary>
+	/// Makes sortCap, the caption of sortingKey.
 	/// </summary>
 	public virtual void RefreshSortCap() {
+		sortCap = Caption.Get(sortingKey);
 	}
 }

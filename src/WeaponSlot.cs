@@ -5,15 +5,26 @@ using UnityEngine;
 /// with the unit's light.
 /// </summary>
 public class WeaponSlot : MonoBehaviour {
-	public bool isMainHand = true;
-	public string model = string.Empty;
+	public bool isMainHand;
 	public float globalLighting = 1f;
-
-	public void EquipWeapon(string weaponModel) {
-		model = weaponModel;
-	}
+	private GameObject weaponModel;
 
 	public void SetGA(float ga) {
 		globalLighting = ga;
+	}
+
+	/// <summary>
+	/// Puts the weapon model of that name in this hand (the art is not here: a blank object named
+	/// after it); an empty name leaves the hand empty.
+	/// </summary>
+	public void EquipWeapon(string modelName) {
+		if (weaponModel != null) {
+			Destroy(weaponModel);
+		}
+		weaponModel = null;
+		if (!string.IsNullOrEmpty(modelName)) {
+			weaponModel = new GameObject(modelName);
+			weaponModel.transform.parent = transform;
+		}
 	}
 }

@@ -856,7 +856,7 @@ public class WeaponSystem {
 	/// <param name="type">Type.</param>
 	/// <param name="weapons">Weapons.</param>
 	private void SortWeapons(WeaponListSortType type, ref List<WeaponObject> weapons) {
-		if(type == WeaponListSortType.NONE) {
+		if(type == WeaponListSortType.NONE || type == WeaponListSortType.Seniority) {
 			return;
 		}
 
@@ -1486,7 +1486,7 @@ public class WeaponSystem {
 			SetWeapon(weapon, uuid, unitID);
 			wro.Done(0);
 		} else {
-			string errorCode = JsonMapper.ToObject<string>(sro.Result);
+			string errorCode = sro.Result;
 			wro.Done(errorCode);
 		}
 	}
@@ -1524,7 +1524,7 @@ public class WeaponSystem {
 			SetWeapon(weapon, uuid);
 			wro.Done(0);
 		} else {
-			string errorCode = JsonMapper.ToObject<string>(sro.Result);
+			string errorCode = sro.Result;
 			wro.Done(errorCode);
 		}
 	}
@@ -1569,7 +1569,7 @@ public class WeaponSystem {
 			}
 			wro.Done(0);
 		} else {
-			string errorCode = JsonMapper.ToObject<string>(sro.Result);
+			string errorCode = sro.Result;
 			wro.Done(errorCode);
 		}
 	}
