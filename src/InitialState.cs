@@ -5,8 +5,8 @@ using UnityEngine;
 /// selects it and lights its move range; a click on a lit cell moves it there along its path (on
 /// its own cell, it stays) and shows its actions. A skill lights its range; a click on a lit cell
 /// aims it (a single-target skill needs a unit there, a summon an empty cell) and lights the cells
-/// it affects, which OK confirms and Cancel takes back. Stay ends the unit's action, Back goes a
-/// step back (after a move, to the cell it came from).
+/// it affects, which OK confirms and Cancel takes back; Back goes back to the actions. Stay ends the
+/// unit's action.
 /// </summary>
 public class InitialState : StageInputState {
 	private Unit unit;
@@ -99,15 +99,9 @@ public class InitialState : StageInputState {
 			Stay();
 			break;
 		case GameState.Actions.Back:
-			if (sc.gameState.CurrentState == GameState.State.SelectActionTarget) {
-				sc.TurnOffCells();
-				sc.SetGridCallback(null);
-				unit.PopActions();
-			}
-			else {
-				unit.SetPosition(unit.lastGridPos);
-				SelectUnit(unit);
-			}
+			sc.TurnOffCells();
+			sc.SetGridCallback(null);
+			unit.PopActions();
 			break;
 		}
 	}

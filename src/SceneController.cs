@@ -232,6 +232,9 @@ public class SceneController : MonoBehaviour {
 		gameState.ChangeTurn(-1);
 	}
 
+	/// <summary>
+	/// The battle's clock starts: the result shows the time from here.
+	/// </summary>
 	public void StartTimer() {
 		startTime = Time.time;
 	}
@@ -325,7 +328,7 @@ public class SceneController : MonoBehaviour {
 
 	/// <summary>
 	/// A side's turn begins: its units may act again from where they stand, their cooldowns go down
-	/// one turn and their buffs that give or take HP work.
+	/// one turn and their buffs that give or take HP work (leaving at least 1 HP).
 	/// </summary>
 	private void BeginTurn(int team) {
 		gameState.ChangeTurn(team);
@@ -468,7 +471,7 @@ public class SceneController : MonoBehaviour {
 		QuestObject.ForceLoadQuests(QuestPassData.AreaID);
 		GameObject result = StageMode.instance.BattleResultUI;
 		result.SetActive(true);
-		result.GetComponent<StageClearPanel>().Show(cleared, reward);
+		result.GetComponent<StageClearPanel>().Show(cleared, reward, (int)(Time.time - startTime));
 	}
 
 	/// <summary>

@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// The battle's result: cleared or failed and what the server gave for it; OK goes back to the
-/// lobby (to the title's loading screen after the tutorial, which is then over).
+/// The battle's result: cleared or failed, what the server gave for it and the time it took; OK
+/// goes back to the lobby (to the title's loading screen after the tutorial, which is then over).
 /// </summary>
 public class StageClearPanel : MonoBehaviour {
 	/// <summary>
@@ -16,6 +16,7 @@ public class StageClearPanel : MonoBehaviour {
 
 	public UILabel TitleLabel;
 	public UILabel RewardLabel;
+	public UILabel TimeLabel;
 
 	/// <summary>
 	/// Every unit the player's side brought, fallen ones at 0.
@@ -33,9 +34,13 @@ public class StageClearPanel : MonoBehaviour {
 		return list;
 	}
 
-	public void Show(bool cleared, string reward) {
+	/// <summary>
+	/// The result, what the server gave and the battle's time in seconds (as minutes:seconds).
+	/// </summary>
+	public void Show(bool cleared, string reward, int seconds) {
 		TitleLabel.text = Caption.Get(cleared ? "StageClear" : "StageFailed");
 		RewardLabel.text = reward;
+		TimeLabel.text = (seconds / 60) + ":" + (seconds % 60).ToString("00");
 		gameObject.SetActive(true);
 	}
 

@@ -18,10 +18,6 @@ public class StageInputHandler {
 		return instance;
 	}
 
-	public StageInputState State {
-		get { return state; }
-	}
-
 	public void ChangeState<T>() where T : StageInputState, new() {
 		state = new T();
 		state.Enter();
