@@ -58,6 +58,8 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	private IEnumerator RenewProcess() {
 		yield return StartCoroutine(UpdateUserData(false));
+		yield return Resources.UnloadUnusedAssets();
+		InitPrefab.WaitResUnload = false;
 		GoHomePage();
 	}
 
