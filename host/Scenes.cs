@@ -77,6 +77,61 @@ public static class Scenes
         Backpack(root, right);
         WeaponDetail(root);
         Knights(root, home, right);
+        Units(root, right);
+    }
+
+    /// <summary>
+    /// The units: the team page ("/editteampage/", a card a slot); the unit lists (SelectListPage)
+    /// for a team slot ("/selectunitpage/", one pick), to dismiss ("/dismissunitpage/") or lock and
+    /// unlock ("/lockedunitspage/") several, and for an item used on a unit ("/usekeypage/",
+    /// SelectListPageVer2, one pick, back to the backpack), each with its grid in its scroll view,
+    /// its sort and filter buttons, the right page and its back button; the unit detail page
+    /// ("/unitdetailpage/ID", its transfer button) and the promotion page over it
+    /// ("/transferpage/"), which shares the detail page's unit card.
+    /// </summary>
+    static void Units(GameObject root, SwitchContentPage right)
+    {
+        EditTeamPage team = Page<EditTeamPage>(root, "EditTeamPage", "/editteampage/");
+        UnityEngine.Object.Destroy(team.teamCardPrefab);
+        team.teamCardPrefab = Prefab<UnitsCard>(team, "TeamCard");
+        BackButton(team);
+        string[][] lists = { new[] { "SelectUnitPage", "/selectunitpage/", "False", team.URL }, new[] { "DismissUnitPage", "/dismissunitpage/", "True", team.URL },
+            new[] { "LockedUnitsPage", "/lockedunitspage/", "True", team.URL }, new[] { "UseKeyPage", "/usekeypage/", "False", "/backpackpage/" } };
+        foreach (string[] l in lists)
+        {
+            SelectListPage page = l[0] == "UseKeyPage" ? Page<SelectListPageVer2>(root, l[0], l[1]) : Page<SelectListPage>(root, l[0], l[1]);
+            page.multipleChecked = bool.Parse(l[2]);
+            page.RightPage = Wire(page.RightPage, right);
+            foreach (GameObject placeholder in new[] { page.CardPrefab, page.itemCardPrefab, page.cardBehavior.gameObject })
+                UnityEngine.Object.Destroy(placeholder);
+            page.cardBehavior = null;
+            page.CardPrefab = Prefab<UnitsCard>(page, "UnitCard");
+            page.itemCardPrefab = Prefab<ItemCard>(page, "ItemCard");
+            page.TheGrid.transform.parent = page.TheScroll.transform;
+            page.TheScroll.verticalScrollBar = Child<UIScrollBar>(page.TheScroll, "ScrollBar");
+            page.TheScroll.verticalScrollBar.value = 0f;
+            page.backButton.goURL = l[3];
+            Set(page.backButton, "useBackKey", true);
+            page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/units";
+            page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/unit";
+            page.sortBtn.location = page.filterBtn.location = null;
+        }
+
+        UnitDetailPage detail = Page<UnitDetailPage>(root, "UnitDetailPage", "/unitdetailpage/");
+        detail.BackTeamButton.goURL = team.URL;
+        Set(detail.BackTeamButton, "useBackKey", true);
+        TransferPage transfer = Page<TransferPage>(root, "TransferPage", "/transferpage/");
+        Go(Child<UIButton>(detail, "transferButton").gameObject, null, transfer.URL);
+        transfer.Root = Wire(transfer.Root, detail);
+        transfer.backStatus = Wire(transfer.backStatus, detail.unitCard);
+        UnityEngine.Object.Destroy(transfer.PromoteCardPrefab);
+        transfer.PromoteCardPrefab = Prefab<PromotionCard>(transfer, "PromotionCard");
+        transfer.BeforeUnitsCard.transform.parent = transfer.UnitBefore.transform;
+        transfer.AfterUnitsCard.transform.parent = transfer.UnitAfter.transform;
+        ButtonController back = Child<ButtonController>(transfer, "BackButton");
+        back.location = transfer;
+        back.goURL = detail.URL;
+        Set(back, "useBackKey", true);
     }
 
     /// <summary>

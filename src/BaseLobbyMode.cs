@@ -19,6 +19,18 @@ public class BaseLobbyMode : MonoBehaviour {
 	public static string filterPageURL = "/filterpage";
 	public static string homePageURL = "/homepage";
 
+	/// <summary>
+	/// The player's team was changed here (a unit put in or taken out of a slot); CommitTeammate
+	/// sends it.
+	/// </summary>
+	public static bool deployCommitTeammate = false;
+
+	/// <summary>
+	/// Unit cards made for the lobby's lists, kept to be used again.
+	/// </summary>
+	[HideInInspector]
+	public List<UnitsCard> unitCards = new List<UnitsCard>();
+
 	public MessageBox MessageBox;
 	public MessagePage InputMsg;
 	public GameObject ConnectingPage;
@@ -226,6 +238,88 @@ public class BaseLobbyMode : MonoBehaviour {
 		}
 	}
 
+	// ---- units ------------------------------------------------------------------------------
+
+	/// <summary>
+	/// Sends the player's current team ("SetTeam") where it was changed; a refusal is shown and the
+	/// player's data fetched again.
+	/// </summary>
+	public IEnumerator CommitTeammate() {
+		if (!deployCommitTeammate) {
+			yield break;
+		}
+		deployCommitTeammate = false;
+		UserDataObject user = ClientData.instance.UserData;
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("teamIdx", user.teamCurrent);
+		param.Add("team", user.GetTeamList(-1));
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("SetTeam", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed || SRO.Result.StartsWith("error")) {
+			OpenMsg(Caption.Get("Error"), Caption.Get(SRO.Result), null);
+			e = OnlyUpdateUserData();
+			while (e.MoveNext()) {
+				yield return e.Current;
+			}
+			RefreshTeammates();
+		}
+	}
+
+	/// <summary>
+	/// Shows the player's team again where the lobby shows it (the team page, when open).
+	/// </summary>
+	public void RefreshTeammates() {
+		EditTeamPage page = GetComponentInChildren<EditTeamPage>();
+		if (page != null) {
+			page.Refresh();
+		}
+	}
+
+	/// <summary>
+	/// Locks or unlocks the player's units unitIDs ("LockUnits"), fetches the player's data again,
+	/// then calls done; a refusal is shown.
+	/// </summary>
+	public IEnumerator lockedunits(List<int> unitIDs, bool locked, System.Action done) {
+		OpenConnectingPage();
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("unitIDArr", unitIDs);
+		param.Add("locked", locked);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("LockUnits", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed || SRO.Result.StartsWith("error")) {
+			OpenMsg(Caption.Get("Error"), Caption.Get(SRO.Result), null);
+		}
+		e = OnlyUpdateUserData();
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		CloseConnectingPage();
+		if (done != null) {
+			done();
+		}
+	}
+
+	/// <summary>
+	/// Plays the events the server queued for the player (such as a story scene after a
+	/// promotion), one after another; the story scenes' player is not here, so each is logged.
+	/// </summary>
+	public IEnumerator RunEvent() {
+		List<EventQueueObject> events = ClientData.instance.UserData.eventQueue;
+		if (events == null) {
+			yield break;
+		}
+		foreach (EventQueueObject ev in events) {
+			Debug.Log("Event " + ev.type + " " + ev.param);
+			yield return null;
+		}
+	}
+
 	// ---- dialogs -----------------------------------------------------------------------------
 
 	public void OpenConnectingPage() {
@@ -238,6 +332,13 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	public void OpenMsg(string title, string msg, MessageBox.Callback ok) {
 		MessageBox.Show(title, msg, ok, false);
+	}
+
+	/// <summary>
+	/// A question: OK and cancel, each with its callback.
+	/// </summary>
+	public void OpenMsg(string title, string msg, MessageBox.Callback ok, MessageBox.Callback cancel) {
+		MessageBox.Show(title, msg, ok, cancel);
 	}
 
 	/// <summary>

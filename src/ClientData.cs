@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using LitJson;
 
 /// <summary>
@@ -156,6 +157,7 @@ public class ClientData {
 	private static MasterDataSwitcher masterDataSwitcher;
 	private static List<ItemEffectInfo> itemEffects = new List<ItemEffectInfo>();
 	public const int ItemEffectAP = 1;
+	public const int ItemEffectLimitBreak = 2;
 
 	/// <summary>
 	/// Loads the static tables, through AssetManager, after the downloads are done.
@@ -324,6 +326,40 @@ public class ClientData {
 	}
 
 	/// <summary>
+	/// The ids of the player's units that pass filter (all for null), sorted by key: "Seniority" in
+	/// the order owned, "ID" and "UnitElem" rising, any other key by the unit's value, highest first
+	/// (ties in the order owned); with teamFirst the members of the mode's team come first.
+	/// </summary>
+	public List<int> SortUnit(string key, SelectListPage.Filter filter, bool teamFirst, EditKnightTeamPage.editMode mode) {
+		List<UnitObject> owned = UserData.units;
+		List<int> team = teamFirst ? UserData.GetKnightGVETeamAllList() : new List<int>();
+		Func<UnitObject, int> rank = u => -u.GetPropertyByStr(key);
+		if (key == "Seniority") {
+			rank = u => owned.IndexOf(u);
+		}
+		else if (key == "ID") {
+			rank = u => u.id;
+		}
+		else if (key == "UnitElem") {
+			rank = u => u.GetPropertyByStr(key);
+		}
+		return owned.Where(u => filter == null || filter(u.id)).OrderBy(u => team.Contains(u.id) ? 0 : 1).ThenBy(rank).Select(u => u.id).ToList();
+	}
+
+	/// <summary>
+	/// The units among unitIDs whose rarity is in rares and element in elems; with noShowMaxLv
+	/// not those at their highest level.
+	/// </summary>
+	public List<int> FilterUnits(List<int> unitIDs, List<int> rares, List<int> elems, bool noShowMaxLv) {
+		return unitIDs.FindAll(id => {
+			UnitDataObject data = GetUnitData(id);
+			UnitObject unit = GetUnit(id);
+			return data != null && rares.Contains(data.rare) && elems.Contains(data.element)
+				&& !(noShowMaxLv && unit != null && unit.GetLv() >= unit.GetMaxLv());
+		});
+	}
+
+	/// <summary>
 	/// The player's own data for the player's UID, else that player's data as last fetched, or null.
 	/// </summary>
 	public UserDataObject GetUserDataWithUID(string uid) {
@@ -409,6 +445,14 @@ public class ClientData {
 	public static bool IsAPRecoverItem(int itemID) {
 		ItemEffectInfo effect = GetItemEffectInfo(itemID);
 		return effect != null && effect.effectType != null && Array.IndexOf(effect.effectType, ItemEffectAP) >= 0;
+	}
+
+	/// <summary>
+	/// An item used on a unit, whose limit it breaks (effect type ItemEffectLimitBreak).
+	/// </summary>
+	public static bool IsLimitBreakItem(int itemID) {
+		ItemEffectInfo effect = GetItemEffectInfo(itemID);
+		return effect != null && effect.effectType != null && Array.IndexOf(effect.effectType, ItemEffectLimitBreak) >= 0;
 	}
 
 	/// <summary>

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using ServerResponseObject = ServerUtil.ServerResponseObject;
 
 /// <summary>
 /// Unit list page that lists owned units and supports single pick, multi-select for dismiss or

@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// The lobby's right-hand page: it shows the one child named by the URL's third part,
 /// "/switchcontentpage/backpack/" shows "backpack", and hides the others. The backpack's child
-/// shows the chosen skill or item; an AP recovery item can be used from there.
+/// shows the chosen skill or item; an AP recovery item can be used from there, an item used on a unit
+/// opens the list of units for it.
 /// </summary>
 public class SwitchContentPage : UIFramePage {
 	public UISprite portrait;
@@ -15,6 +16,11 @@ public class SwitchContentPage : UIFramePage {
 	public APRecoverCard apRecoverCard;
 	public UILabel apLabel;
 	public GameObject useButton;
+
+	/// <summary>
+	/// The unit list where an item used on a unit (a limit break) is given its unit.
+	/// </summary>
+	public string useItemOnUnitURL = "/usekeypage/";
 
 	private string shownContent = string.Empty;
 	private GameObject displayObject;
@@ -64,13 +70,20 @@ public class SwitchContentPage : UIFramePage {
 			apLabel.text = "AP " + ClientData.instance.UserData.GetAP() + "/" + ClientData.instance.UserData.GetAPMax();
 		}
 		apLabel.gameObject.SetActive(ap);
-		useButton.SetActive(ap && num > 0);
+		useButton.SetActive((ap || ClientData.IsLimitBreakItem(id)) && num > 0);
 	}
 
 	/// <summary>
-	/// Uses one of the chosen item, then shows the backpack's items again.
+	/// Uses one of the chosen item, then shows the backpack's items again; an item used on a unit
+	/// opens the unit list to choose the unit.
 	/// </summary>
 	public void UseBackpackItem() {
+		if (ClientData.IsLimitBreakItem(backpackID)) {
+			SelectListPage page = UIFrameManager.GetPageFromURL(useItemOnUnitURL) as SelectListPage;
+			page.itemID = backpackID;
+			UIFrameManager.GoURL(useItemOnUnitURL);
+			return;
+		}
 		StartCoroutine(UsingBackpackItem());
 	}
 

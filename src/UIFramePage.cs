@@ -36,7 +36,11 @@ public class UIFramePage : MonoBehaviour {
 	public virtual void OnOpen(string[] param) {
 	}
 
+	/// <summary>
+	/// Closing hides the page.
+	/// </summary>
 	public virtual void OnClose() {
+		gameObject.SetActive(false);
 	}
 
 	/// <summary>

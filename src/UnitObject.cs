@@ -15,6 +15,10 @@ public class UnitObject {
 	/// The uuid of the equipped weapon the unit fights with; empty for none.
 	/// </summary>
 	public string weapon { get; set; }
+	/// <summary>
+	/// A locked unit is kept: it can't be dismissed.
+	/// </summary>
+	public bool locked { get; set; }
 
 	/// <summary>
 	/// The highest level whose experience, on the unit's experience curve, the unit has reached.
@@ -31,5 +35,45 @@ public class UnitObject {
 			lv = l;
 		}
 		return lv;
+	}
+
+	/// <summary>
+	/// The highest level the unit may reach: its rarity's, and 5 more for each limit break.
+	/// </summary>
+	public int GetMaxLv() {
+		UnitDataObject data = ClientData.GetUnitData(id);
+		return (data != null ? data.GetMaxLv() : 1) + limit * 5;
+	}
+
+	/// <summary>
+	/// The karma (KP) that dismissing the unit pays back, by its level and limit breaks.
+	/// </summary>
+	public int GetKP() {
+		UnitDataObject data = ClientData.GetUnitData(id);
+		return data != null ? data.GetKP(GetLv(), limit) : 0;
+	}
+
+	/// <summary>
+	/// The unit's value of a sorting key (as UnitDataObject.GetPropertyByStr names them), at the
+	/// unit's level and limit breaks; -1 for an unknown unit or key.
+	/// </summary>
+	public int GetPropertyByStr(string str) {
+		UnitDataObject d = ClientData.GetUnitData(id);
+		if (d == null) {
+			return -1;
+		}
+		int lv = GetLv();
+		switch (str) {
+		case "Level": return lv;
+		case "LimitBreak": return limit;
+		case "HP": return UnitNumericalData.getNewHp(d.maxHP, (UnitNumericalData.TalentType)d.curveHP, lv);
+		case "Attack": return UnitNumericalData.getNewAtk(d.maxAtk, (UnitNumericalData.TalentType)d.curveAtk, lv);
+		case "Defence": return UnitNumericalData.getNewDef(d.maxDef, (UnitNumericalData.TalentType)d.curveDef, lv);
+		case "MagicPower": return UnitNumericalData.getNewMp(d.maxMag, (UnitNumericalData.TalentType)d.curveMag, lv);
+		case "Accuracy": return UnitNumericalData.getNewHit(d.maxHit, (UnitNumericalData.TalentType)d.curveHit, lv);
+		case "Dodge": return UnitNumericalData.getNewDod(d.maxDod, (UnitNumericalData.TalentType)d.curveDod, lv);
+		case "CriticalHit": return UnitNumericalData.getNewCrt(d.maxCri, (UnitNumericalData.TalentType)d.curveCri, lv);
+		}
+		return d.GetPropertyByStr(str);
 	}
 }

@@ -11,9 +11,10 @@ public enum UnitCardType {
 
 /// <summary>
 /// A unit's card: which unit, of which player; the unit's head in its rarity's border, with its
-/// name and level unless only the head is shown.
+/// name and level unless only the head is shown. In a unit list (parent) a click picks the unit,
+/// or in a multiple choice adds or takes it from the choice.
 /// </summary>
-public class UnitsCard : MonoBehaviour {
+public class UnitsCard : UnitCard {
 	public UISprite headSprite;
 	public UISprite BorderSprite;
 	public UILabel NameLabel;
@@ -24,6 +25,29 @@ public class UnitsCard : MonoBehaviour {
 	public int unitID;
 	[HideInInspector]
 	public string UID;
+
+	public UIStarCount Rare;
+	public MyUnitSprite unitSprite;
+	public UILabel MaxLvLabel;
+	public UISprite LockSprite;
+	public UILabel KPLabel;
+	public UILimitCount LimitCount;
+	public UISprite IdentitySprite;
+	/// <summary>
+	/// The unit's values (HP, attack, defence, magic power), shown or hidden by SwitchStatus.
+	/// </summary>
+	public GameObject StatusAbility;
+	public UILabel AbilityLabel;
+
+	[System.NonSerialized]
+	public SelectListPage parent;
+	[HideInInspector]
+	public bool isMultiChose;
+	/// <summary>
+	/// In a single choice, the button a click on the card presses too (none: only the pick).
+	/// </summary>
+	[System.NonSerialized]
+	public ButtonController btnController;
 
 	/// <summary>
 	/// The round border of a rarity: "circle_border_3" for rarity 3, "circle_border_0" for none.
@@ -51,6 +75,102 @@ public class UnitsCard : MonoBehaviour {
 	public void SelectCard(bool selected) {
 		if (selector != null) {
 			selector.SetSelect(selected);
+		}
+	}
+
+	/// <summary>
+	/// Shows only the unit's head (Setup with onlyhead); the flags are Setup's.
+	/// </summary>
+	public void setOnlyHead(int unitID, bool isQuestRelated_, bool isNeedObtainNew_, bool isFriend_) {
+		Setup(unitID, UnitCardType.onlyhead, isQuestRelated_, isNeedObtainNew_);
+	}
+
+	/// <summary>
+	/// Shows the lock mark of a locked unit of the player's, where show.
+	/// </summary>
+	public void ShowLocked(bool show) {
+		UnitObject unit = ClientData.instance.GetUnit(unitID);
+		LockSprite.gameObject.SetActive(show && unit != null && unit.locked);
+	}
+
+	/// <summary>
+	/// Shows the karma that dismissing the unit pays back, where open.
+	/// </summary>
+	public void OpenKPLabel(bool open) {
+		UnitObject unit = ClientData.instance.GetUnit(unitID);
+		KPLabel.text = unit != null ? unit.GetKP() + " KP" : string.Empty;
+		KPLabel.gameObject.SetActive(open);
+	}
+
+	/// <summary>
+	/// Shows the unit's limit breaks, where open.
+	/// </summary>
+	public void OpenLimit(bool open) {
+		UnitObject unit = ClientData.instance.GetUnit(unitID);
+		LimitCount.limit = unit != null ? unit.limit : 0;
+		LimitCount.Modify();
+		LimitCount.gameObject.SetActive(open);
+	}
+
+	/// <summary>
+	/// Marks the unit's place (sprite "leader" or "friend"), or no mark.
+	/// </summary>
+	public void OpenIdentitySprite(bool open, string spriteName) {
+		IdentitySprite.spriteName = spriteName;
+		IdentitySprite.gameObject.SetActive(open);
+	}
+
+	/// <summary>
+	/// Shows the values of that unit (at its level and limit breaks).
+	/// </summary>
+	public void SetAbility(UnitObject unit) {
+		string text = string.Empty;
+		foreach (string key in new string[] { "HP", "Attack", "Defence", "MagicPower" }) {
+			text += (text.Length > 0 ? " " : string.Empty) + Caption.Get(key) + " " + unit.GetPropertyByStr(key);
+		}
+		AbilityLabel.text = text;
+	}
+
+	/// <summary>
+	/// Hides the values where they are shown (shown true), else shows them.
+	/// </summary>
+	public void SwitchStatus(bool shown) {
+		StatusAbility.SetActive(!shown);
+	}
+
+	/// <summary>
+	/// A unit of that id at level 1, with no limit breaks and no skills.
+	/// </summary>
+	public static UnitObject GetLvOneUnitObject(int unitID) {
+		return CreateUnitObjectLvLimit(unitID, 1, 0);
+	}
+
+	/// <summary>
+	/// A unit of that id with the experience its curve needs for level lv, and limit breaks.
+	/// </summary>
+	public static UnitObject CreateUnitObjectLvLimit(int unitID, int lv, int limit) {
+		UnitObject unit = new UnitObject();
+		unit.id = unitID;
+		unit.limit = limit;
+		unit.skill1 = unit.skill2 = unit.skill3 = -1;
+		UnitDataObject data = ClientData.GetUnitData(unitID);
+		LevelInfoObject info = ClientData.GetLevelInfo(lv);
+		int curve = data != null ? data.curveExp : 0;
+		unit.exp = info != null && info.expType != null && curve < info.expType.Length ? info.expType[curve] : 0;
+		return unit;
+	}
+
+	void OnClick() {
+		if (parent == null) {
+			return;
+		}
+		if (isMultiChose) {
+			parent.SelectUnitIDs(this);
+			return;
+		}
+		parent.SelectUnit(this);
+		if (btnController != null) {
+			btnController.OnIconClick();
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for the game's server: using an item. The item's effect comes from the game's design
-// table (Resources/StaticData/ItemEffect.txt of the output); effect type 1 gives AP.
+// table (Resources/StaticData/ItemEffect.txt of the output); effect type 1 gives AP, type 2 breaks
+// the limit of the unit named (Units.cs).
 using System.Globalization;
 using LitJson;
 
@@ -18,6 +19,7 @@ namespace GameServer
             int id = Int(req, "itemID"), num = Int(req, "num");
             JsonData effect = Row(Table("ItemEffect.txt"), "itemID", id);
             if (num < 1 || Held(user, "item", id) < num) return "error_NotEnoughItem";
+            if (effect != null && Contains(effect["effectType"], LimitEffect)) return UseOnUnit(user, req, id, num, effect);
             if (effect == null || !Contains(effect["effectType"], 1)) return "error_CantUseItem";
             JsonData result = Obj();
             Take(user, "item", id, num, result);
