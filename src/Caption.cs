@@ -1,11 +1,4 @@
 /// <summary>
-/// Which caption of a thing: its name.
-/// </summary>
-public enum CaptionType {
-	Name,
-}
-
-/// <summary>
 /// Caption text by key, with {0}, {1}... filled from the arguments.
 /// </summary>
 public class Caption {
@@ -18,9 +11,9 @@ public class Caption {
 	}
 
 	/// <summary>
-	/// The caption of an item or a skill of the shop: "Item_1" is item 1's name.
+	/// The name or description of a skill or item: "Item_1", "Item_Info_1".
 	/// </summary>
-	public static string GetItemCaption(ShopItemType type, int id, CaptionType captionType) {
-		return Get((type == ShopItemType.Skill ? "Skill_" : "Item_") + id);
+	public static string GetItemCaption(ShopItemType type, int id, CaptionType caption) {
+		return Get((type == ShopItemType.Skill ? "Skill_" : "Item_") + (caption == CaptionType.Info ? "Info_" : "") + id);
 	}
 }

@@ -332,7 +332,7 @@ public class ClientData {
 	/// </summary>
 	public List<int> SortUnit(string key, SelectListPage.Filter filter, bool teamFirst, EditKnightTeamPage.editMode mode) {
 		List<UnitObject> owned = UserData.units;
-		List<int> team = teamFirst ? UserData.GetKnightGVETeamAllList() : new List<int>();
+		List<int> team = !teamFirst ? new List<int>() : mode == EditKnightTeamPage.editMode.GVE ? UserData.GetKnightGVETeamAllList() : UserData.GetKnightGVGTeamAllList();
 		Func<UnitObject, int> rank = u => -u.GetPropertyByStr(key);
 		if (key == "Seniority") {
 			rank = u => owned.IndexOf(u);

@@ -1,17 +1,20 @@
 using UnityEngine;
 
 /// <summary>
-/// A unit's limit breaks: Modify shows limit on the label (and so does each frame).
+/// A unit's limit break count: Modify shows limit on its label.
 /// </summary>
 public class UILimitCount : MonoBehaviour {
 	public int limit;
 	public UILabel limitLabel;
 
-	void Update() {
-		Modify();
-	}
-
 	public void Modify() {
 		limitLabel.text = "+" + limit;
+	}
+
+	/// <summary>
+	/// Shows limit each frame too, so that setting it is enough.
+	/// </summary>
+	void Update() {
+		Modify();
 	}
 }

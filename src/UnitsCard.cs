@@ -20,27 +20,29 @@ public class UnitsCard : UnitCard {
 	public UILabel NameLabel;
 	public UILabel LvLabel;
 	public SelectBorder selector;
+	public UIStarCount Rare;
+	public MyUnitSprite unitSprite;
+	public UISprite IdentitySprite;
+	/// <summary>
+	/// The card's panel of the unit's abilities, shown in place of its status.
+	/// </summary>
+	public GameObject StatusAbility;
+	public UILabel AbilityLabel;
+	public UILabel MaxLvLabel;
+	public UISprite LockSprite;
+	public UILabel KPLabel;
+	public UILimitCount LimitCount;
 
 	[HideInInspector]
 	public int unitID;
 	[HideInInspector]
 	public string UID;
 
-	public UIStarCount Rare;
-	public MyUnitSprite unitSprite;
-	public UILabel MaxLvLabel;
-	public UISprite LockSprite;
-	public UILabel KPLabel;
-	public UILimitCount LimitCount;
-	public UISprite IdentitySprite;
 	/// <summary>
-	/// The unit's values (HP, attack, defence, magic power), shown or hidden by SwitchStatus.
+	/// The page that made the card (a unit list: a click on the card picks its unit there).
 	/// </summary>
-	public GameObject StatusAbility;
-	public UILabel AbilityLabel;
-
 	[System.NonSerialized]
-	public SelectListPage parent;
+	public UIFramePage parent;
 	[HideInInspector]
 	public bool isMultiChose;
 	/// <summary>
@@ -79,9 +81,9 @@ public class UnitsCard : UnitCard {
 	}
 
 	/// <summary>
-	/// Shows only the unit's head (Setup with onlyhead); the flags are Setup's.
+	/// Only the unit's head.
 	/// </summary>
-	public void setOnlyHead(int unitID, bool isQuestRelated_, bool isNeedObtainNew_, bool isFriend_) {
+	public void setOnlyHead(int unitID, bool isQuestRelated_, bool isNeedObtainNew_, bool showNew) {
 		Setup(unitID, UnitCardType.onlyhead, isQuestRelated_, isNeedObtainNew_);
 	}
 
@@ -113,11 +115,11 @@ public class UnitsCard : UnitCard {
 	}
 
 	/// <summary>
-	/// Marks the unit's place (sprite "leader" or "friend"), or no mark.
+	/// Shows or hides the mark of the unit's part on the card ("leader", "friend").
 	/// </summary>
-	public void OpenIdentitySprite(bool open, string spriteName) {
-		IdentitySprite.spriteName = spriteName;
+	public void OpenIdentitySprite(bool open, string identity) {
 		IdentitySprite.gameObject.SetActive(open);
+		IdentitySprite.spriteName = identity;
 	}
 
 	/// <summary>
@@ -132,10 +134,10 @@ public class UnitsCard : UnitCard {
 	}
 
 	/// <summary>
-	/// Hides the values where they are shown (shown true), else shows them.
+	/// Shows the abilities panel when the status was shown (statusShown false shows the status).
 	/// </summary>
-	public void SwitchStatus(bool shown) {
-		StatusAbility.SetActive(!shown);
+	public void SwitchStatus(bool abilityShown) {
+		StatusAbility.SetActive(!abilityShown);
 	}
 
 	/// <summary>
@@ -161,14 +163,15 @@ public class UnitsCard : UnitCard {
 	}
 
 	void OnClick() {
-		if (parent == null) {
+		SelectListPage list = parent as SelectListPage;
+		if (list == null) {
 			return;
 		}
 		if (isMultiChose) {
-			parent.SelectUnitIDs(this);
+			list.SelectUnitIDs(this);
 			return;
 		}
-		parent.SelectUnit(this);
+		list.SelectUnit(this);
 		if (btnController != null) {
 			btnController.OnIconClick();
 		}
