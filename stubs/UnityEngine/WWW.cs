@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     public sealed class WWW : IDisposable
     {
-        static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
         readonly Task fetch;
         byte[] body = new byte[0];
         string err;
