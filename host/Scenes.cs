@@ -20,6 +20,7 @@ public static class Scenes
         Player.RegisterScene("Stage", Stage);
         Player.RegisterScene("BattleResult", BattleResult);
         Player.RegisterScene("UISystem", Op);
+        Player.RegisterScene("GuildArena", GuildArena);
     }
 
     /// <summary>The title screen: InitMode.</summary>
@@ -37,7 +38,8 @@ public static class Scenes
     /// <summary>
     /// The lobby's root, "____GameObject", and one object per page with its URL, closed until a URL
     /// opens it. The home page's ticker has its two labels; the sorting and filter pages their key
-    /// buttons; a page that is left with a back button has one (BackButton, to the home page).
+    /// buttons; a page that is left with a back button has one (BackButton, to the home page). The
+    /// developers' console (GmConsole) runs what is submitted in its input.
     /// </summary>
     static void Lobby()
     {
@@ -77,6 +79,8 @@ public static class Scenes
         Backpack(root, right);
         WeaponDetail(root);
         Knights(root, home, right);
+        GmConsole console = Child<GmConsole>(lobby, "GmConsole");
+        console.input.onSubmit.Add(new EventDelegate(console, "OnSubmit"));
     }
 
     /// <summary>
@@ -367,6 +371,12 @@ public static class Scenes
         stage.UIBuffViewObject.SetActive(false);
         stage.UIBuffRelationObject.SetActive(false);
         stage.Tips.gameObject.SetActive(false);
+    }
+
+    /// <summary>The guild arena: KightsGuildArenaMode and its screen (GVGbasicPage).</summary>
+    static void GuildArena()
+    {
+        Player.Add<KightsGuildArenaMode>(new GameObject("GuildArena"));
     }
 
     /// <summary>The battle's result, loaded with the battle: "UIBattleResultScene" with its StageClearPanel.</summary>

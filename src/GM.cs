@@ -6,8 +6,16 @@ using LitJson;
 
 public class GM
 {
+	/// <summary>
+	/// Registers the weapon commands (each name of GmCmd) with the console.
+	/// </summary>
 	public void RegisterGmCommand()
 	{
+		foreach(GmCmd cmd in Enum.GetValues(typeof(GmCmd))) {
+			if(cmd != GmCmd.none) {
+				GmConsole.instance.RegisterCommand(cmd.ToString(), GmWeaponCommand);
+			}
+		}
 	}
 
 	string GmConsoleCommand(string[] param)
@@ -457,13 +465,41 @@ public class GM
 		}
 	}
 
+	/// <summary>
+	/// Sends a command the server carries out ("GmCommand", its words as args); its answer is
+	/// handled by GmResponse, a refusal printed.
+	/// </summary>
 	IEnumerator GmRequest(string[] args)
 	{
-		yield break;
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UID", ClientData.instance.UserData.UID);
+		param.Add("args", args);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("GmCommand", param, SRO);
+		while(e.MoveNext()) {
+			yield return e.Current;
+		}
+		if(SRO.IsFailed) {
+			GmConsole.instance.PrintLog(SRO.Result, LogType.Warning);
+			yield break;
+		}
+		e = GmResponse(JsonMapper.ToObject<GmReposeObject>(SRO.Result));
+		while(e.MoveNext()) {
+			yield return e.Current;
+		}
 	}
 
+	/// <summary>
+	/// Prints what the server changed, reads the player's data again and reprints the lists.
+	/// </summary>
 	IEnumerator GmResponse(GmReposeObject gmro)
 	{
-		yield break;
+		GmConsole.instance.PrintLog(String.Format("{0} = {1}", gmro.cmd, gmro.json), LogType.Log);
+		IEnumerator e = BaseLobbyMode.instance.OnlyUpdateUserData();
+		while(e.MoveNext()) {
+			yield return e.Current;
+		}
+		GmWeaponCommand(new string[] { "weapons" });
+		GmWeaponCommand(new string[] { "equipments" });
 	}
 }

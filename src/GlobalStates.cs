@@ -6,6 +6,7 @@ public class GlobalStates {
 		InitMode,
 		LobbyMode,
 		StageMode,
+		KightsGuildArenaMode,
 	}
 
 	public static Mode CurrentMode = Mode.InitMode;

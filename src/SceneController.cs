@@ -435,8 +435,8 @@ public class SceneController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The stage is decided: the result goes to the server (not in the tutorial), the save on this
-	/// device is cleared and the result is shown.
+	/// The stage is decided: an arena fight is ended, the result goes to the server (not in the
+	/// tutorial), the save on this device is cleared and the result is shown.
 	/// </summary>
 	private IEnumerator EndStage(bool cleared) {
 		gameIsEnding = true;
@@ -449,6 +449,13 @@ public class SceneController : MonoBehaviour {
 		if (ClientData.instance.UserData != null) {
 			while (StageMode.instance.waitForAPConsume) {
 				yield return null;
+			}
+			if (ClientData.instance.kgArena.IsBattling()) {
+				KnightGuildArenaResponseObject kgaro = new KnightGuildArenaResponseObject();
+				IEnumerator end = ClientData.instance.kgArena.GvGBattleEnd(kgaro, StageClearPanel.GetAllRemainedHPList(), GetLogStr());
+				while (end.MoveNext()) {
+					yield return end.Current;
+				}
 			}
 			Dictionary<string, object> param = new Dictionary<string, object>();
 			param.Add("UID", ClientData.instance.UserData.UID);

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The battle's result: cleared or failed, what the server gave for it and the time it took; OK
-/// goes back to the lobby (to the title's loading screen after the tutorial, which is then over).
+/// goes back to the lobby (to the title's loading screen after the tutorial, which is then over; to
+/// the guild arena after an arena fight).
 /// </summary>
 public class StageClearPanel : MonoBehaviour {
 	/// <summary>
@@ -50,6 +51,9 @@ public class StageClearPanel : MonoBehaviour {
 			GlobalStates.tutorial = false;
 			InitPrefab.Close();
 			Application.LoadLevel("Op");
+		}
+		else if (ClientData.instance.kgArena.IsBattleEnded()) {
+			Application.LoadLevel("GuildArena");
 		}
 		else {
 			Application.LoadLevel("UISystem");

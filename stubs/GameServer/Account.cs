@@ -14,11 +14,17 @@ namespace GameServer
             return info.ToJson();
         }
 
-        /// <summary>The player's data; "none" (no login on the device yet) gives the player's own account.</summary>
+        /// <summary>
+        /// The player's data; "none" (no login on the device yet) gives the player's own account.
+        /// Written afresh: JsonData.ToJson() keeps its first text, which a change deeper down (a
+        /// weapon's level) does not clear.
+        /// </summary>
         [Call]
         string GetUserData(JsonData req)
         {
-            return User(Str(req, "UID")).ToJson();
+            JsonWriter w = new JsonWriter();
+            User(Str(req, "UID")).ToJson(w);
+            return w.ToString();
         }
 
         /// <summary>The lobby's news: banners (their images served from files/banner/), ticker texts, web addresses.</summary>

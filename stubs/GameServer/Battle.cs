@@ -28,7 +28,8 @@ namespace GameServer
         /// <summary>
         /// The battle's result for the started stage: the skills left (skillLog) are the player's; a
         /// clear marks the stage's difficulty passed and gives its gold, and its experience to each
-        /// unit the player brought. The stage is then over. The reply: the gold and experience given.
+        /// unit the player brought (a guild arena fight: GvGCommit). The stage is then over. The reply:
+        /// the gold and experience given.
         /// </summary>
         [Call]
         string CommitBattleResult(JsonData req)
@@ -37,6 +38,7 @@ namespace GameServer
             JsonData stage = Stage(user);
             if (!(bool)stage["confirmed"]) throw new Refused("error_NoStage");
             if (req.ContainsKey("skillLog")) user["skills"] = JsonMapper.ToObject((string)req["skillLog"]);
+            if (user.ContainsKey("gvgBattle")) return GvGCommit(user, req);
             JsonData reply = Obj();
             reply["gold"] = 0;
             reply["exp"] = 0;
