@@ -38,7 +38,8 @@ public class ArenaGmTests
             Assert.Equal("Round Table", Label(shown, "enemyNameLabel"));
             Assert.Equal("20", Label(shown, "enemyScoreLabel"));
             Assert.Equal("Enemies: 12", Label(shown, "enemyNumLabel"));
-            Assert.Equal("01:00:00", Label(shown, "leftTimeLabel"));
+            // The arena's hour, from the server's first arena call (its clock is not the game's).
+            Assert.Matches("^(01:00:00|00:59:[0-5][0-9])$", Label(shown, "leftTimeLabel"));
             // Only the player's guild's chat; the log of both guilds, each line marked by its side.
             Assert.Equal("Percival: To the walls!\\nPercival: Their gate is weak.", Label(shown, "chatLabel"));
             Assert.Equal("[Enemy] Lancelot stormed Grail Seekers: castle -20\\n[Ours] Grail Seekers held against Lancelot", Label(shown, "infoLabel"));
