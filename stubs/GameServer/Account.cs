@@ -14,7 +14,11 @@ namespace GameServer
             return info.ToJson();
         }
 
-        /// <summary>The player's data; "none" (no login on the device yet) gives the player's own account.</summary>
+        /// <summary>
+        /// The player's data; "none" (no login on the device yet) gives the player's own account.
+        /// Written afresh: JsonData.ToJson() keeps its first text, which a change deeper down (a
+        /// weapon's level) does not clear.
+        /// </summary>
         [Call]
         string GetUserData(JsonData req)
         {

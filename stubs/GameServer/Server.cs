@@ -25,7 +25,7 @@ namespace GameServer
 
     public sealed partial class Server : IDisposable
     {
-        readonly HttpListener listener = new HttpListener();
+        HttpListener listener = new HttpListener();
         readonly string folder;
         readonly Dictionary<string, MethodInfo> calls = new Dictionary<string, MethodInfo>();
         readonly Dictionary<string, byte[]> bundles = new Dictionary<string, byte[]>();
@@ -50,8 +50,17 @@ namespace GameServer
                 if (m.IsDefined(typeof(CallAttribute))) calls[m.Name] = m;
             BuildBundles();
             Port = port > 0 && Free(port) ? port : FreePort();
-            listener.Prefixes.Add(Url);
-            listener.Start();
+            while (true)
+            {
+                listener.Prefixes.Add(Url);
+                try { listener.Start(); break; }
+                catch (HttpListenerException)
+                {
+                    // Taken meanwhile by another program: another free port.
+                    listener = new HttpListener();
+                    Port = FreePort();
+                }
+            }
             loop = new Thread(Serve) { IsBackground = true, Name = "game server" };
             loop.Start();
         }
@@ -226,7 +235,7 @@ namespace GameServer
 
         public void Dispose()
         {
-            try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
+            try { listener.Stop(); listener.Close(); } catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException) { }
         }
     }
 }
