@@ -190,7 +190,8 @@ public sealed class Commands
 
     // ---- click NAME -------------------------------------------------------------------------
 
-    /// <summary>What NGUI's camera does with a click: UIEventListener.onClick, each UIButton's onClick, then OnClick.</summary>
+    /// <summary>What NGUI's camera does with a click: UIEventListener.onClick, each UIButton's onClick, then OnClick;
+    /// then what Unity sends an object under the pointer: OnMouseDown and OnMouseUp.</summary>
     void Click(string name)
     {
         GameObject go = GameObject.Find(name);
@@ -206,6 +207,8 @@ public sealed class Commands
             UIButton.current = null;
         }
         if (go) go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        if (go) go.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+        if (go) go.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
     }
 
     // ---- set TYPE.FIELD VALUE ---------------------------------------------------------------

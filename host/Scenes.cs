@@ -20,6 +20,9 @@ public static class Scenes
         Player.RegisterScene("Stage", Stage);
         Player.RegisterScene("BattleResult", BattleResult);
         Player.RegisterScene("UISystem", Op);
+        Player.RegisterScene("StagePreview", StagePreview);
+        Player.RegisterScene("UnitPreview", UnitPreview);
+        Player.RegisterScene("EventEditor", EventEditorScene);
     }
 
     /// <summary>The title screen: InitMode.</summary>
@@ -373,6 +376,63 @@ public static class Scenes
     static void BattleResult()
     {
         Player.Add<StageClearPanel>(new GameObject("UIBattleResultScene"));
+    }
+
+    /// <summary>
+    /// The stage preview editor: the battle's parts as in Stage (ScenePreviewController in place of
+    /// the SceneController), the preview's map
+    /// (MapPreviewContainer, under "TileRoot"), the select tiles' root and StagePreviewMode with its
+    /// menus closed, its map mode's panel shown (decor and setting panels closed), its message panel
+    /// ("MsgPanel") and the edit panel that takes the new file's settings ("EditPanel").
+    /// </summary>
+    static void StagePreview()
+    {
+        Player.Add<ScenePreviewController>(new GameObject("SceneController"));
+        Player.Add<MapContainer>(new GameObject("Map"));
+        Player.Add<MapPreviewContainer>(new GameObject("MapPreview")).TileRoot = new GameObject("TileRoot").transform;
+        new GameObject("SelectTileRoot");
+        Player.Add<TrashMan>(new GameObject("TrashMan"));
+        GameObject ui = new GameObject("BattleUI");
+        foreach (Type board in new[] { typeof(SkillBoard), typeof(TotalComboPanel), typeof(UIPSkillPanel), typeof(LineScript), typeof(BattleThumbnail) })
+        {
+            GameObject go = new GameObject(board.Name);
+            go.transform.parent = ui.transform;
+            Player.Add(go, board);
+        }
+        StagePreviewMode mode = Player.Add<StagePreviewMode>(new GameObject("StagePreviewMode"));
+        foreach (GameObject closed in new[] { mode.UIMenuObject, mode.UIBuffViewObject, mode.UIBuffRelationObject, mode.Tips.gameObject, mode.decorModelist, mode.settingModelist })
+            closed.SetActive(false);
+        mode.msgPanel.name = "MsgPanel";
+        mode.msgPanel.alpha = 0f;
+        new GameObject("EditPanel").transform.parent = mode.transform;
+    }
+
+    /// <summary>
+    /// The unit preview: PreviewMode with its model root, the weapon list (closed, its tick off) and
+    /// the skill list, each a list of entries made from an item prefab, and the unit chooser.
+    /// </summary>
+    static void UnitPreview()
+    {
+        PreviewMode mode = Player.Add<PreviewMode>(new GameObject("PreviewMode"));
+        Player.Add<WeaponList>(mode.WeaponPanel);
+        Player.Add<SkillPreviewPanel>(mode.SkillPanel);
+        mode.WeaponPanel.SetActive(false);
+        mode.WeaponChecked.gameObject.SetActive(false);
+    }
+
+    /// <summary>
+    /// The event editor: EventEditor with its file list (the search's results, "skillPanel") and the
+    /// script's line list ("dialogPanel", each line a DialogCard), both made from item prefabs; the
+    /// search input looks for files as it is typed into.
+    /// </summary>
+    static void EventEditorScene()
+    {
+        EventEditor editor = Player.Add<EventEditor>(new GameObject("EventEditor"));
+        editor.InputSearch.onChange.Add(new EventDelegate(editor, "onSearchChange"));
+        Player.Add<FileList>(editor.skillPanel).itemPrefab.SetActive(false);
+        DialogListPanel dialogs = Player.Add<DialogListPanel>(editor.dialogPanel);
+        Player.Add<DialogCard>(dialogs.itemPrefab);
+        dialogs.itemPrefab.SetActive(false);
     }
 
     /// <summary>

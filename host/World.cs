@@ -21,12 +21,23 @@ public sealed class World : IDisposable
 
     /// <param name="dataDir">Application.persistentDataPath; null for a new folder under the temp folder.</param>
     /// <param name="log">Where Debug and the device stand-ins print.</param>
-    public World(string dataDir, TextWriter log)
+    public World(string dataDir, TextWriter log) : this(dataDir, log, false) { }
+
+    /// <param name="ownAssets">Application.dataPath is a copy, in the data folder ("Assets"), of the
+    /// game's Resources/ and Bundles/, which the editors write; else the output folder itself.</param>
+    public World(string dataDir, TextWriter log, bool ownAssets)
     {
         ownDataDir = dataDir == null;
         this.dataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
         Player.Log = log ?? TextWriter.Null;
         Player.Reset(this.dataDir);
+        if (ownAssets)
+        {
+            string assets = Path.Combine(this.dataDir, "Assets");
+            foreach (string folder in new[] { "Resources", "Bundles" })
+                Copy(Path.Combine(AppContext.BaseDirectory, folder), Path.Combine(assets, folder));
+            Player.DataPath = assets;
+        }
         Uri configured = new Uri(SystemConfig.instance.global["game_server_url"]);
         Server = new Server(configured.Port);
         SystemConfig.instance.global["game_server_url"] = Server.Url + "api/";
@@ -42,9 +53,20 @@ public sealed class World : IDisposable
         return output.ToString();
     }
 
+    static void Copy(string from, string to)
+    {
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target, true);
+        }
+    }
+
     public void Dispose()
     {
         Player.Reset(null);
+        Player.DataPath = AppContext.BaseDirectory;
         Server.Dispose();
         if (ownDataDir)
         {

@@ -14,6 +14,10 @@ public class ActionButton : MonoBehaviour {
 	public static Vector3 tweenStartOffset = new Vector3(200f, 0f, 0f);
 	public static float delay = 0.05f;
 	public static float delayDelta = 0.05f;
+	/// <summary>
+	/// An action button was clicked in this frame: a cell of the stage preview takes no tap then.
+	/// </summary>
+	public static bool actionButtonClicked;
 
 	public GameState.Actions Actions;
 	public UILabel cap;
@@ -49,6 +53,7 @@ public class ActionButton : MonoBehaviour {
 	}
 
 	void OnClick() {
+		actionButtonClicked = true;
 		StageInputHandler.GetInstance().ActionClicked(this);
 	}
 }

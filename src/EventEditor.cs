@@ -58,9 +58,8 @@ public class EventEditor : MonoBehaviour{
 		// appears anywhere in it, so the list is rebuilt on each filter change.
 		string[] files = Directory.GetFiles(Application.dataPath + @"/Bundles/Resources/BGM", @"*.mp3");
 		foreach (string file in files)         {
-			// Splits on backslash only, so on a platform that returns forward-slash paths the
-			// whole path stays in the item name.
-			string[] arr = file.Split('\\');
+			// Splits on both separators, as a path may end with either.
+			string[] arr = file.Split('\\', '/');
 			string str = arr[arr.Length - 1];
 			str = str.Replace(".mp3", string.Empty);
 			if (musicFilter.value == string.Empty || str.IndexOf(musicFilter.value) > -1 )
@@ -99,8 +98,7 @@ public class EventEditor : MonoBehaviour{
 	/// Removes the entry from both items and itemData so the two lists stay the same length.
 	/// </summary>
 	public void removeNewName () {
-		nameList.items.Remove(nameList.value);
-		nameList.itemData.Remove(nameList.value);
+		nameList.RemoveItem(nameList.value);
 	}
 
 	public void openDialog (int index) {
@@ -215,6 +213,7 @@ public class EventEditor : MonoBehaviour{
 		em.updateList(str);
 		updateDialogList();
 		em.jump(lastIndex - 1);
+		selectCurrectDIalog(em.count - 1);
 	}
 	public void up() {
 		if (em == null) return;
@@ -227,7 +226,7 @@ public class EventEditor : MonoBehaviour{
 			if (lastIndex > 0)
 			lastIndex--;
 			updateDialogList();
-			em.jump(lastIndex - 1);
+			em.jump(lastIndex);
 		}
 	}
 	public void down() {
@@ -240,7 +239,7 @@ public class EventEditor : MonoBehaviour{
 			if (lastIndex < dialogArr.Count - 1)
 			lastIndex++;
 			updateDialogList();
-			em.jump(lastIndex - 1);
+			em.jump(lastIndex);
 		}
 	}
 	
@@ -342,7 +341,7 @@ public class EventEditor : MonoBehaviour{
 		panel.clearList();
 		string[] files = Directory.GetFiles(Application.dataPath + @"/Bundles/Resources/Event", @"*.txt");
 		foreach (string file in files)     {
-			string[] arr = file.Split('\\');
+			string[] arr = file.Split('\\', '/');
 			string str = arr[arr.Length - 1];
 			str = str.Replace(@".txt", string.Empty);
 			fileList.Add(str);

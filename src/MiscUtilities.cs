@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 
 /// <summary>
@@ -67,5 +68,14 @@ public static class MiscUtilities {
 			return false;
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// Swaps the list's items at a and b.
+	/// </summary>
+	public static void Swap<T>(List<T> list, int a, int b) {
+		T item = list[a];
+		list[a] = list[b];
+		list[b] = item;
 	}
 }

@@ -100,7 +100,7 @@ public class PreviewGrid : MonoBehaviour, IPathNode<PreviewGrid>
     private Vector3 screenPoint;
     private Vector3 offset;
 	private float x,y;
-	bool selected = false;
+	public bool selected = false;
 	float dragOffsetValue = 0f;
 
     bool isDrag = false;

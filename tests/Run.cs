@@ -34,10 +34,11 @@ public sealed class Run : IDisposable
     public string Started { get; }
 
     /// <param name="dataDir">The device's data folder, kept by the caller (null: a new one for this run).</param>
-    public Run(string dataDir = null)
+    /// <param name="ownAssets">The editors read and write a copy of the game's assets in the data folder.</param>
+    public Run(string dataDir = null, bool ownAssets = false)
     {
         Type type = context.LoadFromAssemblyPath(Path.Combine(Bin, "Host.dll")).GetType("World");
-        world = Activator.CreateInstance(type, new object[] { dataDir, TextWriter.Synchronized(log) });
+        world = Activator.CreateInstance(type, new object[] { dataDir, TextWriter.Synchronized(log), ownAssets });
         Started = world.Started;
     }
 

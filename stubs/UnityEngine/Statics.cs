@@ -1,6 +1,7 @@
 // Stand-in for Unity's static services: Time (virtual), Application (scenes through the host's
 // loaders, the data folders), Debug (one line each to the log), PlayerPrefs (a file in the data
-// folder), Resources (text from Resources/ in the output folder, blank placeholders otherwise),
+// folder), Resources (text from the Resources folders of the data folder, blank placeholders
+// otherwise),
 // Screen, Input (no device: the host presses keys), SystemInfo.
 using System;
 using System.Collections.Generic;
@@ -33,7 +34,8 @@ namespace UnityEngine
     {
         public static string persistentDataPath { get { return Player.PersistentDataPath; } }
         public static string temporaryCachePath { get { return Player.PersistentDataPath; } }
-        public static string dataPath { get { return Player.DataPath; } }
+        /// <summary>The project's assets folder (the host's data folder), with no separator at its end.</summary>
+        public static string dataPath { get { return Player.DataPath.TrimEnd('/', '\\'); } }
         public static string streamingAssetsPath { get { return Path.Combine(Player.DataPath, "StreamingAssets"); } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static bool isEditor { get { return false; } }
@@ -140,7 +142,8 @@ namespace UnityEngine
     {
         static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", "" };
 
-        /// <summary>An asset from Resources/ in the output folder, found by its path without extension:
+        /// <summary>An asset from a Resources folder of the data folder (Resources/, or one a folder
+        /// down such as Bundles/Resources/: Unity reads them all as one), found by its path without extension:
         /// a text file gives a TextAsset; a blank art file (.png, .ogg, .prefab...) a blank asset of its
         /// kind. Any other type asked for, or a missing file, gives a blank placeholder.</summary>
         public static Object Load(string path) { return Load(path, null); }
@@ -164,7 +167,16 @@ namespace UnityEngine
 
         static string Find(string path)
         {
-            string root = Path.Combine(Player.DataPath, "Resources");
+            foreach (string root in new[] { Player.DataPath }.Concat(Directory.GetDirectories(Player.DataPath)))
+            {
+                string file = Find(Path.Combine(root, "Resources"), path);
+                if (file != null) return file;
+            }
+            return null;
+        }
+
+        static string Find(string root, string path)
+        {
             string exact = Path.Combine(root, path);
             if (File.Exists(exact)) return exact;
             string dir = Path.GetDirectoryName(exact);

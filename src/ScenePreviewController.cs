@@ -1,0 +1,51 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// The battle's controller in the StagePreview scene: the stage is played as in the battle, and its
+/// quest is also read as the editor's (QuestPreviewObject), whose map the preview shows
+/// (MapPreviewContainer) with the units' models on it.
+/// </summary>
+public class ScenePreviewController : SceneController {
+	public new QuestPreviewObject quest;
+
+	public static new ScenePreviewController GetInstance() {
+		return SceneController.GetInstance() as ScenePreviewController;
+	}
+
+	public new void LoadQuestObject(bool shouldContinue, string saveString) {
+		base.LoadQuestObject(shouldContinue, saveString);
+		quest = QuestPreviewObject.GetQuestObject(QuestPassData.StageID, QuestPassData.AreaID);
+	}
+
+	/// <summary>
+	/// The preview's map, then the battle's; the units stand among the preview's tiles.
+	/// </summary>
+	public new void Setup() {
+		MapPreviewContainer map = MapPreviewContainer.GetInstance();
+		map.Setup(quest);
+		base.Setup();
+		foreach (Unit u in FieldUnits) {
+			u.transform.parent = map.TileRoot;
+		}
+	}
+
+	/// <summary>
+	/// The battle begins with the player's input on.
+	/// </summary>
+	public new void StageStart() {
+		base.StageStart();
+		StageInputHandler.GetInstance().ChangeState<InitialState>();
+	}
+
+	/// <summary>
+	/// The events before the battle begins.
+	/// </summary>
+	public IEnumerator CheckEvent() {
+		return CheckEvent(0);
+	}
+
+	public Unit GetUnit(int x, int y) {
+		return GetUnit(new Point(x, y));
+	}
+}
