@@ -112,6 +112,7 @@ public class PreviewGrid : MonoBehaviour, IPathNode<PreviewGrid>
 		Point effectExtraPos = new Point(-1,-1);
         if (selected && ActionButton.actionButtonClicked == false)
         {
+            selected = false;
             GameState state = ScenePreviewController.GetInstance().gameState;
             if (state.CurrentAction == GameState.Actions.Move)
             {

@@ -13,7 +13,13 @@ public class ScenePreviewController : SceneController {
 		return SceneController.GetInstance() as ScenePreviewController;
 	}
 
+	/// <summary>
+	/// The stage as the file holds it now (the editor may have written it), for the battle and
+	/// for the editor.
+	/// </summary>
 	public new void LoadQuestObject(bool shouldContinue, string saveString) {
+		QuestObject.ForceLoadQuests(QuestPassData.AreaID);
+		QuestPreviewObject.ForceLoadQuests(QuestPassData.AreaID);
 		base.LoadQuestObject(shouldContinue, saveString);
 		quest = QuestPreviewObject.GetQuestObject(QuestPassData.StageID, QuestPassData.AreaID);
 	}
