@@ -28,11 +28,23 @@ public class ScenePreviewController : SceneController {
 	/// The preview's map, then the battle's; the units stand among the preview's tiles.
 	/// </summary>
 	public new void Setup() {
-		MapPreviewContainer map = MapPreviewContainer.GetInstance();
-		map.Setup(quest);
+		MapPreviewContainer.GetInstance().Setup(quest);
 		base.Setup();
+		StandUnits();
+	}
+
+	/// <summary>
+	/// The preview's map, then the battle as its save on this device holds it.
+	/// </summary>
+	public new void ContinueStage(string saveString) {
+		MapPreviewContainer.GetInstance().Setup(quest);
+		base.ContinueStage(saveString);
+		StandUnits();
+	}
+
+	private void StandUnits() {
 		foreach (Unit u in FieldUnits) {
-			u.transform.parent = map.TileRoot;
+			u.transform.parent = MapPreviewContainer.GetInstance().TileRoot;
 		}
 	}
 

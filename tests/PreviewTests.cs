@@ -4,13 +4,13 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// The stage preview editor (area 1, stage 1 "Old Road": 6 x 5 cells, a road along y 0, the giant
+/// The stage preview editor (area 9, stage 1 "Old Road": 6 x 5 cells, a road along y 0, the giant
 /// Gianthor at 4,2 covering 3..5 x 1..3, the player's team on the left), playing the previewed
 /// stage, the unit preview and the event editor. Each run writes its own copy of the assets.
 /// </summary>
 public class PreviewTests
 {
-    static readonly string[] OpenOldRoad = { "set QuestPassData.AreaID 1", "set QuestPassData.StageID 1", "load StagePreview", "run 3" };
+    static readonly string[] OpenOldRoad = { "set QuestPassData.AreaID 9", "set QuestPassData.StageID 1", "load StagePreview", "run 3" };
 
     static string BuildFile(string path)
     {
@@ -35,7 +35,7 @@ public class PreviewTests
 
     static string Stage(Run run)
     {
-        return run.Do("call QuestPreviewObject.ForceLoadQuests 1");
+        return run.Do("call QuestPreviewObject.ForceLoadQuests 9");
     }
 
     [Fact]
@@ -63,7 +63,7 @@ public class PreviewTests
             Assert.Contains("{\"id\":1,\"x\":2,\"y\":1,\"dir\":7,\"block\":0}", stage);
             Assert.Contains("\"map\":[1,1,1,1,1,1,1,1,1,1,1,2,1,", stage);
             // The build's own file is untouched: the run wrote its copy.
-            string build = BuildFile("Resources/StaticData/QuestData/1.txt");
+            string build = BuildFile("Resources/StaticData/QuestData/9.txt");
             Assert.Contains("{\"id\":4901,\"x\":4,\"y\":2,", build);
             Assert.DoesNotContain("\"x\":2,\"y\":1,", build);
         }
@@ -82,7 +82,7 @@ public class PreviewTests
             // An element other than a road or a wall becomes a decoration of its cell.
             Assert.Contains("{\"id\":5,\"x\":2,\"y\":4,\"dir\":6,\"block\":0}", after);
             // The battle reads the written stage: its cells, walls and units.
-            string battle = run.Do("call QuestObject.ForceLoadQuests 1");
+            string battle = run.Do("call QuestObject.ForceLoadQuests 9");
             Assert.Contains("\"map_element\":[1,0,0,0,99,1,0,0,0,0,1,0,0,0,0,", battle);
             Assert.Contains("{\"id\":4901,\"x\":4,\"y\":2,\"dir\":6,\"levels\":[3,4,5]", battle);
         }
