@@ -26,12 +26,15 @@ public class EventMode2 : MonoBehaviour {
 			return null;
 		}
 		updateList(text);
-		jump(0);
 		return text;
 	}
 
+	/// <summary>
+	/// Takes the script anew and shows the line of the same place again (the first if none).
+	/// </summary>
 	public void updateList(string text) {
 		EventQueue = JsonMapper.ToObject<List<EventNode>>(text);
+		jump(count - 1);
 	}
 
 	/// <summary>
