@@ -100,7 +100,7 @@ public class PreviewGrid : MonoBehaviour, IPathNode<PreviewGrid>
     private Vector3 screenPoint;
     private Vector3 offset;
 	private float x,y;
-	bool selected = false;
+	public bool selected = false;
 	float dragOffsetValue = 0f;
 
     bool isDrag = false;
@@ -112,6 +112,7 @@ public class PreviewGrid : MonoBehaviour, IPathNode<PreviewGrid>
 		Point effectExtraPos = new Point(-1,-1);
         if (selected && ActionButton.actionButtonClicked == false)
         {
+            selected = false;
             GameState state = ScenePreviewController.GetInstance().gameState;
             if (state.CurrentAction == GameState.Actions.Move)
             {
