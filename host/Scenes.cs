@@ -50,7 +50,7 @@ public static class Scenes
         Page<BottomIconPage>(root, "BottomIconPage", "/bottomicon/");
         Page<UIFramePage>(root, "BgPage", "/bgpage");
         SwitchContentPage right = Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
-        Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
+        GachaContentPage gacha = Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
 
         UISortingPage sorting = Page<UISortingPage>(root, "SortingPage", "/sortingpage");
         sorting.UnitBtnList = Keys(sorting.UnitGrid, "ID", "Level", "Rare", "Seniority", "LimitBreak", "Attack", "HP");
@@ -77,6 +77,83 @@ public static class Scenes
         Backpack(root, right);
         WeaponDetail(root);
         Knights(root, home, right);
+        Shop(root, right);
+        Gacha(root, lobby, gacha);
+        GiftPanel gifts = Page<GiftPanel>(root, "GiftPanel", "/giftpanel");
+        UnityEngine.Object.Destroy(gifts.giftPrefab);
+        gifts.giftPrefab = Prefab<GiftsCard>(gifts, "GiftsCard");
+        BackButton(gifts);
+    }
+
+    /// <summary>
+    /// The shops: one PurchaseThingsPage a shop (items, skills, karma, the event shop's zones, gems;
+    /// all but the gem shop's full-width cards with the right page's "shop" content (ShopContent, its card objects hidden until chosen)),
+    /// the card prefabs (a click chooses the card), the event shop's zone list and goods in their
+    /// two parts, the gift box list closed; each with the back button.
+    /// </summary>
+    static void Shop(GameObject root, SwitchContentPage right)
+    {
+        GameObject content = new GameObject("shop");
+        content.transform.parent = right.transform;
+        ShopContent shop = right.shopContent;
+        shop.transform.parent = content.transform;
+        foreach (GameObject card in new[] { shop.UnitCardPrefab, shop.SkillCardPrefab, shop.ItemCardPrefab, shop.WeaponPrefab })
+            card.SetActive(false);
+        string[][] pages = { new[] { "PurchaseItemPage", "/purchaseitempage/" }, new[] { "PurchaseSkillPage", "/purchaseskillpage/" },
+            new[] { "KarmaPurchasePage", "/karmapurchasepage/" }, new[] { "PurchaseTradeItemPage", "/purchasetradeitempage/" },
+            new[] { "PurchaseGemPage", "/purchasegempage/" } };
+        foreach (string[] kind in pages)
+        {
+            PurchaseThingsPage page = Page<PurchaseThingsPage>(root, kind[0], kind[1]);
+            page.RightPage = Wire(page.RightPage, right);
+            if (kind[0] == "PurchaseGemPage") page.RightPage = null;
+            foreach (GameObject placeholder in new[] { page.ActiveSelectCard, page.CardPrefab, page.ItemPrefab, page.SkillPrefab, page.WeaponPrefab, page.GemCardPrefab, page.PurchaseMainZoneCard, page.PurchaseContent })
+                UnityEngine.Object.Destroy(placeholder);
+            page.ActiveSelectCard = null;
+            page.CardPrefab = ShopCard<UnitsCard>(page, "UnitCard");
+            page.ItemPrefab = ShopCard<ItemCard>(page, "ItemCard");
+            page.SkillPrefab = ShopCard<StuffsCard>(page, "SkillCard");
+            page.WeaponPrefab = ShopCard<WeaponsCard>(page, "WeaponCard");
+            page.PurchaseContent = ShopCard<PurchaseItemCard>(page, "PurchaseItemCard");
+            page.GemCardPrefab = Prefab<PurchaseGemCard>(page, "GemCard");
+            page.PurchaseMainZoneCard = Prefab<PurchaseZoneCard>(page, "ZoneCard");
+            On(page.PurchaseMainZoneCard, page.PurchaseMainZoneCard.GetComponent<PurchaseZoneCard>(), "Click");
+            page.ActivityGrid.transform.parent = page.ActivityZone.transform;
+            page.TheGrid.transform.parent = page.ActivityContent.transform;
+            page.ActivityZone.SetActive(false);
+            page.GiftBoxContentGrid.transform.parent = page.GiftBoxContentPage.transform;
+            page.GiftBoxContentPage.SetActive(false);
+            Child<UILabel>(page.GiftBoxContentLabel.AddComponent<UILabel>(), "State Label");
+            page.GiftBoxContentLabel.SetActive(false);
+            BackButton(page);
+            if (kind[0] == "PurchaseTradeItemPage") shop.purchaseThingsPage = Wire(shop.purchaseThingsPage, page);
+        }
+    }
+
+    /// <summary>A card prefab of a shop page: a click on it chooses it (PurchaseThingsPage.SelectCard).</summary>
+    static GameObject ShopCard<T>(PurchaseThingsPage page, string name) where T : Component
+    {
+        GameObject card = Prefab<T>(page, name);
+        On(card, page, "SelectCard", new EventDelegate.Parameter(card, null));
+        return card;
+    }
+
+    /// <summary>
+    /// The gacha page's card prefab (a click asks to draw) and the result page ("/gacharesultpage",
+    /// its card prefab), which the lobby root shows draws on.
+    /// </summary>
+    static void Gacha(GameObject root, BaseLobbyMode lobby, GachaContentPage gacha)
+    {
+        UnityEngine.Object.Destroy(gacha.cardPrefab);
+        gacha.cardPrefab = Prefab<GachaCard>(gacha, "GachaCard");
+        On(gacha.cardPrefab, gacha.cardPrefab.GetComponent<GachaCard>(), "BuyLottery");
+        BackButton(gacha);
+        GachaResultPage result = Page<GachaResultPage>(root, "GachaResultPage", "/gacharesultpage");
+        UnityEngine.Object.Destroy(result.resultObject);
+        result.resultObject = Prefab<GachaResultCard>(result, "GachaResultCard");
+        lobby.gachaResultPage = Wire(lobby.gachaResultPage, result);
+        UnityEngine.Object.Destroy(lobby.GachaUI);
+        lobby.GachaUI = result.gameObject;
     }
 
     /// <summary>

@@ -23,6 +23,37 @@ public class BaseLobbyMode : MonoBehaviour {
 	public MessagePage InputMsg;
 	public GameObject ConnectingPage;
 	public Window WindowPage;
+	public GachaMessageBox GachaMsg;
+	public UICamera UICamera;
+
+	/// <summary>
+	/// The gacha's result page, and the layer of what a draw or a bought unit shows (the result
+	/// page's object).
+	/// </summary>
+	public GachaResultPage gachaResultPage;
+	public GameObject GachaUI;
+
+	/// <summary>
+	/// The player's unit library before the last draw or purchase, to tell new units.
+	/// </summary>
+	[HideInInspector]
+	public List<UnitLibraryObj> oldUnitLibrary;
+
+	/// <summary>
+	/// What a draw or a purchase gave, waiting to be shown: the ids in order, and how many of each.
+	/// </summary>
+	[HideInInspector]
+	public List<int> unitQueue;
+	[HideInInspector]
+	public Dictionary<int, int> limitCount;
+
+	/// <summary>
+	/// The result page opens once the queue is shown.
+	/// </summary>
+	[HideInInspector]
+	public bool isShowSkipResult;
+	private bool triggerSkip;
+	private bool isWeaponQueue;
 
 	/// <summary>
 	/// Set when the lobby comes back from a quest, so the home page reloads its banners.
@@ -35,6 +66,7 @@ public class BaseLobbyMode : MonoBehaviour {
 		ConnectingPage.SetActive(false);
 		WindowPage.gameObject.SetActive(false);
 		InputMsg.gameObject.SetActive(false);
+		GachaMsg.gameObject.SetActive(false);
 	}
 
 	IEnumerator Start() {
@@ -123,10 +155,12 @@ public class BaseLobbyMode : MonoBehaviour {
 		ClientData.instance.activityInfos = list.activityInfos ?? new ActivityInfo[0];
 		ClientData.instance.marqueeInfos = list.marqueeInfos ?? new MarqueeInfo[0];
 		ClientData.instance.webAnnoURLs = list.webAnnoURLs ?? new Dictionary<string, string>();
+		ClientData.instance.activityData = list.activityData ?? new List<ClientData.ActivityDataObject>();
 	}
 
 	private class ActivityList {
 		public ActivityInfo[] activityInfos { get; set; }
+		public List<ClientData.ActivityDataObject> activityData { get; set; }
 		public MarqueeInfo[] marqueeInfos { get; set; }
 		public Dictionary<string, string> webAnnoURLs { get; set; }
 	}
@@ -156,8 +190,191 @@ public class BaseLobbyMode : MonoBehaviour {
 		Debug.Log("Tutorial " + file);
 	}
 
+	/// <summary>
+	/// Starts a lobby tutorial (its file) the first time its key is triggered on this device; at
+	/// stands for where it shows.
+	/// </summary>
+	public void TriggerTutorialEvent(string key, string file, Transform at) {
+		if (ClientFlag.Get(key) > 0) {
+			return;
+		}
+		ClientFlag.Set(key, 1);
+		Debug.Log("Tutorial " + file);
+	}
+
 	public GachaContentPage GetGachaPage() {
 		return GetComponentInChildren<GachaContentPage>(true);
+	}
+
+	public bool IsGachaPageOpen() {
+		return GetGachaPage().gameObject.activeSelf;
+	}
+
+	/// <summary>
+	/// Shows the player's unit count against the cap on the label; returns the cap.
+	/// </summary>
+	public static int UpdateUnitCap(UILabel label, int maxUnit) {
+		UserDataObject user = ClientData.instance.UserData;
+		if (user == null) {
+			return maxUnit;
+		}
+		if (label != null) {
+			label.text = user.units.Count + "/" + user.unitCap;
+		}
+		return user.unitCap;
+	}
+
+	// ---- shop --------------------------------------------------------------------------------
+
+	/// <summary>
+	/// Fetches the shop's goods into ClientData.shopContent (null when the fetch fails).
+	/// </summary>
+	public IEnumerator UpdateShopContent(bool showConnecting) {
+		return Fetch("GetShopContent", new Dictionary<string, object>(), showConnecting, delegate(string r) {
+			ClientData.instance.shopContent = r == null ? null : JsonMapper.ToObject<ClientData.ShopItem[]>(r);
+		});
+	}
+
+	public IEnumerator UpdateKPShopContent(bool showConnecting) {
+		return Fetch("GetKPShopContent", new Dictionary<string, object>(), showConnecting, delegate(string r) {
+			ClientData.instance.kpShopContent = r == null ? null : JsonMapper.ToObject<ClientData.ShopItem[]>(r);
+		});
+	}
+
+	/// <summary>
+	/// Fetches the event shop's zones into ClientData.activityZone.
+	/// </summary>
+	public IEnumerator GetActivityShopList(bool showConnecting) {
+		return Fetch("GetActivityShopList", new Dictionary<string, object>(), showConnecting, delegate(string r) {
+			ClientData.instance.activityZone = r == null ? null : JsonMapper.ToObject<ClientData.ActivityStoreZone[]>(r);
+		});
+	}
+
+	/// <summary>
+	/// Fetches a zone's goods, with what the player may still buy of each, into
+	/// ClientData.activityContent.
+	/// </summary>
+	public IEnumerator GetActivityShopContent(int zoneID, bool showConnecting) {
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("activityID", zoneID);
+		return Fetch("GetActivityShopContent", param, showConnecting, delegate(string r) {
+			ClientData.instance.activityContent = r == null ? null : JsonMapper.ToObject<ClientData.ActivityStoreContent[]>(r);
+		});
+	}
+
+	/// <summary>
+	/// Makes the call for the player; done gets the result, or null when the call failed or was
+	/// refused (the reason is shown).
+	/// </summary>
+	private IEnumerator Fetch(string call, Dictionary<string, object> param, bool showConnecting, System.Action<string> done) {
+		if (showConnecting) {
+			OpenConnectingPage();
+		}
+		param["UID"] = ClientData.instance.LocalDataCache.seqID;
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall(call, param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		bool failed = SRO.IsFailed || SRO.Result.StartsWith("error");
+		if (failed) {
+			OpenMsg(Caption.Get("Error"), Caption.Get(SRO.Result), null);
+		}
+		done(failed ? null : SRO.Result);
+		if (showConnecting) {
+			CloseConnectingPage();
+		}
+	}
+
+	// ---- gacha -------------------------------------------------------------------------------
+
+	/// <summary>
+	/// The draw's confirmation: one draw (unless only ten are sold), ten draws where sold, cancel.
+	/// </summary>
+	public void OpenGachaMsg(string title, string msg, bool canTen, bool onlyTen, MessageBox.Callback one, MessageBox.Callback ten, MessageBox.Callback cancel) {
+		GachaMsg.Show(title, msg, canTen, onlyTen, one, ten, cancel);
+	}
+
+	/// <summary>
+	/// Draws from the offer (ten times with isTen): the server charges it and gives what it drew,
+	/// which is then shown and listed on the result page.
+	/// </summary>
+	public void useLottary(int lotteryID, bool isTen) {
+		StartCoroutine(UsingLottery(lotteryID, isTen));
+	}
+
+	private IEnumerator UsingLottery(int lotteryID, bool isTen) {
+		OpenConnectingPage();
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UID", ClientData.instance.LocalDataCache.seqID);
+		param.Add("lotteryID", lotteryID);
+		param.Add("isTen", isTen);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("UseLottery", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		GachaContentPage gachaPage = GetGachaPage();
+		if (SRO.IsFailed || SRO.Result.StartsWith("error")) {
+			CloseConnectingPage();
+			OpenMsg(Caption.Get("Error"), Caption.Get(SRO.Result), delegate(GameObject go) {
+				gachaPage.gachaShowWheel.OpenModel();
+			});
+			yield break;
+		}
+		List<LotteryResponseData> result = JsonMapper.ToObject<List<LotteryResponseData>>(SRO.Result);
+		List<UnitObject> oldUnits = ClientData.instance.UserData.units;
+		oldUnitLibrary = ClientData.instance.UserData.unitsLibrary;
+		e = OnlyUpdateUserData();
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		e = gachaPage.UpdateLotteryList();
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		CloseConnectingPage();
+		gachaResultPage.Setup(result, oldUnits, oldUnitLibrary);
+		unitQueue = new List<int>();
+		limitCount = new Dictionary<int, int>();
+		foreach (LotteryResponseData r in result) {
+			if (r.type == (int)LotteryType.Unit) {
+				unitQueue.Add(r.id);
+				limitCount[r.id] = limitCount.ContainsKey(r.id) ? limitCount[r.id] + 1 : 1;
+			}
+		}
+		InitWeaponFlag(false);
+		CheckUnitQueue();
+	}
+
+	public void SetTriggerSkip(bool skip) {
+		triggerSkip = skip;
+	}
+
+	/// <summary>
+	/// The queue holds weapons, not units.
+	/// </summary>
+	public void InitWeaponFlag(bool isWeapon) {
+		isWeaponQueue = isWeapon;
+	}
+
+	/// <summary>
+	/// Shows each queued unit's (or weapon's) appearance in turn until skipped (its art is not
+	/// here: it is named in the log), empties the queue, then opens the result page if asked.
+	/// </summary>
+	public void CheckUnitQueue() {
+		if (unitQueue != null) {
+			foreach (int id in unitQueue) {
+				if (triggerSkip) {
+					break;
+				}
+				Debug.Log((isWeaponQueue ? "Gacha weapon " : "Gacha unit ") + id);
+			}
+			unitQueue.Clear();
+		}
+		if (isShowSkipResult) {
+			UIFrameManager.GoURL(gachaResultPage.URL);
+		}
 	}
 
 	/// <summary>
@@ -238,6 +455,13 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	public void OpenMsg(string title, string msg, MessageBox.Callback ok) {
 		MessageBox.Show(title, msg, ok, false);
+	}
+
+	/// <summary>
+	/// A question: OK and cancel, each with its callback.
+	/// </summary>
+	public void OpenMsg(string title, string msg, MessageBox.Callback ok, MessageBox.Callback cancel) {
+		MessageBox.Show(title, msg, ok, cancel);
 	}
 
 	/// <summary>

@@ -35,11 +35,20 @@ public class ClientData {
 	public class ActivityDataObject {
 		public string type { get; set; }
 		public int value { get; set; }
+		/// <summary>
+		/// The gacha offers (lottery ids) a "lotteryMul" sale covers.
+		/// </summary>
+		public List<int> lottery { get; set; }
 	}
 
 	/// <summary>
-	/// One of the shop's goods: what it is, the currency it costs and the price.
+	/// A product of the store's billing inventory and its price.
 	/// </summary>
+	public class BillInventoryObject {
+		public string id;
+		public float price;
+	}
+
 	/// <summary>
 	/// Switches from the master data: lobby buttons shown or hidden by their object's name.
 	/// </summary>
@@ -47,11 +56,49 @@ public class ClientData {
 		public Dictionary<string, bool> homeButtonSwitch { get; set; }
 	}
 
+	/// <summary>
+	/// One of the shop's goods: what it is, the currency it costs and the price; priceType 0 or 1
+	/// prices it in the item or skill priceID instead (-1: in the currency).
+	/// </summary>
 	public class ShopItem {
 		public int id { get; set; }
 		public ShopItemType type { get; set; }
-		public Currency currency { get; set; }
+		public GameCurrency currency { get; set; }
 		public int price { get; set; }
+		public int priceType { get; set; }
+		public int priceID { get; set; }
+	}
+
+	/// <summary>
+	/// A zone of the event shop, open from beginTime to endTime, with its banner's address.
+	/// </summary>
+	public class ActivityStoreZone {
+		public int id { get; set; }
+		public string name { get; set; }
+		public string url { get; set; }
+		public string beginTime { get; set; }
+		public string endTime { get; set; }
+	}
+
+	/// <summary>
+	/// Goods of an event shop zone: shopID, what it is (shopType as ShopItemType; a pack shows the
+	/// icon iconID with its name, info and rarity), num of id for price of currency ("gold", "gem",
+	/// "karma", "respectPoint", or the "item" or "skill" currencyID), and how many are left to buy
+	/// (limit, -1 for no limit).
+	/// </summary>
+	public class ActivityStoreContent {
+		public int shopID { get; set; }
+		public int shopType { get; set; }
+		public int id { get; set; }
+		public int iconID { get; set; }
+		public string name { get; set; }
+		public string info { get; set; }
+		public int rare { get; set; }
+		public int num { get; set; }
+		public int price { get; set; }
+		public string currency { get; set; }
+		public int currencyID { get; set; }
+		public int limit { get; set; }
 	}
 
 	public ClientInfo clientInfo;
@@ -98,7 +145,10 @@ public class ClientData {
 	/// </summary>
 	public List<AvatarObject> FetchAvatarCache;
 
-	public List<ActivityDataObject> activityContent = new List<ActivityDataObject>();
+	/// <summary>
+	/// The events going on, from the lobby's news.
+	/// </summary>
+	public List<ActivityDataObject> activityData = new List<ActivityDataObject>();
 
 	/// <summary>
 	/// The lobby's news from the server: event banners, ticker texts and named web addresses.
@@ -106,7 +156,24 @@ public class ClientData {
 	public ActivityInfo[] activityInfos = new ActivityInfo[0];
 	public MarqueeInfo[] marqueeInfos = new MarqueeInfo[0];
 	public Dictionary<string, string> webAnnoURLs = new Dictionary<string, string>();
-	public List<ShopItem> shopContent = new List<ShopItem>();
+	/// <summary>
+	/// The shop's goods, the karma shop's, the event shop's zones and the goods of the zone opened
+	/// last, as last fetched; null before the fetch or after a failed one.
+	/// </summary>
+	public ShopItem[] shopContent;
+	public ShopItem[] kpShopContent;
+	public ActivityStoreZone[] activityZone;
+	public ActivityStoreContent[] activityContent;
+
+	/// <summary>
+	/// The gacha offers, as last fetched.
+	/// </summary>
+	public List<LotteryListObject> lotteryListObject;
+
+	/// <summary>
+	/// The store's products and prices, as UpdatingBillInventories last read them.
+	/// </summary>
+	public static List<BillInventoryObject> billInventories = new List<BillInventoryObject>();
 
 	// ---- battle ----------------------------------------------------------------------------
 
@@ -155,6 +222,7 @@ public class ClientData {
 	private static List<KnightsGuildLevelUp> guildLevelUps = new List<KnightsGuildLevelUp>();
 	private static MasterDataSwitcher masterDataSwitcher;
 	private static List<ItemEffectInfo> itemEffects = new List<ItemEffectInfo>();
+	private static List<GiftBoxContent> giftBoxes = new List<GiftBoxContent>();
 	public const int ItemEffectAP = 1;
 
 	/// <summary>
@@ -185,6 +253,7 @@ public class ClientData {
 		guildLevelUps = Parse<List<KnightsGuildLevelUp>>(assets.LoadTXT("StaticData/GuildLevelUp.txt")) ?? new List<KnightsGuildLevelUp>();
 		masterDataSwitcher = Parse<MasterDataSwitcher>(assets.LoadTXT("StaticData/MasterDataSwitcher.txt"));
 		itemEffects = Parse<List<ItemEffectInfo>>(assets.LoadTXT("StaticData/ItemEffect.txt")) ?? new List<ItemEffectInfo>();
+		giftBoxes = Parse<List<GiftBoxContent>>(assets.LoadTXT("StaticData/GiftBox.txt")) ?? new List<GiftBoxContent>();
 	}
 
 	public static MasterDataSwitcher GetMasterData() {
@@ -309,11 +378,43 @@ public class ClientData {
 	}
 
 	public ActivityDataObject GetActivityDataObject(Predicate<ActivityDataObject> match) {
-		return activityContent.Find(match);
+		return activityData.Find(match);
 	}
 
 	public ShopItem GetShopContent(ShopItemType type, int id) {
-		return shopContent.Find(s => s.type == type && s.id == id);
+		return shopContent != null ? Array.Find(shopContent, s => s.type == type && s.id == id) : null;
+	}
+
+	public ShopItem GetKPShopContent(ShopItemType type, int id) {
+		return kpShopContent != null ? Array.Find(kpShopContent, s => s.type == type && s.id == id) : null;
+	}
+
+	/// <summary>
+	/// The goods of the event shop zone opened last, by their shopID.
+	/// </summary>
+	public ActivityStoreContent GetShopTradeContent(ShopItemType type, int shopID) {
+		return activityContent != null ? Array.Find(activityContent, s => s.shopType == (int)type && s.shopID == shopID) : null;
+	}
+
+	/// <summary>
+	/// Reads the store's products and prices into billInventories.
+	/// </summary>
+	public static IEnumerator UpdatingBillInventories() {
+		billInventories = new List<BillInventoryObject>();
+		foreach (PurchasableItem p in Unibiller.AllPurchasableItems) {
+			BillInventoryObject item = new BillInventoryObject();
+			item.id = p.Id;
+			item.price = (float)p.priceInLocalCurrency;
+			billInventories.Add(item);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// A gift box of the gem shop, from StaticData/GiftBox.txt; null for an unknown id.
+	/// </summary>
+	public static GiftBoxContent GetGiftBoxContent(int id) {
+		return giftBoxes.Find(g => g.id == id);
 	}
 
 	/// <summary>
@@ -350,6 +451,17 @@ public class ClientData {
 		case "skill": return GetSkillNum(id);
 		}
 		return 0;
+	}
+
+	/// <summary>
+	/// The name of a resource named as the server names it ("gold", "item" and its id...).
+	/// </summary>
+	public string GetAnyName(string type, int id) {
+		switch (type) {
+		case "gold": case "gem": case "karma": return Caption.Get(GetCaptionKeyByType(type));
+		case "unit": return Caption.Get("unit_" + id);
+		}
+		return Caption.Get(GetCaptionKeyByType(type) + "_" + id);
 	}
 
 	/// <summary>

@@ -35,6 +35,10 @@ public class StuffsCard : MonoBehaviour {
 		Rare.Modify();
 	}
 
+	public static string GetSkillIconName(int id) {
+		return "skill_icon_" + id;
+	}
+
 	public void SelectCard(bool selected) {
 		if (selector != null) {
 			selector.SetSelect(selected);

@@ -15,6 +15,13 @@ public class SwitchContentPage : UIFramePage {
 	public APRecoverCard apRecoverCard;
 	public UILabel apLabel;
 	public GameObject useButton;
+	public ShopContent shopContent;
+
+	/// <summary>
+	/// The card chosen last, whose copy is shown.
+	/// </summary>
+	[HideInInspector]
+	public GameObject ShopActiveTarget;
 
 	private string shownContent = string.Empty;
 	private GameObject displayObject;
@@ -34,13 +41,34 @@ public class SwitchContentPage : UIFramePage {
 	/// Shows a copy of the chosen card in the content shown.
 	/// </summary>
 	public void SetDisplayObject(GameObject target) {
-		if (displayObject != null) {
-			Destroy(displayObject);
-		}
+		ShopActiveTarget = target;
+		CloseDisplayObject();
 		Transform content = transform.Find(shownContent);
 		displayObject = Instantiate(target) as GameObject;
 		displayObject.name = "Display";
 		displayObject.transform.parent = content != null ? content : transform;
+	}
+
+	public void CloseDisplayObject() {
+		if (displayObject != null) {
+			Destroy(displayObject);
+		}
+	}
+
+	/// <summary>
+	/// The chosen goods of a shop ("normal" or "karma") in the shop content.
+	/// </summary>
+	public void SetupShopContent(ClientData.ShopItem item, string shopType) {
+		shopContent.shopType = shopType;
+		shopContent.SetupShopContent(item);
+	}
+
+	/// <summary>
+	/// The chosen goods of the event shop's zone zoneID in the shop content.
+	/// </summary>
+	public void SetupActivityShopContent(ClientData.ActivityStoreContent item, string shopType, int zoneID) {
+		shopContent.shopType = shopType;
+		shopContent.SetupActivityShopContent(item, zoneID);
 	}
 
 	/// <summary>

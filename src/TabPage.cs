@@ -6,6 +6,12 @@ using UnityEngine;
 /// </summary>
 public class TabPage : UIFramePage {
 	public string[] tabURLs;
+
+	/// <summary>
+	/// The row of tabs shows (a page shown in a tab may hide it).
+	/// </summary>
+	[HideInInspector]
+	public bool showTab = true;
 	private int currentTab;
 
 	public override void OnOpen(string[] param) {

@@ -19,11 +19,22 @@ public class UnitsCard : MonoBehaviour {
 	public UILabel NameLabel;
 	public UILabel LvLabel;
 	public SelectBorder selector;
+	/// <summary>
+	/// The card's panel of the unit's abilities, shown in place of its status.
+	/// </summary>
+	public GameObject StatusAbility;
+
+	/// <summary>
+	/// The page that made the card.
+	/// </summary>
+	[HideInInspector]
+	public UIFramePage parent;
 
 	[HideInInspector]
 	public int unitID;
 	[HideInInspector]
 	public string UID;
+	private UnitCardType shownType;
 
 	/// <summary>
 	/// The round border of a rarity: "circle_border_3" for rarity 3, "circle_border_0" for none.
@@ -39,6 +50,7 @@ public class UnitsCard : MonoBehaviour {
 	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null) {
 		this.unitID = unitID;
 		this.UID = UID;
+		shownType = type;
 		headSprite.spriteName = unitID.ToString();
 		UnitDataObject data = ClientData.GetUnitData(unitID);
 		UserDataObject user = string.IsNullOrEmpty(UID) ? ClientData.instance.UserData : ClientData.instance.GetUserDataWithUID(UID);
@@ -46,6 +58,28 @@ public class UnitsCard : MonoBehaviour {
 		BorderSprite.spriteName = GetCircleBorderName(data != null ? data.rare : 0);
 		NameLabel.text = type == UnitCardType.onlyhead ? string.Empty : Caption.Get("unit_" + unitID);
 		LvLabel.text = type == UnitCardType.onlyhead || unit == null ? string.Empty : "Lv." + unit.GetLv();
+	}
+
+	/// <summary>
+	/// Only the unit's head.
+	/// </summary>
+	public void setOnlyHead(int unitID, bool isQuestRelated_, bool isNeedObtainNew_, bool showNew) {
+		Setup(unitID, UnitCardType.onlyhead, isQuestRelated_, isNeedObtainNew_);
+		shownType = UnitCardType.onlyhead;
+	}
+
+	/// <summary>
+	/// Shows the card's unit again, as the player's data now has it.
+	/// </summary>
+	public void Refresh() {
+		Setup(unitID, shownType, false, false, UID);
+	}
+
+	/// <summary>
+	/// Shows the abilities panel when the status was shown (statusShown false shows the status).
+	/// </summary>
+	public void SwitchStatus(bool abilityShown) {
+		StatusAbility.SetActive(!abilityShown);
 	}
 
 	public void SelectCard(bool selected) {

@@ -607,7 +607,7 @@ public class UserDataObject
 		foreach (KeyValuePair<int, int> pair in result)
 		{
 			ClientData.ShopItem item = ClientData.instance.GetShopContent(ShopItemType.Skill, pair.Key);
-			if (item == null || item.currency != Currency.Gold)
+			if (item == null || item.currency != GameCurrency.Gold)
 			{
 				willRemoveList.Add(pair.Key);
 			}

@@ -1,7 +1,0 @@
-/// <summary>
-/// What a price is paid in.
-/// </summary>
-public enum Currency {
-	Gold,
-	Gem,
-}

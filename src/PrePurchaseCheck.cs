@@ -1,0 +1,6 @@
+/// <summary>
+/// The server's answer whether a gem purchase may go on.
+/// </summary>
+public class PrePurchaseCheck {
+	public bool ok;
+}
