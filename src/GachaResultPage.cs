@@ -113,7 +113,7 @@ public class GachaResultPage : UIFramePage {
                     resultUnits[loop].isNew = sendToGalleryList;
                     resultUnits[loop].isFull = isFull;
                 }
-            } else if(type == ObjectType.Skill || type == ObjectType.SkillItem){
+            } else if(type == ObjectType.Skill || type == ObjectType.Item){
                 resultUnits[loop].id = inputResult[loop].id;
                 resultUnits[loop].type = type;
                 resultUnits[loop].amount = inputResult[loop].amount;

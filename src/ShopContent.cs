@@ -683,7 +683,7 @@ public class ShopContent : MonoBehaviour
 			if (shopItem != null && !bActivityShop)
 			{
 				currencyStr = Caption.Get(shopItem.currency.ToString());
-				activityPrice = shopItem.price;
+				activityPrice = itemPrice;
 			}
 			else if (activityShopItem != null && bActivityShop)
 			{

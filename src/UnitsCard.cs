@@ -65,7 +65,6 @@ public class UnitsCard : MonoBehaviour {
 	/// </summary>
 	public void setOnlyHead(int unitID, bool isQuestRelated_, bool isNeedObtainNew_, bool showNew) {
 		Setup(unitID, UnitCardType.onlyhead, isQuestRelated_, isNeedObtainNew_);
-		shownType = UnitCardType.onlyhead;
 	}
 
 	/// <summary>
