@@ -10,4 +10,11 @@ public class UILimitCount : MonoBehaviour {
 	public void Modify() {
 		limitLabel.text = "+" + limit;
 	}
+
+	/// <summary>
+	/// Shows limit each frame too, so that setting it is enough.
+	/// </summary>
+	void Update() {
+		Modify();
+	}
 }
