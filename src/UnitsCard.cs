@@ -37,6 +37,7 @@ public class UnitsCard : UnitCard {
 	public int unitID;
 	[HideInInspector]
 	public string UID;
+	private UnitCardType shownType;
 
 	/// <summary>
 	/// The page that made the card (a unit list: a click on the card picks its unit there).
@@ -65,6 +66,7 @@ public class UnitsCard : UnitCard {
 	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null) {
 		this.unitID = unitID;
 		this.UID = UID;
+		shownType = type;
 		headSprite.spriteName = unitID.ToString();
 		UnitDataObject data = ClientData.GetUnitData(unitID);
 		UserDataObject user = string.IsNullOrEmpty(UID) ? ClientData.instance.UserData : ClientData.instance.GetUserDataWithUID(UID);
@@ -85,6 +87,13 @@ public class UnitsCard : UnitCard {
 	/// </summary>
 	public void setOnlyHead(int unitID, bool isQuestRelated_, bool isNeedObtainNew_, bool showNew) {
 		Setup(unitID, UnitCardType.onlyhead, isQuestRelated_, isNeedObtainNew_);
+	}
+
+	/// <summary>
+	/// Shows the card's unit again, as the player's data now has it.
+	/// </summary>
+	public void Refresh() {
+		Setup(unitID, shownType, false, false, UID);
 	}
 
 	/// <summary>
