@@ -190,11 +190,14 @@ public sealed class Commands
 
     // ---- click NAME -------------------------------------------------------------------------
 
-    /// <summary>What NGUI's camera does with a click: UIEventListener.onClick, each UIButton's onClick, then OnClick;
+    /// <summary>What NGUI's camera does with a click (on NAME#N: the Nth active object of that name): UIEventListener.onClick, each UIButton's onClick, then OnClick;
     /// then what Unity sends an object under the pointer: OnMouseDown and OnMouseUp.</summary>
     void Click(string name)
     {
-        GameObject go = GameObject.Find(name);
+        int hash = name.LastIndexOf('#'), nth;
+        GameObject go = hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)
+            ? UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.name == name.Substring(0, hash)).ElementAtOrDefault(nth - 1)
+            : GameObject.Find(name);
         if (go == null) { output.WriteLine("no active object " + name); return; }
         UIButton[] buttons = go.GetComponents<UIButton>();
         if (buttons.Any(b => !b.isEnabled)) { output.WriteLine(name + " is disabled"); return; }

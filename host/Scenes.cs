@@ -89,6 +89,7 @@ public static class Scenes
         gifts.giftPrefab = Prefab<GiftsCard>(gifts, "GiftsCard");
         BackButton(gifts);
         Units(root, right);
+        Quests(root, home);
         GmConsole console = Child<GmConsole>(lobby, "GmConsole");
         console.input.onSubmit.Add(new EventDelegate(console, "OnSubmit"));
     }
@@ -216,6 +217,86 @@ public static class Scenes
         ButtonController back = Child<ButtonController>(transfer, "BackButton");
         back.location = transfer;
         back.goURL = detail.URL;
+        Set(back, "useBackKey", true);
+    }
+
+    /// <summary>
+    /// The quests: the quest page ("/questpage/", a QuestPanel that the home page's questButton
+    /// opens) whose tabs are the chapter lists of the main, branch and irregular chapters (a
+    /// QuestSectionPage each, its cards in the recycling grid, its two hiding buttons, completeBtn and
+    /// passedBtn, each with its mark; the branch list's cards are unit cards); the chapter card (a click sets the stage page's
+    /// chapter and, through the card's button, goes there); the stage page ("/queststagepage/"), the
+    /// deploy page ("/deploypage/": its friend cards, previewButton, goButton) and the stage preview
+    /// ("/questinfopage/": a map cell prefab, four team cards and the friend's); the knight team's
+    /// stage preview (BaseLobbyMode.questKnightInfoPageURL) with its six cards; each page with its
+    /// back button.
+    /// </summary>
+    static void Quests(GameObject root, HomePage home)
+    {
+        QuestPanel panel = Page<QuestPanel>(root, "QuestPanel", "/questpage/");
+        Go(Child<UIButton>(home, "questButton").gameObject, home, panel.URL);
+        BackButton(panel);
+        QuestStagePage stages = Page<QuestStagePage>(root, "QuestStagePage", "/queststagepage/");
+        stages.stageCardPrefab.SetActive(false);
+        Back(stages, panel.URL);
+        QuestPanel.QuestTab[] tabs = { QuestPanel.QuestTab.MAIN, QuestPanel.QuestTab.BRANCH, QuestPanel.QuestTab.IRREGULAR };
+        panel.tabURLs = new string[tabs.Length];
+        for (int i = 0; i < tabs.Length; i++)
+        {
+            string kind = tabs[i].ToString().ToLower();
+            QuestSectionPage list = Page<QuestSectionPage>(root, "Quest" + tabs[i] + "Page", "/quest" + kind + "page/");
+            panel.tabURLs[i] = list.URL;
+            list.questTab = tabs[i];
+            list.visibleFlagKeyComplete = "questHideComplete_" + kind;
+            list.visibleFlagKeyPassed = "questHidePassed_" + kind;
+            On(list.completeBtn.gameObject, list, "CloseCompleteArea");
+            On(Child<UIButton>(list, "passedBtn").gameObject, list, "ClosePassedArea");
+            UnityEngine.Object.DestroyImmediate(list.TheGrid.gameObject);
+            UnityEngine.Object.DestroyImmediate(list.TheScrollView.gameObject);
+            UIRecycleGrid grid = Get<UIRecycleGrid>(list, "recycleGrid");
+            grid.transform.parent = Get<UIRecycleScrollView>(list, "recycleScrollView").transform;
+            UnityEngine.Object.Destroy(list.CardPrefab);
+            list.CardPrefab = new GameObject("QuestSectionCard");
+            list.CardPrefab.transform.parent = list.transform;
+            list.CardPrefab.SetActive(false);
+            QuestSectionCard card = Player.Add<QuestSectionCard>(list.CardPrefab);
+            card.isUnitCard = tabs[i] == QuestPanel.QuestTab.BRANCH;
+            card.TargetPage = Wire(card.TargetPage, stages);
+            card.myButton.goURL = stages.URL;
+            card.myButton.location = null;
+            On(card.gameObject, card, "EnterSection");
+            On(card.gameObject, card.myButton, "OnIconClick");
+        }
+
+        DeployPage deploy = Page<DeployPage>(root, "DeployPage", "/deploypage/");
+        stages.deployPage = Wire(stages.deployPage, deploy);
+        UnityEngine.Object.Destroy(deploy.allyCardPrefab);
+        deploy.allyCardPrefab = Prefab<UnitsCard>(deploy, "AllyCard");
+        On(Child<UIButton>(deploy, "previewButton").gameObject, deploy, "OpenQuestInfo");
+        On(Child<UIButton>(deploy, "goButton").gameObject, deploy, "GoStage");
+        Back(deploy, stages.URL);
+        QuestInfoPage preview = Page<QuestInfoPage>(root, "QuestInfoPage", "/questinfopage/");
+        deploy.questInfoPage = Wire(deploy.questInfoPage, preview);
+        Preview(preview.mapCellObjPrefab, preview.teammatesList = new List<UnitsCard>(), preview.teammatesGrid, "teammate0", "teammate1", "teammate2", "teammate3", "friend");
+        Back(preview, deploy.URL);
+        QuestKnightInfoPage knights = Page<QuestKnightInfoPage>(root, "QuestKnightInfoPage", BaseLobbyMode.questKnightInfoPageURL);
+        Preview(knights.mapCellObjPrefab, knights.teammatesList = new List<UnitsCard>(), knights.teammatesGrid, "teammate0", "teammate1", "teammate2", "teammate3", "teammate4", "teammate5");
+    }
+
+    /// <summary>A stage preview's map cell prefab (inactive) and its unit cards, named so, under the grid.</summary>
+    static void Preview(GameObject cellPrefab, List<UnitsCard> cards, UIGrid grid, params string[] names)
+    {
+        cellPrefab.SetActive(false);
+        Player.Add<MapCellObject>(cellPrefab);
+        foreach (string name in names) cards.Add(Child<UnitsCard>(grid, name));
+    }
+
+    /// <summary>A page's back button to that URL, closing the page, also on the back key.</summary>
+    static void Back(UIFramePage page, string url)
+    {
+        ButtonController back = Child<ButtonController>(page, "BackButton");
+        back.location = page;
+        back.goURL = url;
         Set(back, "useBackKey", true);
     }
 

@@ -18,6 +18,7 @@ public class BaseLobbyMode : MonoBehaviour {
 	public static string sortingPageURL = "/sortingpage";
 	public static string filterPageURL = "/filterpage";
 	public static string homePageURL = "/homepage";
+	public static string questKnightInfoPageURL = "/questknightinfo";
 
 	/// <summary>
 	/// The player's team was changed here (a unit put in or taken out of a slot); CommitTeammate
@@ -535,6 +536,17 @@ public class BaseLobbyMode : MonoBehaviour {
 			Debug.Log("Event " + ev.type + " " + ev.param);
 			yield return null;
 		}
+	}
+
+	/// <summary>
+	/// The stage preview of a knight team (QuestKnightInfoPage), readied by its opener.
+	/// </summary>
+	public void OpenQuestKnightInfoPage() {
+		UIFrameManager.GoURL(questKnightInfoPageURL);
+	}
+
+	public void CloseQuestKnightInfoPage() {
+		UIFrameManager.CloseURL(questKnightInfoPageURL);
 	}
 
 	// ---- dialogs -----------------------------------------------------------------------------

@@ -147,6 +147,13 @@ public class ClientData {
 	public List<AvatarObject> FetchAvatarCache;
 
 	/// <summary>
+	/// The friends' avatars: those fetched (FetchAvatarCache), none before the first fetch.
+	/// </summary>
+	public List<AvatarObject> friendAvatarCache {
+		get { return FetchAvatarCache ?? new List<AvatarObject>(); }
+	}
+
+	/// <summary>
 	/// The events going on, from the lobby's news.
 	/// </summary>
 	public List<ActivityDataObject> activityData = new List<ActivityDataObject>();

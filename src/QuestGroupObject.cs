@@ -3,25 +3,82 @@ using System.Collections.Generic;
 using LitJson;
 
 /// <summary>
-/// A group of quests open for a while, from StaticData/QuestGroup.txt: a raid is a group of type
-/// "raid" whose stages are playable inside its time window.
+/// A group of quests, from StaticData/QuestGroup.txt: a chapter (its stages are the quests of the
+/// area of the same id), shown on the quest page's tab of its category once the chapters before it
+/// are cleared, or a raid, a group of type "raid" whose stages are playable inside its time window.
 /// </summary>
 public class QuestGroupObject {
-	public int id { get; set; }
+	/// <summary>
+	/// The quest page's tab a chapter goes to; none leaves it to the chapter's id.
+	/// </summary>
+	public enum QuestCategory {
+		none,
+		main,
+		branch,
+		irregular,
+		gaiden,
+		guild,
+	}
+
+	public int groupId { get; set; }
+	public QuestCategory groupCategory { get; set; }
+	/// <summary>
+	/// The caption key of the chapter's name.
+	/// </summary>
+	public string name { get; set; }
+	/// <summary>
+	/// The chapter's banner.
+	/// </summary>
+	public string imgUrl { get; set; }
+	/// <summary>
+	/// The chapters to clear through their last stage first.
+	/// </summary>
+	public List<int> prevQuests { get; set; }
+	/// <summary>
+	/// 0 keeps the chapter closed.
+	/// </summary>
+	public int groupCondition { get; set; }
+	/// <summary>
+	/// A boss group, not listed as a chapter.
+	/// </summary>
+	public bool BossTag { get; set; }
+	/// <summary>
+	/// When the group is open.
+	/// </summary>
+	public TimePeriod time { get; set; }
+	/// <summary>
+	/// The rewards for clearing the whole chapter; a chapter with any shows its progress.
+	/// </summary>
+	public List<int> completionRewards { get; set; }
 	public string type { get; set; }
 	public int areaID { get; set; }
 	public List<int> stages { get; set; }
-	public string beginTime { get; set; }
-	public string endTime { get; set; }
 
-	private static List<QuestGroupObject> groups;
+	private static QuestGroupObject[] groups;
 
-	private static List<QuestGroupObject> Groups() {
+	/// <summary>
+	/// All groups, in the table's order.
+	/// </summary>
+	public static QuestGroupObject[] GetQuestGroups() {
 		if (groups == null) {
 			string text = AssetManager.GetInstance().LoadTXT("StaticData/QuestGroup.txt");
-			groups = string.IsNullOrEmpty(text) ? new List<QuestGroupObject>() : JsonMapper.ToObject<List<QuestGroupObject>>(text);
+			groups = string.IsNullOrEmpty(text) ? new QuestGroupObject[0] : JsonMapper.ToObject<QuestGroupObject[]>(text);
 		}
 		return groups;
+	}
+
+	/// <summary>
+	/// The group of that id, or null.
+	/// </summary>
+	public static QuestGroupObject GetQuestArea(int groupId) {
+		return Array.Find(GetQuestGroups(), g => g.groupId == groupId);
+	}
+
+	/// <summary>
+	/// The group is open now (one without a time window never is).
+	/// </summary>
+	public bool IsQuestTimeOK() {
+		return time != null && time.IsInTime(ClientData.GetApproxServerTime());
 	}
 
 	/// <summary>
@@ -29,9 +86,8 @@ public class QuestGroupObject {
 	/// </summary>
 	public static Dictionary<KeyValuePair<int, int>, QuestObject> GetCurrentRaidQuest() {
 		Dictionary<KeyValuePair<int, int>, QuestObject> result = new Dictionary<KeyValuePair<int, int>, QuestObject>();
-		DateTime now = ClientData.GetApproxServerTime(false);
-		foreach (QuestGroupObject g in Groups()) {
-			if (g.type != "raid" || g.stages == null || !MiscUtilities.IsInTime(now, g.beginTime, g.endTime)) {
+		foreach (QuestGroupObject g in GetQuestGroups()) {
+			if (g.type != "raid" || g.stages == null || !g.IsQuestTimeOK()) {
 				continue;
 			}
 			foreach (int stage in g.stages) {

@@ -61,19 +61,47 @@ public class UnitsCard : UnitCard {
 
 	/// <summary>
 	/// Shows the unit unitID of the player UID (the player's own for ""; with that player's
-	/// avatar ao).
+	/// avatar ao), or, where given, that unit's data in place of the player's.
 	/// </summary>
-	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null) {
+	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null, UnitObject unitObj = null) {
 		this.unitID = unitID;
 		this.UID = UID;
 		shownType = type;
 		headSprite.spriteName = unitID.ToString();
 		UnitDataObject data = ClientData.GetUnitData(unitID);
 		UserDataObject user = string.IsNullOrEmpty(UID) ? ClientData.instance.UserData : ClientData.instance.GetUserDataWithUID(UID);
-		UnitObject unit = user != null ? user.GetUnitObjByID(unitID) : null;
+		UnitObject unit = unitObj ?? (user != null ? user.GetUnitObjByID(unitID) : null);
 		BorderSprite.spriteName = GetCircleBorderName(data != null ? data.rare : 0);
 		NameLabel.text = type == UnitCardType.onlyhead ? string.Empty : Caption.Get("unit_" + unitID);
 		LvLabel.text = type == UnitCardType.onlyhead || unit == null ? string.Empty : "Lv." + unit.GetLv();
+	}
+
+	/// <summary>
+	/// The icon of an element (as a unit's data gives it); empty for none.
+	/// </summary>
+	public static string GetElementSpriteName(int element) {
+		return WeaponDetailPage.GetElementSpriteName(element);
+	}
+
+	/// <summary>
+	/// The square border of a unit of that rarity, and the border of its element icon.
+	/// </summary>
+	public static string GetUnitBorderName(int rare) {
+		return "unit_border_" + rare;
+	}
+
+	public static string GetElemBorderName(int rare) {
+		return "elem_border_" + rare;
+	}
+
+	/// <summary>
+	/// Names the card after the player whose avatar ao is (a borrowed unit's owner); none keeps the
+	/// unit's name.
+	/// </summary>
+	public void ResetName(AvatarObject ao) {
+		if (ao != null) {
+			NameLabel.text = ao.name;
+		}
 	}
 
 	public void SelectCard(bool selected) {

@@ -25,3 +25,9 @@ public static class FB
         public static void LogEvent(string logEvent) { Player.Log.WriteLine("[Facebook] event " + logEvent); }
     }
 }
+
+namespace Facebook.MiniJSON
+{
+    /// <summary>The SDK's JSON helper, of which nothing is called.</summary>
+    public static class Json { }
+}

@@ -27,7 +27,8 @@ namespace GameServer
 
         /// <summary>
         /// The battle's result for the started stage: the skills left (skillLog) are the player's; a
-        /// clear marks the stage's difficulty passed and gives its gold, and its experience to each
+        /// clear marks the stage's difficulty passed (and the area's stages cleared in order, its
+        /// questProgress, reach it) and gives its gold, and its experience to each
         /// unit the player brought (a guild arena fight: GvGCommit). The stage is then over. The reply:
         /// the gold and experience given.
         /// </summary>
@@ -50,6 +51,8 @@ namespace GameServer
                 if (!passed.ContainsKey(area)) passed[area] = Arr();
                 while (passed[area].Count <= index) passed[area].Add(0);
                 passed[area][index] = Int(passed[area], index) | (1 << Int(stage, "difficulty"));
+                JsonData progress = user["questProgress"];
+                if (!progress.ContainsKey(area) || Int(progress, area) <= index) progress[area] = index + 1;
                 user["gold"] = Int(user, "gold") + Int(stage, "gold");
                 foreach (JsonData hp in req["hpList"])
                     foreach (JsonData unit in user["units"])

@@ -1,0 +1,49 @@
+// Stand-in for the game's server: choosing a stage. It reads the game's quest data
+// (Resources/StaticData/QuestData/{area}.txt of the output: a stage's AP cost, its reward gold and
+// experience at each difficulty) and notes the chosen stage as the player's stageCache, which the
+// battle's calls (Battle.cs) then confirm and clear.
+using System;
+using System.IO;
+using LitJson;
+
+namespace GameServer
+{
+    public sealed partial class Server
+    {
+        /// <summary>
+        /// Notes the stage (areaID, stageID counting from 0, difficulty) as the one the player plays:
+        /// a stage the area has, at most the one after those cleared in order (questProgress), with AP
+        /// enough for its cost. The reply: the note.
+        /// </summary>
+        [Call]
+        string CreateStage(JsonData req)
+        {
+            JsonData user = User(Str(req, "UID"));
+            string area = Int(req, "areaID").ToString();
+            int index = Int(req, "stageID"), diff = Int(req, "difficulty");
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", "StaticData", "QuestData", area + ".txt");
+            JsonData quests = File.Exists(file) ? JsonMapper.ToObject(File.ReadAllText(file)) : Arr();
+            if (index < 0 || index >= quests.Count) throw new Refused("error_NoStage");
+            JsonData progress = user["questProgress"];
+            if (index > (progress.ContainsKey(area) ? Int(progress, area) : 0)) return "error_StageLocked";
+            JsonData quest = quests[index], stage = Obj();
+            int cost = quest.ContainsKey("cost") ? Int(quest, "cost") : 0;
+            if (int.Parse((string)user["AP"]) < cost) return "error_NotEnoughAP";
+            stage["areaID"] = int.Parse(area);
+            stage["stageID"] = index;
+            stage["difficulty"] = diff;
+            stage["cost"] = cost;
+            stage["gold"] = AtDifficulty(quest, "rewardGolds", diff);
+            stage["exp"] = AtDifficulty(quest, "exps", diff);
+            stage["confirmed"] = false;
+            stage["chest"] = Arr();
+            user["stageCache"] = stage;
+            return Json(stage);
+        }
+
+        static int AtDifficulty(JsonData quest, string key, int diff)
+        {
+            return quest.ContainsKey(key) && diff < quest[key].Count ? Int(quest[key], diff) : 0;
+        }
+    }
+}
