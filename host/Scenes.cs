@@ -224,6 +224,75 @@ public static class Scenes
         knights.transform.parent = right.transform;
         right.portrait.transform.parent = knights.transform;
         right.portraitName.transform.parent = knights.transform;
+        right.portraitMsg.transform.parent = knights.transform;
+        Members(root, tab, info);
+    }
+
+    /// <summary>
+    /// A member's guild pages: the group page (members, requests to join, chat board), shown by the
+    /// frame's tab bar, each tab closing the other tabs' pages (and the frame's back button all of
+    /// them); the cards' and pages' buttons wired to their handlers as the prefabs have them.
+    /// </summary>
+    static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info)
+    {
+        KnightsGroupPage group = Page<KnightsGroupPage>(root, "KnightsGroupPage", "/knightsgroup/");
+        UIFramePage[] pages = { info, group };
+        foreach (UIFramePage page in pages)
+        {
+            UIButton button = Child<UIButton>(tab.tabBar.transform, page.name.Replace("Knights", "").Replace("Page", "").ToLower() + "Tab");
+            foreach (UIFramePage other in pages) if (other != page) Closer(button.gameObject, other);
+            Go(button.gameObject, null, page.URL);
+        }
+        foreach (UIFramePage other in pages) if (other != info) Closer(tab.backButton.gameObject, other);
+
+        On(group.memberListTab, group, "OnMemberListTab");
+        On(group.chatRoomTab, group, "OnChatRoomTab");
+        On(group.applyListTab, group, "OnApplyListTab");
+        KnightsMemberListPage members = Player.Add<KnightsMemberListPage>(group.memberList);
+        members.manageMsg.gameObject.SetActive(false);
+        Child<UILabel>(members.manageMsg.YesButton.transform, "Label");
+        members.scrollbar.onChange.Add(new EventDelegate(members, "OnScrollbarValueChange"));
+        KnightsMemberCard member = Prefab<KnightsMemberCard>(members.memberCardPrefab);
+        On(member.gameObject, members, "SelectCard", new EventDelegate.Parameter(member.gameObject, null));
+        On(member.addFriendButton, members, "MakeFriend", new EventDelegate.Parameter(member.gameObject, null));
+        On(member.editMsgButton, members, "EditMsgLabel", new EventDelegate.Parameter(member.msgLabelInput, null));
+        On(member.submitMsgButton, member, "isSubmitMsg");
+        On(member.submitMsgButton, members, "SubmitMsgLabel", new EventDelegate.Parameter(member, null));
+        member.msgLabelInput.label = member.msgLabel;
+
+        KnightsApplyListPage applies = Player.Add<KnightsApplyListPage>(group.applyList);
+        applies.scrollbar.onChange.Add(new EventDelegate(applies, "OnScrollbarValueChange"));
+        KnightsApplyCard apply = Prefab<KnightsApplyCard>(applies.applyCardPrefab);
+        On(apply.gameObject, applies, "SelectCard", new EventDelegate.Parameter(apply.gameObject, null));
+        apply.checkBox.checkMark.SetActive(false);
+        On(Child<UIButton>(applies, "selectAllButton").gameObject, applies, "SelectAll");
+        On(Child<UIButton>(applies, "agreeButton").gameObject, applies, "Agree");
+        On(Child<UIButton>(applies, "declineButton").gameObject, applies, "Decline");
+
+        KnightsChatRoomPage chat = Player.Add<KnightsChatRoomPage>(group.chatRoom);
+        chat.InputBox.label = Child<UILabel>(chat.InputBox, "Label");
+        chat.InputBox.characterLimit = 100;
+        On(Child<UIButton>(chat, "sendButton").gameObject, chat, "SendMsg");
+        foreach (GameObject prefab in new[] { chat.ChatCardPrefab, chat.ChatMyCard })
+        {
+            FriendCard card = Prefab<FriendCard>(prefab);
+            On(card.gameObject, chat, "MakeFriend", new EventDelegate.Parameter(card.gameObject, null));
+        }
+    }
+
+    /// <summary>A card prefab (not in the scene, so inactive) with its component.</summary>
+    static T Prefab<T>(GameObject prefab) where T : Component
+    {
+        prefab.SetActive(false);
+        return Player.Add<T>(prefab);
+    }
+
+    /// <summary>A button that also closes that page (through a ButtonController of its own, under the button).</summary>
+    static void Closer(GameObject button, UIFramePage page)
+    {
+        ButtonController close = Child<ButtonController>(button.transform, "close" + page.name);
+        close.location = page;
+        On(button, close, "CloseSelf");
     }
 
     /// <summary>A guild card prefab (not in the scene, so inactive).</summary>

@@ -95,6 +95,10 @@ public class BaseLobbyMode : MonoBehaviour {
 			yield break;
 		}
 		data.UserData = JsonMapper.ToObject<UserDataObject>(SRO.Result);
+		// The player's avatar comes with the player's data.
+		JsonData raw = JsonMapper.ToObject(SRO.Result);
+		data.AvatarData = raw.ContainsKey("avatar") ? JsonMapper.ToObject<AvatarObject>(raw["avatar"].ToJson()) : new AvatarObject();
+		data.AvatarData.UID = data.UserData.UID;
 		if (data.LocalDataCache == null || data.LocalDataCache.seqID != data.UserData.UID) {
 			data.LocalDataCache = new LocalDataCacheObject();
 			data.LocalDataCache.seqID = data.UserData.UID;
@@ -234,8 +238,15 @@ public class BaseLobbyMode : MonoBehaviour {
 		ConnectingPage.SetActive(false);
 	}
 
-	public void OpenMsg(string title, string msg, MessageBox.Callback ok) {
-		MessageBox.Show(title, msg, ok, false);
+	public void OpenMsg(string title, string msg, MessagePage.Callback ok = null) {
+		MessageBox.Show(title, msg, ok == null ? null : new MessageBox.Callback(ok), false);
+	}
+
+	/// <summary>
+	/// A message that stays until its OK button is pressed.
+	/// </summary>
+	public void OpenFixedMsg(string title, string msg, MessagePage.Callback ok) {
+		OpenMsg(title, msg, ok);
 	}
 
 	/// <summary>

@@ -337,7 +337,7 @@ public class KnightsChatRoomPage : MonoBehaviour {
 				// closes only after the board is rebuilt.
 				IEnumerator roomUpdate = updateRoom();
 				while (roomUpdate.MoveNext()) {
-					yield return null;
+					yield return roomUpdate.Current;
 				}
 				BaseLobbyMode.instance.CloseConnectingPage();
 			}

@@ -18,5 +18,17 @@ public class KnightsGuildSetting {
 	public List<KnightsGuildRequirements> Requirements { get; set; }
 	public List<KnightsGuildPermission> Permission { get; set; }
 	public int ItemLimitPerPage { get; set; }
+	/// <summary>
+	/// How many members (and requests to join) a page of the guild's lists holds.
+	/// </summary>
+	public int ItemLimitPerMemberPage { get; set; }
 	public int NoticeBoardTextLimit { get; set; }
+	/// <summary>
+	/// The longest self introduction of a member.
+	/// </summary>
+	public int MessageTextLimit { get; set; }
+	/// <summary>
+	/// Milliseconds between the building cards' turns of their info labels.
+	/// </summary>
+	public int PlayBuildingInfoTime { get; set; }
 }

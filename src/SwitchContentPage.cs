@@ -9,6 +9,7 @@ using UnityEngine;
 public class SwitchContentPage : UIFramePage {
 	public UISprite portrait;
 	public UILabel portraitName;
+	public UILabel portraitMsg;
 	public UILabel backpackNameLabel;
 	public UILabel backpackInfoLabel;
 	public UILabel backpackNumLabel;
@@ -92,5 +93,22 @@ public class SwitchContentPage : UIFramePage {
 		portrait.spriteName = portraitID.ToString();
 		AvatarObject ao = ClientData.instance.GetAvatarWithUID(UID);
 		portraitName.text = ao != null ? ao.name : string.Empty;
+	}
+
+	/// <summary>
+	/// Shows a guild member: the leader unit's portrait, the name and the self introduction.
+	/// </summary>
+	public void SetupKnightsGuildContent(string UID, string msg) {
+		UserDataObject user = ClientData.instance.GetUserDataWithUID(UID);
+		UnitObject leader = user != null ? user.GetLeader() : null;
+		SetupPortraits(leader != null ? leader.id : 0, UID);
+		portraitMsg.text = msg;
+	}
+
+	/// <summary>
+	/// Shows a player who wrote to the player (a request to join): as a guild member is shown.
+	/// </summary>
+	public void SetupSnsContent(string UID, string msg) {
+		SetupKnightsGuildContent(UID, msg);
 	}
 }

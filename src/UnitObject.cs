@@ -17,6 +17,20 @@ public class UnitObject {
 	public string weapon { get; set; }
 
 	/// <summary>
+	/// The unit's level, as GetLv gives it.
+	/// </summary>
+	public int lv {
+		get { return GetLv(); }
+	}
+
+	/// <summary>
+	/// The unit's name in the player's language.
+	/// </summary>
+	public string GetLocalName() {
+		return Caption.Get("unit_" + id);
+	}
+
+	/// <summary>
 	/// The highest level whose experience, on the unit's experience curve, the unit has reached.
 	/// </summary>
 	public int GetLv() {

@@ -19,6 +19,9 @@ public class UnitsCard : MonoBehaviour {
 	public UILabel NameLabel;
 	public UILabel LvLabel;
 	public SelectBorder selector;
+	public UIStarCount Rare;
+	public MyUnitSprite unitSprite;
+	public UISprite ElementSprite;
 
 	[HideInInspector]
 	public int unitID;
@@ -52,5 +55,19 @@ public class UnitsCard : MonoBehaviour {
 		if (selector != null) {
 			selector.SetSelect(selected);
 		}
+	}
+
+	/// <summary>
+	/// The icon of an element (as a unit's data gives it); empty for none.
+	/// </summary>
+	public static string GetElementSpriteName(int element) {
+		return WeaponDetailPage.GetElementSpriteName(element);
+	}
+
+	/// <summary>
+	/// The border of that rarity around the head.
+	/// </summary>
+	public void SetBorder(int rare) {
+		BorderSprite.spriteName = GetCircleBorderName(rare);
 	}
 }

@@ -21,6 +21,7 @@ namespace GameServer
             user["guildID"] = (string)g["guildID"];
             user["guildJob"] = job;
             user["guildActive"] = true;
+            user["joinDate"] = Now();
             g["memberAmount"] = (int)g["memberAmount"] + 1;
             Drop("guildRequests", (string)user["UID"], null);
             Drop("guildInvites", (string)user["UID"], null);
