@@ -236,7 +236,8 @@ public static class Scenes
     static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info)
     {
         KnightsGroupPage group = Page<KnightsGroupPage>(root, "KnightsGroupPage", "/knightsgroup/");
-        UIFramePage[] pages = { info, group };
+        KnightsBuildPage build = Page<KnightsBuildPage>(root, "KnightsBuildPage", "/knightsbuild/");
+        UIFramePage[] pages = { info, group, build };
         foreach (UIFramePage page in pages)
         {
             UIButton button = Child<UIButton>(tab.tabBar.transform, page.name.Replace("Knights", "").Replace("Page", "").ToLower() + "Tab");
@@ -278,6 +279,56 @@ public static class Scenes
             FriendCard card = Prefab<FriendCard>(prefab);
             On(card.gameObject, chat, "MakeFriend", new EventDelegate.Parameter(card.gameObject, null));
         }
+        Buildings(build);
+    }
+
+    /// <summary>
+    /// The buildings page: its category tabs (the first, "000", for all; each hands its highlight and
+    /// its name to OnClickTab), the building card with its three info labels (the current effect shown
+    /// first) and its donate button, the donation page (closed; committing closes it) with its three
+    /// material slots named "0" to "2", and the reward panel (closed; a click closes it).
+    /// </summary>
+    static void Buildings(KnightsBuildPage build)
+    {
+        build.tabButtons = new List<UIButton>();
+        build.tabLabels = new List<UILabel>();
+        for (int i = 0; i < 5; i++)
+        {
+            UIButton tab = Child<UIButton>(build.tabGrid, i == 0 ? "000" : "tab" + i);
+            build.tabLabels.Add(Child<UILabel>(tab, "Label"));
+            GameObject mark = Child<UISprite>(tab, "activeMark").gameObject;
+            mark.SetActive(false);
+            On(tab.gameObject, build, "OnClickTab", new EventDelegate.Parameter(mark, null), new EventDelegate.Parameter(tab, "name"));
+            build.tabButtons.Add(tab);
+        }
+        KnightsBuildingCard card = Prefab<KnightsBuildingCard>(build.knightsBuildingPrefab);
+        card.buildingInfoLabel = new List<UILabel> { Child<UILabel>(card, "effectLabel"), Child<UILabel>(card, "nextEffectLabel"), Child<UILabel>(card, "materialLabel") };
+        card.buildingInfoLabel[1].gameObject.SetActive(false);
+        card.buildingInfoLabel[2].gameObject.SetActive(false);
+        On(card.donateButton.gameObject, build, "OpenHelpGuildBuildPage", new EventDelegate.Parameter(card, null));
+
+        HelpGuildBuildPage help = build.helpGuildBuildPage;
+        help.gameObject.SetActive(false);
+        help.nameLabel = new List<UILabel>();
+        help.UseLabel = new List<UILabel>();
+        help.useObject = new List<GameObject>();
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject slot = new GameObject(i.ToString());
+            slot.transform.parent = help.transform;
+            help.useObject.Add(slot);
+            help.nameLabel.Add(Child<UILabel>(slot.transform, "nameLabel"));
+            help.UseLabel.Add(Child<UILabel>(slot.transform, "useLabel"));
+            On(Child<UIButton>(slot.transform, "upButton").gameObject, help, "AmountUp", new EventDelegate.Parameter(slot, "name"));
+            On(Child<UIButton>(slot.transform, "downButton").gameObject, help, "AmountDown", new EventDelegate.Parameter(slot, "name"));
+            On(Child<UIButton>(slot.transform, "maxButton").gameObject, help, "SetUseMax", new EventDelegate.Parameter(slot, "name"));
+        }
+        On(Child<UIButton>(help, "commitButton").gameObject, build, "OnHelpGuildBuild", new EventDelegate.Parameter(help, null));
+        On(help.transform.Find("commitButton").gameObject, help, "Cancel");
+        On(Child<UIButton>(help, "cancelButton").gameObject, help, "Cancel");
+        build.getItemPanel.gameObject.SetActive(false);
+        build.getItemPanelControll.SetActive(false);
+        On(build.getItemPanel.gameObject, build.getItemPanel, "Close");
     }
 
     /// <summary>A card prefab (not in the scene, so inactive) with its component.</summary>

@@ -9,4 +9,11 @@ public class Caption {
 		}
 		return text;
 	}
+
+	/// <summary>
+	/// The name or description of a skill or item: "Item_1", "Item_Info_1".
+	/// </summary>
+	public static string GetItemCaption(ShopItemType type, int id, CaptionType caption) {
+		return Get((type == ShopItemType.Skill ? "Skill_" : "Item_") + (caption == CaptionType.Info ? "Info_" : "") + id);
+	}
 }

@@ -172,6 +172,10 @@ public class ClientData {
 		return guildAchievements;
 	}
 
+	public static GuildAchievement GetGuildAchievement(int id) {
+		return guildAchievements.Find(a => a.id == id);
+	}
+
 	/// <summary>
 	/// The guild levels in rising order of their guild points.
 	/// </summary>
@@ -224,6 +228,20 @@ public class ClientData {
 
 	public static GuildBuilding GetGuildBuildingStaticData(Predicate<GuildBuilding> match) {
 		return guildBuildingData.Find(match);
+	}
+
+	/// <summary>
+	/// The building row of that id, or null.
+	/// </summary>
+	public static GuildBuilding GetGuildBuilding(int id) {
+		return guildBuildingData.Find(b => b.id == id);
+	}
+
+	/// <summary>
+	/// The row of that building at that level, or null.
+	/// </summary>
+	public static GuildBuilding GetGuildBuilding(int buildingID, int lv) {
+		return guildBuildingData.Find(b => b.building_id == buildingID && b.lv == lv);
 	}
 
 	/// <summary>
@@ -346,6 +364,18 @@ public class ClientData {
 			stacks.Add(stack);
 		}
 		stack.num = num;
+	}
+
+	/// <summary>
+	/// The name of a resource named as the server names it: "gold", "gem", "karma", or the id of
+	/// an "item", "skill", "unit" or "weapon".
+	/// </summary>
+	public string GetAnyName(string type, int id) {
+		switch (type) {
+		case "gold": case "gem": case "karma": return Caption.Get(GetCaptionKeyByType(type));
+		case "unit": return Caption.Get("unit_" + id);
+		}
+		return Caption.Get(GetCaptionKeyByType(type) + "_" + id);
 	}
 
 	/// <summary>

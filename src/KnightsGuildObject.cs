@@ -31,5 +31,5 @@ public class KnightsGuildObject {
 	/// </summary>
 	public int iconID { get; set; }
 	public DateTime createdAt { get; set; }
-	public List<AchievementActive> achievements { get; set; }
+	public AchievementActive[] achievements { get; set; }
 }

@@ -18,7 +18,7 @@ namespace GameServer
         [Call]
         string GetUserData(JsonData req)
         {
-            return User(Str(req, "UID")).ToJson();
+            return Json(User(Str(req, "UID")));
         }
 
         /// <summary>The lobby's news: banners (their images served from files/banner/), ticker texts, web addresses.</summary>

@@ -122,7 +122,7 @@ namespace GameServer
             foreach (JsonData r in State["guildRequests"])
                 if ((string)r["guildID"] == gid)
                 {
-                    JsonData e = JsonMapper.ToObject(r.ToJson());
+                    JsonData e = JsonMapper.ToObject(Json(r));
                     e["guildName"] = (string)Guild(gid)["name"];
                     found.Add(e);
                 }

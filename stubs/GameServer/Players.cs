@@ -48,7 +48,7 @@ namespace GameServer
                 foreach (JsonData u in State["users"])
                     if ((string)u["UID"] == (string)uid)
                     {
-                        JsonData copy = JsonMapper.ToObject(u.ToJson());
+                        JsonData copy = JsonMapper.ToObject(Json(u));
                         foreach (JsonData name in req["ignore"])
                             if (Collections.TryGetValue((string)name, out string[] fields))
                                 foreach (string f in fields) if (copy.ContainsKey(f)) copy.Remove(f);

@@ -83,7 +83,7 @@ namespace GameServer
                         node = node.IsArray ? (int.TryParse(key, out int i) && i < node.Count ? node[i] : null)
                             : node.IsObject && node.ContainsKey(key) ? node[key] : null;
                     }
-                return node == null ? "null" : node.ToJson();
+                return node == null ? "null" : Json(node);
             }
         }
 
@@ -210,6 +210,8 @@ namespace GameServer
             JsonData v = req[key];
             return v.IsInt ? (int)v : v.IsLong ? (int)(long)v : v.IsDouble ? (int)(double)v : int.Parse(v.ToString());
         }
+        /// <summary>The JSON of d as it is now: JsonData.ToJson keeps the text of its first call, blind to later changes inside.</summary>
+        static string Json(JsonData d) { JsonWriter w = new JsonWriter(); d.ToJson(w); return w.ToString(); }
         static JsonData Obj() { JsonData o = new JsonData(); o.SetJsonType(JsonType.Object); return o; }
         static JsonData Arr() { JsonData a = new JsonData(); a.SetJsonType(JsonType.Array); return a; }
 

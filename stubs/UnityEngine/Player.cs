@@ -1,6 +1,7 @@
-// The stand-in's own engine loop, in place of the Unity player: virtual time, the frame (Start,
-// Update, coroutines, Invoke, LateUpdate, end of frame, scene loads, destruction), the lifecycle
-// calls, and the scenes that the host registers. Only the host calls this namespace.
+// The stand-in's own engine loop, in place of the Unity player: virtual time, the frame
+// (FixedUpdate as often as the fixed step fits, Start, Update, coroutines, Invoke, LateUpdate, end
+// of frame, scene loads, destruction), the lifecycle calls, and the scenes that the host registers.
+// Only the host calls this namespace.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,7 +19,7 @@ namespace UnityStandIn
         /// <summary>Where Debug and the device stand-ins print.</summary>
         public static TextWriter Log = Console.Error;
 
-        internal static double time, realTime;
+        internal static double time, realTime, fixedTime;
         internal static int frameCount;
         internal static bool inFrame;
         static readonly List<GameObject> roots = new List<GameObject>();
@@ -264,6 +265,9 @@ namespace UnityStandIn
                 double dt = FrameStep * UnityEngine.Time.timeScale;
                 time += dt;
                 realTime += FrameStep;
+                for (; fixedTime + UnityEngine.Time.fixedDeltaTime <= time + 1e-9; fixedTime += UnityEngine.Time.fixedDeltaTime)
+                    foreach (Behaviour b in behaviours.ToList())
+                        if (b && b.enabled && b.started && b.gameObject.activeInHierarchy) Call(b, "FixedUpdate");
                 foreach (Behaviour b in behaviours.ToList())
                 {
                     if (!b || !b.enabled || !b.awoken || !b.gameObject.activeInHierarchy) continue;
@@ -326,7 +330,7 @@ namespace UnityStandIn
             roots.Clear(); behaviours.Clear(); pendingDestroy.Clear(); timers.Clear(); pendingLoads.Clear();
             loaders.Clear(); sceneOrder.Clear();
             Coroutines.Clear();
-            time = realTime = 0; frameCount = 0; loadedScene = "";
+            time = realTime = fixedTime = 0; frameCount = 0; loadedScene = "";
             UnityEngine.Time.timeScale = 1f;
             if (persistentDataPath != null) PersistentDataPath = persistentDataPath;
             Directory.CreateDirectory(PersistentDataPath);
