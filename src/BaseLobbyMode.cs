@@ -58,6 +58,8 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	private IEnumerator RenewProcess() {
 		yield return StartCoroutine(UpdateUserData(false));
+		yield return Resources.UnloadUnusedAssets();
+		InitPrefab.WaitResUnload = false;
 		GoHomePage();
 	}
 
@@ -103,7 +105,7 @@ public class BaseLobbyMode : MonoBehaviour {
 			data.LocalDataCache = new LocalDataCacheObject();
 			data.LocalDataCache.seqID = data.UserData.UID;
 			data.LocalDataCache.publicID = data.UserData.publicID;
-			LocalFileHandler.instance.Save("userDataCache", JsonMapper.ToJson(data.LocalDataCache));
+			LocalFileHandler.instance.Save(JsonMapper.ToJson(data.LocalDataCache), "userDataCache");
 		}
 	}
 
