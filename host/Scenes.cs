@@ -228,22 +228,25 @@ public static class Scenes
         right.portrait.transform.parent = knights.transform;
         right.portraitName.transform.parent = knights.transform;
         right.portraitMsg.transform.parent = knights.transform;
-        Members(root, tab, info);
+        Members(root, tab, info, home);
     }
 
     /// <summary>
-    /// A member's guild pages: the group page (members, requests to join, chat board), shown by the
-    /// frame's tab bar, each tab closing the other tabs' pages (and the frame's back button all of
-    /// them); the cards' and pages' buttons wired to their handlers as the prefabs have them.
+    /// A member's guild pages: the group page (members, requests to join, chat board), the buildings
+    /// and the dungeon, shown by the frame's tab bar (infoTab, groupTab, buildTab, dungeonTab), each
+    /// tab closing the other tabs' pages (and the frame's back button all of them); the cards' and
+    /// pages' buttons wired to their handlers as the prefabs have them.
     /// </summary>
-    static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info)
+    static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info, HomePage home)
     {
         KnightsGroupPage group = Page<KnightsGroupPage>(root, "KnightsGroupPage", "/knightsgroup/");
         KnightsBuildPage build = Page<KnightsBuildPage>(root, "KnightsBuildPage", "/knightsbuild/");
-        UIFramePage[] pages = { info, group, build };
+        KnightDungeonPage dungeon = Page<KnightDungeonPage>(root, "KnightDungeonPage", "/knightdungeonpage/");
+        UIFramePage[] pages = { info, group, build, dungeon };
+        string[] tabs = { "infoTab", "groupTab", "buildTab", "dungeonTab" };
         foreach (UIFramePage page in pages)
         {
-            UIButton button = Child<UIButton>(tab.tabBar.transform, page.name.Replace("Knights", "").Replace("Page", "").ToLower() + "Tab");
+            UIButton button = Child<UIButton>(tab.tabBar.transform, tabs[System.Array.IndexOf(pages, page)]);
             foreach (UIFramePage other in pages) if (other != page) Closer(button.gameObject, other);
             Go(button.gameObject, null, page.URL);
         }
@@ -283,6 +286,73 @@ public static class Scenes
             On(card.gameObject, chat, "MakeFriend", new EventDelegate.Parameter(card.gameObject, null));
         }
         Buildings(build);
+        Dungeon(root, dungeon, home);
+    }
+
+    /// <summary>
+    /// The dungeon page: the card prefabs of its lists (zones, damage ranking, reward records and
+    /// queue, each zone's rewards with five slots), its parts closed as the prefab has them, its
+    /// buttons (rankButton, rewardButton, recordButton, infoButton, each part's closeButton; on the
+    /// team list teamBackButton, questInfoButton, goButton), the team tabs (SecondTabSwitcher, tab A
+    /// on; a change shows that team), and the team list's six cards, each a place of the team that a
+    /// click fills from the unit list ("/selectknightlist/"); the knight team's stage preview
+    /// (BaseLobbyMode.questKnightInfoPageURL) with its six cards.
+    /// </summary>
+    static void Dungeon(GameObject root, KnightDungeonPage dungeon, HomePage home)
+    {
+        dungeon.fullVerWebView = Wire(dungeon.fullVerWebView, home.fullVerWebView);
+        Prefab<UIKnightDungeonZoneInfo>(dungeon.dungeonObj);
+        Prefab<UIKnightDungeonDamageInfo>(dungeon.DamageBasicObj);
+        Prefab<UIKnightDungeonRewardQueue>(dungeon.RewardQueueObj);
+        Prefab<UIKnightRecObj>(dungeon.RewardRecordObj);
+        UIKnightDungeonRewards rewards = Prefab<UIKnightDungeonRewards>(dungeon.RewardBasicObj);
+        rewards.rewardObjs = new GameObject[5];
+        for (int i = 0; i < 5; i++) rewards.rewardObjs[i] = Child<UIKnightDungeonRewardInfo>(rewards.rewardGrid, "reward" + i).gameObject;
+
+        foreach (GameObject part in new[] { dungeon.DamageRankPage, dungeon.RewardPage, dungeon.RewardQueuePage, dungeon.RewardRecordPage, dungeon.DungeonPage, dungeon.teamListPage, dungeon.teamListRightPage })
+            part.SetActive(false);
+        On(Child<UIButton>(dungeon.basicPage.transform, "rankButton").gameObject, dungeon, "OpenDamageRankPage");
+        On(Child<UIButton>(dungeon.basicPage.transform, "rewardButton").gameObject, dungeon, "OpenRewardPage");
+        On(Child<UIButton>(dungeon.basicPage.transform, "recordButton").gameObject, dungeon, "OpenRewardRecordPage");
+        On(Child<UIButton>(dungeon.basicPage.transform, "infoButton").gameObject, dungeon, "OpenDungeonInfo");
+        On(Child<UIButton>(dungeon.DamageRankPage.transform, "closeButton").gameObject, dungeon, "CloseDamageRankPage");
+        On(Child<UIButton>(dungeon.RewardPage.transform, "closeButton").gameObject, dungeon, "CloseRewardPage");
+        On(Child<UIButton>(dungeon.RewardQueuePage.transform, "closeButton").gameObject, dungeon, "CloseRewardQueuePage");
+        On(Child<UIButton>(dungeon.RewardRecordPage.transform, "closeButton").gameObject, dungeon, "CloseRewardRecordPage");
+        On(Child<UIButton>(dungeon.DungeonPage.transform, "closeButton").gameObject, dungeon, "CloseDungeonInfo");
+        On(Child<UIButton>(dungeon.teamListRightPage.transform, "teamBackButton").gameObject, dungeon, "CloseTeamList");
+        On(Child<UIButton>(dungeon.teamListRightPage.transform, "questInfoButton").gameObject, dungeon, "clickQuestInfoPage");
+        On(Child<UIButton>(dungeon.teamListRightPage.transform, "goButton").gameObject, dungeon, "GoStage");
+
+        SecondTabSwitcher teams = Player.Add<SecondTabSwitcher>(dungeon.gameObject);
+        foreach (UIToggle t in new[] { teams.tabA, teams.tabB, teams.tabC })
+        {
+            t.group = 1;
+            t.value = t == teams.tabA;
+            t.onChange.Add(new EventDelegate(dungeon, "OpenTeamList"));
+        }
+
+        ShareKnightTeamListPage team = Player.Add<ShareKnightTeamListPage>(dungeon.teamListPage);
+        dungeon.shareKnightTeamListPage = Wire(dungeon.shareKnightTeamListPage, team);
+        SelectKnightListPage select = Page<SelectKnightListPage>(root, "SelectKnightListPage", "/selectknightlist/");
+        dungeon.UnitListPage = Wire(dungeon.UnitListPage, select);
+        select.backButton.location = select;
+        UnitsCard unit = Prefab<UnitsCard>(select.unitCardPrefab);
+        On(unit.gameObject, select, "SelectUnit", new EventDelegate.Parameter(unit, null));
+        team.teammateCards = new List<UnitsCard>();
+        for (int i = 0; i < 6; i++)
+        {
+            UnitsCard card = Child<UnitsCard>(team, "teammate" + i);
+            On(card.gameObject, dungeon, "SelectTeammate", new EventDelegate.Parameter(card, null));
+            Go(card.gameObject, dungeon, select.URL);
+            team.teammateCards.Add(card);
+        }
+
+        QuestKnightInfoPage preview = Page<QuestKnightInfoPage>(root, "QuestKnightInfoPage", BaseLobbyMode.questKnightInfoPageURL);
+        dungeon.questInfoPage = Wire(dungeon.questInfoPage, preview);
+        Prefab<MapCellObject>(preview.mapCellObjPrefab);
+        preview.teammatesList = new List<UnitsCard>();
+        for (int i = 0; i < 6; i++) preview.teammatesList.Add(Child<UnitsCard>(preview.teammatesGrid, "teammate" + i));
     }
 
     /// <summary>

@@ -18,6 +18,7 @@ public class BaseLobbyMode : MonoBehaviour {
 	public static string sortingPageURL = "/sortingpage";
 	public static string filterPageURL = "/filterpage";
 	public static string homePageURL = "/homepage";
+	public static string questKnightInfoPageURL = "/questknightinfo";
 
 	public MessageBox MessageBox;
 	public MessagePage InputMsg;
@@ -227,6 +228,40 @@ public class BaseLobbyMode : MonoBehaviour {
 		}
 		if (onDone != null) {
 			onDone(SRO.Result);
+		}
+	}
+
+	/// <summary>
+	/// The stage preview of a knight team (QuestKnightInfoPage), readied by its opener.
+	/// </summary>
+	public void OpenQuestKnightInfoPage() {
+		UIFrameManager.GoURL(questKnightInfoPageURL);
+	}
+
+	public void CloseQuestKnightInfoPage() {
+		UIFrameManager.CloseURL(questKnightInfoPageURL);
+	}
+
+	/// <summary>
+	/// Sends the player's guild dungeon knight teams and the chosen one to the server, with no
+	/// connecting page; showError shows a failure.
+	/// </summary>
+	public IEnumerator CommitKnightGVETeamDataBackground(bool showError) {
+		UserDataObject user = ClientData.instance.UserData;
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UID", user.UID);
+		param.Add("knightGVETeam", user.knightGVETeam);
+		param.Add("knightGVETeamCurrent", user.knightGVETeamCurrent);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("CommitKnightGVETeam", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed) {
+			Debug.LogWarning("CommitKnightGVETeam failed!!! " + SRO.Result);
+			if (showError) {
+				OpenMsg(Caption.Get("Error"), "Error " + SRO.Result);
+			}
 		}
 	}
 

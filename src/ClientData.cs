@@ -143,6 +143,7 @@ public class ClientData {
 	public WeaponCostDesignTable weaponCostDesignTable;
 	public WeaponLvUpDesignTable weaponLvUpDesignTable;
 	public ConstDesignTable constDesignTable;
+	public GuildDungeonDesignTable guildDungeonDesignTable;
 	public static ExtIconsMap extIconsMap;
 
 	private static Dictionary<int, UnitDataObject> unitData = new Dictionary<int, UnitDataObject>();
@@ -180,6 +181,7 @@ public class ClientData {
 		weaponCostDesignTable = WeaponCostDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponCost.json"));
 		weaponLvUpDesignTable = WeaponLvUpDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponLvUp.json"));
 		constDesignTable = ConstDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Const.json"));
+		guildDungeonDesignTable = GuildDungeonDesignTable.ParseDesignData(assets.LoadTXT("StaticData/GuildDungeon.json"));
 		guildSetting = Parse<KnightsGuildSetting>(assets.LoadTXT("StaticData/GuildSetting.txt"));
 		guildAchievements = Parse<List<GuildAchievement>>(assets.LoadTXT("StaticData/GuildAchievement.txt")) ?? new List<GuildAchievement>();
 		guildLevelUps = Parse<List<KnightsGuildLevelUp>>(assets.LoadTXT("StaticData/GuildLevelUp.txt")) ?? new List<KnightsGuildLevelUp>();

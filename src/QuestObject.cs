@@ -26,6 +26,15 @@ public class QuestObject {
 	}
 
 	/// <summary>
+	/// A prop on the map; block 1 makes its cell impassable.
+	/// </summary>
+	public class PropSlot {
+		public int x { get; set; }
+		public int y { get; set; }
+		public int block { get; set; }
+	}
+
+	/// <summary>
 	/// Values a stage sets on one of its units in place of the unit's own.
 	/// </summary>
 	public class UnitOverride {
@@ -62,6 +71,13 @@ public class QuestObject {
 	public List<List<int>> conditions { get; set; }
 	public int MaxTurn { get; set; }
 	/// <summary>
+	/// For each difficulty, the level (levelBonusThres) and the number of turns (turnBonusThres) a
+	/// clear must keep within for its bonus; 0 for no bonus.
+	/// </summary>
+	public List<int> levelBonusThres { get; set; }
+	public List<int> turnBonusThres { get; set; }
+	public List<PropSlot> map_decors { get; set; }
+	/// <summary>
 	/// Cells holding a chest, as x, y pairs.
 	/// </summary>
 	public List<int> chests { get; set; }
@@ -84,6 +100,17 @@ public class QuestObject {
 			quests = ForceLoadQuests(areaID);
 		}
 		return quests != null && stageID >= 0 && stageID < quests.Count ? quests[stageID] : null;
+	}
+
+	/// <summary>
+	/// The quests of that area, stage 1 first; null when there are none.
+	/// </summary>
+	public static QuestObject[] GetQuestObjects(int areaID) {
+		List<QuestObject> quests;
+		if (!areas.TryGetValue(areaID, out quests)) {
+			quests = ForceLoadQuests(areaID);
+		}
+		return quests != null ? quests.ToArray() : null;
 	}
 
 	/// <summary>

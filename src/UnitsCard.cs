@@ -22,6 +22,7 @@ public class UnitsCard : MonoBehaviour {
 	public UIStarCount Rare;
 	public MyUnitSprite unitSprite;
 	public UISprite ElementSprite;
+	public UISprite IdentitySprite;
 
 	[HideInInspector]
 	public int unitID;
@@ -37,18 +38,26 @@ public class UnitsCard : MonoBehaviour {
 
 	/// <summary>
 	/// Shows the unit unitID of the player UID (the player's own for ""; with that player's
-	/// avatar ao).
+	/// avatar ao), or, where given, that unit's data in place of the player's.
 	/// </summary>
-	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null) {
+	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null, UnitObject unitObj = null) {
 		this.unitID = unitID;
 		this.UID = UID;
 		headSprite.spriteName = unitID.ToString();
 		UnitDataObject data = ClientData.GetUnitData(unitID);
 		UserDataObject user = string.IsNullOrEmpty(UID) ? ClientData.instance.UserData : ClientData.instance.GetUserDataWithUID(UID);
-		UnitObject unit = user != null ? user.GetUnitObjByID(unitID) : null;
+		UnitObject unit = unitObj ?? (user != null ? user.GetUnitObjByID(unitID) : null);
 		BorderSprite.spriteName = GetCircleBorderName(data != null ? data.rare : 0);
 		NameLabel.text = type == UnitCardType.onlyhead ? string.Empty : Caption.Get("unit_" + unitID);
 		LvLabel.text = type == UnitCardType.onlyhead || unit == null ? string.Empty : "Lv." + unit.GetLv();
+	}
+
+	/// <summary>
+	/// Shows or hides the mark of the unit's part on the card ("leader", "friend").
+	/// </summary>
+	public void OpenIdentitySprite(bool open, string identity) {
+		IdentitySprite.gameObject.SetActive(open);
+		IdentitySprite.spriteName = identity;
 	}
 
 	public void SelectCard(bool selected) {
