@@ -15,7 +15,7 @@ namespace GameServer
         {
             foreach (JsonData b in State["guildBuildings"])
                 if ((string)b["guildID"] == guildID && (int)b["building_id"] == buildingID) return b;
-            throw new Refused("error_NoBuilding");
+            throw new Broken("error_NoBuilding");
         }
 
         JsonData BuildingRow(int buildingID, int lv)

@@ -48,7 +48,7 @@ namespace GameServer
         [Call]
         string GetGuildDungeon(JsonData req)
         {
-            JsonData user = Member(req), result = Obj();
+            JsonData user = Member(req, true), result = Obj();
             result["DP"] = Tries(user);
             result["dungeons"] = ArrayOf(OfGuild("guildDungeons", user));
             return result.ToJson();
@@ -58,7 +58,7 @@ namespace GameServer
         [Call]
         string GetGuildDungeonDamageRank(JsonData req)
         {
-            List<JsonData> ranks = OfGuild("dungeonDamage", Member(req));
+            List<JsonData> ranks = OfGuild("dungeonDamage", Member(req, true));
             ranks.Sort((a, b) => ((int)b["damage"]).CompareTo((int)a["damage"]));
             foreach (JsonData r in ranks)
             {
@@ -72,7 +72,7 @@ namespace GameServer
         [Call]
         string GetGuildBootyLogs(JsonData req)
         {
-            List<JsonData> logs = OfGuild("bootyLogs", Member(req));
+            List<JsonData> logs = OfGuild("bootyLogs", Member(req, true));
             logs.Sort((a, b) => Int(b, "time").CompareTo(Int(a, "time")));
             foreach (JsonData l in logs)
             {
@@ -86,7 +86,7 @@ namespace GameServer
         [Call]
         string GetGuildBootyNum(JsonData req)
         {
-            List<JsonData> stock = OfGuild("booty", Member(req));
+            List<JsonData> stock = OfGuild("booty", Member(req, true));
             foreach (JsonData s in stock)
             {
                 JsonData queue = Arr();
@@ -100,7 +100,7 @@ namespace GameServer
         [Call]
         string EnterDungeon(JsonData req)
         {
-            JsonData user = Member(req);
+            JsonData user = Member(req, true);
             JsonData zone = null;
             foreach (JsonData d in State["guildDungeons"])
                 if ((string)d["guildID"] == (string)user["guildID"] && (string)d["uuid"] == Str(req, "dungeonUID")) zone = d;

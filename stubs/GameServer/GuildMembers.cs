@@ -12,12 +12,16 @@ namespace GameServer
     {
         static readonly string[] Jobs = { "president", "vice-president", "member" };
 
-        /// <summary>The player, who must be in a guild (that one, where guildID is given).</summary>
-        JsonData Member(JsonData req)
+        /// <summary>The player, who must be in a guild (that one, where guildID is given): else the call is refused, failing or (Broken) with the reason as its answer.</summary>
+        JsonData Member(JsonData req, bool failing = false)
         {
             JsonData user = User(Str(req, "UID"));
             string gid = (string)user["guildID"];
-            if (gid == "" || (req.ContainsKey("guildID") && Str(req, "guildID") != gid)) throw new Refused("error_NotInGuild");
+            if (gid == "" || (req.ContainsKey("guildID") && Str(req, "guildID") != gid))
+            {
+                if (failing) throw new Refused("error_NotInGuild");
+                throw new Broken("error_NotInGuild");
+            }
             return user;
         }
 
@@ -31,10 +35,10 @@ namespace GameServer
         /// <summary>Another member of the player's guild with a lower job, which the player's job may act on, or a refusal.</summary>
         JsonData Subordinate(JsonData user, string target, string action)
         {
-            if (!May(user, action)) throw new Refused("error_GuildPermission");
+            if (!May(user, action)) throw new Broken("error_GuildPermission");
             JsonData other = User(target);
-            if ((string)other["guildID"] != (string)user["guildID"] || other == user) throw new Refused("error_NotGuildMember");
-            if (Array.IndexOf(Jobs, (string)other["guildJob"]) <= Array.IndexOf(Jobs, (string)user["guildJob"])) throw new Refused("error_GuildPermission");
+            if ((string)other["guildID"] != (string)user["guildID"] || other == user) throw new Broken("error_NotGuildMember");
+            if (Array.IndexOf(Jobs, (string)other["guildJob"]) <= Array.IndexOf(Jobs, (string)user["guildJob"])) throw new Broken("error_GuildPermission");
             return other;
         }
 
@@ -45,7 +49,7 @@ namespace GameServer
         string ListGuildMembers(JsonData req)
         {
             string gid = Str(req, "guildID");
-            if (Guild(gid) == null) return "error_NoGuild";
+            if (Guild(gid) == null) throw new Refused("error_NoGuild");
             List<JsonData> found = new List<JsonData>();
             foreach (JsonData u in State["users"]) if (u.ContainsKey("guildID") && (string)u["guildID"] == gid) found.Add(u);
             found.Sort((a, b) => Array.IndexOf(Jobs, (string)a["guildJob"]) != Array.IndexOf(Jobs, (string)b["guildJob"])
@@ -115,8 +119,8 @@ namespace GameServer
         [Call]
         string ListGuildRequests(JsonData req)
         {
-            JsonData user = Member(req);
-            if (!May(user, "ReplyRequestJoinGuild")) return "error_GuildPermission";
+            JsonData user = Member(req, true);
+            if (!May(user, "ReplyRequestJoinGuild")) throw new Refused("error_GuildPermission");
             string gid = (string)user["guildID"];
             List<JsonData> found = new List<JsonData>();
             foreach (JsonData r in State["guildRequests"])
@@ -131,8 +135,8 @@ namespace GameServer
 
         /// <summary>
         /// Accepts ("reply" true: they join, if the guild has room for all) or refuses (the requests go) the
-        /// requests of "targetUIDArr". A player who has joined a guild meanwhile is "error_HasGuild", and that
-        /// request goes.
+        /// requests of "targetUIDArr" (a player who asks no more is passed over). A player who has joined a
+        /// guild meanwhile is "error_HasGuild", and that request goes.
         /// </summary>
         [Call]
         string ReplyRequestJoinGuild(JsonData req)
@@ -145,8 +149,7 @@ namespace GameServer
             {
                 bool asked = false;
                 foreach (JsonData r in State["guildRequests"]) asked |= (string)r["UID"] == (string)uid && (string)r["guildID"] == (string)g["guildID"];
-                if (!asked) return "error_NoRequest";
-                targets.Add(User((string)uid));
+                if (asked) targets.Add(User((string)uid));
             }
             JsonData result = Obj();
             result["result"] = "ok";

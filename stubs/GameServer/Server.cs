@@ -23,6 +23,9 @@ namespace GameServer
     /// <summary>A call the server refuses: the client sees it as a failed call with this text.</summary>
     public sealed class Refused : Exception { public Refused(string message) : base(message) { } }
 
+    /// <summary>A game rule the call breaks: the call answers with this text ("error_..."), which the client shows.</summary>
+    public sealed class Broken : Exception { public Broken(string message) : base(message) { } }
+
     public sealed partial class Server : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
@@ -138,6 +141,7 @@ namespace GameServer
                 if (!calls.TryGetValue(name, out MethodInfo m)) return Envelope("unknown call " + name, 0);
                 try { return Envelope((string)m.Invoke(this, new object[] { req }), 1); }
                 catch (TargetInvocationException e) when (e.InnerException is Refused r) { return Envelope(r.Message, 0); }
+                catch (TargetInvocationException e) when (e.InnerException is Broken b) { return Envelope(b.Message, 1); }
                 catch (TargetInvocationException e) when (e.InnerException is KeyNotFoundException || e.InnerException is InvalidCastException
                     || e.InnerException is FormatException || e.InnerException is InvalidOperationException)
                 { return Envelope("bad request: " + e.InnerException.Message, 0); }
