@@ -317,7 +317,7 @@ public class GuildMemberTests
             // The second knight team has no units.
             string shown = run.Do("click dungeonObj(Clone)", "click tabB", "show teamListPage");
             Assert.Contains("teammate0 [UnitsCard, UIButton, ButtonController]\n    headSprite [UISprite \"-1\"]", shown);
-            Assert.Contains("messageLabel [UILabel \"The team has no units.\"]", run.Do("click goButton", "run 1", "show MessageBox"));
+            Assert.Contains("messageLabel [UILabel \"A team needs at least one unit.\"]", run.Do("click goButton", "run 1", "show MessageBox"));
             // The first has, but no tries are left today: the server refuses.
             run.Server.State["users"][0]["DP"] = 0;
             shown = run.Do("click okButton", "click tabA", "click goButton", "run 2", "show");

@@ -121,7 +121,7 @@ namespace GameServer
             foreach (JsonData d in State["guildDungeons"])
                 if ((string)d["uuid"] == Str(req, "dungeonUID"))
                 {
-                    d["lastFight"] = Now();
+                    d["lastFight"] = Clock();
                     return "ok";
                 }
             throw new Refused("error_DungeonClosed");

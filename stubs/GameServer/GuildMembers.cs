@@ -42,7 +42,7 @@ namespace GameServer
             return other;
         }
 
-        static string Now() { return DateTime.UtcNow.AddHours(9).ToString("yyyy-MM-dd HH:mm:ss"); }
+        static string Clock() { return DateTime.UtcNow.AddHours(9).ToString("yyyy-MM-dd HH:mm:ss"); }
 
         /// <summary>The UIDs of the guild's members, by job and then by UID, paged.</summary>
         [Call]
@@ -204,7 +204,7 @@ namespace GameServer
             post["avatarInfo"] = req["avatarInfo"];
             post["active"] = true;
             post["team"] = req["team"];
-            post["createdAt"] = post["updatedAt"] = Now();
+            post["createdAt"] = post["updatedAt"] = Clock();
             State["guildBoard"].Add(post);
             return "ok";
         }

@@ -28,7 +28,7 @@ namespace GameServer
 
     public sealed partial class Server : IDisposable
     {
-        readonly HttpListener listener = new HttpListener();
+        HttpListener listener = new HttpListener();
         readonly string folder;
         readonly Dictionary<string, MethodInfo> calls = new Dictionary<string, MethodInfo>();
         readonly Dictionary<string, byte[]> bundles = new Dictionary<string, byte[]>();
@@ -53,8 +53,17 @@ namespace GameServer
                 if (m.IsDefined(typeof(CallAttribute))) calls[m.Name] = m;
             BuildBundles();
             Port = port > 0 && Free(port) ? port : FreePort();
-            listener.Prefixes.Add(Url);
-            listener.Start();
+            while (true)
+            {
+                listener.Prefixes.Add(Url);
+                try { listener.Start(); break; }
+                catch (HttpListenerException)
+                {
+                    // Taken meanwhile by another program: another free port.
+                    listener = new HttpListener();
+                    Port = FreePort();
+                }
+            }
             loop = new Thread(Serve) { IsBackground = true, Name = "game server" };
             loop.Start();
         }
@@ -214,7 +223,7 @@ namespace GameServer
             JsonData v = req[key];
             return v.IsInt ? (int)v : v.IsLong ? (int)(long)v : v.IsDouble ? (int)(double)v : int.Parse(v.ToString());
         }
-        /// <summary>The JSON of d as it is now: JsonData.ToJson keeps the text of its first call, blind to later changes inside.</summary>
+        /// <summary>The JSON text of d as it is now (JsonData.ToJson() keeps the text of its first call, blind to later changes inside).</summary>
         static string Json(JsonData d) { JsonWriter w = new JsonWriter(); d.ToJson(w); return w.ToString(); }
         static JsonData Obj() { JsonData o = new JsonData(); o.SetJsonType(JsonType.Object); return o; }
         static JsonData Arr() { JsonData a = new JsonData(); a.SetJsonType(JsonType.Array); return a; }
@@ -230,7 +239,7 @@ namespace GameServer
 
         public void Dispose()
         {
-            try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
+            try { listener.Stop(); listener.Close(); } catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException) { }
         }
     }
 }
