@@ -21,6 +21,9 @@ public static class Scenes
         Player.RegisterScene("BattleResult", BattleResult);
         Player.RegisterScene("UISystem", Op);
         Player.RegisterScene("GuildArena", GuildArena);
+        Player.RegisterScene("StagePreview", StagePreview);
+        Player.RegisterScene("UnitPreview", UnitPreview);
+        Player.RegisterScene("EventEditor", EventEditorScene);
     }
 
     /// <summary>The title screen: InitMode.</summary>
@@ -52,7 +55,7 @@ public static class Scenes
         Page<BottomIconPage>(root, "BottomIconPage", "/bottomicon/");
         Page<UIFramePage>(root, "BgPage", "/bgpage");
         SwitchContentPage right = Page<SwitchContentPage>(root, "SwitchContentPage", "/switchcontentpage/");
-        Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
+        GachaContentPage gacha = Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
 
         UISortingPage sorting = Page<UISortingPage>(root, "SortingPage", "/sortingpage");
         sorting.UnitBtnList = Keys(sorting.UnitGrid, "ID", "Level", "Rare", "Seniority", "LimitBreak", "Attack", "HP");
@@ -79,9 +82,87 @@ public static class Scenes
         Backpack(root, right);
         WeaponDetail(root);
         Knights(root, home, right);
+        Shop(root, right);
+        Gacha(root, lobby, gacha);
+        GiftPanel gifts = Page<GiftPanel>(root, "GiftPanel", "/giftpanel");
+        UnityEngine.Object.Destroy(gifts.giftPrefab);
+        gifts.giftPrefab = Prefab<GiftsCard>(gifts, "GiftsCard");
+        BackButton(gifts);
         Units(root, right);
         GmConsole console = Child<GmConsole>(lobby, "GmConsole");
         console.input.onSubmit.Add(new EventDelegate(console, "OnSubmit"));
+    }
+
+    /// <summary>
+    /// The shops: one PurchaseThingsPage a shop (items, skills, karma, the event shop's zones, and
+    /// gems, whose cards are full width without the right page), the right page's "shop" content
+    /// (ShopContent, its card objects hidden until chosen), the card prefabs (a click chooses the
+    /// card), the event shop's zone list and goods in their two parts, the gift box list closed;
+    /// each with the back button.
+    /// </summary>
+    static void Shop(GameObject root, SwitchContentPage right)
+    {
+        GameObject content = new GameObject("shop");
+        content.transform.parent = right.transform;
+        ShopContent shop = right.shopContent;
+        shop.transform.parent = content.transform;
+        foreach (GameObject card in new[] { shop.UnitCardPrefab, shop.SkillCardPrefab, shop.ItemCardPrefab, shop.WeaponPrefab })
+            card.SetActive(false);
+        string[][] pages = { new[] { "PurchaseItemPage", "/purchaseitempage/" }, new[] { "PurchaseSkillPage", "/purchaseskillpage/" },
+            new[] { "KarmaPurchasePage", "/karmapurchasepage/" }, new[] { "PurchaseTradeItemPage", "/purchasetradeitempage/" },
+            new[] { "PurchaseGemPage", "/purchasegempage/" } };
+        foreach (string[] kind in pages)
+        {
+            PurchaseThingsPage page = Page<PurchaseThingsPage>(root, kind[0], kind[1]);
+            page.RightPage = Wire(page.RightPage, right);
+            if (kind[0] == "PurchaseGemPage") page.RightPage = null;
+            foreach (GameObject placeholder in new[] { page.ActiveSelectCard, page.CardPrefab, page.ItemPrefab, page.SkillPrefab, page.WeaponPrefab, page.GemCardPrefab, page.PurchaseMainZoneCard, page.PurchaseContent })
+                UnityEngine.Object.Destroy(placeholder);
+            page.ActiveSelectCard = null;
+            page.CardPrefab = ShopCard<UnitsCard>(page, "UnitCard");
+            page.ItemPrefab = ShopCard<ItemCard>(page, "ItemCard");
+            page.SkillPrefab = ShopCard<StuffsCard>(page, "SkillCard");
+            page.WeaponPrefab = ShopCard<WeaponsCard>(page, "WeaponCard");
+            page.PurchaseContent = ShopCard<PurchaseItemCard>(page, "PurchaseItemCard");
+            page.GemCardPrefab = Prefab<PurchaseGemCard>(page, "GemCard");
+            page.PurchaseMainZoneCard = Prefab<PurchaseZoneCard>(page, "ZoneCard");
+            On(page.PurchaseMainZoneCard, page.PurchaseMainZoneCard.GetComponent<PurchaseZoneCard>(), "Click");
+            page.ActivityGrid.transform.parent = page.ActivityZone.transform;
+            page.TheGrid.transform.parent = page.ActivityContent.transform;
+            page.ActivityZone.SetActive(false);
+            page.GiftBoxContentGrid.transform.parent = page.GiftBoxContentPage.transform;
+            page.GiftBoxContentPage.SetActive(false);
+            Child<UILabel>(page.GiftBoxContentLabel.AddComponent<UILabel>(), "State Label");
+            page.GiftBoxContentLabel.SetActive(false);
+            BackButton(page);
+            if (kind[0] == "PurchaseTradeItemPage") shop.purchaseThingsPage = Wire(shop.purchaseThingsPage, page);
+        }
+    }
+
+    /// <summary>A card prefab of a shop page: a click on it chooses it (PurchaseThingsPage.SelectCard).</summary>
+    static GameObject ShopCard<T>(PurchaseThingsPage page, string name) where T : Component
+    {
+        GameObject card = Prefab<T>(page, name);
+        On(card, page, "SelectCard", new EventDelegate.Parameter(card, null));
+        return card;
+    }
+
+    /// <summary>
+    /// The gacha page's card prefab (a click asks to draw) and the result page ("/gacharesultpage",
+    /// its card prefab), which the lobby root shows draws on.
+    /// </summary>
+    static void Gacha(GameObject root, BaseLobbyMode lobby, GachaContentPage gacha)
+    {
+        UnityEngine.Object.Destroy(gacha.cardPrefab);
+        gacha.cardPrefab = Prefab<GachaCard>(gacha, "GachaCard");
+        On(gacha.cardPrefab, gacha.cardPrefab.GetComponent<GachaCard>(), "BuyLottery");
+        BackButton(gacha);
+        GachaResultPage result = Page<GachaResultPage>(root, "GachaResultPage", "/gacharesultpage");
+        UnityEngine.Object.Destroy(result.resultObject);
+        result.resultObject = Prefab<GachaResultCard>(result, "GachaResultCard");
+        lobby.gachaResultPage = Wire(lobby.gachaResultPage, result);
+        UnityEngine.Object.Destroy(lobby.GachaUI);
+        lobby.GachaUI = result.gameObject;
     }
 
     /// <summary>
@@ -352,10 +433,10 @@ public static class Scenes
     /// The dungeon page: the card prefabs of its lists (zones, damage ranking, reward records and
     /// queue, each zone's rewards with five slots), its parts closed as the prefab has them, its
     /// buttons (rankButton, rewardButton, recordButton, infoButton, each part's closeButton; on the
-    /// team list teamBackButton, questInfoButton, goButton), the team tabs (SecondTabSwitcher, tab A
-    /// on; a change shows that team), and the team list's six cards, each a place of the team that a
-    /// click fills from the unit list ("/selectknightlist/"); the knight team's stage preview
-    /// (BaseLobbyMode.questKnightInfoPageURL) with its six cards.
+    /// team list teamBackButton, questInfoButton, goButton and the team tabs tabA to tabC, each
+    /// choosing its team on the SecondTabSwitcher and showing it), and the team list's six cards,
+    /// each a place of the team that a click fills from the unit list ("/selectknightlist/"); the
+    /// knight team's stage preview (BaseLobbyMode.questKnightInfoPageURL) with its six cards.
     /// </summary>
     static void Dungeon(GameObject root, KnightDungeonPage dungeon, HomePage home)
     {
@@ -384,11 +465,11 @@ public static class Scenes
         On(Child<UIButton>(dungeon.teamListRightPage.transform, "goButton").gameObject, dungeon, "GoStage");
 
         SecondTabSwitcher teams = Player.Add<SecondTabSwitcher>(dungeon.gameObject);
-        foreach (UIToggle t in new[] { teams.tabA, teams.tabB, teams.tabC })
+        foreach (string t in new[] { "A", "B", "C" })
         {
-            t.group = 1;
-            t.value = t == teams.tabA;
-            t.onChange.Add(new EventDelegate(dungeon, "OpenTeamList"));
+            GameObject tab = Child<UIButton>(dungeon.teamListRightPage.transform, "tab" + t).gameObject;
+            On(tab, teams, "selectTab" + t);
+            On(tab, dungeon, "OpenTeamList");
         }
 
         ShareKnightTeamListPage team = Player.Add<ShareKnightTeamListPage>(dungeon.teamListPage);
@@ -628,6 +709,63 @@ public static class Scenes
     static void BattleResult()
     {
         Player.Add<StageClearPanel>(new GameObject("UIBattleResultScene"));
+    }
+
+    /// <summary>
+    /// The stage preview editor: the battle's parts as in Stage (ScenePreviewController in place of
+    /// the SceneController), the preview's map
+    /// (MapPreviewContainer, under "TileRoot"), the select tiles' root and StagePreviewMode with its
+    /// menus closed, its map mode's panel shown (decor and setting panels closed), its message panel
+    /// ("MsgPanel") and the edit panel that takes the new file's settings ("EditPanel").
+    /// </summary>
+    static void StagePreview()
+    {
+        Player.Add<ScenePreviewController>(new GameObject("SceneController"));
+        Player.Add<MapContainer>(new GameObject("Map"));
+        Player.Add<MapPreviewContainer>(new GameObject("MapPreview")).TileRoot = new GameObject("TileRoot").transform;
+        new GameObject("SelectTileRoot");
+        Player.Add<TrashMan>(new GameObject("TrashMan"));
+        GameObject ui = new GameObject("BattleUI");
+        foreach (Type board in new[] { typeof(SkillBoard), typeof(TotalComboPanel), typeof(UIPSkillPanel), typeof(LineScript), typeof(BattleThumbnail) })
+        {
+            GameObject go = new GameObject(board.Name);
+            go.transform.parent = ui.transform;
+            Player.Add(go, board);
+        }
+        StagePreviewMode mode = Player.Add<StagePreviewMode>(new GameObject("StagePreviewMode"));
+        foreach (GameObject closed in new[] { mode.UIMenuObject, mode.UIBuffViewObject, mode.UIBuffRelationObject, mode.Tips.gameObject, mode.decorModelist, mode.settingModelist })
+            closed.SetActive(false);
+        mode.msgPanel.name = "MsgPanel";
+        mode.msgPanel.alpha = 0f;
+        new GameObject("EditPanel").transform.parent = mode.transform;
+    }
+
+    /// <summary>
+    /// The unit preview: PreviewMode with its model root, the weapon list (closed, its tick off) and
+    /// the skill list, each a list of entries made from an item prefab, and the unit chooser.
+    /// </summary>
+    static void UnitPreview()
+    {
+        PreviewMode mode = Player.Add<PreviewMode>(new GameObject("PreviewMode"));
+        Player.Add<WeaponList>(mode.WeaponPanel);
+        Player.Add<SkillPreviewPanel>(mode.SkillPanel);
+        mode.WeaponPanel.SetActive(false);
+        mode.WeaponChecked.gameObject.SetActive(false);
+    }
+
+    /// <summary>
+    /// The event editor: EventEditor with its file list (the search's results, "skillPanel") and the
+    /// script's line list ("dialogPanel", each line a DialogCard), both made from item prefabs; the
+    /// search input looks for files as it is typed into.
+    /// </summary>
+    static void EventEditorScene()
+    {
+        EventEditor editor = Player.Add<EventEditor>(new GameObject("EventEditor"));
+        editor.InputSearch.onChange.Add(new EventDelegate(editor, "onSearchChange"));
+        Player.Add<FileList>(editor.skillPanel).itemPrefab.SetActive(false);
+        DialogListPanel dialogs = Player.Add<DialogListPanel>(editor.dialogPanel);
+        Player.Add<DialogCard>(dialogs.itemPrefab);
+        dialogs.itemPrefab.SetActive(false);
     }
 
     /// <summary>

@@ -1,17 +1,22 @@
 using UnityEngine;
 
 /// <summary>
-/// The second row of tabs inside a page: three tabs, A, B and C; the one that is on is chosen.
+/// The second row of tabs inside a page: tabs A, B and C, one of them chosen.
 /// </summary>
 public class SecondTabSwitcher : MonoBehaviour {
-	public UIToggle tabA;
-	public UIToggle tabB;
-	public UIToggle tabC;
+	/// <summary>
+	/// The tab marked as chosen, 0 for A.
+	/// </summary>
+	public int selected;
+
+	public void selectTabA() { selected = 0; }
+	public void selectTabB() { selected = 1; }
+	public void selectTabC() { selected = 2; }
 
 	/// <summary>
-	/// The chosen tab's place, 0 for A to 2 for C; a page of teams shows that team.
+	/// The chosen tab's place; a page of teams shows that team.
 	/// </summary>
 	public int GetTeamIdx() {
-		return tabC.value ? 2 : tabB.value ? 1 : 0;
+		return selected;
 	}
 }

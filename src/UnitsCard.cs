@@ -38,6 +38,7 @@ public class UnitsCard : UnitCard {
 	public int unitID;
 	[HideInInspector]
 	public string UID;
+	private UnitCardType shownType;
 
 	/// <summary>
 	/// The page that made the card (a unit list: a click on the card picks its unit there).
@@ -66,6 +67,7 @@ public class UnitsCard : UnitCard {
 	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null, UnitObject unitObj = null) {
 		this.unitID = unitID;
 		this.UID = UID;
+		shownType = type;
 		headSprite.spriteName = unitID.ToString();
 		UnitDataObject data = ClientData.GetUnitData(unitID);
 		UserDataObject user = string.IsNullOrEmpty(UID) ? ClientData.instance.UserData : ClientData.instance.GetUserDataWithUID(UID);
@@ -100,6 +102,13 @@ public class UnitsCard : UnitCard {
 	/// </summary>
 	public void setOnlyHead(int unitID, bool isQuestRelated_, bool isNeedObtainNew_, bool showNew) {
 		Setup(unitID, UnitCardType.onlyhead, isQuestRelated_, isNeedObtainNew_);
+	}
+
+	/// <summary>
+	/// Shows the card's unit again, as the player's data now has it.
+	/// </summary>
+	public void Refresh() {
+		Setup(unitID, shownType, false, false, UID);
 	}
 
 	/// <summary>
