@@ -227,8 +227,7 @@ public static class Scenes
     /// passedBtn, each with its mark; the branch list's cards are unit cards); the chapter card (a click sets the stage page's
     /// chapter and, through the card's button, goes there); the stage page ("/queststagepage/"), the
     /// deploy page ("/deploypage/": its friend cards, previewButton, goButton) and the stage preview
-    /// ("/questinfopage/": a map cell prefab, four team cards and the friend's); the knight team's
-    /// stage preview (BaseLobbyMode.questKnightInfoPageURL) with its six cards; each page with its
+    /// ("/questinfopage/": a map cell prefab, four team cards and the friend's); each page with its
     /// back button.
     /// </summary>
     static void Quests(GameObject root, HomePage home)
@@ -277,18 +276,11 @@ public static class Scenes
         Back(deploy, stages.URL);
         QuestInfoPage preview = Page<QuestInfoPage>(root, "QuestInfoPage", "/questinfopage/");
         deploy.questInfoPage = Wire(deploy.questInfoPage, preview);
-        Preview(preview.mapCellObjPrefab, preview.teammatesList = new List<UnitsCard>(), preview.teammatesGrid, "teammate0", "teammate1", "teammate2", "teammate3", "friend");
+        Prefab<MapCellObject>(preview.mapCellObjPrefab);
+        preview.teammatesList = new List<UnitsCard>();
+        foreach (string name in new[] { "teammate0", "teammate1", "teammate2", "teammate3", "friend" })
+            preview.teammatesList.Add(Child<UnitsCard>(preview.teammatesGrid, name));
         Back(preview, deploy.URL);
-        QuestKnightInfoPage knights = Page<QuestKnightInfoPage>(root, "QuestKnightInfoPage", BaseLobbyMode.questKnightInfoPageURL);
-        Preview(knights.mapCellObjPrefab, knights.teammatesList = new List<UnitsCard>(), knights.teammatesGrid, "teammate0", "teammate1", "teammate2", "teammate3", "teammate4", "teammate5");
-    }
-
-    /// <summary>A stage preview's map cell prefab (inactive) and its unit cards, named so, under the grid.</summary>
-    static void Preview(GameObject cellPrefab, List<UnitsCard> cards, UIGrid grid, params string[] names)
-    {
-        cellPrefab.SetActive(false);
-        Player.Add<MapCellObject>(cellPrefab);
-        foreach (string name in names) cards.Add(Child<UnitsCard>(grid, name));
     }
 
     /// <summary>A page's back button to that URL, closing the page, also on the back key.</summary>
@@ -448,6 +440,196 @@ public static class Scenes
         knights.transform.parent = right.transform;
         right.portrait.transform.parent = knights.transform;
         right.portraitName.transform.parent = knights.transform;
+        right.portraitMsg.transform.parent = knights.transform;
+        Members(root, tab, info, home);
+    }
+
+    /// <summary>
+    /// A member's guild pages: the group page (members, requests to join, chat board), the buildings
+    /// and the dungeon, shown by the frame's tab bar (infoTab, groupTab, buildTab, dungeonTab), each
+    /// tab closing the other tabs' pages (and the frame's back button all of them); the cards' and
+    /// pages' buttons wired to their handlers as the prefabs have them.
+    /// </summary>
+    static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info, HomePage home)
+    {
+        KnightsGroupPage group = Page<KnightsGroupPage>(root, "KnightsGroupPage", "/knightsgroup/");
+        KnightsBuildPage build = Page<KnightsBuildPage>(root, "KnightsBuildPage", "/knightsbuild/");
+        KnightDungeonPage dungeon = Page<KnightDungeonPage>(root, "KnightDungeonPage", "/knightdungeonpage/");
+        UIFramePage[] pages = { info, group, build, dungeon };
+        string[] tabs = { "infoTab", "groupTab", "buildTab", "dungeonTab" };
+        foreach (UIFramePage page in pages)
+        {
+            UIButton button = Child<UIButton>(tab.tabBar.transform, tabs[System.Array.IndexOf(pages, page)]);
+            foreach (UIFramePage other in pages) if (other != page) Closer(button.gameObject, other);
+            Go(button.gameObject, null, page.URL);
+        }
+        foreach (UIFramePage other in pages) if (other != info) Closer(tab.backButton.gameObject, other);
+
+        On(group.memberListTab, group, "OnMemberListTab");
+        On(group.chatRoomTab, group, "OnChatRoomTab");
+        On(group.applyListTab, group, "OnApplyListTab");
+        KnightsMemberListPage members = Player.Add<KnightsMemberListPage>(group.memberList);
+        members.manageMsg.gameObject.SetActive(false);
+        Child<UILabel>(members.manageMsg.YesButton.transform, "Label");
+        members.scrollbar.onChange.Add(new EventDelegate(members, "OnScrollbarValueChange"));
+        KnightsMemberCard member = Prefab<KnightsMemberCard>(members.memberCardPrefab);
+        On(member.gameObject, members, "SelectCard", new EventDelegate.Parameter(member.gameObject, null));
+        On(member.addFriendButton, members, "MakeFriend", new EventDelegate.Parameter(member.gameObject, null));
+        On(member.editMsgButton, members, "EditMsgLabel", new EventDelegate.Parameter(member.msgLabelInput, null));
+        On(member.submitMsgButton, member, "isSubmitMsg");
+        On(member.submitMsgButton, members, "SubmitMsgLabel", new EventDelegate.Parameter(member, null));
+        member.msgLabelInput.label = member.msgLabel;
+
+        KnightsApplyListPage applies = Player.Add<KnightsApplyListPage>(group.applyList);
+        applies.scrollbar.onChange.Add(new EventDelegate(applies, "OnScrollbarValueChange"));
+        KnightsApplyCard apply = Prefab<KnightsApplyCard>(applies.applyCardPrefab);
+        On(apply.gameObject, applies, "SelectCard", new EventDelegate.Parameter(apply.gameObject, null));
+        apply.checkBox.checkMark.SetActive(false);
+        On(Child<UIButton>(applies, "selectAllButton").gameObject, applies, "SelectAll");
+        On(Child<UIButton>(applies, "agreeButton").gameObject, applies, "Agree");
+        On(Child<UIButton>(applies, "declineButton").gameObject, applies, "Decline");
+
+        KnightsChatRoomPage chat = Player.Add<KnightsChatRoomPage>(group.chatRoom);
+        chat.InputBox.label = Child<UILabel>(chat.InputBox, "Label");
+        chat.InputBox.characterLimit = 100;
+        On(Child<UIButton>(chat, "sendButton").gameObject, chat, "SendMsg");
+        foreach (GameObject prefab in new[] { chat.ChatCardPrefab, chat.ChatMyCard })
+        {
+            FriendCard card = Prefab<FriendCard>(prefab);
+            On(card.gameObject, chat, "MakeFriend", new EventDelegate.Parameter(card.gameObject, null));
+        }
+        Buildings(build);
+        Dungeon(root, dungeon, home);
+    }
+
+    /// <summary>
+    /// The dungeon page: the card prefabs of its lists (zones, damage ranking, reward records and
+    /// queue, each zone's rewards with five slots), its parts closed as the prefab has them, its
+    /// buttons (rankButton, rewardButton, recordButton, infoButton, each part's closeButton; on the
+    /// team list teamBackButton, questInfoButton, goButton and the team tabs tabA to tabC, each
+    /// choosing its team on the SecondTabSwitcher and showing it), and the team list's six cards,
+    /// each a place of the team that a click fills from the unit list ("/selectknightlist/"); the
+    /// knight team's stage preview (BaseLobbyMode.questKnightInfoPageURL) with its six cards.
+    /// </summary>
+    static void Dungeon(GameObject root, KnightDungeonPage dungeon, HomePage home)
+    {
+        dungeon.fullVerWebView = Wire(dungeon.fullVerWebView, home.fullVerWebView);
+        Prefab<UIKnightDungeonZoneInfo>(dungeon.dungeonObj);
+        Prefab<UIKnightDungeonDamageInfo>(dungeon.DamageBasicObj);
+        Prefab<UIKnightDungeonRewardQueue>(dungeon.RewardQueueObj);
+        Prefab<UIKnightRecObj>(dungeon.RewardRecordObj);
+        UIKnightDungeonRewards rewards = Prefab<UIKnightDungeonRewards>(dungeon.RewardBasicObj);
+        rewards.rewardObjs = new GameObject[5];
+        for (int i = 0; i < 5; i++) rewards.rewardObjs[i] = Child<UIKnightDungeonRewardInfo>(rewards.rewardGrid, "reward" + i).gameObject;
+
+        foreach (GameObject part in new[] { dungeon.DamageRankPage, dungeon.RewardPage, dungeon.RewardQueuePage, dungeon.RewardRecordPage, dungeon.DungeonPage, dungeon.teamListPage, dungeon.teamListRightPage })
+            part.SetActive(false);
+        On(Child<UIButton>(dungeon.basicPage.transform, "rankButton").gameObject, dungeon, "OpenDamageRankPage");
+        On(Child<UIButton>(dungeon.basicPage.transform, "rewardButton").gameObject, dungeon, "OpenRewardPage");
+        On(Child<UIButton>(dungeon.basicPage.transform, "recordButton").gameObject, dungeon, "OpenRewardRecordPage");
+        On(Child<UIButton>(dungeon.basicPage.transform, "infoButton").gameObject, dungeon, "OpenDungeonInfo");
+        On(Child<UIButton>(dungeon.DamageRankPage.transform, "closeButton").gameObject, dungeon, "CloseDamageRankPage");
+        On(Child<UIButton>(dungeon.RewardPage.transform, "closeButton").gameObject, dungeon, "CloseRewardPage");
+        On(Child<UIButton>(dungeon.RewardQueuePage.transform, "closeButton").gameObject, dungeon, "CloseRewardQueuePage");
+        On(Child<UIButton>(dungeon.RewardRecordPage.transform, "closeButton").gameObject, dungeon, "CloseRewardRecordPage");
+        On(Child<UIButton>(dungeon.DungeonPage.transform, "closeButton").gameObject, dungeon, "CloseDungeonInfo");
+        On(Child<UIButton>(dungeon.teamListRightPage.transform, "teamBackButton").gameObject, dungeon, "CloseTeamList");
+        On(Child<UIButton>(dungeon.teamListRightPage.transform, "questInfoButton").gameObject, dungeon, "clickQuestInfoPage");
+        On(Child<UIButton>(dungeon.teamListRightPage.transform, "goButton").gameObject, dungeon, "GoStage");
+
+        SecondTabSwitcher teams = Player.Add<SecondTabSwitcher>(dungeon.gameObject);
+        foreach (string t in new[] { "A", "B", "C" })
+        {
+            GameObject tab = Child<UIButton>(dungeon.teamListRightPage.transform, "tab" + t).gameObject;
+            On(tab, teams, "selectTab" + t);
+            On(tab, dungeon, "OpenTeamList");
+        }
+
+        ShareKnightTeamListPage team = Player.Add<ShareKnightTeamListPage>(dungeon.teamListPage);
+        dungeon.shareKnightTeamListPage = Wire(dungeon.shareKnightTeamListPage, team);
+        SelectKnightListPage select = Page<SelectKnightListPage>(root, "SelectKnightListPage", "/selectknightlist/");
+        dungeon.UnitListPage = Wire(dungeon.UnitListPage, select);
+        select.backButton.location = select;
+        UnitsCard unit = Prefab<UnitsCard>(select.unitCardPrefab);
+        On(unit.gameObject, select, "SelectUnit", new EventDelegate.Parameter(unit, null));
+        team.teammateCards = new List<UnitsCard>();
+        for (int i = 0; i < 6; i++)
+        {
+            UnitsCard card = Child<UnitsCard>(team, "teammate" + i);
+            On(card.gameObject, dungeon, "SelectTeammate", new EventDelegate.Parameter(card, null));
+            Go(card.gameObject, dungeon, select.URL);
+            team.teammateCards.Add(card);
+        }
+
+        QuestKnightInfoPage preview = Page<QuestKnightInfoPage>(root, "QuestKnightInfoPage", BaseLobbyMode.questKnightInfoPageURL);
+        dungeon.questInfoPage = Wire(dungeon.questInfoPage, preview);
+        Prefab<MapCellObject>(preview.mapCellObjPrefab);
+        preview.teammatesList = new List<UnitsCard>();
+        for (int i = 0; i < 6; i++) preview.teammatesList.Add(Child<UnitsCard>(preview.teammatesGrid, "teammate" + i));
+    }
+
+    /// <summary>
+    /// The buildings page: its category tabs (the first, "000", for all; each hands its highlight and
+    /// its name to OnClickTab), the building card with its three info labels (the current effect shown
+    /// first) and its donate button, the donation page (closed; committing closes it) with its three
+    /// material slots named "0" to "2", and the reward panel (closed; a click closes it).
+    /// </summary>
+    static void Buildings(KnightsBuildPage build)
+    {
+        build.tabButtons = new List<UIButton>();
+        build.tabLabels = new List<UILabel>();
+        for (int i = 0; i < 5; i++)
+        {
+            UIButton tab = Child<UIButton>(build.tabGrid, i == 0 ? "000" : "tab" + i);
+            build.tabLabels.Add(Child<UILabel>(tab, "Label"));
+            GameObject mark = Child<UISprite>(tab, "activeMark").gameObject;
+            mark.SetActive(false);
+            On(tab.gameObject, build, "OnClickTab", new EventDelegate.Parameter(mark, null), new EventDelegate.Parameter(tab, "name"));
+            build.tabButtons.Add(tab);
+        }
+        KnightsBuildingCard card = Prefab<KnightsBuildingCard>(build.knightsBuildingPrefab);
+        card.buildingInfoLabel = new List<UILabel> { Child<UILabel>(card, "effectLabel"), Child<UILabel>(card, "nextEffectLabel"), Child<UILabel>(card, "materialLabel") };
+        card.buildingInfoLabel[1].gameObject.SetActive(false);
+        card.buildingInfoLabel[2].gameObject.SetActive(false);
+        On(card.donateButton.gameObject, build, "OpenHelpGuildBuildPage", new EventDelegate.Parameter(card, null));
+
+        HelpGuildBuildPage help = build.helpGuildBuildPage;
+        help.gameObject.SetActive(false);
+        help.nameLabel = new List<UILabel>();
+        help.UseLabel = new List<UILabel>();
+        help.useObject = new List<GameObject>();
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject slot = new GameObject(i.ToString());
+            slot.transform.parent = help.transform;
+            help.useObject.Add(slot);
+            help.nameLabel.Add(Child<UILabel>(slot.transform, "nameLabel"));
+            help.UseLabel.Add(Child<UILabel>(slot.transform, "useLabel"));
+            On(Child<UIButton>(slot.transform, "upButton").gameObject, help, "AmountUp", new EventDelegate.Parameter(slot, "name"));
+            On(Child<UIButton>(slot.transform, "downButton").gameObject, help, "AmountDown", new EventDelegate.Parameter(slot, "name"));
+            On(Child<UIButton>(slot.transform, "maxButton").gameObject, help, "SetUseMax", new EventDelegate.Parameter(slot, "name"));
+        }
+        On(Child<UIButton>(help, "commitButton").gameObject, build, "OnHelpGuildBuild", new EventDelegate.Parameter(help, null));
+        On(help.transform.Find("commitButton").gameObject, help, "Cancel");
+        On(Child<UIButton>(help, "cancelButton").gameObject, help, "Cancel");
+        build.getItemPanel.gameObject.SetActive(false);
+        build.getItemPanelControll.SetActive(false);
+        On(build.getItemPanel.gameObject, build.getItemPanel, "Close");
+    }
+
+    /// <summary>A card prefab (not in the scene, so inactive) with its component.</summary>
+    static T Prefab<T>(GameObject prefab) where T : Component
+    {
+        prefab.SetActive(false);
+        return Player.Add<T>(prefab);
+    }
+
+    /// <summary>A button that also closes that page (through a ButtonController of its own, under the button).</summary>
+    static void Closer(GameObject button, UIFramePage page)
+    {
+        ButtonController close = Child<ButtonController>(button.transform, "close" + page.name);
+        close.location = page;
+        On(button, close, "CloseSelf");
     }
 
     /// <summary>A guild card prefab (not in the scene, so inactive).</summary>

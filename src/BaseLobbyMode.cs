@@ -142,6 +142,10 @@ public class BaseLobbyMode : MonoBehaviour {
 			yield break;
 		}
 		data.UserData = JsonMapper.ToObject<UserDataObject>(SRO.Result);
+		// The player's avatar comes with the player's data.
+		JsonData raw = JsonMapper.ToObject(SRO.Result);
+		data.AvatarData = raw.ContainsKey("avatar") ? JsonMapper.ToObject<AvatarObject>(raw["avatar"].ToJson()) : new AvatarObject();
+		data.AvatarData.UID = data.UserData.UID;
 		if (data.LocalDataCache == null || data.LocalDataCache.seqID != data.UserData.UID) {
 			data.LocalDataCache = new LocalDataCacheObject();
 			data.LocalDataCache.seqID = data.UserData.UID;
@@ -456,6 +460,40 @@ public class BaseLobbyMode : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// The stage preview of a knight team (QuestKnightInfoPage), readied by its opener.
+	/// </summary>
+	public void OpenQuestKnightInfoPage() {
+		UIFrameManager.GoURL(questKnightInfoPageURL);
+	}
+
+	public void CloseQuestKnightInfoPage() {
+		UIFrameManager.CloseURL(questKnightInfoPageURL);
+	}
+
+	/// <summary>
+	/// Sends the player's guild dungeon knight teams and the chosen one to the server, with no
+	/// connecting page; showError shows a failure.
+	/// </summary>
+	public IEnumerator CommitKnightGVETeamDataBackground(bool showError) {
+		UserDataObject user = ClientData.instance.UserData;
+		Dictionary<string, object> param = new Dictionary<string, object>();
+		param.Add("UID", user.UID);
+		param.Add("knightGVETeam", user.knightGVETeam);
+		param.Add("knightGVETeamCurrent", user.knightGVETeamCurrent);
+		ServerResponseObject SRO = new ServerResponseObject();
+		IEnumerator e = ServerUtil.RESTCall("CommitKnightGVETeam", param, SRO);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		if (SRO.IsFailed) {
+			Debug.LogWarning("CommitKnightGVETeam failed!!! " + SRO.Result);
+			if (showError) {
+				OpenMsg(Caption.Get("Error"), "Error " + SRO.Result);
+			}
+		}
+	}
+
 	// ---- units ------------------------------------------------------------------------------
 
 	/// <summary>
@@ -538,17 +576,6 @@ public class BaseLobbyMode : MonoBehaviour {
 		}
 	}
 
-	/// <summary>
-	/// The stage preview of a knight team (QuestKnightInfoPage), readied by its opener.
-	/// </summary>
-	public void OpenQuestKnightInfoPage() {
-		UIFrameManager.GoURL(questKnightInfoPageURL);
-	}
-
-	public void CloseQuestKnightInfoPage() {
-		UIFrameManager.CloseURL(questKnightInfoPageURL);
-	}
-
 	// ---- dialogs -----------------------------------------------------------------------------
 
 	public void OpenConnectingPage() {
@@ -559,8 +586,15 @@ public class BaseLobbyMode : MonoBehaviour {
 		ConnectingPage.SetActive(false);
 	}
 
-	public void OpenMsg(string title, string msg, MessageBox.Callback ok) {
-		MessageBox.Show(title, msg, ok, false);
+	public void OpenMsg(string title, string msg, MessagePage.Callback ok = null) {
+		MessageBox.Show(title, msg, ok == null ? null : new MessageBox.Callback(ok), false);
+	}
+
+	/// <summary>
+	/// A message that stays until its OK button is pressed.
+	/// </summary>
+	public void OpenFixedMsg(string title, string msg, MessagePage.Callback ok) {
+		OpenMsg(title, msg, ok);
 	}
 
 	/// <summary>

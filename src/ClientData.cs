@@ -218,6 +218,7 @@ public class ClientData {
 	public WeaponCostDesignTable weaponCostDesignTable;
 	public WeaponLvUpDesignTable weaponLvUpDesignTable;
 	public ConstDesignTable constDesignTable;
+	public GuildDungeonDesignTable guildDungeonDesignTable;
 	public static ExtIconsMap extIconsMap;
 
 	private static Dictionary<int, UnitDataObject> unitData = new Dictionary<int, UnitDataObject>();
@@ -257,6 +258,7 @@ public class ClientData {
 		weaponCostDesignTable = WeaponCostDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponCost.json"));
 		weaponLvUpDesignTable = WeaponLvUpDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponLvUp.json"));
 		constDesignTable = ConstDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Const.json"));
+		guildDungeonDesignTable = GuildDungeonDesignTable.ParseDesignData(assets.LoadTXT("StaticData/GuildDungeon.json"));
 		guildSetting = Parse<KnightsGuildSetting>(assets.LoadTXT("StaticData/GuildSetting.txt"));
 		guildAchievements = Parse<List<GuildAchievement>>(assets.LoadTXT("StaticData/GuildAchievement.txt")) ?? new List<GuildAchievement>();
 		guildLevelUps = Parse<List<KnightsGuildLevelUp>>(assets.LoadTXT("StaticData/GuildLevelUp.txt")) ?? new List<KnightsGuildLevelUp>();
@@ -275,6 +277,10 @@ public class ClientData {
 
 	public static List<GuildAchievement> GetGuildAchievement() {
 		return guildAchievements;
+	}
+
+	public static GuildAchievement GetGuildAchievement(int id) {
+		return guildAchievements.Find(a => a.id == id);
 	}
 
 	/// <summary>
@@ -329,6 +335,20 @@ public class ClientData {
 
 	public static GuildBuilding GetGuildBuildingStaticData(Predicate<GuildBuilding> match) {
 		return guildBuildingData.Find(match);
+	}
+
+	/// <summary>
+	/// The building row of that id, or null.
+	/// </summary>
+	public static GuildBuilding GetGuildBuilding(int id) {
+		return guildBuildingData.Find(b => b.id == id);
+	}
+
+	/// <summary>
+	/// The row of that building at that level, or null.
+	/// </summary>
+	public static GuildBuilding GetGuildBuilding(int buildingID, int lv) {
+		return guildBuildingData.Find(b => b.building_id == buildingID && b.lv == lv);
 	}
 
 	/// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The second row of tabs inside a page.
+/// The second row of tabs inside a page: tabs A, B and C, one of them chosen.
 /// </summary>
 public class SecondTabSwitcher : MonoBehaviour {
 	/// <summary>
@@ -12,4 +12,11 @@ public class SecondTabSwitcher : MonoBehaviour {
 	public void selectTabA() { selected = 0; }
 	public void selectTabB() { selected = 1; }
 	public void selectTabC() { selected = 2; }
+
+	/// <summary>
+	/// The chosen tab's place; a page of teams shows that team.
+	/// </summary>
+	public int GetTeamIdx() {
+		return selected;
+	}
 }

@@ -22,6 +22,7 @@ public class UnitsCard : UnitCard {
 	public SelectBorder selector;
 	public UIStarCount Rare;
 	public MyUnitSprite unitSprite;
+	public UISprite ElementSprite;
 	public UISprite IdentitySprite;
 	/// <summary>
 	/// The card's panel of the unit's abilities, shown in place of its status.
@@ -77,13 +78,6 @@ public class UnitsCard : UnitCard {
 	}
 
 	/// <summary>
-	/// The icon of an element (as a unit's data gives it); empty for none.
-	/// </summary>
-	public static string GetElementSpriteName(int element) {
-		return WeaponDetailPage.GetElementSpriteName(element);
-	}
-
-	/// <summary>
 	/// The square border of a unit of that rarity, and the border of its element icon.
 	/// </summary>
 	public static string GetUnitBorderName(int rare) {
@@ -108,6 +102,20 @@ public class UnitsCard : UnitCard {
 		if (selector != null) {
 			selector.SetSelect(selected);
 		}
+	}
+
+	/// <summary>
+	/// The icon of an element (as a unit's data gives it); empty for none.
+	/// </summary>
+	public static string GetElementSpriteName(int element) {
+		return WeaponDetailPage.GetElementSpriteName(element);
+	}
+
+	/// <summary>
+	/// The border of that rarity around the head.
+	/// </summary>
+	public void SetBorder(int rare) {
+		BorderSprite.spriteName = GetCircleBorderName(rare);
 	}
 
 	/// <summary>
