@@ -224,10 +224,10 @@ public static class Scenes
     /// The quests: the quest page ("/questpage/", a QuestPanel that the home page's questButton
     /// opens) whose tabs are the chapter lists of the main, branch and irregular chapters (a
     /// QuestSectionPage each, its cards in the recycling grid, its two hiding buttons, completeBtn and
-    /// passedBtn, each with its mark; the branch list's cards are unit cards, no card has a banner
-    /// of its own: its mapTextureSource, hidden in the inspector, is empty); the chapter card (a click sets the stage page's
-    /// chapter and, through the card's button, goes there); the stage page ("/queststagepage/"), the
-    /// deploy page ("/deploypage/": its friend cards, previewButton, goButton) and the stage preview
+    /// passedBtn, each with its mark); the chapter card (a unit card on the branch list; its
+    /// mapTextureSource, hidden in the inspector, empty; a click sets the stage page's chapter and,
+    /// through the card's button, goes there); the stage page ("/queststagepage/"), the deploy page
+    /// ("/deploypage/": its friend cards, previewButton, goButton) and the stage preview
     /// ("/questinfopage/": a map cell prefab, four team cards and the friend's); each page with its
     /// back button.
     /// </summary>

@@ -116,7 +116,7 @@ public class QuestTests
             // Branch: the chapters of the units the player has (the Knight's, not the Paladin's).
             run.Do("call QuestPanel.openTabB", "run 1");
             Assert.Equal("The Knight's Oath", Chapters(run, "QuestBRANCHPage"));
-            // Irregular: the chapters in their time window (not last year's hunt).
+            // Irregular: the chapters in their time window (not the hunt whose window has passed).
             run.Do("call QuestPanel.openTabC", "run 1");
             Assert.Equal("Harvest Festival", Chapters(run, "QuestIRREGULARPage"));
         }
