@@ -10,12 +10,20 @@ using UnityEngine;
 public class SwitchContentPage : UIFramePage {
 	public UISprite portrait;
 	public UILabel portraitName;
+	public UILabel portraitMsg;
 	public UILabel backpackNameLabel;
 	public UILabel backpackInfoLabel;
 	public UILabel backpackNumLabel;
 	public APRecoverCard apRecoverCard;
 	public UILabel apLabel;
 	public GameObject useButton;
+	public ShopContent shopContent;
+
+	/// <summary>
+	/// The card chosen last, whose copy is shown.
+	/// </summary>
+	[HideInInspector]
+	public GameObject ShopActiveTarget;
 
 	/// <summary>
 	/// The unit list where an item used on a unit (a limit break) is given its unit.
@@ -40,13 +48,34 @@ public class SwitchContentPage : UIFramePage {
 	/// Shows a copy of the chosen card in the content shown.
 	/// </summary>
 	public void SetDisplayObject(GameObject target) {
-		if (displayObject != null) {
-			Destroy(displayObject);
-		}
+		ShopActiveTarget = target;
+		CloseDisplayObject();
 		Transform content = transform.Find(shownContent);
 		displayObject = Instantiate(target) as GameObject;
 		displayObject.name = "Display";
 		displayObject.transform.parent = content != null ? content : transform;
+	}
+
+	public void CloseDisplayObject() {
+		if (displayObject != null) {
+			Destroy(displayObject);
+		}
+	}
+
+	/// <summary>
+	/// The chosen goods of a shop ("normal" or "karma") in the shop content.
+	/// </summary>
+	public void SetupShopContent(ClientData.ShopItem item, string shopType) {
+		shopContent.shopType = shopType;
+		shopContent.SetupShopContent(item);
+	}
+
+	/// <summary>
+	/// The chosen goods of the event shop's zone zoneID in the shop content.
+	/// </summary>
+	public void SetupActivityShopContent(ClientData.ActivityStoreContent item, string shopType, int zoneID) {
+		shopContent.shopType = shopType;
+		shopContent.SetupActivityShopContent(item, zoneID);
 	}
 
 	/// <summary>
@@ -105,5 +134,22 @@ public class SwitchContentPage : UIFramePage {
 		portrait.spriteName = portraitID.ToString();
 		AvatarObject ao = ClientData.instance.GetAvatarWithUID(UID);
 		portraitName.text = ao != null ? ao.name : string.Empty;
+	}
+
+	/// <summary>
+	/// Shows a guild member: the leader unit's portrait, the name and the self introduction.
+	/// </summary>
+	public void SetupKnightsGuildContent(string UID, string msg) {
+		UserDataObject user = ClientData.instance.GetUserDataWithUID(UID);
+		UnitObject leader = user != null ? user.GetLeader() : null;
+		SetupPortraits(leader != null ? leader.id : 0, UID);
+		portraitMsg.text = msg;
+	}
+
+	/// <summary>
+	/// Shows a player who wrote to the player (a request to join): as a guild member is shown.
+	/// </summary>
+	public void SetupSnsContent(string UID, string msg) {
+		SetupKnightsGuildContent(UID, msg);
 	}
 }

@@ -22,6 +22,7 @@ public class UnitsCard : UnitCard {
 	public SelectBorder selector;
 	public UIStarCount Rare;
 	public MyUnitSprite unitSprite;
+	public UISprite ElementSprite;
 	public UISprite IdentitySprite;
 	/// <summary>
 	/// The card's panel of the unit's abilities, shown in place of its status.
@@ -37,6 +38,7 @@ public class UnitsCard : UnitCard {
 	public int unitID;
 	[HideInInspector]
 	public string UID;
+	private UnitCardType shownType;
 
 	/// <summary>
 	/// The page that made the card (a unit list: a click on the card picks its unit there).
@@ -60,15 +62,16 @@ public class UnitsCard : UnitCard {
 
 	/// <summary>
 	/// Shows the unit unitID of the player UID (the player's own for ""; with that player's
-	/// avatar ao).
+	/// avatar ao), or, where given, that unit's data in place of the player's.
 	/// </summary>
-	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null) {
+	public void Setup(int unitID, UnitCardType type, bool isQuestRelated_ = false, bool isNeedObtainNew_ = false, string UID = "", AvatarObject ao = null, UnitObject unitObj = null) {
 		this.unitID = unitID;
 		this.UID = UID;
+		shownType = type;
 		headSprite.spriteName = unitID.ToString();
 		UnitDataObject data = ClientData.GetUnitData(unitID);
 		UserDataObject user = string.IsNullOrEmpty(UID) ? ClientData.instance.UserData : ClientData.instance.GetUserDataWithUID(UID);
-		UnitObject unit = user != null ? user.GetUnitObjByID(unitID) : null;
+		UnitObject unit = unitObj ?? (user != null ? user.GetUnitObjByID(unitID) : null);
 		BorderSprite.spriteName = GetCircleBorderName(data != null ? data.rare : 0);
 		NameLabel.text = type == UnitCardType.onlyhead ? string.Empty : Caption.Get("unit_" + unitID);
 		LvLabel.text = type == UnitCardType.onlyhead || unit == null ? string.Empty : "Lv." + unit.GetLv();
@@ -81,10 +84,31 @@ public class UnitsCard : UnitCard {
 	}
 
 	/// <summary>
+	/// The icon of an element (as a unit's data gives it); empty for none.
+	/// </summary>
+	public static string GetElementSpriteName(int element) {
+		return WeaponDetailPage.GetElementSpriteName(element);
+	}
+
+	/// <summary>
+	/// The border of that rarity around the head.
+	/// </summary>
+	public void SetBorder(int rare) {
+		BorderSprite.spriteName = GetCircleBorderName(rare);
+	}
+
+	/// <summary>
 	/// Only the unit's head.
 	/// </summary>
 	public void setOnlyHead(int unitID, bool isQuestRelated_, bool isNeedObtainNew_, bool showNew) {
 		Setup(unitID, UnitCardType.onlyhead, isQuestRelated_, isNeedObtainNew_);
+	}
+
+	/// <summary>
+	/// Shows the card's unit again, as the player's data now has it.
+	/// </summary>
+	public void Refresh() {
+		Setup(unitID, shownType, false, false, UID);
 	}
 
 	/// <summary>
