@@ -172,7 +172,8 @@ public static class Scenes
     /// SelectListPageVer2, one pick, back to the backpack), each with its grid in its scroll view,
     /// its sort and filter buttons, the right page and its back button; the unit detail page
     /// ("/unitdetailpage/ID", its transfer button) and the promotion page over it
-    /// ("/transferpage/"), which shares the detail page's unit card.
+    /// ("/transferpage/"), which shares the detail page's unit card; the friends page
+    /// ("/managefriendspage/friends" or ".../requests") with its card prefab.
     /// </summary>
     static void Units(GameObject root, SwitchContentPage right)
     {
@@ -217,6 +218,11 @@ public static class Scenes
         back.location = transfer;
         back.goURL = detail.URL;
         Set(back, "useBackKey", true);
+
+        ManageFriendsPage friends = Page<ManageFriendsPage>(root, "ManageFriendsPage", "/managefriendspage/");
+        UnityEngine.Object.Destroy(friends.friendCardPrefab);
+        friends.friendCardPrefab = Prefab<FriendCard>(friends, "FriendCard");
+        BackButton(friends);
     }
 
     /// <summary>

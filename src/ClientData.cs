@@ -132,6 +132,11 @@ public class ClientData {
 	public Dictionary<string, UserDataObject> userDataCache = new Dictionary<string, UserDataObject>();
 
 	/// <summary>
+	/// The player's friends' avatars, as the friends page last fetched them.
+	/// </summary>
+	public List<AvatarObject> friendAvatarCache = new List<AvatarObject>();
+
+	/// <summary>
 	/// The player's weapons and the requests that change them.
 	/// </summary>
 	public WeaponSystem weaponSystem = new WeaponSystem();
@@ -449,11 +454,12 @@ public class ClientData {
 	/// <summary>
 	/// The ids of the player's units that pass filter (all for null), sorted by key: "Seniority" in
 	/// the order owned, "ID" and "UnitElem" rising, any other key by the unit's value, highest first
-	/// (ties in the order owned); with teamFirst the members of the mode's team come first.
+	/// (ties in the order owned). The members of a team come first: the player's team for
+	/// playerTeam, else the knight teams of mode.
 	/// </summary>
-	public List<int> SortUnit(string key, SelectListPage.Filter filter, bool teamFirst, EditKnightTeamPage.editMode mode) {
+	public List<int> SortUnit(string key, SelectListPage.Filter filter, bool playerTeam, EditKnightTeamPage.editMode mode) {
 		List<UnitObject> owned = UserData.units;
-		List<int> team = !teamFirst ? new List<int>() : mode == EditKnightTeamPage.editMode.GVE ? UserData.GetKnightGVETeamAllList() : UserData.GetKnightGVGTeamAllList();
+		List<int> team = playerTeam ? UserData.GetTeamList(-1) : mode == EditKnightTeamPage.editMode.GVE ? UserData.GetKnightGVETeamAllList() : UserData.GetKnightGVGTeamAllList();
 		Func<UnitObject, int> rank = u => -u.GetPropertyByStr(key);
 		if (key == "Seniority") {
 			rank = u => owned.IndexOf(u);

@@ -108,7 +108,7 @@ public class GuildMemberTests
             Assert.Contains("titleLabel [UILabel \"Befriend Kay(Member) (Lv.10)?\"]", shown);
             shown = run.Do("set MessagePage.InputBox \"Cook for me?\"", "click YesButton", "run 1", "show MessageBox");
             Assert.Contains("messageLabel [UILabel \"Your friend request was sent.\"]", shown);
-            Assert.Equal("[{\"owner\":\"U0001\",\"target\":\"U0007\",\"message\":\"Cook for me?\"}]", run.Holds("friendRequests"));
+            Assert.Equal("{\"owner\":\"U0001\",\"target\":\"U0007\",\"message\":\"Cook for me?\"}", run.Holds("friendRequests.2"));
             shown = run.Do("click okButton", "click memberCardPrefab(Clone)004/addFriendButton", "click YesButton", "run 1", "show MessageBox");
             Assert.Contains("messageLabel [UILabel \"Your request is waiting for a reply.\"]", shown);
         }
@@ -162,7 +162,7 @@ public class GuildMemberTests
             // A friend request from Lancelot's post.
             shown = run.Do("click okButton", "click 0", "set MessagePage.InputBox \"Well met.\"", "click YesButton", "run 1", "show MessageBox");
             Assert.Contains("messageLabel [UILabel \"Your friend request was sent.\"]", shown);
-            Assert.Equal("[{\"owner\":\"U0001\",\"target\":\"U0002\",\"message\":\"Well met.\"}]", run.Holds("friendRequests"));
+            Assert.Equal("{\"owner\":\"U0001\",\"target\":\"U0002\",\"message\":\"Well met.\"}", run.Holds("friendRequests.2"));
         }
     }
 

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>The units: the unit lists (pick, dismiss, lock), the team, items used on a unit, promotion, and their rules.</summary>
+/// <summary>The units: the unit lists (pick, dismiss, lock), the team, items used on a unit, promotion, friends, and their rules.</summary>
 public class UnitTests
 {
     /// <summary>The lobby, then the page of that URL.</summary>
@@ -41,11 +41,12 @@ public class UnitTests
             string shown = run.Do("show SelectUnitPage");
             Assert.Contains("IdentitySprite [UISprite \"leader\"]", shown);
             Assert.Contains("IdentitySprite [UISprite \"friend\"]", shown);
-            run.Do("call SelectListPage.Sorting", "run 1", "call UISortingPage.SelectSortKey UnitGrid/Rare", "run 1");
-            Assert.Equal("2003 1000 2001 5001 ", Cards(run, "SelectUnitPage"));
-            Assert.Contains("sortKeyLabel [UILabel \"Rarity\"]", run.Do("show SelectUnitPage"));
+            // By attack, highest first, the team's members before the others.
+            run.Do("call SelectListPage.Sorting", "run 1", "call UISortingPage.SelectSortKey UnitGrid/Attack", "run 1");
+            Assert.Equal("1000 2001 5001 2003 ", Cards(run, "SelectUnitPage"));
+            Assert.Contains("sortKeyLabel [UILabel \"Attack\"]", run.Do("show SelectUnitPage"));
             run.Do("click SelectUnitPage/TheScroll/TheGrid/000001", "click SelectUnitPage/TheScroll/TheGrid/000002");
-            Assert.Equal("2003 1000 2001* 5001 ", Cards(run, "SelectUnitPage"));
+            Assert.Equal("1000 2001 5001* 2003 ", Cards(run, "SelectUnitPage"));
         }
     }
 
@@ -62,7 +63,7 @@ public class UnitTests
             ConfirmDismiss(run);
             Assert.Equal("2001 2002 ", Cards(run, "DismissUnitPage"));
             Assert.DoesNotContain("2003", run.Holds("users.0.units"));
-            Assert.Equal("80", run.Holds("users.0.karma"));
+            Assert.Equal("380", run.Holds("users.0.karma"));
         }
     }
 
@@ -175,7 +176,7 @@ public class UnitTests
             ConfirmDismiss(run);
             Assert.Equal("2001 2002 2003 ", Cards(run, "DismissUnitPage"));
             Assert.Contains("2001", run.Holds("users.0.units"));
-            Assert.Equal("0", run.Holds("users.0.karma"));
+            Assert.Equal("300", run.Holds("users.0.karma"));
             // A unit locked on the lock page leaves the dismissal's list; unlocked, it comes back.
             run.Do("call UIFrameManager.CloseURL /dismissunitpage/", "call UIFrameManager.GoURL /lockedunitspage/", "run 1",
                 "click LockedUnitsPage/TheScroll/TheGrid/000002", "call SelectListPage.LockedAll", "run 1",
@@ -222,6 +223,46 @@ public class UnitTests
             Assert.Contains("messageLabel [UILabel \"This unit's limit can't be broken further.\"]", run.Do("show MessageBox"));
             Assert.Equal("6", run.Holds("users.0.units.1.limit"));
             Assert.Equal("{\"id\":19,\"num\":5}", run.Holds("users.0.items.3"));
+        }
+    }
+
+    [Fact]
+    public void FriendsAndRequestsShowTheirLeadersAndARequestIsAcceptedOrRefused()
+    {
+        using (Run run = Open("/managefriendspage/friends"))
+        {
+            string shown = run.Do("show ManageFriendsPage");
+            Assert.Contains("FriendNameLabel [UILabel \"Mordred\"]\n      LeaderUnit [UnitsCard]\n        headSprite [UISprite \"2003\"]", shown);
+            Assert.Contains("LvLabel [UILabel \"Lv.5\"]", shown);
+            Assert.Contains("DeleteBtn [UIButton]", shown);
+            Assert.Contains("friendCountLabel [UILabel \"1/20\"]", shown);
+            shown = run.Do("call UIFrameManager.CloseURL /managefriendspage/", "call UIFrameManager.GoURL /managefriendspage/requests", "run 1", "show ManageFriendsPage");
+            Assert.Contains("FriendNameLabel [UILabel \"From Lancelot: a friend request\"]", shown);
+            Assert.Contains("MsgLabel [UILabel \"Hello from Gawain.\"]", shown);
+            Assert.Contains("AcceptBtn [UIButton, UIEventListener]", shown);
+            shown = run.Do("click Friend0/AcceptBtn", "run 1", "show ManageFriendsPage");
+            Assert.Equal("[\"U0101\",\"U0002\"]", run.Holds("users.0.friends"));
+            Assert.Equal("[\"U0001\"]", run.Holds("users.1.friends"));
+            Assert.DoesNotContain("Lancelot", shown);
+            Assert.Contains("friendCountLabel [UILabel \"2/20\"]", shown);
+            shown = run.Do("click Friend0/RejectBtn", "run 1", "show ManageFriendsPage");
+            Assert.DoesNotContain("Friend0", shown);
+            Assert.Equal("[]", run.Holds("friendRequests"));
+            Assert.Equal("[\"U0101\",\"U0002\"]", run.Holds("users.0.friends"));
+        }
+    }
+
+    [Fact]
+    public void ARequestIsNotAcceptedPastTheFriendCap()
+    {
+        using (Run run = new Run())
+        {
+            run.Server.State["users"][0]["friendCap"] = 1;
+            Open("/managefriendspage/requests", run);
+            Assert.Contains("messageLabel [UILabel \"The friend list is full.\"]", run.Do("click Friend0/AcceptBtn", "run 1", "show MessageBox"));
+            Assert.Equal("[\"U0101\"]", run.Holds("users.0.friends"));
+            Assert.Equal(2, run.Server.State["friendRequests"].Count);
+            Assert.Contains("From Lancelot", run.Do("show ManageFriendsPage"));
         }
     }
 }
