@@ -396,6 +396,24 @@ public class ClientData {
 		}
 	}
 
+	/// <summary>
+	/// Fetches the player's friends' data (for their cards: see ManageFriendsPage.friendIgnoreArr)
+	/// and avatars into friendUserDataCache and friendAvatarCache.
+	/// </summary>
+	public IEnumerator FetchFriends() {
+		List<string> UIDs = UserData.friends;
+		IEnumerator e = FetchUserData(UIDs, ManageFriendsPage.friendIgnoreArr);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		e = FetchAvatar(UIDs, new ServerResponseObject());
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		friendUserDataCache = UIDs.ConvertAll(uid => GetUserDataWithUID(uid)).FindAll(u => u != null);
+		friendAvatarCache = UIDs.ConvertAll(uid => GetAvatarWithUID(uid)).FindAll(a => a != null);
+	}
+
 	public AvatarObject GetAvatarWithUID(string UID) {
 		return FetchAvatarCache != null ? FetchAvatarCache.Find(a => a.UID == UID) : null;
 	}

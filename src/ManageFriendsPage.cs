@@ -39,7 +39,7 @@ public class ManageFriendsPage : UIFramePage {
 	/// </summary>
 	IEnumerator Refreshing() {
 		BaseLobbyMode.instance.OpenConnectingPage();
-		List<string> UIDs = new List<string>(ClientData.instance.UserData.friends);
+		List<string> UIDs = ClientData.instance.UserData.friends;
 		List<FriendRequest> requests = new List<FriendRequest>();
 		IEnumerator e;
 		if (showRequests) {
@@ -52,18 +52,17 @@ public class ManageFriendsPage : UIFramePage {
 				requests = JsonMapper.ToObject<List<FriendRequest>>(SRO.Result);
 			}
 			UIDs = requests.ConvertAll(r => r.owner);
+			e = ClientData.instance.FetchUserData(UIDs, friendIgnoreArr);
+			while (e.MoveNext()) {
+				yield return e.Current;
+			}
+			e = ClientData.instance.FetchAvatar(UIDs, new ServerResponseObject());
 		}
-		e = ClientData.instance.FetchUserData(UIDs, friendIgnoreArr);
+		else {
+			e = ClientData.instance.FetchFriends();
+		}
 		while (e.MoveNext()) {
 			yield return e.Current;
-		}
-		e = ClientData.instance.FetchAvatar(UIDs, new ServerResponseObject());
-		while (e.MoveNext()) {
-			yield return e.Current;
-		}
-		if (!showRequests) {
-			ClientData.instance.friendUserDataCache = UIDs.ConvertAll(uid => ClientData.instance.GetUserDataWithUID(uid)).FindAll(u => u != null);
-			ClientData.instance.friendAvatarCache = UIDs.ConvertAll(uid => ClientData.instance.GetAvatarWithUID(uid)).FindAll(a => a != null);
 		}
 		foreach (FriendCard card in cards) {
 			Destroy(card.gameObject);
