@@ -132,6 +132,11 @@ public class ClientData {
 	public Dictionary<string, UserDataObject> userDataCache = new Dictionary<string, UserDataObject>();
 
 	/// <summary>
+	/// The player's friends' avatars, as the friends page last fetched them.
+	/// </summary>
+	public List<AvatarObject> friendAvatarCache = new List<AvatarObject>();
+
+	/// <summary>
 	/// The player's weapons and the requests that change them.
 	/// </summary>
 	public WeaponSystem weaponSystem = new WeaponSystem();
@@ -145,13 +150,6 @@ public class ClientData {
 	/// Other players' avatars as FetchAvatar last got them; null before the first fetch.
 	/// </summary>
 	public List<AvatarObject> FetchAvatarCache;
-
-	/// <summary>
-	/// The friends' avatars: those fetched (FetchAvatarCache), none before the first fetch.
-	/// </summary>
-	public List<AvatarObject> friendAvatarCache {
-		get { return FetchAvatarCache ?? new List<AvatarObject>(); }
-	}
 
 	/// <summary>
 	/// The events going on, from the lobby's news.
@@ -398,6 +396,24 @@ public class ClientData {
 		}
 	}
 
+	/// <summary>
+	/// Fetches the player's friends' data (for their cards: see ManageFriendsPage.friendIgnoreArr)
+	/// and avatars into friendUserDataCache and friendAvatarCache.
+	/// </summary>
+	public IEnumerator FetchFriends() {
+		List<string> UIDs = UserData.friends;
+		IEnumerator e = FetchUserData(UIDs, ManageFriendsPage.friendIgnoreArr);
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		e = FetchAvatar(UIDs, new ServerResponseObject());
+		while (e.MoveNext()) {
+			yield return e.Current;
+		}
+		friendUserDataCache = UIDs.ConvertAll(uid => GetUserDataWithUID(uid)).FindAll(u => u != null);
+		friendAvatarCache = UIDs.ConvertAll(uid => GetAvatarWithUID(uid)).FindAll(a => a != null);
+	}
+
 	public AvatarObject GetAvatarWithUID(string UID) {
 		return FetchAvatarCache != null ? FetchAvatarCache.Find(a => a.UID == UID) : null;
 	}
@@ -456,11 +472,12 @@ public class ClientData {
 	/// <summary>
 	/// The ids of the player's units that pass filter (all for null), sorted by key: "Seniority" in
 	/// the order owned, "ID" and "UnitElem" rising, any other key by the unit's value, highest first
-	/// (ties in the order owned); with teamFirst the members of the mode's team come first.
+	/// (ties in the order owned). The members of a team come first: the player's team for
+	/// playerTeam, else the knight teams of mode.
 	/// </summary>
-	public List<int> SortUnit(string key, SelectListPage.Filter filter, bool teamFirst, EditKnightTeamPage.editMode mode) {
+	public List<int> SortUnit(string key, SelectListPage.Filter filter, bool playerTeam, EditKnightTeamPage.editMode mode) {
 		List<UnitObject> owned = UserData.units;
-		List<int> team = !teamFirst ? new List<int>() : mode == EditKnightTeamPage.editMode.GVE ? UserData.GetKnightGVETeamAllList() : UserData.GetKnightGVGTeamAllList();
+		List<int> team = playerTeam ? UserData.GetTeamList(-1) : mode == EditKnightTeamPage.editMode.GVE ? UserData.GetKnightGVETeamAllList() : UserData.GetKnightGVGTeamAllList();
 		Func<UnitObject, int> rank = u => -u.GetPropertyByStr(key);
 		if (key == "Seniority") {
 			rank = u => owned.IndexOf(u);

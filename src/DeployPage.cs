@@ -52,23 +52,15 @@ public class DeployPage : UIFramePage {
 			Destroy(card.gameObject);
 		}
 		allyCards.Clear();
-		List<string> friends = ClientData.instance.UserData.friends;
-		if (friends == null || friends.Count == 0) {
-			yield break;
-		}
 		BaseLobbyMode.instance.OpenConnectingPage();
-		IEnumerator e = ClientData.instance.FetchUserData(friends, new string[] { "Guild", "PVP", "Stage", "Item", "Skills", "Gold", "Gem", "Friends", "UserData" });
-		while (e.MoveNext()) {
-			yield return e.Current;
-		}
-		e = ClientData.instance.FetchAvatar(friends, new ServerResponseObject());
+		IEnumerator e = ClientData.instance.FetchFriends();
 		while (e.MoveNext()) {
 			yield return e.Current;
 		}
 		BaseLobbyMode.instance.CloseConnectingPage();
-		foreach (string uid in friends) {
-			UserDataObject friend = ClientData.instance.GetUserDataWithUID(uid);
-			UnitObject leader = friend != null ? friend.GetLeader() : null;
+		foreach (UserDataObject friend in ClientData.instance.friendUserDataCache) {
+			string uid = friend.UID;
+			UnitObject leader = friend.GetLeader();
 			if (leader == null) {
 				continue;
 			}

@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>
 /// The quests: the chapter lists of the quest page's tabs (Prologue, Old Ruins, Border Village and
 /// Dark Forest, which waits for Border Village; branch and irregular chapters), a chapter's stages,
-/// the deploy page with the borrowed friend (Gawain), the stage previews and the way into battle.
+/// the deploy page with the borrowed friend (Mordred), the stage previews and the way into battle.
 /// </summary>
 public class QuestTests
 {
@@ -134,7 +134,7 @@ public class QuestTests
             // The deploy page lists the friends, each with the leader that may be borrowed.
             shown = run.Do("click 3-1", "run 2", "show DeployPage");
             Assert.Contains("stageLabel [UILabel \"3-1\"]", shown);
-            Assert.Contains("U0003 [UnitsCard, UIRecycleScrollViewItem, UIEventListener]\n      headSprite [UISprite \"1000\"]\n      BorderSprite [UISprite \"circle_border_3\"]\n      NameLabel [UILabel \"Gawain\"]", shown);
+            Assert.Contains("U0101 [UnitsCard, UIRecycleScrollViewItem, UIEventListener]\n      headSprite [UISprite \"2003\"]\n      BorderSprite [UISprite \"circle_border_4\"]\n      NameLabel [UILabel \"Mordred\"]", shown);
             // The preview: 6 by 5 cells, the wall at 2,2, the two enemies, the team's three places and the
             // friend's; the turns and the turn bonus; the team's cards, the leader marked, no friend chosen.
             shown = run.Do("click previewButton", "run 1", "show QuestInfoPage");
@@ -146,10 +146,10 @@ public class QuestTests
             Assert.Contains("Turnlabel [UILabel \"8\"]\n  RewardObj\n  TurnBonusLabel [UILabel \"Within 6 turns, defeat every enemy\"]", shown);
             Assert.Equal("Hero,Knight,Archer", Names(shown));
             Assert.Contains("IdentitySprite [UISprite \"leader\"]", shown);
-            // Gawain chosen: his leader is the friend's card.
-            shown = run.Do("call Keyboard.Press Escape", "run 1", "click U0003", "click previewButton", "run 1", "show QuestInfoPage/teammatesGrid");
-            Assert.Equal("Hero,Knight,Archer,Gawain", Names(shown));
-            Assert.Contains("friend [UnitsCard]\n    headSprite [UISprite \"1000\"]", shown);
+            // Mordred chosen: his leader is the friend's card.
+            shown = run.Do("call Keyboard.Press Escape", "run 1", "click U0101", "click previewButton", "run 1", "show QuestInfoPage/teammatesGrid");
+            Assert.Equal("Hero,Knight,Archer,Mordred", Names(shown));
+            Assert.Contains("friend [UnitsCard]\n    headSprite [UISprite \"2003\"]", shown);
             Assert.Contains("IdentitySprite [UISprite \"friend\"]", shown);
         }
     }
@@ -171,8 +171,8 @@ public class QuestTests
             Assert.Equal(2, Count(shown, "cell_block"));
             Assert.Equal(1, Count(shown, "enemy_4901"));
             Assert.Equal(8, Count(shown, "enemy_body"));
-            // No friend's place on this map: no friend's card, Gawain chosen or not.
-            Assert.Equal("Hero,Knight,Archer", Names(run.Do("call Keyboard.Press Escape", "run 1", "click U0003", "click previewButton", "run 1", "show QuestInfoPage/teammatesGrid")));
+            // No friend's place on this map: no friend's card, Mordred chosen or not.
+            Assert.Equal("Hero,Knight,Archer", Names(run.Do("call Keyboard.Press Escape", "run 1", "click U0101", "click previewButton", "run 1", "show QuestInfoPage/teammatesGrid")));
         }
     }
 
@@ -204,7 +204,7 @@ public class QuestTests
             run.ToLobby();
             run.Do(ToQuests);
             run.Do(ToDeploy);
-            string shown = run.Do("click U0003", "click previewButton", "run 1", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6", "show SceneController");
+            string shown = run.Do("click U0101", "click previewButton", "run 1", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6", "show SceneController");
             Assert.Contains("TurnCaption [UILabel \"1/8\"]", shown);
             Assert.Contains("HPLabel [UILabel \"Hero_0 510/510\"]", shown);
             Assert.Contains("HPLabel [UILabel \"Goblin Shaman_4 200/200\"]", shown);
