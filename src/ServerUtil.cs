@@ -11,16 +11,10 @@ using LitJson;
 /// </summary>
 public class ServerUtil {
 	/// <summary>
-	/// The name some pages use for the response holder.
-	/// </summary>
-	public class ServerResponseObject : global::ServerResponseObject {
-	}
-
-	/// <summary>
 	/// Runs one call as a coroutine and fills SRO once it has the reply. A server that can't be
 	/// reached gives IsFailed and IsDisconnect with the result "errorConnectFail".
 	/// </summary>
-	public static IEnumerator RESTCall(string method, Dictionary<string, object> param, global::ServerResponseObject SRO) {
+	public static IEnumerator RESTCall(string method, Dictionary<string, object> param, ServerResponseObject SRO) {
 		string url = SystemConfig.instance.global["game_server_url"] + method;
 		byte[] body = Encoding.UTF8.GetBytes(JsonMapper.ToJson(param ?? new Dictionary<string, object>()));
 		Dictionary<string, string> headers = new Dictionary<string, string>();
