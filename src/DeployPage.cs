@@ -113,14 +113,14 @@ public class DeployPage : UIFramePage {
 
 	/// <summary>
 	/// The server notes the stage (a refusal is shown and the page stays); QuestPassData takes the
-	/// stage (its StageID counting from 0) and the friend, the quest pages close and the battle loads.
+	/// stage (its StageID, counting from 1) and the friend, the quest pages close and the battle loads.
 	/// </summary>
 	IEnumerator goStage() {
 		BaseLobbyMode.instance.OpenConnectingPage();
 		Dictionary<string, object> param = new Dictionary<string, object>();
 		param.Add("UID", ClientData.instance.UserData.UID);
 		param.Add("areaID", section);
-		param.Add("stageID", stage - 1);
+		param.Add("stageID", stage);
 		param.Add("difficulty", diff);
 		param.Add("allyUID", allyUID);
 		ServerResponseObject SRO = new ServerResponseObject();
@@ -136,7 +136,7 @@ public class DeployPage : UIFramePage {
 		ClientData.instance.UserData.stageCache = JsonMapper.ToObject<StageCache>(SRO.Result);
 		QuestGroupObject area = QuestGroupObject.GetQuestArea(section);
 		QuestPassData.AreaID = section;
-		QuestPassData.StageID = stage - 1;
+		QuestPassData.StageID = stage;
 		QuestPassData.AreaName = area != null ? area.name : string.Empty;
 		QuestPassData.difficulty = diff;
 		QuestPassData.OpenedChest = 0;

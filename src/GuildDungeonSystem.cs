@@ -138,7 +138,7 @@ public class GuildDungeonSystem {
 		if (!SRO.IsFailed && design != null) {
 			battlingDungeonUID = dungeonUID;
 			QuestPassData.AreaID = design.PVE_quest_id;
-			QuestPassData.StageID = design.PVE_stage_id - 1;
+			QuestPassData.StageID = design.PVE_stage_id;
 			QuestPassData.difficulty = 0;
 			QuestPassData.isPreview = false;
 			ClientData.instance.UserData.DP--;

@@ -15,7 +15,8 @@ public class NewNextStage : MonoBehaviour {
 
 	/// <summary>
 	/// The player's progress: the highest area with a cleared stage (bigPart) and the number of its
-	/// last cleared stage, counting from 1 (smallPart); 1 and 0 before any clear.
+	/// last cleared stage (smallPart); 1 and 0 before any clear. An area's entry 0 counts its
+	/// cleared levels, entry n is stage n.
 	/// </summary>
 	public static void GetProgress(out int bigPart, out int smallPart) {
 		bigPart = 1;
@@ -29,11 +30,11 @@ public class NewNextStage : MonoBehaviour {
 			if (!int.TryParse(area.Key, out areaID) || area.Value == null || areaID < bigPart) {
 				continue;
 			}
-			for (int stage = area.Value.Length - 1; stage >= 0; stage--) {
+			for (int stage = area.Value.Length - 1; stage >= 1; stage--) {
 				if (area.Value[stage] != 0) {
-					if (areaID > bigPart || stage + 1 > smallPart) {
+					if (areaID > bigPart || stage > smallPart) {
 						bigPart = areaID;
-						smallPart = stage + 1;
+						smallPart = stage;
 					}
 					break;
 				}

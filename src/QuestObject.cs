@@ -51,6 +51,11 @@ public class QuestObject {
 		public int turn { get; set; }
 	}
 
+	/// <summary>
+	/// The stage's number in its area: 1 to n, as the quest pages count them (the tutorial, in area
+	/// 0, is stage 0).
+	/// </summary>
+	public int id { get; set; }
 	public string theme { get; set; }
 	public string BGM { get; set; }
 	/// <summary>
@@ -93,17 +98,16 @@ public class QuestObject {
 	private static Dictionary<int, List<QuestObject>> areas = new Dictionary<int, List<QuestObject>>();
 
 	/// <summary>
-	/// The quest of that stage in that area, from StaticData/QuestData/{area}.txt, where stage n is
-	/// the n-th entry counting from 0 (the tutorial is stage 0 of area 0); null when there is none.
-	/// The area's quests are read once and kept: a battle changes its quest (its events), so the
-	/// battle's end reads them again with ForceLoadQuests.
+	/// The quest of that stage (its id) in that area, from StaticData/QuestData/{area}.txt; null when
+	/// there is none. The area's quests are read once and kept: a battle changes its quest (its
+	/// events), so the battle's end reads them again with ForceLoadQuests.
 	/// </summary>
 	public static QuestObject GetQuestObject(int stageID, int areaID) {
 		List<QuestObject> quests;
 		if (!areas.TryGetValue(areaID, out quests)) {
 			quests = ForceLoadQuests(areaID);
 		}
-		return quests != null && stageID >= 0 && stageID < quests.Count ? quests[stageID] : null;
+		return quests != null ? quests.Find(q => q.id == stageID) : null;
 	}
 
 	/// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using LitJson;
 
@@ -98,11 +99,11 @@ public class QuestPreviewObject {
 	}
 
 	/// <summary>
-	/// Stage n of the area, the n-th entry counting from 0 as for QuestObject; null when there is none.
+	/// The stage of that id in the area, as for QuestObject; null when there is none.
 	/// </summary>
 	public static QuestPreviewObject GetQuestObject(int stageID, int areaID) {
 		QuestPreviewObject[] quests = GetQuestObjects(areaID);
-		return stageID >= 0 && stageID < quests.Length ? quests[stageID] : null;
+		return Array.Find(quests, q => q.id == stageID);
 	}
 
 	/// <summary>

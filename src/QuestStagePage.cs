@@ -41,7 +41,7 @@ public class QuestStagePage : UIFramePage {
 			stageGrid.AddChild(card.transform);
 			card.SetActive(true);
 			card.GetComponent<UILabel>().text = card.name;
-			card.transform.Find("passedSprite").gameObject.SetActive(user.QuestPassed(sectionID, stage - 1));
+			card.transform.Find("passedSprite").gameObject.SetActive(user.QuestPassed(sectionID, stage));
 			int chosen = stage;
 			UIEventListener.Get(card).onClick = delegate(GameObject go) { SelectStage(chosen); };
 			stageCards.Add(card);

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// The battle: the Stage scene with the stage of QuestPassData (area 3, stage 0: the player's
+/// The battle: the Stage scene with the stage of QuestPassData (area 3, stage 1: the player's
 /// team of Hero, Knight and Archer on the left, a Goblin at 3,1 and a Goblin Shaman at 3,3, a
 /// wall at 2,2), the player's and the enemies' turns, the result, the menus; the tutorial.
 /// </summary>
@@ -10,7 +10,7 @@ public class BattleTests
 {
     /// <summary>From the lobby into the stage, up to the player's first turn; the rolls seeded.</summary>
     static readonly string[] ToStage = {
-        "set QuestPassData.AreaID 3", "set QuestPassData.StageID 0", "call InitPrefab.GoStageScene",
+        "set QuestPassData.AreaID 3", "set QuestPassData.StageID 1", "call InitPrefab.GoStageScene",
         "run 5", "call StageMode.ComicClicked", "run 6", "call BattleLogic.InitRTable 1 2000" };
 
     /// <summary>Hero to 2,1 and Slash on the Goblin: a hit, countered (seed 1).</summary>
@@ -101,7 +101,7 @@ public class BattleTests
             Assert.Contains("TitleLabel [UILabel \"Stage clear\"]", result);
             Assert.Contains("RewardLabel [UILabel \"Gold 100  EXP 60\"]", result);
             Assert.Equal(1, run.Calls("CommitBattleResult"));
-            Assert.Equal("[1]", run.Holds("users.0.questComplete.3"));
+            Assert.Equal("[1,1]", run.Holds("users.0.questComplete.3"));
             Assert.Equal("5100", run.Holds("users.0.gold"));
             Assert.Equal("1860", run.Holds("users.0.units.0.exp"));
             Assert.Equal("null", run.Holds("users.0.stageCache"));

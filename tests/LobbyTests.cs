@@ -16,8 +16,8 @@ public class LobbyTests
             Assert.Contains("contentLabel [UILabel \"Event notes\"]", home);
             Assert.DoesNotContain("Old event", home);
             Assert.Contains("bannerIdxPrefab(Clone) [UISprite \"board_pagination01\"]\n    bannerIdxPrefab(Clone) [UISprite \"board_pagination00\"]", home);
-            // Progress 2-5 keeps the song button locked; the main unit's level opens the guilds.
-            Assert.Contains("stageLabel [UILabel \"2-5\"]", home);
+            // Progress 2-4 keeps the song button locked; the main unit's level opens the guilds.
+            Assert.Contains("stageLabel [UILabel \"2-4\"]", home);
             Assert.Contains("songButton [Collider, UIButton disabled]", home);
             Assert.Contains("knightsGuildButton [ButtonController, UIButton, Collider]", home);
             // The banners move on after five seconds of the system clock.

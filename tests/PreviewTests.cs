@@ -10,7 +10,7 @@ using Xunit;
 /// </summary>
 public class PreviewTests
 {
-    static readonly string[] OpenOldRoad = { "set QuestPassData.AreaID 9", "set QuestPassData.StageID 1", "load StagePreview", "run 3" };
+    static readonly string[] OpenOldRoad = { "set QuestPassData.AreaID 9", "set QuestPassData.StageID 2", "load StagePreview", "run 3" };
 
     static string BuildFile(string path)
     {

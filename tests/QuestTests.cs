@@ -84,8 +84,8 @@ public class QuestTests
         {
             run.ToLobby();
             run.Do(ToQuests);
-            // Prologue: its one level cleared (questComplete 0: [1, 1]). Old Ruins: one level of
-            // four cleared, its four stages passed (2: [1, 1, 1, 1, 1, 0]).
+            // Prologue: its one level cleared (questComplete 0: [1, 1]). Old Ruins: four levels of
+            // eight cleared, its four stages passed (2: [4, 1, 1, 1, 1]).
             run.Do("click completeBtn", "run 1");
             Assert.Equal("Border Village,Old Ruins", Chapters(run, "QuestMAINPage"));
             Assert.Contains("completeCheckSprite [UISprite]", run.Do("show QuestMAINPage"));
@@ -208,7 +208,7 @@ public class QuestTests
             Assert.Contains("TurnCaption [UILabel \"1/8\"]", shown);
             Assert.Contains("HPLabel [UILabel \"Hero_0 510/510\"]", shown);
             Assert.Contains("HPLabel [UILabel \"Goblin Shaman_4 200/200\"]", shown);
-            Assert.Equal("{\"areaID\":3,\"stageID\":0,\"difficulty\":0,\"cost\":5,\"gold\":100,\"exp\":60,\"confirmed\":true,\"chest\":[]}", run.Holds("users.0.stageCache"));
+            Assert.Equal("{\"areaID\":3,\"stageID\":1,\"difficulty\":0,\"cost\":5,\"gold\":100,\"exp\":60,\"confirmed\":true,\"chest\":[]}", run.Holds("users.0.stageCache"));
             Assert.Equal("\"25\"", run.Holds("users.0.AP"));
             run.Do("call BattleLogic.InitRTable 1 2000",
                 "click Grid_0_1", "click Grid_2_1", "run 3", "click Skill_0", "click Grid_3_1", "click Action_OK", "run 15",

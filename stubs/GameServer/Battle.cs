@@ -27,8 +27,9 @@ namespace GameServer
 
         /// <summary>
         /// The battle's result for the started stage: the skills left (skillLog) are the player's; a
-        /// clear marks the stage's difficulty passed (and the area's stages cleared in order, its
-        /// questProgress, reach it) and gives its gold, and its experience to each
+        /// clear marks the stage's difficulty passed (questComplete[area][stage] a bit a difficulty,
+        /// [area][0] the count of those bits; the area's stages cleared in order, its questProgress,
+        /// reach it) and gives its gold, and its experience to each
         /// unit the player brought (a guild arena fight: GvGCommit). The stage is then over. The reply:
         /// the gold and experience given.
         /// </summary>
@@ -51,8 +52,12 @@ namespace GameServer
                 if (!passed.ContainsKey(area)) passed[area] = Arr();
                 while (passed[area].Count <= index) passed[area].Add(0);
                 passed[area][index] = Int(passed[area], index) | (1 << Int(stage, "difficulty"));
+                int levels = 0;
+                for (int s = 1; s < passed[area].Count; s++)
+                    for (int bits = Int(passed[area], s); bits != 0; bits &= bits - 1) levels++;
+                passed[area][0] = levels;
                 JsonData progress = user["questProgress"];
-                if (!progress.ContainsKey(area) || Int(progress, area) <= index) progress[area] = index + 1;
+                if (!progress.ContainsKey(area) || Int(progress, area) < index) progress[area] = index;
                 user["gold"] = Int(user, "gold") + Int(stage, "gold");
                 foreach (JsonData hp in req["hpList"])
                     foreach (JsonData unit in user["units"])

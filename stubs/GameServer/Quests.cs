@@ -11,9 +11,9 @@ namespace GameServer
     public sealed partial class Server
     {
         /// <summary>
-        /// Notes the stage (areaID, stageID counting from 0, difficulty) as the one the player plays:
-        /// a stage the area has, at most the one after those cleared in order (questProgress), with AP
-        /// enough for its cost. The reply: the note.
+        /// Notes the stage (areaID, stageID: the stage's id, counting from 1; difficulty) as the one the
+        /// player plays: a stage the area has, at most the one after those cleared in order
+        /// (questProgress), with AP enough for its cost. The reply: the note.
         /// </summary>
         [Call]
         string CreateStage(JsonData req)
@@ -23,10 +23,11 @@ namespace GameServer
             int index = Int(req, "stageID"), diff = Int(req, "difficulty");
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", "StaticData", "QuestData", area + ".txt");
             JsonData quests = File.Exists(file) ? JsonMapper.ToObject(File.ReadAllText(file)) : Arr();
-            if (index < 0 || index >= quests.Count) throw new Refused("error_NoStage");
+            JsonData quest = null, stage = Obj();
+            foreach (JsonData q in quests) if (q.ContainsKey("id") && Int(q, "id") == index) quest = q;
+            if (quest == null) throw new Refused("error_NoStage");
             JsonData progress = user["questProgress"];
-            if (index > (progress.ContainsKey(area) ? Int(progress, area) : 0)) return "error_StageLocked";
-            JsonData quest = quests[index], stage = Obj();
+            if (index > (progress.ContainsKey(area) ? Int(progress, area) : 0) + 1) return "error_StageLocked";
             int cost = quest.ContainsKey("cost") ? Int(quest, "cost") : 0;
             if (int.Parse((string)user["AP"]) < cost) return "error_NotEnoughAP";
             stage["areaID"] = int.Parse(area);
