@@ -436,7 +436,8 @@ public class SceneController : MonoBehaviour {
 
 	/// <summary>
 	/// The stage is decided: an arena fight is ended, the result goes to the server (not in the
-	/// tutorial), the save on this device is cleared and the result is shown.
+	/// tutorial), the save on this device is cleared and the result is shown (the Stage's result
+	/// scene, or the stage preview's panel).
 	/// </summary>
 	private IEnumerator EndStage(bool cleared) {
 		gameIsEnding = true;
@@ -447,7 +448,7 @@ public class SceneController : MonoBehaviour {
 		yield return new WaitForSeconds(1.5f);
 		string reward = string.Empty;
 		if (ClientData.instance.UserData != null) {
-			while (StageMode.instance.waitForAPConsume) {
+			while (StageMode.instance != null && StageMode.instance.waitForAPConsume) {
 				yield return null;
 			}
 			if (ClientData.instance.kgArena.IsBattling()) {
@@ -476,7 +477,8 @@ public class SceneController : MonoBehaviour {
 		}
 		LocalFileHandler.instance.Save(string.Empty, "RC_TacticsSave");
 		QuestObject.ForceLoadQuests(QuestPassData.AreaID);
-		GameObject result = StageMode.instance.BattleResultUI;
+		// The stage preview (StagePreviewMode) shows its own result panel.
+		GameObject result = StageMode.instance != null ? StageMode.instance.BattleResultUI : StagePreviewMode.instance.StageClearPanel.gameObject;
 		result.SetActive(true);
 		result.GetComponent<StageClearPanel>().Show(cleared, reward, (int)(Time.time - startTime));
 	}
