@@ -766,6 +766,17 @@ public static class Scenes
         Player.Add<SceneController>(new GameObject("SceneController"));
         Player.Add<MapContainer>(new GameObject("Map"));
         Player.Add<TrashMan>(new GameObject("TrashMan"));
+        BattleUI();
+        StageMode stage = Player.Add<StageMode>(new GameObject("StageMode"));
+        stage.UIMenuObject.SetActive(false);
+        stage.UIBuffViewObject.SetActive(false);
+        stage.UIBuffRelationObject.SetActive(false);
+        stage.Tips.gameObject.SetActive(false);
+    }
+
+    /// <summary>The boards of the battle's UI, under "BattleUI".</summary>
+    static void BattleUI()
+    {
         GameObject ui = new GameObject("BattleUI");
         foreach (Type board in new[] { typeof(SkillBoard), typeof(TotalComboPanel), typeof(UIPSkillPanel), typeof(LineScript), typeof(BattleThumbnail) })
         {
@@ -773,11 +784,6 @@ public static class Scenes
             go.transform.parent = ui.transform;
             Player.Add(go, board);
         }
-        StageMode stage = Player.Add<StageMode>(new GameObject("StageMode"));
-        stage.UIMenuObject.SetActive(false);
-        stage.UIBuffViewObject.SetActive(false);
-        stage.UIBuffRelationObject.SetActive(false);
-        stage.Tips.gameObject.SetActive(false);
     }
 
     /// <summary>The guild arena: KightsGuildArenaMode and its screen (GVGbasicPage).</summary>
@@ -806,13 +812,7 @@ public static class Scenes
         Player.Add<MapPreviewContainer>(new GameObject("MapPreview")).TileRoot = new GameObject("TileRoot").transform;
         new GameObject("SelectTileRoot");
         Player.Add<TrashMan>(new GameObject("TrashMan"));
-        GameObject ui = new GameObject("BattleUI");
-        foreach (Type board in new[] { typeof(SkillBoard), typeof(TotalComboPanel), typeof(UIPSkillPanel), typeof(LineScript), typeof(BattleThumbnail) })
-        {
-            GameObject go = new GameObject(board.Name);
-            go.transform.parent = ui.transform;
-            Player.Add(go, board);
-        }
+        BattleUI();
         StagePreviewMode mode = Player.Add<StagePreviewMode>(new GameObject("StagePreviewMode"));
         foreach (GameObject closed in new[] { mode.UIMenuObject, mode.UIBuffViewObject, mode.UIBuffRelationObject, mode.Tips.gameObject, mode.decorModelist, mode.settingModelist })
             closed.SetActive(false);
