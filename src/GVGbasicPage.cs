@@ -50,6 +50,10 @@ public class GVGbasicPage : MonoBehaviour {
 		KnightGuildArenaBattleResult result = arena.GetBattleResult();
 		resultLabel.text = result == null ? string.Empty
 			: Caption.Get(result.win ? "ArenaWin" : "ArenaLose", result.enemy, result.attackCastleValue.ToString());
+		// An attack whose wait ran out without a match has ended.
+		if (arena.IsAttacking() && arena.GetClientAttackWaitLeftTime() < 0) {
+			messageLabel.text = Caption.Get("ArenaAttackLapsed");
+		}
 	}
 
 	private static void ShowGuild(GuildArenaData guild, UILabel name, UILabel score, UILabel defence) {

@@ -38,8 +38,8 @@ public class ArenaGmTests
             Assert.Equal("Round Table", Label(shown, "enemyNameLabel"));
             Assert.Equal("20", Label(shown, "enemyScoreLabel"));
             Assert.Equal("Enemies: 12", Label(shown, "enemyNumLabel"));
-            // The arena's hour, from the server's first arena call (its clock is not the game's).
-            Assert.Matches("^(01:00:00|00:59:[0-5][0-9])$", Label(shown, "leftTimeLabel"));
+            // The arena's hour, from the server's first arena call (its clock runs on the game's time).
+            Assert.Matches("^(01:00:00|00:59:5[89])$", Label(shown, "leftTimeLabel"));
             // Only the player's guild's chat; the log of both guilds, each line marked by its side.
             Assert.Equal("Percival: To the walls!\\nPercival: Their gate is weak.", Label(shown, "chatLabel"));
             Assert.Equal("[Enemy] Lancelot stormed Grail Seekers: castle -20\\n[Ours] Grail Seekers held against Lancelot", Label(shown, "infoLabel"));
@@ -89,11 +89,12 @@ public class ArenaGmTests
             Assert.Contains("GuildArena [KightsGuildArenaMode]", shown);
             Assert.DoesNotContain("StageMode", shown);
             Assert.Equal("0/100", Label(shown, "enemyDefenceLabel"));
+            Assert.Equal("No enemy met the attack: it is over.", Label(shown, "messageLabel"));
         }
     }
 
     [Fact]
-    public void AfterAFightTheTeamRestsAndAnotherAttackIsRefused()
+    public void AfterAFightTheTeamRestsAndAnotherAttackIsRefusedUntilTheRestIsOver()
     {
         using (Run run = InArena(1))
         {
@@ -104,6 +105,10 @@ public class ArenaGmTests
             Assert.Equal("Your team is resting.", Label(run.Do("call GVGbasicPage.OnClickAttack", "run 1", "show messageLabel"), "messageLabel"));
             Assert.Equal(2, run.Calls("GvGAttack"));
             Assert.Equal(1, run.Calls("GvGMatch"));
+            Assert.Equal("", Label(run.Do("run 60", "show coolDownLabel"), "coolDownLabel"));
+            // The rest over, the attack goes out and its match leads to the next fight.
+            Assert.Contains("StageMode [StageMode]", run.Do("call GVGbasicPage.OnClickAttack", "run 4", "show"));
+            Assert.Equal(2, run.Calls("GvGMatch"));
         }
     }
 
@@ -135,8 +140,8 @@ public class ArenaGmTests
         }
         using (Run run = InArena(1))
         {
-            run.Server.State["guildArena"]["endTime"] = "2000-01-01 00:00:00";
-            run.Do("run 4");
+            run.Do("run 3600");
+            Assert.Equal("00:00:00", Label(run.Do("show leftTimeLabel"), "leftTimeLabel"));
             Assert.Equal(1, run.Calls("GvGEnd"));
             Assert.Equal("true", run.Holds("guildArena.over"));
             int polled = run.Calls("GvGState");

@@ -4,11 +4,13 @@
 // seconds for a match, made while the enemy's castle stands; the fight is the arena's stage, and a
 // win takes unitDamage from the enemy's defence, and adds it to the guild's score, for each unit
 // left standing. After a fight the team rests teamRest seconds. The guilds' chat and the arena's
-// log (chat, infos: the guild each line belongs to) are sent to the two guilds of a pair.
+// log (chat, infos: the guild each line belongs to) are sent to the two guilds of a pair. Its clock
+// is the game's: the wall time at the server's start, run on with the engine's time.
 using System;
 using System.Collections;
 using System.Globalization;
 using LitJson;
+using UnityEngine;
 
 namespace GameServer
 {
@@ -16,15 +18,19 @@ namespace GameServer
     {
         JsonData Arena { get { return State["guildArena"]; } }
 
-        static long Now() { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+        readonly DateTime started = DateTime.UtcNow;
+
+        DateTime ArenaClock() { return started.AddSeconds(Time.time); }
+
+        long Now() { return new DateTimeOffset(ArenaClock()).ToUnixTimeSeconds(); }
 
         /// <summary>The arena's seconds left; 0 once over.</summary>
         long ArenaLeft()
         {
             JsonData a = Arena;
-            if ((string)a["endTime"] == "") a["endTime"] = DateTime.UtcNow.AddSeconds(Int(a, "duration")).ToString("yyyy-MM-dd HH:mm:ss");
+            if ((string)a["endTime"] == "") a["endTime"] = ArenaClock().AddSeconds(Int(a, "duration")).ToString("yyyy-MM-dd HH:mm:ss");
             DateTime end = DateTime.ParseExact((string)a["endTime"], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
-            return (bool)a["over"] ? 0 : Math.Max(0, (long)Math.Ceiling((end - DateTime.UtcNow).TotalSeconds));
+            return (bool)a["over"] ? 0 : Math.Max(0, (long)Math.Ceiling((end - ArenaClock()).TotalSeconds));
         }
 
         /// <summary>The player's guild's entry in the arena; a player whose guild is not in it is refused.</summary>
