@@ -58,10 +58,10 @@ public static class Scenes
         GachaContentPage gacha = Page<GachaContentPage>(root, "GachaContentPage", "/gachapage");
 
         UISortingPage sorting = Page<UISortingPage>(root, "SortingPage", "/sortingpage");
-        sorting.UnitBtnList = Keys(sorting.UnitGrid, "ID", "Level", "Rare", "Seniority", "LimitBreak", "Attack", "HP");
-        sorting.SkillBtnList = Keys(sorting.SkillGrid, "ID", "Rare", "Seniority", "NumPossessed");
-        sorting.WeaponBtnList = Keys(sorting.WeaponGrid, "ID", "Level", "Rare");
-        sorting.GuildBtnList = Keys(sorting.GuildGrid, "GuildCreateTime", "GuildLevel", "GuildMember", "GuildRanking");
+        sorting.UnitBtnList = Keys(sorting, sorting.UnitGrid, "ID", "Level", "Rare", "Seniority", "LimitBreak", "Attack", "HP");
+        sorting.SkillBtnList = Keys(sorting, sorting.SkillGrid, "ID", "Rare", "Seniority", "NumPossessed");
+        sorting.WeaponBtnList = Keys(sorting, sorting.WeaponGrid, "ID", "Level", "Rare");
+        sorting.GuildBtnList = Keys(sorting, sorting.GuildGrid, "GuildCreateTime", "GuildLevel", "GuildMember", "GuildRanking");
         sorting.UnitGrid.transform.parent = sorting.ForUnits.transform;
         sorting.SkillGrid.transform.parent = sorting.ForSkills.transform;
         sorting.WeaponGrid.transform.parent = sorting.ForWeapons.transform;
@@ -69,14 +69,18 @@ public static class Scenes
         BackButton(sorting);
 
         UIFilterPage filter = Page<UIFilterPage>(root, "FilterPage", "/filterpage");
-        Set(filter, "rareButtons", Filters(filter, "Rare", 1, 5, (v, i) => v.rare = i));
-        Set(filter, "skillTypeButtons", Filters(Get<UIGrid>(filter, "forSkillGrid"), "SkillType", 0, 7, (v, i) => v.skillType = (Skill.Type)i));
-        Set(filter, "unitElementButtons", Filters(Get<UIGrid>(filter, "forUnitGrid"), "Element", 0, 4, (v, i) => v.elementType = i));
+        Set(filter, "rareButtons", Filters(filter, filter, "Rare", 1, 5, (v, i) => v.rare = i));
+        Set(filter, "skillTypeButtons", Filters(filter, Get<UIGrid>(filter, "forSkillGrid"), "SkillType", 0, 7, (v, i) => v.skillType = (Skill.Type)i));
+        Set(filter, "unitElementButtons", Filters(filter, Get<UIGrid>(filter, "forUnitGrid"), "Element", 0, 4, (v, i) => v.elementType = i));
         Array weaponTypes = Enum.GetValues(typeof(WeaponType));
-        Set(filter, "weaponTypeButtons", Filters(Get<UIGrid>(filter, "forWeaponGrid"), "WeaponType", 0, weaponTypes.Length - 1, (v, i) => v.weaponType = (int)weaponTypes.GetValue(i)));
+        Set(filter, "weaponTypeButtons", Filters(filter, Get<UIGrid>(filter, "forWeaponGrid"), "WeaponType", 0, weaponTypes.Length - 1, (v, i) => v.weaponType = (int)weaponTypes.GetValue(i)));
         Get<UIGrid>(filter, "forSkillGrid").transform.parent = Get<GameObject>(filter, "forSkillType").transform;
         Get<UIGrid>(filter, "forUnitGrid").transform.parent = Get<GameObject>(filter, "forUnitElement").transform;
         Get<UIGrid>(filter, "forWeaponGrid").transform.parent = Get<GameObject>(filter, "forWeaponType").transform;
+        foreach (string lv in new[] { "notShowLvSkillButton", "notShowLvUnitButton", "notShowLvWeaponButton" })
+            On(Get<UIButton>(filter, lv).gameObject, filter, "OnClickNotShowLvButton");
+        On(Get<UIButton>(filter, "notShowNotHaveButton").gameObject, filter, "OnClickNotShowNotHaveButton");
+        On(Child<UIButton>(filter, "closeButton").gameObject, filter, "OnClickClose");
         BackButton(filter);
 
         Backpack(root, right);
@@ -99,7 +103,7 @@ public static class Scenes
     /// gems, whose cards are full width without the right page), the right page's "shop" content
     /// (ShopContent, its card objects hidden until chosen), the card prefabs (a click chooses the
     /// card), the event shop's zone list and goods in their two parts, the gift box list closed;
-    /// each with the back button.
+    /// each with the back button; the skill shop's element tabs ("Elem_0" to "Elem_6").
     /// </summary>
     static void Shop(GameObject root, SwitchContentPage right)
     {
@@ -136,6 +140,11 @@ public static class Scenes
             Child<UILabel>(page.GiftBoxContentLabel.AddComponent<UILabel>(), "State Label");
             page.GiftBoxContentLabel.SetActive(false);
             BackButton(page);
+            for (int e = 0; kind[0] == "PurchaseSkillPage" && e <= (int)Unit.Element.Wind; e++)
+            {
+                GameObject tab = Child<UIButton>(page, "Elem_" + e).gameObject;
+                On(tab, page, "SetSkillElem", new EventDelegate.Parameter(tab, null));
+            }
             if (kind[0] == "PurchaseTradeItemPage") shop.purchaseThingsPage = Wire(shop.purchaseThingsPage, page);
         }
     }
@@ -199,6 +208,7 @@ public static class Scenes
             page.TheScroll.verticalScrollBar.value = 0f;
             page.backButton.goURL = l[3];
             Set(page.backButton, "useBackKey", true);
+            On(page.backButton.gameObject, page.backButton, "OnIconClick");
             page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/units";
             page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/unit";
             page.sortBtn.location = page.filterBtn.location = null;
@@ -207,6 +217,7 @@ public static class Scenes
         UnitDetailPage detail = Page<UnitDetailPage>(root, "UnitDetailPage", "/unitdetailpage/");
         detail.BackTeamButton.goURL = team.URL;
         Set(detail.BackTeamButton, "useBackKey", true);
+        On(detail.BackTeamButton.gameObject, detail.BackTeamButton, "OnIconClick");
         TransferPage transfer = Page<TransferPage>(root, "TransferPage", "/transferpage/");
         Go(Child<UIButton>(detail, "transferButton").gameObject, null, transfer.URL);
         transfer.Root = Wire(transfer.Root, detail);
@@ -219,6 +230,7 @@ public static class Scenes
         back.location = transfer;
         back.goURL = detail.URL;
         Set(back, "useBackKey", true);
+        On(back.gameObject, back, "OnIconClick");
 
         ManageFriendsPage friends = Page<ManageFriendsPage>(root, "ManageFriendsPage", "/managefriendspage/");
         UnityEngine.Object.Destroy(friends.friendCardPrefab);
@@ -298,6 +310,7 @@ public static class Scenes
         back.location = page;
         back.goURL = url;
         Set(back, "useBackKey", true);
+        On(back.gameObject, back, "OnIconClick");
     }
 
     /// <summary>
@@ -341,8 +354,9 @@ public static class Scenes
 
     /// <summary>
     /// The weapon detail page with its label rows (7 attributes, 3 tip costs), its 5 reform and 3
-    /// enchant slots, its tip (closed) holding the tip's parts, its skill panel closed; its status
-    /// page ("/weapondetailstatus/"); the equip page with its unit card.
+    /// enchant slots, its tip (closed) holding the tip's parts, its skill panel closed, its back
+    /// button (CheckGoBack; the back key to the backpack); its status page ("/weapondetailstatus/");
+    /// the equip page with its unit card (a click equips the weapon on that unit).
     /// </summary>
     static void WeaponDetail(GameObject root)
     {
@@ -358,11 +372,16 @@ public static class Scenes
         detail.tipEnchantAttrOldLabel.transform.parent = detail.tipEnchantAttrNewLabel.transform.parent = detail.tipEnchantPage.transform;
         detail.tipPage.SetActive(false);
         detail.skillDetailObj.gameObject.SetActive(false);
+        ButtonController back = Player.Add<ButtonController>(detail.backButton);
+        back.location = detail;
+        back.goURL = "/backpackpage/";
+        Set(back, "useBackKey", true);
+        On(detail.backButton, detail, "CheckGoBack");
         Page<UIFramePage>(root, "WeaponDetailStatus", "/weapondetailstatus/");
         EquipWeaponPage equip = Page<EquipWeaponPage>(root, "EquipWeaponPage", "/equipweaponpage/");
         UnityEngine.Object.Destroy(equip.unitCardPrefab);
         equip.unitCardPrefab = Prefab<UnitsCard>(equip, "UnitCard");
-        equip.unitCardPrefab.AddComponent<UIButton>();
+        On(equip.unitCardPrefab, equip, "SelectUnit", new EventDelegate.Parameter(equip.unitCardPrefab.GetComponent<UnitsCard>(), "unitID"));
         BackButton(equip);
     }
 
@@ -709,7 +728,7 @@ public static class Scenes
     }
 
     /// <summary>The key buttons of a sorting list, named after their keys, each with its label and sprite.</summary>
-    static List<UIButton> Keys(UIGrid grid, params string[] keys)
+    static List<UIButton> Keys(UISortingPage page, UIGrid grid, params string[] keys)
     {
         List<UIButton> buttons = new List<UIButton>();
         foreach (string key in keys)
@@ -717,20 +736,23 @@ public static class Scenes
             UIButton b = Child<UIButton>(grid, key);
             Child<UILabel>(b, "Label").text = key;
             Child<UISprite>(b, "Background");
+            On(b.gameObject, page, "SelectSortKey", new EventDelegate.Parameter(b, null));
             buttons.Add(b);
         }
         return buttons;
     }
 
-    /// <summary>Filter buttons for the values from..to, each with its FilterBtnValue and sprite.</summary>
-    static List<UIButton> Filters(Component parent, string name, int from, int to, Action<FilterBtnValue, int> value)
+    /// <summary>Filter buttons for the values from..to, each with its FilterBtnValue and sprite, a click handing the value to the page (a rarity or a type value).</summary>
+    static List<UIButton> Filters(UIFilterPage page, Component parent, string name, int from, int to, Action<FilterBtnValue, int> value)
     {
         List<UIButton> buttons = new List<UIButton>();
         for (int i = from; i <= to; i++)
         {
             UIButton b = Child<UIButton>(parent, name + i);
-            value(b.gameObject.AddComponent<FilterBtnValue>(), i);
+            FilterBtnValue v = b.gameObject.AddComponent<FilterBtnValue>();
+            value(v, i);
             Child<UISprite>(b, "Background");
+            On(b.gameObject, page, name == "Rare" ? "OnClickRareButton" : "OnClickValueButton", new EventDelegate.Parameter(v, null));
             buttons.Add(b);
         }
         return buttons;
@@ -742,6 +764,7 @@ public static class Scenes
         ButtonController back = Child<ButtonController>(page, "BackButton");
         back.location = page;
         Set(back, "useBackKey", true);
+        On(back.gameObject, back, "OnIconClick");
     }
 
     static T Get<T>(object target, string field)
@@ -803,7 +826,8 @@ public static class Scenes
     /// the SceneController), the preview's map
     /// (MapPreviewContainer, under "TileRoot"), the select tiles' root and StagePreviewMode with its
     /// menus closed, its map mode's panel shown (decor and setting panels closed), its message panel
-    /// ("MsgPanel") and the edit panel that takes the new file's settings ("EditPanel").
+    /// ("MsgPanel") and the edit panel that takes the new file's settings ("EditPanel") from the
+    /// new-area panel (NewPanelPrefab: its inputs with their first values, create and cancel).
     /// </summary>
     static void StagePreview()
     {
@@ -819,6 +843,12 @@ public static class Scenes
         mode.msgPanel.name = "MsgPanel";
         mode.msgPanel.alpha = 0f;
         new GameObject("EditPanel").transform.parent = mode.transform;
+        string[][] inputs = { new[] { "namePanel", "New" }, new[] { "themePanel", "Village" }, new[] { "levelPanel", "1" },
+            new[] { "numsPanel", "1" }, new[] { "widthPanel", "4" }, new[] { "heightPanel", "4" } };
+        foreach (string[] input in inputs)
+            Child<UIInput>(mode.NewPanelPrefab.transform, input[0]).value = input[1];
+        Child<UIButton>(mode.NewPanelPrefab.transform, "createButton");
+        Child<UIButton>(mode.NewPanelPrefab.transform, "cancelButton");
     }
 
     /// <summary>
@@ -851,12 +881,13 @@ public static class Scenes
 
     /// <summary>
     /// Components whose screens come with later parts, each on a bare object: a blinking caption
-    /// (TwinkLabel).
+    /// (TwinkLabel) and a tile shifting as pseudo-parallax (ShiftTile).
     /// </summary>
     static void Widgets()
     {
         GameObject caption = new GameObject("Caption");
         Player.Add<UILabel>(caption).text = "touch";
         Player.Add<TwinkLabel>(caption).Speed = 2f;
+        Player.Add<ShiftTile>(new GameObject("Tile"));
     }
 }
