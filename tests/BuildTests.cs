@@ -5,13 +5,16 @@ using Xunit;
 public class BuildTests
 {
     [Fact]
-    public void TwinkLabelFollowsVirtualTime()
+    public void TwinkLabelAndShiftTileFollowVirtualTime()
     {
         using (Run run = new Run())
         {
             // alpha = |sin(2t)|: near 0.84 at t = 0.5 s, near 0 at t = pi/2 s.
             Assert.Contains("alpha 0.84", run.Do("load Widgets", "run 0.5", "show Caption"));
             Assert.Contains("alpha 0.0", run.Do("run 1.07", "show Caption"));
+            // The tile beside it shifts left 3 units a second and back every 9 units.
+            Assert.Equal("(-4.8, 0.0, 0.0)\n", run.Do("call ShiftTile.transform.position.ToString"));
+            Assert.Equal("(-1.8, 0.0, 0.0)\n", run.Do("run 2", "call ShiftTile.transform.position.ToString"));
         }
     }
 

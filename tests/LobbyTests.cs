@@ -61,9 +61,16 @@ public class LobbyTests
         using (Run run = new Run())
         {
             run.ToLobby();
-            string shown = run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /sortingpage/units", "call ButtonController.OnIconClick", "run 0.6", "show");
+            string shown = run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /sortingpage/units", "click SortingPage/BackButton", "run 0.6", "show");
             Assert.DoesNotContain("SortingPage", shown);
             Assert.Contains("HomePage [HomePage]", shown);
+            // A back button to a URL (the unit list's, to the team page; the promotion page's, to the unit's detail).
+            shown = run.Do("call UIFrameManager.GoURL /editteampage/", "run 1", "click Slot2", "run 1", "click SelectUnitPage/backButton", "run 0.6", "show");
+            Assert.DoesNotContain("SelectUnitPage", shown);
+            Assert.Contains("EditTeamPage [EditTeamPage]", shown);
+            shown = run.Do("call UIFrameManager.GoURL /unitdetailpage/2001", "run 1", "click transferButton", "run 1", "click TransferPage/BackButton", "run 0.6", "show");
+            Assert.DoesNotContain("TransferPage", shown);
+            Assert.Contains("UnitDetailPage [UnitDetailPage]", shown);
             run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /sortingpage/units", "call BaseLobbyMode.OpenMsg Note Hello null");
             Assert.Contains("SortingPage [UISortingPage]", run.Do("call Keyboard.Press Escape", "run 0.6", "show"));
             shown = run.Do("click okButton", "call Keyboard.Press Escape", "run 0.6", "show");
@@ -83,7 +90,8 @@ public class LobbyTests
             Assert.Contains("LimitBreak [UIButton disabled]", shown);
             Assert.DoesNotContain("ID [UIButton", shown);
             Assert.Contains("Level [UIButton]\n        Label [UILabel \"Level\"]\n        Background [UISprite \"button_01\"]\n        SelectSprite", shown);
-            Assert.DoesNotContain("SortingPage", run.Do("call UISortingPage.SelectSortKey UnitGrid/Rare", "show"));
+            Assert.DoesNotContain("SortingPage", run.Do("click UnitGrid/Rare", "show"));
+            Assert.Equal("Rare\n", run.Do("call HomePage.sortingKey.ToString"));
             Assert.Contains("Rare [UIButton]\n        Label [UILabel \"Rare\"]\n        Background [UISprite \"button_01\"]\n        SelectSprite",
                 run.Do("call UIFrameManager.GoURL /sortingpage/units", "show SortingPage"));
         }
@@ -96,13 +104,12 @@ public class LobbyTests
         {
             run.ToLobby();
             string shown = run.Do("call BaseLobbyMode.OpenFilterPage 1,2 3 False False null", "call UIFrameManager.GoURL /filterpage/unit",
-                "call UIFilterPage.OnClickRareButton Rare3", "call UIFilterPage.OnClickRareButton Rare1",
-                "call UIFilterPage.OnClickValueButton Element3", "call UIFilterPage.OnClickNotShowLvButton", "show FilterPage");
+                "click FilterPage/Rare3", "click Rare1", "click Element3", "click notShowLvUnitButton", "show FilterPage");
             Assert.Contains("Rare1 [UIButton, FilterBtnValue]\n    Background [UISprite \"button_01\"]", shown);
             Assert.Contains("Rare3 [UIButton, FilterBtnValue]\n    Background [UISprite \"button_02\"]", shown);
             Assert.Contains("Element3 [UIButton, FilterBtnValue]\n        Background [UISprite \"button_01\"]", shown);
             Assert.Contains("notShowLvUnitButton [UIButton, UISprite \"button_02\"]", shown);
-            Assert.DoesNotContain("FilterPage", run.Do("call UIFilterPage.OnClickClose", "show"));
+            Assert.DoesNotContain("FilterPage", run.Do("click FilterPage/closeButton", "show"));
         }
     }
 

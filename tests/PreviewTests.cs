@@ -106,6 +106,19 @@ public class PreviewTests
     }
 
     [Fact]
+    public void AnAreaWithoutAFileIsMadeFromTheNewAreaPanelAndOpened()
+    {
+        using (Run run = Editor())
+        {
+            run.Do("set StagePreviewMode.InputAreaId 12", "set StagePreviewMode.InputStageId 1", "call StagePreviewMode.ChangeStagePreview", "click YES");
+            string shown = run.Do("click EditPanel/NewPanelPrefab/createButton", "run 3", "show TileRoot");
+            Assert.Contains("t1_3_3", shown);
+            Assert.DoesNotContain("t1_4_", shown);
+            Assert.Contains("\"name\":\"New\"", run.Do("call QuestPreviewObject.ForceLoadQuests 12"));
+        }
+    }
+
+    [Fact]
     public void RoadPiecesFollowTheRoadCellsBesideThemAtTheSameHeight()
     {
         using (Run run = Editor())

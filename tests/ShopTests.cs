@@ -44,6 +44,21 @@ public class ShopTests
     }
 
     [Fact]
+    public void SkillShopListsTheSkillsOfTheElementTabClicked()
+    {
+        using (Run run = Lobby())
+        {
+            // Slash has no element (the first tab), Heal is of light.
+            string skills = run.Do("call UIFrameManager.GoURL /purchaseskillpage/", "run 1", "show PurchaseSkillPage/ActivityContent/TheGrid");
+            Assert.Contains("skill_icon_0", skills);
+            Assert.DoesNotContain("skill_icon_2", skills);
+            skills = run.Do("click Elem_1", "run 1", "show PurchaseSkillPage/ActivityContent/TheGrid");
+            Assert.Contains("skill_icon_2", skills);
+            Assert.DoesNotContain("skill_icon_0", skills);
+        }
+    }
+
+    [Fact]
     public void GemPurchaseIsCheckedThenRefusedAsUnpaidAndTheGemsStay()
     {
         using (Run run = Lobby())

@@ -42,7 +42,7 @@ public class UnitTests
             Assert.Contains("IdentitySprite [UISprite \"leader\"]", shown);
             Assert.Contains("IdentitySprite [UISprite \"friend\"]", shown);
             // By attack, highest first, the team's members before the others.
-            run.Do("call SelectListPage.Sorting", "run 1", "call UISortingPage.SelectSortKey UnitGrid/Attack", "run 1");
+            run.Do("call SelectListPage.Sorting", "run 1", "click UnitGrid/Attack", "run 1");
             Assert.Equal("1000 2001 5001 2003 ", Cards(run, "SelectUnitPage"));
             Assert.Contains("sortKeyLabel [UILabel \"Attack\"]", run.Do("show SelectUnitPage"));
             run.Do("click SelectUnitPage/TheScroll/TheGrid/000001", "click SelectUnitPage/TheScroll/TheGrid/000002");

@@ -56,19 +56,19 @@ public class WeaponTests
     {
         using (Run run = Weapons())
         {
-            run.Do("call BackpackPage.Sorting", "run 1", "call UISortingPage.SelectSortKey WeaponGrid/Level", "run 1");
+            run.Do("call BackpackPage.Sorting", "run 1", "click WeaponGrid/Level", "run 1");
             Assert.Equal("iron_sword 5;iron_sword 3;iron_mace 1;", Cards(run));
             Assert.Contains("sortKeyLabel [UILabel \"Lv\"]", run.Do("show BackpackWeaponPage"));
-            run.Do("call BackpackPage.Sorting", "run 1", "call UISortingPage.SelectSortKey WeaponGrid/Rare", "run 1");
+            run.Do("call BackpackPage.Sorting", "run 1", "click WeaponGrid/Rare", "run 1");
             Assert.Equal("iron_mace 1;iron_sword 5;iron_sword 3;", Cards(run));
             string filter = run.Do("call BackpackPage.FilterWeapon", "run 1", "show FilterPage/forWeaponType");
             // Only the types of the tab's label (with shield: sword 11, mace 12) are offered.
             Assert.Contains("WeaponType1 [UIButton, FilterBtnValue]", filter);
             Assert.DoesNotContain("WeaponType2", filter);
-            run.Do("call UIFilterPage.OnClickRareButton Rare1");
+            run.Do("click FilterPage/Rare1");
             Assert.Equal("iron_mace 1;", Cards(run));
             Assert.Contains("filteringSprite [UISprite]", run.Do("show BackpackWeaponPage/fbState"));
-            run.Do("call UIFilterPage.OnClickRareButton Rare1", "call UIFilterPage.OnClickValueButton WeaponType1");
+            run.Do("click FilterPage/Rare1", "click WeaponType1");
             Assert.Equal("iron_sword 5;iron_sword 3;", Cards(run));
         }
     }
@@ -150,21 +150,25 @@ public class WeaponTests
             Assert.Equal("true", run.Holds("users.0.weapons.0.locked"));
             Assert.Contains("lock_off", run.Do("call WeaponDetailPage.LockThisWeapon", "run 1", "show lockPic"));
             Assert.Equal("false", run.Holds("users.0.weapons.0.locked"));
-            run.Do("call WeaponDetailPage.OnClickGoEquip", "call EquipWeaponPage.SelectUnit 2001", "run 1");
+            run.Do("call WeaponDetailPage.OnClickGoEquip", "click Unit2001", "run 1");
             Assert.Contains("ownerLabel [UILabel \"Owner:Knight\"]", run.Do("show WeaponDetailPage"));
             Assert.Contains("\"uuid\":\"W001\"", run.Holds("users.0.equipments.2001.1"));
         }
     }
 
     [Fact]
-    public void LeavingTheDetailPageReturnsToTheStoredBackURL()
+    public void LeavingTheDetailPageByButtonOrBackKeyReturnsToTheStoredBackURL()
     {
         using (Run run = Detail())
         {
-            string shown = run.Do("call WeaponDetailPage.CheckGoBack", "run 1", "show");
+            string shown = run.Do("click WeaponDetailPage/backButton", "run 1", "show");
             Assert.DoesNotContain("WeaponDetailPage [", shown);
             Assert.Contains("BackpackWeaponPage [BackpackPage]", shown);
             Assert.Equal("iron_sword 5;iron_mace 1;iron_sword 3;", Cards(run));
+            // The back key does the same.
+            shown = run.Do("call BackpackPage.clickWeaponDetail WeaponCard(Clone)", "run 1", "call Keyboard.Press Escape", "run 1", "show");
+            Assert.DoesNotContain("WeaponDetailPage [", shown);
+            Assert.Contains("BackpackWeaponPage [BackpackPage]", shown);
         }
     }
 
