@@ -26,10 +26,15 @@ public class QuestGroupObject {
 	/// The caption key of the chapter's name.
 	/// </summary>
 	public string name { get; set; }
+	private string img;
 	/// <summary>
-	/// The chapter's banner.
+	/// The chapter's banner: the table names it under the game's files, whose address the server's
+	/// client info gives (AssetManager.fileBaseURL), as it does for the bundles.
 	/// </summary>
-	public string imgUrl { get; set; }
+	public string imgUrl {
+		get { return string.IsNullOrEmpty(img) ? img : AssetManager.fileBaseURL + img; }
+		set { img = value; }
+	}
 	/// <summary>
 	/// The chapters to clear through their last stage first.
 	/// </summary>

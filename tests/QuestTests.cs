@@ -32,44 +32,46 @@ public class QuestTests
     public void TheMainTabListsItsOpenChaptersWithBannersKeptInMemoryAndOnDisk()
     {
         string dir = Path.Combine(Path.GetTempPath(), "quest-" + Guid.NewGuid().ToString("N"));
-        string port = null;
-        Func<string, string> banner = name => Path.Combine(dir, "basebanner", ("http://127.0.0.1:" + port + "/files/banner/" + name).GetHashCode().ToString());
+        string first = null;
+        Func<string, string, string> banner = (port, name) => Path.Combine(dir, "basebanner", ("http://127.0.0.1:" + port + "/files/banner/" + name).GetHashCode().ToString());
+        // Another program holds the settings' port: the banners still come from this run's server.
+        System.Net.Sockets.TcpListener other = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 18931);
+        try { other.Start(); } catch (System.Net.Sockets.SocketException) { }
         try
         {
-            using (Run run = new Run(dir, ownAssets: true))
+            using (Run run = new Run(dir))
             {
-                // The chapters' banners are served by this run's server.
-                port = run.Server.Port.ToString();
-                PointBannersAt(dir, port);
+                first = run.Server.Port.ToString();
+                Assert.NotEqual("18931", first);
                 run.ToLobby();
                 run.Do(ToQuests);
                 string shown = run.Do("show QuestMAINPage");
                 Assert.Equal("Border Village,Old Ruins,Prologue", Names(shown));
                 Assert.Contains("NameLabel [UILabel \"Border Village\"]\n        InfoLabel [UILabel \"Goblins raid the border.\"]\n        MapTexture [UITexture]", shown);
                 Assert.Contains("NameLabel [UILabel \"Prologue\"]\n        InfoLabel [UILabel \"Where it all began.\"]\n        ProgressLabel [UILabel \"100%\"]", shown);
-                Assert.True(File.Exists(banner("chapter2.png")) && File.Exists(banner("chapter3.png")));
+                Assert.True(File.Exists(banner(first, "chapter2.png")) && File.Exists(banner(first, "chapter3.png")));
             }
-            using (Run run = new Run(dir, ownAssets: true))
+            using (Run run = new Run(dir))
             {
-                // The next start finds the banners on disk: no server needed for them.
-                PointBannersAt(dir, port);
+                // The next start finds the banners on disk, by the hash of its own server's address: no server needed for them.
+                string port = run.Server.Port.ToString();
+                foreach (string name in new[] { "chapter2.png", "chapter3.png" })
+                    if (port != first) File.Move(banner(first, name), banner(port, name));
                 run.ToLobby();
-                run.Server.Up = false;
+                run.Do("server down");
                 run.Do(ToQuests);
                 Assert.Equal(2, Count(run.Do("show QuestMAINPage"), "MapTexture [UITexture]"));
                 // Once shown they stay in memory, the disk's copies gone or not.
-                File.Delete(banner("chapter2.png"));
-                File.Delete(banner("chapter3.png"));
+                File.Delete(banner(port, "chapter2.png"));
+                File.Delete(banner(port, "chapter3.png"));
                 Assert.Equal(2, Count(run.Do("call QuestPanel.openTabB", "run 1", "call QuestPanel.openTabA", "run 1", "show QuestMAINPage"), "MapTexture [UITexture]"));
             }
         }
-        finally { Directory.Delete(dir, true); }
-    }
-
-    static void PointBannersAt(string dir, string port)
-    {
-        string groups = Path.Combine(dir, "Assets", "Resources", "StaticData", "QuestGroup.txt");
-        File.WriteAllText(groups, File.ReadAllText(groups).Replace("127.0.0.1:18931", "127.0.0.1:" + port));
+        finally
+        {
+            other.Stop();
+            Directory.Delete(dir, true);
+        }
     }
 
     static int Count(string text, string part)
