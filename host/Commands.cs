@@ -10,12 +10,14 @@ using UnityStandIn;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The start's commands: load, run, call, click, set, show, quit (README.md).
+/// The start's commands: load, run, call, click, set, show, server, quit (README.md).
 /// </summary>
 public sealed class Commands
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
     public bool Quit { get; private set; }
+    /// <summary>The game server stand-in, which `server down` and `server up` stop and start.</summary>
+    public GameServer.Server Server { get; set; }
     TextWriter output;
 
     public void Run(string line, TextWriter output)
@@ -35,6 +37,7 @@ public sealed class Commands
                 case "click": Click(rest); break;
                 case "set": Set(rest); break;
                 case "show": Show(rest); break;
+                case "server": Server.Up = rest == "up" || (rest == "down" ? false : throw new ArgumentException("server up|down")); break;
                 case "quit": Quit = true; break;
                 default: output.WriteLine("unknown command: " + parts[0]); break;
             }
@@ -226,6 +229,10 @@ public sealed class Commands
         FieldInfo field = type.GetField(name, Any);
         PropertyInfo prop = field == null ? type.GetProperty(name, Any) : null;
         if (field == null && prop == null) throw new MissingFieldException(type.Name + "." + name);
+        // A stand-in's own levers (Biller.Paid) are out of reach, as they are of the game's code: only its public members.
+        if ((field != null ? field.DeclaringType : prop.DeclaringType).Assembly != typeof(SystemSFX).Assembly
+            && !(field != null ? field.IsPublic : prop.GetSetMethod() != null))
+            throw new MemberAccessException(type.Name + "." + name + " is the stand-in's own");
         bool isStatic = field != null ? field.IsStatic : prop.GetGetMethod(true).IsStatic;
         if (!isStatic && target == null) throw new MissingMemberException("no active " + type.Name);
         object holder = isStatic ? null : target;

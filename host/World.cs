@@ -41,6 +41,7 @@ public sealed class World : IDisposable
         Uri configured = new Uri(SystemConfig.instance.global["game_server_url"]);
         Server = new Server(configured.Port);
         SystemConfig.instance.global["game_server_url"] = Server.Url + "api/";
+        commands.Server = Server;
         Scenes.Register();
         Started = Exec("load 0");
     }

@@ -53,6 +53,8 @@ public class ShopTests
             Assert.Contains(Label("FirstGemBonusLabel", " +60"), page);
             Assert.Contains(Label("PriceLabel", "JPY 120"), page);
             Assert.Contains(Label("TitleLabel", "Starter box"), page);
+            // Typed at the start, billing's lever is out of reach.
+            Assert.Contains("error: MemberAccessException: Biller.Paid is the stand-in's own", run.Do("set Biller.Paid True"));
             string shown = run.Do("call PurchaseGemCard.PurchaseGem", "run 2", "show MessageBox");
             Assert.Equal(1, run.Calls("PrePurchaseCheck"));
             Assert.Contains("[Billing] purchase gem_60: state UNPAID", run.Log);
@@ -227,7 +229,7 @@ public class ShopTests
     {
         using (Run run = Lobby())
         {
-            ((object)run.Server).GetType().Assembly.GetType("Biller").GetField("Paid").SetValue(null, true);
+            ((object)run.Server).GetType().Assembly.GetType("Biller").GetField("Paid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
             string shown = run.Do("call UIFrameManager.GoURL /purchasegempage/", "run 1", "call PurchaseGemCard.PurchaseGem", "run 2", "show MessageBox");
             Assert.Contains(Label("messageLabel", "The gems are yours."), shown);
             Assert.Contains("[Adjust] event adjust_first_gem_60 revenue 120 JPY", run.Log);

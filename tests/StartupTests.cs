@@ -14,11 +14,12 @@ public class StartupTests
     {
         using (Run run = new Run())
         {
-            run.Server.Up = false;
-            string shown = run.Do("run 3", "show InitMode");
+            string shown = run.Do("server down", "run 3", "show InitMode");
             Assert.Contains("version [UILabel \"ver. 1.2.0\"]", shown);
             Assert.Contains("messageLabel [UILabel \"\\n接続エラー\"]", shown);
-            run.Server.Up = true;
+            // Refused as by a dead server: the call's connection failure.
+            Assert.Contains("RESTCall GetClientInfo failed: ", run.Log);
+            run.Do("server up");
             // The next try is 15 s after the first one (at 2 s); until then the error stays.
             Assert.Contains("接続エラー", run.Do("run 13", "show InitMode"));
             Assert.Equal(0, run.Calls("GetClientInfo"));

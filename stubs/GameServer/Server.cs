@@ -41,8 +41,19 @@ namespace GameServer
         public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
         /// <summary>The calls answered so far, by name, in order.</summary>
         public readonly List<string> Log = new List<string>();
-        /// <summary>While false the server refuses connections, as if it were down.</summary>
-        public bool Up { get; set; } = true;
+        /// <summary>While false the server refuses connections, as if it were down: its listener is stopped.</summary>
+        public bool Up
+        {
+            get { return listener.IsListening; }
+            set
+            {
+                if (value == Up) return;
+                if (!value) { listener.Stop(); return; }
+                listener.Start();
+                loop = new Thread(Serve) { IsBackground = true, Name = "game server" };
+                loop.Start();
+            }
+        }
 
         /// <param name="port">The port the client's settings name; 0 or a taken port picks a free one.</param>
         public Server(int port)
@@ -115,7 +126,6 @@ namespace GameServer
             try
             {
                 string path = ctx.Request.Url.AbsolutePath;
-                if (!Up) { ctx.Response.Abort(); return; }
                 if (path.StartsWith("/api/")) Reply(ctx, 200, "application/json", Encoding.UTF8.GetBytes(Dispatch(path.Substring(5), Body(ctx))));
                 else if (path.StartsWith("/files/")) ServeFile(ctx, Uri.UnescapeDataString(path.Substring(7)));
                 else Reply(ctx, 404, "text/plain", Encoding.UTF8.GetBytes("Not Found"));

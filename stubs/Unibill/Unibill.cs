@@ -45,8 +45,8 @@ public static class Unibiller
 /// <summary>The game's billing component over the store: a purchase asks the store, which answers unpaid.</summary>
 public class Biller : MonoBehaviour
 {
-    /// <summary>Set only by a test: the store then reports purchases as paid.</summary>
-    public static bool Paid;
+    /// <summary>Set only by a test (not public, so neither the game nor the start's `set` reaches it): the store then reports purchases as paid.</summary>
+    internal static bool Paid;
 
     public class PurchaseResult
     {
