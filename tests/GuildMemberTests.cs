@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 /// <summary>The knights guilds as a member: members, requests to join, chat board, buildings, dungeon.</summary>
@@ -22,13 +24,13 @@ public class GuildMemberTests
         return run.Do("run 30", "click knightsGuildButton", "run 1", "click " + tab, "run 2");
     }
 
-    /// <summary>Requests to join Round Table from Gareth, Galahad and ten more players made like Galahad.</summary>
+    /// <summary>Requests to join Round Table from ten more players made like Galahad, after the seed's from Gareth and Galahad.</summary>
     static void Requests(Run run)
     {
-        string[] uids = { "U0008", "U0009", "U0010", "U0011", "U0012", "U0013", "U0014", "U0015", "U0016", "U0017", "U0018", "U0019" };
+        string[] uids = { "U0010", "U0011", "U0012", "U0013", "U0014", "U0015", "U0016", "U0017", "U0018", "U0019" };
         foreach (string uid in uids)
         {
-            if (uid != "U0008" && uid != "U0009") run.Server.State["users"].Add(Json(run, run.Holds("users.8").Replace("U0009", uid)));
+            run.Server.State["users"].Add(Json(run, run.Holds("users.8").Replace("U0009", uid)));
             run.Server.State["guildRequests"].Add(Json(run, "{\"UID\":\"" + uid + "\",\"guildID\":\"G0001\",\"msg\":\"Let me in.\"}"));
         }
     }
@@ -89,6 +91,31 @@ public class GuildMemberTests
             Assert.DoesNotContain("applyListTab", shown);
             Assert.Equal("\"U0002\"", run.Holds("guilds.0.leaderID"));
         }
+    }
+
+    [Fact]
+    public void ADeviceLoggedInAsLancelotLeadsRoundTableAcceptsARequestAndKicksAMember()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "lancelot-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "userDataCache"), "{\"seqID\":\"U0002\",\"publicID\":\"100000002\"}");
+        try
+        {
+            using (Run run = new Run(dir))
+            {
+                Tab(run, "groupTab");
+                // The seed's requests: Gareth's first.
+                string shown = run.Do("click applyListTab", "run 1", "click applyCardPrefab(Clone)001/checkBox", "click agreeButton", "run 1", "show");
+                Assert.Contains("messageLabel [UILabel \"The player joined the guild.\"]", shown);
+                Assert.Equal("\"G0001\"", run.Holds("users.7.guildID"));
+                // Lancelot, Bedivere, Kay, Gareth: Kay goes.
+                shown = run.Do("click okButton", "click memberListTab", "run 1", "click memberCardPrefab(Clone)003", "click manageMsg/NoButton", "run 1", "show itemGrid");
+                Assert.Contains("nameLabel [UILabel \"Gareth(Member)\"]", shown);
+                Assert.DoesNotContain("Kay", shown);
+                Assert.Equal("\"\"", run.Holds("users.6.guildID"));
+            }
+        }
+        finally { Directory.Delete(dir, true); }
     }
 
     [Fact]

@@ -180,7 +180,7 @@ public class KnightsTests
             Assert.Contains("Label [UILabel \"Hello! May I join?\"]\n    displayer [UILabel \"0/30\"]", shown);
             shown = run.Do("set MessagePage.InputBox \"I like tea.\"", "click YesButton", "run 1", "show MessageBox");
             Assert.Contains("messageLabel [UILabel \"Your request was sent.\"]", shown);
-            Assert.Equal("[{\"UID\":\"U0001\",\"guildID\":\"G0003\",\"msg\":\"I like tea.\"}]", run.Holds("guildRequests"));
+            Assert.Contains("{\"UID\":\"U0001\",\"guildID\":\"G0003\",\"msg\":\"I like tea.\"}", run.Holds("guildRequests"));
             // Round Table is open to all: the player joins and the frame shows the player's guild.
             shown = run.Do("click okButton", "click knightInfoPrefab(Clone)1/applyButton", "click YesButton", "run 2", "show");
             Assert.Contains("messageLabel [UILabel \"You joined the guild.\"]", shown);
@@ -188,7 +188,7 @@ public class KnightsTests
             Assert.DoesNotContain("KnightsListViewPage", shown);
             Assert.Equal("\"G0001\"", run.Holds("users.0.guildID"));
             Assert.Equal("\"member\"", run.Holds("users.0.guildJob"));
-            Assert.Equal("[]", run.Holds("guildRequests"));
+            Assert.DoesNotContain("U0001", run.Holds("guildRequests"));
         }
     }
 
@@ -200,7 +200,7 @@ public class KnightsTests
             ToGuilds(run);
             string shown = run.Do("click listViewButton", "run 1", "click knightInfoPrefab(Clone)2/applyButton", "click YesButton", "run 1", "show MessageBox");
             Assert.Contains("messageLabel [UILabel \"That guild is full.\"]", shown);
-            Assert.Equal("[]", run.Holds("guildRequests"));
+            Assert.DoesNotContain("U0001", run.Holds("guildRequests"));
             Assert.Equal("20", run.Holds("guilds.1.memberAmount"));
         }
     }
