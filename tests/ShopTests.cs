@@ -264,6 +264,8 @@ public class ShopTests
             string result = run.Do("call UIFrameManager.GoURL /gachapage", "run 1", "call GachaCard#2.BuyLottery", "click GachaMsg/oneButton", "run 3", "show GachaResultPage");
             Assert.Contains(Label("msgLabel", "Sent to the gift box."), result);
             Assert.Contains("\"gift\":{\"type\":\"unit\",\"value\":2002,\"amount\":1}", run.Holds("users.0.gifts"));
+            string inbox = run.Do("call GachaResultPage.ClosePage", "call UIFrameManager.GoURL /giftpanel", "run 1", "show GiftPanel");
+            Assert.Contains(Label("InfoLabel", "Past its last limit break, it came here."), inbox);
         }
     }
 }

@@ -184,7 +184,7 @@ namespace GameServer
                         if (!met) { JsonData entry = Obj(); entry["id"] = id; user["unitsLibrary"].Add(entry); }
                     }
                     else if (Int(unit, "limit") < MaxUnitLimit) unit["limit"] = Int(unit, "limit") + 1;
-                    else AddGift(user, "unit", id, 1, "gacha_inGift");
+                    else AddGift(user, "unit", id, 1, "Past its last limit break, it came here.");
                 }
             return made;
         }
