@@ -2,12 +2,12 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// The guild arena (Grail Seekers, whose invite the player accepts, fight Round Table; Silent Oaks
+/// The guild arena (Grail Quest, whose invite the player accepts, fight Round Table; Silent Oaks
 /// fight Iron Wolves, whose castle has fallen) and the developers' console's weapon commands.
 /// </summary>
 public class ArenaGmTests
 {
-    /// <summary>From the title into the arena, the player having joined the guild of that invite (1: Grail Seekers, 2: Silent Oaks).</summary>
+    /// <summary>From the title into the arena, the player having joined the guild of that invite (1: Grail Quest, 2: Silent Oaks).</summary>
     static Run InArena(int invite)
     {
         Run run = new Run();
@@ -33,7 +33,7 @@ public class ArenaGmTests
         using (Run run = InArena(1))
         {
             string shown = run.Do("show basicPanel");
-            Assert.Equal("Grail Seekers", Label(shown, "ourNameLabel"));
+            Assert.Equal("Grail Quest", Label(shown, "ourNameLabel"));
             Assert.Equal("80/100", Label(shown, "ourDefenceLabel"));
             Assert.Equal("Round Table", Label(shown, "enemyNameLabel"));
             Assert.Equal("20", Label(shown, "enemyScoreLabel"));
@@ -42,7 +42,7 @@ public class ArenaGmTests
             Assert.Matches("^(01:00:00|00:59:[0-5][0-9])$", Label(shown, "leftTimeLabel"));
             // Only the player's guild's chat; the log of both guilds, each line marked by its side.
             Assert.Equal("Percival: To the walls!\\nPercival: Their gate is weak.", Label(shown, "chatLabel"));
-            Assert.Equal("[Enemy] Lancelot stormed Grail Seekers: castle -20\\n[Ours] Grail Seekers held against Lancelot", Label(shown, "infoLabel"));
+            Assert.Equal("[Enemy] Lancelot stormed Grail Quest: castle -20\\n[Ours] Grail Quest held against Lancelot", Label(shown, "infoLabel"));
             Assert.Equal("Marching on the enemy castle...", Label(run.Do("call GVGbasicPage.OnClickAttack", "run 1", "show messageLabel"), "messageLabel"));
             run.Do("run 3", "run 5", "call StageMode.ComicClicked", "run 6");
             Assert.Equal("Player turn", Label(run.Do("show panelInfo"), "TurnBanner"));

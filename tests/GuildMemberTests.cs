@@ -51,6 +51,8 @@ public class GuildMemberTests
                 "click knightInfoPrefab(Clone)1/applyButton", "click YesButton", "run 2", "click okButton", "click groupTab", "run 2");
             string shown = run.Do("show KnightsGroupPage");
             Assert.Contains("nameLabel [UILabel \"Lancelot(Leader)\"]", shown);
+            // The player's login is the player's last visit.
+            Assert.Contains("lastLoginLabel [UILabel \"Last seen：now\"]", shown);
             Assert.Contains("memberListTab [UIButton, UIToggle on]\n  chatRoomTab [UIButton]\n", shown);
             Assert.DoesNotContain("applyListTab", shown);
             Assert.DoesNotContain("KnightsInfoPage [KnightsInfoPage]", run.Do("show"));

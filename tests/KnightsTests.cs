@@ -138,13 +138,13 @@ public class KnightsTests
             shown = run.Do("click searchButton", "call GuildSearchPage.ChangeJoin Review", "call GuildSearchPage.ChangeDirection Leisure",
                 "show guildSearchPage/joinLabel", "click YesButton", "run 1", "show itemGrid");
             Assert.StartsWith("joinLabel [UILabel \"By request\"]", shown);
-            Assert.Contains("nameLabel [UILabel \"Grail Seekers\"]", shown);
+            Assert.Contains("nameLabel [UILabel \"Grail Quest\"]", shown);
             Assert.DoesNotContain("Round Table", shown);
             Assert.DoesNotContain("Silent Oaks", shown);
             // Each open starts unfiltered: the name alone finds the guild of exactly that name.
             shown = run.Do("click searchButton", "set GuildSearchPage.nameInput \"Round Table\"", "click YesButton", "run 1", "show KnightsListViewPage");
             Assert.Contains("nameLabel [UILabel \"Round Table\"]", shown);
-            Assert.DoesNotContain("Grail Seekers", shown);
+            Assert.DoesNotContain("Grail Quest", shown);
             shown = run.Do("click searchButton", "set GuildSearchPage.nameInput Round", "click YesButton", "run 1", "show KnightsListViewPage");
             Assert.Contains("emptyLabelObj", shown);
             Assert.DoesNotContain("nameLabel", shown);
@@ -176,7 +176,7 @@ public class KnightsTests
             Assert.Contains("(Clone)2 [KnightsInfoCard, UIButton]\n    infoLabel [UILabel \"Leader：Percival", shown);
             Assert.DoesNotContain("(Clone)3", shown);
             shown = run.Do("click knightInfoPrefab(Clone)2/applyButton", "show InputMsg");
-            Assert.Contains("titleLabel [UILabel \"Apply to Grail Seekers\"]", shown);
+            Assert.Contains("titleLabel [UILabel \"Apply to Grail Quest\"]", shown);
             Assert.Contains("Label [UILabel \"Hello! May I join?\"]\n    displayer [UILabel \"0/30\"]", shown);
             shown = run.Do("set MessagePage.InputBox \"I like tea.\"", "click YesButton", "run 1", "show MessageBox");
             Assert.Contains("messageLabel [UILabel \"Your request was sent.\"]", shown);

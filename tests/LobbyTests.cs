@@ -28,6 +28,23 @@ public class LobbyTests
     }
 
     [Fact]
+    public void AMainUnitBelowTheGuildLevelLocksTheGuildsAndProgress2_6AsksForFeedbackOnce()
+    {
+        using (Run run = new Run())
+        {
+            run.Server.State["users"][0]["units"][0]["exp"] = 0;
+            run.Server.State["users"][0]["questComplete"]["2"].Add(1);
+            run.Server.State["users"][0]["questComplete"]["2"].Add(1);
+            run.ToLobby();
+            Assert.Contains("knightsGuildTip [UILabel \"Opens at Lv.10\"]", run.Do("show HomePage"));
+            Assert.Contains("titleLabel [UILabel \"Your opinion\"]", run.Do("show MessageBox"));
+            run.Do("click okButton", "call BaseLobbyMode.GoHomePage", "run 1");
+            Assert.Contains("[WebView] https://feedback.example/", run.Log);
+            Assert.DoesNotContain("Your opinion", run.Do("show"));
+        }
+    }
+
+    [Fact]
     public void TickerLabelsTakeTurnsThroughTheTextsInTheirWindow()
     {
         using (Run run = new Run())
@@ -46,6 +63,11 @@ public class LobbyTests
         using (Run run = new Run())
         {
             run.ToLobby();
+            // The home page's gamer, guild and full-version links open the server's addresses (the last two with the UID).
+            run.Do("call HomePage.OpenGamer", "call HomePage.OpenGuild", "call HomePage.ClickVisibleBtn");
+            Assert.Contains("[WebView] https://gamer.example/", run.Log);
+            Assert.Contains("[WebView] https://guild.example/profile?uid=U0001", run.Log);
+            Assert.Contains("[WebView] https://full.example/download?uid=U0001", run.Log);
             string shown = run.Do("call ActivityCard#2.OpenWebViewForMore", "show HomePage/webView");
             Assert.Contains("[WebView] https://news.example/event?uid=U0001", run.Log);
             Assert.Contains("webView [WebViewPage]", shown);

@@ -1,4 +1,5 @@
 // Stand-in for the game's server: the calls of start-up, the login and the lobby's news.
+using System;
 using LitJson;
 
 namespace GameServer
@@ -16,13 +17,16 @@ namespace GameServer
 
         /// <summary>
         /// The player's data; "none" (no login on the device yet) gives the player's own account.
-        /// Written afresh: JsonData.ToJson() keeps its first text, which a change deeper down (a
-        /// weapon's level) does not clear.
+        /// Its AP is brought up to date now: lastAPUpdate, in seconds since 1970 (UTC), which others
+        /// see as the player's last visit. Written afresh: JsonData.ToJson() keeps its first text,
+        /// which a change deeper down (a weapon's level) does not clear.
         /// </summary>
         [Call]
         string GetUserData(JsonData req)
         {
-            return Json(User(Str(req, "UID")));
+            JsonData user = User(Str(req, "UID"));
+            user["lastAPUpdate"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            return Json(user);
         }
 
         /// <summary>The lobby's news: banners (their images served from files/banner/), ticker texts, web addresses.</summary>
