@@ -171,17 +171,18 @@ public class UnitTests
     {
         using (Run run = Open("/dismissunitpage/"))
         {
-            // A unit of the team is offered but the server keeps it, and nothing is paid.
-            run.Do("click DismissUnitPage/TheScroll/TheGrid/000000", "call SelectListPage.DismissAll");
+            // A unit of the team is offered with a free one: the server keeps it and dismisses the other, paying for that one.
+            run.Do("click DismissUnitPage/TheScroll/TheGrid/000000", "click DismissUnitPage/TheScroll/TheGrid/000002", "call SelectListPage.DismissAll");
             ConfirmDismiss(run);
-            Assert.Equal("2001 2002 2003 ", Cards(run, "DismissUnitPage"));
-            Assert.Contains("2001", run.Holds("users.0.units"));
-            Assert.Equal("300", run.Holds("users.0.karma"));
+            Assert.Equal("2001 2002 ", Cards(run, "DismissUnitPage"));
+            Assert.Contains("\"id\":2001", run.Holds("users.0.units"));
+            Assert.DoesNotContain("\"id\":2003", run.Holds("users.0.units"));
+            Assert.Equal("380", run.Holds("users.0.karma"));
             // A unit locked on the lock page leaves the dismissal's list; unlocked, it comes back.
             run.Do("call UIFrameManager.CloseURL /dismissunitpage/", "call UIFrameManager.GoURL /lockedunitspage/", "run 1",
-                "click LockedUnitsPage/TheScroll/TheGrid/000002", "call SelectListPage.LockedAll", "run 1",
+                "click LockedUnitsPage/TheScroll/TheGrid/000001", "call SelectListPage.LockedAll", "run 1",
                 "call UIFrameManager.CloseURL /lockedunitspage/", "call UIFrameManager.GoURL /dismissunitpage/", "run 1");
-            Assert.Equal("2001 2002 ", Cards(run, "DismissUnitPage"));
+            Assert.Equal("2001 ", Cards(run, "DismissUnitPage"));
             // Nothing chosen: refused at once.
             Assert.Contains("messageLabel [UILabel \"Dismiss: choose at least one unit.\"]", run.Do("call SelectListPage.DismissAll", "show MessageBox"));
             Assert.Equal(1, run.Calls("DismissUnits"));

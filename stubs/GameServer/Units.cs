@@ -42,22 +42,24 @@ namespace GameServer
 
         /// <summary>
         /// Dismisses the units "unitIDArr" and pays their karma back. Each must be the player's and
-        /// dismissable, neither locked nor in a team; else nothing goes and the result is the reason.
+        /// dismissable, else nothing goes and the result is the reason; a locked unit or one in a team
+        /// is kept (nothing left to go: the reason).
         /// </summary>
         [Call]
         string DismissUnits(JsonData req)
         {
             JsonData user = User("");
             List<int> gone = new List<int>();
+            string kept = "error_CantDismiss";
             foreach (JsonData id in req["unitIDArr"])
             {
                 JsonData unit = Unit(user, (int)id), data = Row(Table("Unit.txt"), "id", (int)id);
                 if (unit == null || data == null || !(bool)data["dismiss"]) return "error_CantDismiss";
-                if (Locked(unit)) return "error_UnitLocked";
-                if (InTeam(user, (int)id)) return "error_UnitInTeam";
-                gone.Add((int)id);
+                if (Locked(unit)) kept = "error_UnitLocked";
+                else if (InTeam(user, (int)id)) kept = "error_UnitInTeam";
+                else gone.Add((int)id);
             }
-            if (gone.Count == 0) return "error_CantDismiss";
+            if (gone.Count == 0) return kept;
             JsonData units = Arr();
             foreach (JsonData u in user["units"])
                 if (gone.Contains((int)u["id"])) user["karma"] = (int)user["karma"] + KP(u);
