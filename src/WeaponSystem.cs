@@ -1479,6 +1479,9 @@ public class WeaponSystem {
 				EnchantData eData = JsonMapper.ToObject<EnchantData>(jsonData["enchant"].ToJson());
 				if(weapon.enchant.Count <= serverEnchantIdx) {
 					weapon.enchant.Add(eData);
+				} else if(eData.type == 0) {
+					// An empty EnchantData: the slot had no enchant, so it is empty again.
+					weapon.enchant.RemoveAt(serverEnchantIdx);
 				} else {
 					weapon.enchant[serverEnchantIdx] = eData;
 				}

@@ -176,10 +176,13 @@ public class WeaponTests
             // The enchant's mithril (1 of 1 missing) is 30 gems; the gold is there.
             run.Do("call WeaponDetailPage.SetUpEnchant", "call WeaponDetailPage.ClickEnchantButton 0", Tip, "run 1");
             Assert.Contains("CostNum0 [UILabel \"50/30\"]", run.Do("show tipPage"));
+            // Declined: the slot had no enchant, so none is left and the stats gain no row.
             run.Do(Tip, "run 1", "call WeaponDetailPage.enchantTipNo", "run 1");
             Assert.Equal("4700", run.Holds("users.0.gold"));
             Assert.Equal("20", run.Holds("users.0.gem"));
-            Assert.Equal("{\"type\":0,\"value\":0}", run.Holds("users.0.weapons.0.enchant.0"));
+            Assert.Equal("[]", run.Holds("users.0.weapons.0.enchant"));
+            Assert.DoesNotContain("AttributeType3", run.Do("call WeaponDetailPage.SetUpStatus", "show StatusPage"));
+            run.Do("call WeaponDetailPage.SetUpEnchant");
             // 20 gems are too few for a second one: the player is told, the server not asked.
             run.Do("call WeaponDetailPage.ClickEnchantButton 0", Tip, "run 1", Tip, "run 1");
             Assert.Contains("messageLabel [UILabel \"Not enough gems.\"]", run.Do("show MessageBox"));

@@ -243,7 +243,8 @@ namespace GameServer
 
         /// <summary>
         /// The answer to the last enchant: "revert" true (the client's "change") keeps the new
-        /// enchant; false puts the old one back and returns it with its slot.
+        /// enchant; false puts the old one back (none: the slot is empty again) and returns it (blank
+        /// for none) with its slot.
         /// </summary>
         [Call]
         string RevertEnchant(JsonData req)
@@ -255,7 +256,9 @@ namespace GameServer
             JsonData pending = State["pendingEnchants"][uuid];
             State["pendingEnchants"].Remove(uuid);
             if ((bool)req["revert"]) return "{}";
-            weapon["enchant"][(int)pending["idx"]] = pending["old"];
+            // A slot that had no enchant (the blank old one) is taken away again.
+            if ((int)pending["old"]["type"] == 0) ((IList)weapon["enchant"]).RemoveAt((int)pending["idx"]);
+            else weapon["enchant"][(int)pending["idx"]] = pending["old"];
             JsonData result = Obj();
             result["idx"] = pending["idx"];
             result["enchant"] = pending["old"];
