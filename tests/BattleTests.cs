@@ -50,6 +50,19 @@ public class BattleTests
     }
 
     [Fact]
+    public void ABattleLeftAndEnteredAgainGoesOnFromItsSaveWithoutPayingItsAPAgain()
+    {
+        using (Run run = InStage())
+        {
+            run.Do("call SceneController.EndTurn", "run 40", "load UISystem", "run 10");
+            run.Do(ToStage);
+            Assert.Contains("TurnCaption [UILabel \"2/8\"]", run.Do("show SceneController"));
+            Assert.Equal(2, run.Calls("ConfirmCreateStage"));
+            Assert.Equal("\"25\"", run.Holds("users.0.AP"));
+        }
+    }
+
+    [Fact]
     public void PlayerSelectsAUnitMovesItAndAttacksThenEndsTheTurnByStaying()
     {
         using (Run run = InStage())
