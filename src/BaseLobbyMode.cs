@@ -204,7 +204,7 @@ public class BaseLobbyMode : MonoBehaviour {
 			return;
 		}
 		ClientFlag.Set(file, 1);
-		Debug.Log("Tutorial " + file);
+		StartCoroutine(PlayEvent(file, UICamera.transform));
 	}
 
 	/// <summary>
@@ -216,7 +216,26 @@ public class BaseLobbyMode : MonoBehaviour {
 			return;
 		}
 		ClientFlag.Set(key, 1);
-		Debug.Log("Tutorial " + file);
+		StartCoroutine(PlayEvent(file, at));
+	}
+
+	/// <summary>
+	/// Plays an event's script (Event/{id}.txt) on the event player under at: a line a click, the
+	/// last click closes it; the back key is off meanwhile.
+	/// </summary>
+	public IEnumerator PlayEvent(string id, Transform at) {
+		GameObject obj = Instantiate(Resources.Load("UI/Prefab/EventMode2")) as GameObject;
+		obj.transform.parent = at;
+		EventMode2 em = obj.GetComponent<EventMode2>();
+		if (em.Load(id) == null) {
+			Destroy(obj);
+			yield break;
+		}
+		EventMode.eventRunning = true;
+		while (em != null) {
+			yield return null;
+		}
+		EventMode.eventRunning = false;
 	}
 
 	public GachaContentPage GetGachaPage() {
@@ -563,16 +582,18 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	/// <summary>
 	/// Plays the events the server queued for the player (such as a story scene after a
-	/// promotion), one after another; the story scenes' player is not here, so each is logged.
+	/// promotion), one after another, once their assets are fetched.
 	/// </summary>
 	public IEnumerator RunEvent() {
 		List<EventQueueObject> events = ClientData.instance.UserData.eventQueue;
 		if (events == null) {
 			yield break;
 		}
+		yield return StartCoroutine(AssetManager.GetInstance().PreLoadRunEvent());
 		foreach (EventQueueObject ev in events) {
-			Debug.Log("Event " + ev.type + " " + ev.param);
-			yield return null;
+			if (ev.type == "cutscene") {
+				yield return StartCoroutine(PlayEvent(ev.param, UICamera.transform));
+			}
 		}
 	}
 

@@ -62,6 +62,17 @@ public class EventMode2 : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// A click on the player shows the next line; on the last it ends the event.
+	/// </summary>
+	void OnClick() {
+		if (count < EventQueue.Count) {
+			jump(count);
+		} else {
+			Skip();
+		}
+	}
+
+	/// <summary>
 	/// Ends the event at once.
 	/// </summary>
 	public void Skip() {
