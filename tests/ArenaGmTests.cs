@@ -13,7 +13,9 @@ public class ArenaGmTests
         Run run = new Run();
         run.ToLobby();
         run.Do("run 30", "click knightsGuildButton", "run 1", "click inviteListButton", "run 1",
-            "click knightInvitePrefab(Clone)" + invite + "/applyButton", "run 2", "call InitPrefab.GoGVGScene", "run 2");
+            "click knightInvitePrefab(Clone)" + invite + "/applyButton", "run 2");
+        run.ClickThrough();
+        run.Do("call InitPrefab.GoGVGScene", "run 2");
         return run;
     }
 

@@ -19,7 +19,11 @@ public class GuildMemberTests
     static string Tab(Run run, string tab)
     {
         run.ToLobby();
-        return run.Do("run 30", "click knightsGuildButton", "run 1", "click " + tab, "run 2");
+        run.Do("run 30", "click knightsGuildButton", "run 1");
+        run.ClickThrough();
+        string shown = run.Do("click " + tab, "run 2");
+        run.ClickThrough();
+        return shown;
     }
 
     /// <summary>Requests to join Round Table from Gareth, Galahad and ten more players made like Galahad.</summary>
@@ -48,7 +52,10 @@ public class GuildMemberTests
             // Round Table takes all: the player joins from the list and is a member.
             run.ToLobby();
             run.Do("run 30", "click knightsGuildButton", "run 1", "click listViewButton", "run 1", "click recommendButton", "run 1",
-                "click knightInfoPrefab(Clone)1/applyButton", "click YesButton", "run 2", "click okButton", "click groupTab", "run 2");
+                "click knightInfoPrefab(Clone)1/applyButton", "click YesButton", "run 2");
+            run.ClickThrough();
+            run.Do("click okButton", "click groupTab", "run 2");
+            run.ClickThrough();
             string shown = run.Do("show KnightsGroupPage");
             Assert.Contains("nameLabel [UILabel \"Lancelot(Leader)\"]", shown);
             Assert.Contains("memberListTab [UIButton, UIToggle on]\n  chatRoomTab [UIButton]\n", shown);

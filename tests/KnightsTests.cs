@@ -12,6 +12,7 @@ public class KnightsTests
     {
         run.ToLobby();
         run.Do("run 30", "click knightsGuildButton", "run 1");
+        run.ClickThrough();
     }
 
     [Fact]
@@ -245,7 +246,9 @@ public class KnightsTests
         using (Run run = new Run())
         {
             ToGuilds(run);
-            string shown = run.Do("click listViewButton", "run 1", "click knightInfoPrefab(Clone)1", "run 1", "show");
+            run.Do("click listViewButton", "run 1", "click knightInfoPrefab(Clone)1", "run 1");
+            run.ClickThrough();
+            string shown = run.Do("show");
             Assert.Contains("achievementTitleLabel [UILabel \"Achievements of Round Table\"]", shown);
             Assert.DoesNotContain("editButton", shown);
             Assert.DoesNotContain("settingButton", shown);

@@ -185,7 +185,11 @@ public class QuestTests
             run.Server.State["users"][0]["guildJob"] = "member";
             foreach (int unit in new[] { 2002, 2003, 5001 }) run.Server.State["users"][0]["knightGVETeam"]["kt0"].Add(unit);
             run.ToLobby();
-            run.Do("run 30", "click knightsGuildButton", "run 1", "click dungeonTab", "run 2", "click dungeonObj(Clone)", "click questInfoButton", "run 0.5");
+            run.Do("run 30", "click knightsGuildButton", "run 1");
+            run.ClickThrough();
+            run.Do("click dungeonTab", "run 2");
+            run.ClickThrough();
+            run.Do("click dungeonObj(Clone)", "click questInfoButton", "run 0.5");
             string shown = run.Do("show QuestKnightInfoPage");
             Assert.Equal(30, Count(shown, "[MapCellObject]"));
             Assert.Contains("charaSprite [UISprite \"enemy_4001\"]", shown);

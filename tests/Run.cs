@@ -70,6 +70,13 @@ public sealed class Run : IDisposable
         return Do("run 8", "call InitMode.Go", "click cancelButton", "run 5", "call InitPrefab.ComicClicked", "run 1");
     }
 
+    /// <summary>Clicks through what the event player shows (a tutorial, a queued event), a line a click, until it closes.</summary>
+    public void ClickThrough()
+    {
+        while (!Do("show EventMode2(Clone)").StartsWith("no active object"))
+            Do("click EventMode2(Clone)", "run 0.1");
+    }
+
     /// <summary>What Debug and the device stand-ins printed so far.</summary>
     public string Log { get { return log.ToString(); } }
 

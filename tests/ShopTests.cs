@@ -11,6 +11,14 @@ public class ShopTests
         return run;
     }
 
+    /// <summary>Opens the page of that URL, clicks through its tutorial, then runs the commands.</summary>
+    static string Open(Run run, string url, params string[] then)
+    {
+        run.Do("call UIFrameManager.GoURL " + url, "run 1");
+        run.ClickThrough();
+        return run.Do(then);
+    }
+
     static string Label(string name, string text) { return name + " [UILabel \"" + text + "\"]"; }
 
     [Fact]
@@ -18,7 +26,7 @@ public class ShopTests
     {
         using (Run run = Lobby())
         {
-            string shop = run.Do("call UIFrameManager.GoURL /purchaseitempage/", "run 1", "show");
+            string shop = Open(run, "/purchaseitempage/", "show");
             Assert.Contains(Label("NameLabel", "AP Potion"), shop);
             Assert.Contains(Label("NameLabel", "Mithril"), shop);
             Assert.Contains(Label("TotalPriceLabel", "300"), shop);
@@ -48,7 +56,7 @@ public class ShopTests
     {
         using (Run run = Lobby())
         {
-            string page = run.Do("call UIFrameManager.GoURL /purchasegempage/", "run 1", "show PurchaseGemPage");
+            string page = Open(run, "/purchasegempage/", "show PurchaseGemPage");
             Assert.Contains(Label("TitleLabel", "60 gems"), page);
             Assert.Contains(Label("FirstGemBonusLabel", " +60"), page);
             Assert.Contains(Label("PriceLabel", "JPY 120"), page);
@@ -119,7 +127,7 @@ public class ShopTests
             run.Server.State["news"]["activityData"][0]["type"] = "shopMul";
             run.Server.State["news"]["activityData"][0]["value"] = 900;
             run.ToLobby();
-            string content = run.Do("call UIFrameManager.GoURL /purchaseitempage/", "run 1", "call ShopContent.AmountUp", "show shopContent");
+            string content = Open(run, "/purchaseitempage/", "call ShopContent.AmountUp", "show shopContent");
             Assert.Contains(Label("TotalPriceLabel", "[s]300[/s]\\n270"), content);
             Assert.Contains("SaleSprite [UISprite]", content);
             Assert.Contains(Label("messageLabel", "Buy for 540 Gold?"), run.Do("call ShopContent.CommitPurchse", "show MessageBox"));
@@ -146,7 +154,7 @@ public class ShopTests
     {
         using (Run run = Lobby())
         {
-            run.Do("call UIFrameManager.GoURL /purchasetradeitempage/", "run 1", "click ZoneCard(Clone)", "run 1");
+            Open(run, "/purchasetradeitempage/", "click ZoneCard(Clone)", "run 1");
             string content = run.Do("show shopContent");
             Assert.Contains(Label("CurrencyLabel", "Iron Ore"), content);
             Assert.Contains(Label("NumPossessedLabel", "x10"), content);
@@ -173,7 +181,7 @@ public class ShopTests
             run.Server.State["users"][0]["karma"] = 1000;
             run.Server.State["users"][0]["units"][2]["limit"] = 4;
             run.ToLobby();
-            string content = run.Do("call UIFrameManager.GoURL /karmapurchasepage/", "run 1", "call ShopContent.AmountUp", "call ShopContent.AmountUp", "call ShopContent.AmountUp", "show shopContent");
+            string content = Open(run, "/karmapurchasepage/", "call ShopContent.AmountUp", "call ShopContent.AmountUp", "call ShopContent.AmountUp", "show shopContent");
             Assert.Contains(Label("PurchaseLabel", "2"), content);
             run.Do("call ShopContent.CommitPurchse", "click okButton", "run 3", "click okButton");
             Assert.Equal("800", run.Holds("users.0.karma"));
@@ -193,7 +201,7 @@ public class ShopTests
             string end = DateTime.UtcNow.AddHours(9).AddDays(2).AddHours(1).ToString("yyyy-MM-dd HH:mm:ss");
             run.Server.State["activityShop"][0]["endTime"] = end;
             run.ToLobby();
-            string zones = run.Do("call UIFrameManager.GoURL /purchasetradeitempage/", "run 1", "show PurchaseTradeItemPage");
+            string zones = Open(run, "/purchasetradeitempage/", "show PurchaseTradeItemPage");
             Assert.Contains(Label("TimeLabel", "2 days"), zones);
             Assert.Contains(Label("TimeLabel", "Closed"), zones);
             // The closed zone (the second card) ignores the click.
@@ -214,7 +222,7 @@ public class ShopTests
         {
             run.Server.State["users"][0]["gemBuyCounts"] = LitJson.JsonMapper.ToObject("{}");
             run.ToLobby();
-            run.Do("call UIFrameManager.GoURL /purchasegempage/", "run 1");
+            Open(run, "/purchasegempage/");
             run.Server.State["users"][0]["gemBuyCounts"]["giftbox_1"] = 1;
             string shown = run.Do("call PurchaseGemCard#3.PurchaseGem", "run 2", "show MessageBox");
             Assert.Contains(Label("messageLabel", "This product can't be bought now."), shown);
@@ -228,7 +236,7 @@ public class ShopTests
         using (Run run = Lobby())
         {
             ((object)run.Server).GetType().Assembly.GetType("Biller").GetField("Paid").SetValue(null, true);
-            string shown = run.Do("call UIFrameManager.GoURL /purchasegempage/", "run 1", "call PurchaseGemCard.PurchaseGem", "run 2", "show MessageBox");
+            string shown = Open(run, "/purchasegempage/", "call PurchaseGemCard.PurchaseGem", "run 2", "show MessageBox");
             Assert.Contains(Label("messageLabel", "The gems are yours."), shown);
             Assert.Contains("[Adjust] event adjust_first_gem_60 revenue 120 JPY", run.Log);
         }

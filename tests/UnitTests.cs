@@ -139,6 +139,9 @@ public class UnitTests
             Assert.Contains("NameLabel [UILabel \"Paladin\"]", shown);
             shown = run.Do("call TransferPage.ClickPromotion", "click okButton", "run 2", "show");
             Assert.Contains("messageLabel [UILabel \"The unit was promoted.\"]", shown);
+            // The queued cutscene plays; a click on its only line closes it.
+            Assert.Contains("MessageInput [UIInput \"Something big moves behind the hill.\"]", shown);
+            Assert.Contains("no active object", run.Do("click EventMode2(Clone)", "run 0.1", "show EventMode2(Clone)"));
             Assert.DoesNotContain("TransferPage [", shown);
             Assert.DoesNotContain("UnitDetailPage [", shown);
             Assert.Contains("headSprite [UISprite \"2004\"]", run.Do("show EditTeamPage/teamGrid/Slot1"));

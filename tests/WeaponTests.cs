@@ -12,6 +12,7 @@ public class WeaponTests
         Run run = new Run();
         run.ToLobby();
         run.Do("call UIFrameManager.GoURL /backpackpage/", "run 1", "call TabPage.openTabC", "run 1");
+        run.ClickThrough();
         return run;
     }
 
@@ -52,6 +53,22 @@ public class WeaponTests
     }
 
     [Fact]
+    public void WeaponsTutorialPlaysItsLinesByClicksTheFirstTimeOnly()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            string shown = run.Do("call UIFrameManager.GoURL /backpackpage/", "run 1", "call TabPage.openTabC", "run 1", "show EventMode2(Clone)");
+            Assert.Contains("MessageInput [UIInput \"These are your weapons. Click one to see it.\"]", shown);
+            // The back key is off while it plays.
+            Assert.Contains("BackpackWeaponPage [", run.Do("call Keyboard.Press Escape", "run 1", "show BackpackWeaponPage"));
+            Assert.Contains("A unit's equipment page", run.Do("click EventMode2(Clone)", "show EventMode2(Clone)"));
+            Assert.Contains("no active object", run.Do("click EventMode2(Clone)", "run 0.1", "show EventMode2(Clone)"));
+            Assert.Contains("no active object", run.Do("call TabPage.openTabA", "run 1", "call TabPage.openTabC", "run 1", "show EventMode2(Clone)"));
+        }
+    }
+
+    [Fact]
     public void SortingAndFilterPagesResortAndNarrowTheWeaponList()
     {
         using (Run run = Weapons())
@@ -85,6 +102,7 @@ public class WeaponTests
                 weapons.Add(parse.Invoke(null, new object[] { "{\"uuid\":\"X" + i + "\",\"id\":102,\"lv\":" + (100 + i) + ",\"reform\":[],\"enchant\":[]}" }));
             run.ToLobby();
             run.Do("call UIFrameManager.GoURL /backpackpage/", "run 1", "call TabPage.openTabC", "run 1");
+            run.ClickThrough();
             string cards = Cards(run);
             Assert.Equal(40, cards.Split(';').Length - 1);
             Assert.StartsWith("iron_sword 5;iron_mace 1;iron_sword 3;iron_mace 100;", cards);
@@ -128,7 +146,9 @@ public class WeaponTests
             Assert.Contains("AttributeNum0 [UILabel \"24  (24)\"]", shown);
             Assert.Contains("expNumLabel [UILabel \"20/50\"]", shown);
             // Reform the first slot on attack: 500 gold and an iron ore; attack +5%.
-            shown = run.Do("call WeaponDetailPage.SetUpReform", "call WeaponDetailPage.ClickReformButton 0 3", "show tipPage");
+            run.Do("call WeaponDetailPage.SetUpReform");
+            run.ClickThrough();
+            shown = run.Do("call WeaponDetailPage.ClickReformButton 0 3", "show tipPage");
             Assert.Contains("CostNum0 [UILabel \"5000/500\"]", shown);
             run.Do(Tip, "run 1", "call WeaponDetailPage.SetUpStatus");
             Assert.Contains("AttributeNum0 [UILabel \"[FFD78E]25[-]  (24[FFABAB]+1[-])\"]", run.Do("show StatusPage"));
@@ -139,7 +159,9 @@ public class WeaponTests
             Assert.Equal("[]", run.Holds("users.0.weapons.0.reform"));
             Assert.Equal("3500", run.Holds("users.0.gold"));
             // Enchant: the mithril is missing, so 30 gems pay for it; the new enchant is kept.
-            run.Do("call WeaponDetailPage.SetUpEnchant", "call WeaponDetailPage.ClickEnchantButton 0", Tip, "run 1", Tip, "run 1");
+            run.Do("call WeaponDetailPage.SetUpEnchant");
+            run.ClickThrough();
+            run.Do("call WeaponDetailPage.ClickEnchantButton 0", Tip, "run 1", Tip, "run 1");
             Assert.Contains("tipEnchantAttrNewLabel [UILabel \"Defence +5\"]", run.Do("show tipPage"));
             run.Do("call WeaponDetailPage.enchantTipYes", "run 1");
             Assert.Contains("valueLabel [UILabel \"Defence +5\"]", run.Do("show EnchantPage/Enchant0"));
@@ -174,7 +196,9 @@ public class WeaponTests
         using (Run run = Detail())
         {
             // The enchant's mithril (1 of 1 missing) is 30 gems; the gold is there.
-            run.Do("call WeaponDetailPage.SetUpEnchant", "call WeaponDetailPage.ClickEnchantButton 0", Tip, "run 1");
+            run.Do("call WeaponDetailPage.SetUpEnchant");
+            run.ClickThrough();
+            run.Do("call WeaponDetailPage.ClickEnchantButton 0", Tip, "run 1");
             Assert.Contains("CostNum0 [UILabel \"50/30\"]", run.Do("show tipPage"));
             run.Do(Tip, "run 1", "call WeaponDetailPage.enchantTipNo", "run 1");
             Assert.Equal("4700", run.Holds("users.0.gold"));
@@ -232,7 +256,9 @@ public class WeaponTests
         using (Run run = Detail())
         {
             // Slot 3 of the reforms opens at level 6; the sword is level 5.
-            run.Do("call WeaponDetailPage.SetUpReform", "call WeaponDetailPage.ClickReformButton 0 3", Tip, "run 1", "call WeaponDetailPage.ClickReformButton 0 3", Tip, "run 1", "call WeaponDetailPage.ClickReformButton 0 3", Tip, "run 1");
+            run.Do("call WeaponDetailPage.SetUpReform");
+            run.ClickThrough();
+            run.Do("call WeaponDetailPage.ClickReformButton 0 3", Tip, "run 1", "call WeaponDetailPage.ClickReformButton 0 3", Tip, "run 1", "call WeaponDetailPage.ClickReformButton 0 3", Tip, "run 1");
             Assert.Contains("[Warning] This weapon can't be reformed there yet.", run.Log);
             Assert.Equal(2, run.Calls("ReformWeapon"));
             // No enchant waits for an answer.
