@@ -138,9 +138,10 @@ public class EventEditor : MonoBehaviour{
 		if (em == null) return;
 		string str = em.fixText();
 		dialogArr[em.count - 1].message = str;
+		em.EventQueue[em.count - 1].message = em.MessageInput.value;
 
 		string _name = em.fixName();
-		dialogArr[em.count - 1].name = _name;
+		em.EventQueue[em.count - 1].name = dialogArr[em.count - 1].name = _name;
 
 		// Convert.ToInt32 throws if the face ID box is not a whole number.
 		em.EventQueue[em.count - 1].faceID = dialogArr[em.count - 1].faceID = Convert.ToInt32(faceid.value);
@@ -204,6 +205,8 @@ public class EventEditor : MonoBehaviour{
 		string str = getDialogStr();
 		em.updateList(str);
 		updateDialogList();
+		em.jump(dialogArr.Count - 1);
+		selectCurrectDIalog(em.count - 1);
 	}
 	public void remove()	{
 		if (em == null) return;
