@@ -136,6 +136,8 @@ public class PreviewMode : MonoBehaviour {
             return;
         }
         string[] files = Directory.GetFiles(realPath, "*.prefab");
+        // By name, as the editor's file system lists them, so the start model 2000 is followed by 2001.
+        Array.Sort(files);
         if (files.Length < 1) {
             return;
         }

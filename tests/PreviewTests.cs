@@ -85,6 +85,9 @@ public class PreviewTests
             string battle = run.Do("call QuestObject.ForceLoadQuests 9");
             Assert.Contains("\"map_element\":[1,0,0,0,99,1,0,0,0,0,1,0,0,0,0,", battle);
             Assert.Contains("{\"id\":4901,\"x\":4,\"y\":2,\"dir\":6,\"levels\":[3,4,5]", battle);
+            // Meadow is not the file's last stage (area 1 has two): its output keeps Old Road.
+            run.Do("set QuestPassData.StageID 1", "load StagePreview", "run 3", "call StagePreviewMode.output");
+            Assert.Contains("\"name\":\"Old Road\"", Stage(run));
         }
     }
 
@@ -146,7 +149,9 @@ public class PreviewTests
             run.Do("call StagePreviewMode.Exit", "click okButton", "run 5");
             Assert.Equal(1, run.Calls("CommitBattleResult"));
             Assert.Equal("null", run.Holds("users.0.stageCache"));
-            Assert.Contains("InitPrefab [InitPrefab]", run.Do("show"));
+            string shown = run.Do("show");
+            Assert.Contains("InitPrefab [InitPrefab]", shown);
+            Assert.DoesNotContain("SceneController", shown);
         }
     }
 
@@ -181,11 +186,8 @@ public class PreviewTests
         using (Run run = new Run(ownAssets: true))
         {
             run.Do("load UnitPreview", "run 0.5");
-            string names = "";
-            for (int i = 0; i < 5; i++) names += run.Do("call ChangeUnitPanel.ChangeUnit 1", "show unitLabel");
-            foreach (string unit in new[] { "\"0\"", "\"1\"", "Knight", "Archer", "Mage" }) Assert.Contains(unit, names);
-            for (int i = 0; i < 5 && !run.Do("show unitLabel").Contains("Knight"); i++) run.Do("call ChangeUnitPanel.ChangeUnit 1");
-            string list = run.Do("call PreviewMode.showWeapon", "show WeaponPanel/grid");
+            // The start model 2000 is followed by the Knight.
+            string list = run.Do("call ChangeUnitPanel.ChangeUnit 1", "call PreviewMode.showWeapon", "show WeaponPanel/grid");
             Assert.Contains("Iron Sword", list);
             Assert.Contains("Claymore", list);
             Assert.DoesNotContain("Long Bow", list);
@@ -195,6 +197,9 @@ public class PreviewTests
             run.Do("call SkillPreviewPanel.OpenSkillList");
             Assert.Contains("Skill_7 [UILabel \"Holy Ground\"]", run.Do("show SkillPanel"));
             Assert.Contains("no active object", run.Do("show WeaponPanel"));
+            string names = "";
+            for (int i = 0; i < 5; i++) names += run.Do("call ChangeUnitPanel.ChangeUnit 1", "show unitLabel");
+            foreach (string unit in new[] { "\"0\"", "\"1\"", "\"2000\"", "Archer", "Mage" }) Assert.Contains(unit, names);
         }
     }
 
@@ -251,6 +256,11 @@ public class PreviewTests
             // A name added and removed leaves the popup's items and their data the same length.
             run.Do("set EventEditor.newName Guard", "call EventEditor.addNewName", "set EventEditor.nameList Guard", "call EventEditor.removeNewName");
             Assert.Equal("[\"null\",\"Knight\"]\n[null,null]\n", run.Do("call EventEditor.nameList.items.ToArray", "call EventEditor.nameList.itemData.ToArray"));
+            // A line added is marked: up moves it, and its edited message, name and face are saved; remove takes it.
+            run.Do("call EventEditor.add", "call EventEditor.up", "set EventMode2.MessageInput Halt.", "set EventEditor.nameList Knight", "set EventEditor.faceid 2003", "call EventEditor.editMessage", "call EventEditor.save");
+            Assert.Equal("[\n" + shake + ",\n{\n\"name\":\"Knight\",\n\"message\":\"Halt.\",\n\"faceID\":2003\n},\n" + knight + "\n]\n", run.Do("call EventEditor.getDialogStr"));
+            run.Do("call EventEditor.remove", "call EventEditor.save");
+            Assert.Equal("[\n" + shake + ",\n" + knight + "\n]\n", run.Do("call EventEditor.getDialogStr"));
         }
     }
 }
