@@ -543,8 +543,8 @@ public class SceneController : MonoBehaviour {
 	/// <summary>
 	/// Lights the cells from range.Min to range.Max around center in that state. Move cells are the
 	/// cells reached in that many steps by the moving rules of turn's side; other cells those that
-	/// far away, those higher than center by more than half a unit left out unless flag ignores
-	/// heights.
+	/// far away that can be passed, those higher than center by more than half a unit left out unless
+	/// flag ignores heights.
 	/// </summary>
 	public void LightUpCells(Point center, Point range, GameState.Turn turn, int flag, Grid.FXState state = Grid.FXState.MoveCell) {
 		MapContainer mc = MapContainer.GetInstance();
@@ -577,7 +577,7 @@ public class SceneController : MonoBehaviour {
 		bool ignoreGeo = (flag & (int)GridSelectionFlag.IgnoreGeoLimit) != 0;
 		foreach (Grid g in mc.Grids) {
 			int d = g.pos.ManhattanDistance(center);
-			if (d >= range.Min && d <= range.Max && (ignoreGeo || g.Height - height <= 0.51f)) {
+			if (d >= range.Min && d <= range.Max && g.CanPass && (ignoreGeo || g.Height - height <= 0.51f)) {
 				g.FXGridState = state;
 			}
 		}

@@ -237,6 +237,20 @@ public class BattleTests
     }
 
     [Fact]
+    public void EnemyTurnsGoOnPastTheWallThatTheirSkillsDoNotTarget()
+    {
+        using (Run run = InStage())
+        {
+            // Seed 2: an enemy weighs a skill whose range takes in the wall (2,2), which it cannot aim at.
+            run.Do("call BattleLogic.InitRTable 2 2000");
+            for (int i = 0; i < 3; i++)
+                run.Do("call SceneController.EndTurn", "run 40");
+            Assert.Contains("TurnCaption [UILabel \"4/8\"]", run.Do("show panelInfo"));
+            Assert.DoesNotContain("Exception", run.Log);
+        }
+    }
+
+    [Fact]
     public void PassingTheTurnLimitLosesAndTheLossIsCommitted()
     {
         using (Run run = InStage())
