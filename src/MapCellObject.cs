@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// A cell of a stage's map preview: its tile by height (a blocked cell its own) and the unit on
-/// it, if any (charaID; below 0 an open place of the player's team), enemy or ally; an enemy cell
-/// without a unit is under a big enemy's body.
+/// it, if any (charaID; -5 the friend's place, else below 0 an open place of the player's team),
+/// enemy or ally; an enemy cell without a unit is under a big enemy's body.
 /// </summary>
 public class MapCellObject : MonoBehaviour {
 	public UISprite cellSprite;
@@ -25,7 +25,7 @@ public class MapCellObject : MonoBehaviour {
 		gameObject.SetActive(true);
 		cellSprite.spriteName = isBlock ? "cell_block" : "cell_" + height;
 		charaSprite.gameObject.SetActive(charaID != 0 || isEnemy);
-		charaSprite.spriteName = charaID < 0 ? "team_place" : charaID == 0 ? "enemy_body" : (isEnemy ? "enemy_" : "ally_") + charaID;
+		charaSprite.spriteName = charaID == -5 ? "friend_place" : charaID < 0 ? "team_place" : charaID == 0 ? "enemy_body" : (isEnemy ? "enemy_" : "ally_") + charaID;
 	}
 
 	/// <summary>

@@ -127,14 +127,28 @@ public class SceneController : MonoBehaviour {
 
 	/// <summary>
 	/// The map, the rules of the turn and the conditions; the stage's allies (-1: the player's team
-	/// in order, with the player's levels) and enemies at their level of the difficulty.
+	/// in order, with the player's levels, in a guild dungeon the knight team committed; -2: the
+	/// chosen friend's leader at its level, borrowed, none in a guild dungeon) and enemies at their
+	/// level of the difficulty.
 	/// </summary>
 	public void Setup() {
 		SetupField();
-		List<int> team = ClientData.instance.UserData != null && !GlobalStates.tutorial ? ClientData.instance.UserData.GetTeamList(-1) : null;
+		bool dungeon = ClientData.instance.guildDungeon.IsInDungeonBattle();
+		List<int> team = null;
+		if (ClientData.instance.UserData != null && !GlobalStates.tutorial) {
+			team = dungeon ? ClientData.instance.UserData.GetKnightGVETeamList(-1) : ClientData.instance.UserData.GetTeamList(-1);
+		}
+		UserDataObject friend = dungeon ? null : ClientData.instance.allyUserCache;
 		int next = 0;
 		foreach (QuestObject.UnitSlot slot in quest.allies) {
 			int id = slot.id;
+			if (id == -2 && friend != null && friend.GetLeader() != null) {
+				Unit f = AddUnit(friend.GetLeader().id, slot.x, slot.y, slot.dir, 0);
+				f.Lv = friend.GetLeader().GetLv();
+				f.ownerUID = friend.UID;
+				f.isBorrowed = true;
+				continue;
+			}
 			if (id == -1) {
 				while (team != null && next < team.Count && team[next] < 0) {
 					next++;

@@ -251,6 +251,41 @@ public class BattleTests
     }
 
     [Fact]
+    public void TheFriendChosenOnTheDeployPageStandsAtTheFriendsPlaceAtHisLevelAndThePlayerMovesHim()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            run.Do("click questButton", "run 2", "click QuestSectionCard(Clone)", "run 1", "click 3-1", "run 2",
+                "click U0101", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6");
+            // Mordred's leader, his Mage (300 exp: 312 HP, a level-1 Mage has 300), at the stage's -2 place.
+            Assert.Equal("Mage_3", run.Do("call SceneController.GetUnit 1,2").Trim());
+            Assert.Contains("\"Mage_3 312/312\"", Hp(run, "Mage_3"));
+            run.Do("click Grid_1_2", "click Grid_1_1", "run 3", "click Action_Stay");
+            Assert.Equal("Mage_3", run.Do("call SceneController.GetUnit 1,1").Trim());
+            Assert.Contains("Thumb_Mage_3 [UISprite \"thumb_acted\"]", run.Do("show BattleThumbnail"));
+        }
+    }
+
+    [Fact]
+    public void AGuildDungeonZonesFightFieldsTheCommittedKnightTeam()
+    {
+        using (Run run = new Run())
+        {
+            run.Server.State["users"][0]["guildID"] = "G0001";
+            run.Server.State["users"][0]["guildJob"] = "member";
+            run.Server.State["users"][0]["knightGVETeam"]["kt0"].Add(2003);
+            run.ToLobby();
+            run.Do("run 30", "click knightsGuildButton", "run 1", "click dungeonTab", "run 2", "click dungeonObj(Clone)",
+                "click goButton", "run 5", "call StageMode.ComicClicked", "run 6");
+            // Hero, Knight and Mage, not the quest team's Archer.
+            string shown = run.Do("show UnitPanelLayer");
+            Assert.Contains("Panel_Mage_2", shown);
+            Assert.DoesNotContain("Archer", shown);
+        }
+    }
+
+    [Fact]
     public void PassingTheTurnLimitLosesAndTheLossIsCommitted()
     {
         using (Run run = InStage())

@@ -140,7 +140,8 @@ public class QuestTests
             shown = run.Do("click previewButton", "run 1", "show QuestInfoPage");
             Assert.Equal(30, Count(shown, "[MapCellObject]"));
             Assert.Equal(1, Count(shown, "cell_block"));
-            Assert.Equal(4, Count(shown, "team_place"));
+            Assert.Equal(3, Count(shown, "team_place"));
+            Assert.Equal(1, Count(shown, "friend_place"));
             Assert.Contains("charaSprite [UISprite \"enemy_4001\"]", shown);
             Assert.Contains("charaSprite [UISprite \"enemy_4002\"]", shown);
             Assert.Contains("Turnlabel [UILabel \"8\"]\n  RewardObj\n  TurnBonusLabel [UILabel \"Within 6 turns, defeat every enemy\"]", shown);
@@ -207,7 +208,7 @@ public class QuestTests
             string shown = run.Do("click U0101", "click previewButton", "run 1", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6", "show SceneController");
             Assert.Contains("TurnCaption [UILabel \"1/8\"]", shown);
             Assert.Contains("HPLabel [UILabel \"Hero_0 510/510\"]", shown);
-            Assert.Contains("HPLabel [UILabel \"Goblin Shaman_4 200/200\"]", shown);
+            Assert.Contains("HPLabel [UILabel \"Goblin Shaman_5 200/200\"]", shown);
             Assert.Equal("{\"areaID\":3,\"stageID\":1,\"difficulty\":0,\"cost\":5,\"gold\":100,\"exp\":60,\"confirmed\":true,\"chest\":[]}", run.Holds("users.0.stageCache"));
             Assert.Equal("\"25\"", run.Holds("users.0.AP"));
             run.Do("call BattleLogic.InitRTable 1 2000",
