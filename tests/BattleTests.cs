@@ -207,7 +207,7 @@ public class BattleTests
             Assert.Equal("False", run.Do("call Unit#2.CanSkillCast 7").Trim());
             // The AI plays a unit of the player's only with its unlimited (fixed) skills.
             Assert.Equal("True", run.Do("call AI.AISkillUsageAllowed Knight_1 7 0").Trim());
-            Assert.Equal("False", run.Do("call AI.AISkillUsageAllowed Knight_1 0 1").Trim());
+            Assert.Equal("False", run.Do("call AI.AISkillUsageAllowed Knight_1 0 2").Trim());
             run.Do(HeroSlashesGoblin);
             Assert.Contains("MoraleCaption [UILabel \"7\"]", run.Do("show panelInfo"));
             string actions = run.Do("click Grid_0_2", "click Grid_0_2", "show panelInfo/actionList");
@@ -282,6 +282,27 @@ public class BattleTests
             string shown = run.Do("show UnitPanelLayer");
             Assert.Contains("Panel_Mage_2", shown);
             Assert.DoesNotContain("Archer", shown);
+        }
+    }
+
+    [Fact]
+    public void ASongRaisesItsSidesAttackATacticalSkillWaitsForItsCutsceneAndBlinkEndsTheAction()
+    {
+        using (Run run = InStage())
+        {
+            // The Archer's Battle Hymn (+30% attack): the Hero's Slash would do 180, not 131.
+            run.Do("click Grid_0_3", "click Grid_0_3", "click Skill_10", "click Grid_0_1", "click Action_OK", "run 10");
+            Assert.Equal("180", run.Do("call AI.SkillAOEDamage Hero_0 0 2,1 3,1").Trim());
+            run.Do("click Grid_0_1", "click Grid_0_1", "click Skill_12", "click Grid_1_1", "click Action_OK", "run 5");
+            Assert.Contains("Thumb_Hero_0 [UISprite \"thumb_acted\"]", run.Do("show BattleThumbnail"));
+            // The Knight's Pincer Order hits once its cutscene (what its animation would end) is over.
+            run.Do("click Grid_0_2", "click Grid_2_3", "run 3", "click Skill_11", "click Grid_3_3", "click Action_OK", "run 5");
+            Assert.Contains("PincerOrder(Clone) [CutsceneAction]", run.Do("show"));
+            Assert.DoesNotContain("Goblin Shaman_4 Damage", run.Log);
+            run.Do("call CutsceneAction.OnFinish", "run 10");
+            Assert.Contains("[Battle] Goblin Shaman_4 Damage -292", run.Log);
+            // The singer, not hit meanwhile, keeps singing or stops at its next action.
+            Assert.Contains("Action_KeepSinging", run.Do("run 40", "click Grid_0_3", "click Grid_0_3", "show panelInfo/actionList"));
         }
     }
 
