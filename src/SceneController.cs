@@ -127,14 +127,28 @@ public class SceneController : MonoBehaviour {
 
 	/// <summary>
 	/// The map, the rules of the turn and the conditions; the stage's allies (-1: the player's team
-	/// in order, with the player's levels) and enemies at their level of the difficulty.
+	/// in order, with the player's levels, in a guild dungeon the knight team committed; -2: the
+	/// chosen friend's leader at its level, borrowed, none in a guild dungeon) and enemies at their
+	/// level of the difficulty.
 	/// </summary>
 	public void Setup() {
 		SetupField();
-		List<int> team = ClientData.instance.UserData != null && !GlobalStates.tutorial ? ClientData.instance.UserData.GetTeamList(-1) : null;
+		bool dungeon = ClientData.instance.guildDungeon.IsInDungeonBattle();
+		List<int> team = null;
+		if (ClientData.instance.UserData != null && !GlobalStates.tutorial) {
+			team = dungeon ? ClientData.instance.UserData.GetKnightGVETeamList(-1) : ClientData.instance.UserData.GetTeamList(-1);
+		}
+		UserDataObject friend = dungeon ? null : ClientData.instance.allyUserCache;
 		int next = 0;
 		foreach (QuestObject.UnitSlot slot in quest.allies) {
 			int id = slot.id;
+			if (id == -2 && friend != null && friend.GetLeader() != null) {
+				Unit f = AddUnit(friend.GetLeader().id, slot.x, slot.y, slot.dir, 0);
+				f.Lv = friend.GetLeader().GetLv();
+				f.ownerUID = friend.UID;
+				f.isBorrowed = true;
+				continue;
+			}
 			if (id == -1) {
 				while (team != null && next < team.Count && team[next] < 0) {
 					next++;
@@ -543,8 +557,8 @@ public class SceneController : MonoBehaviour {
 	/// <summary>
 	/// Lights the cells from range.Min to range.Max around center in that state. Move cells are the
 	/// cells reached in that many steps by the moving rules of turn's side; other cells those that
-	/// far away, those higher than center by more than half a unit left out unless flag ignores
-	/// heights.
+	/// far away that can be passed, those higher than center by more than half a unit left out unless
+	/// flag ignores heights.
 	/// </summary>
 	public void LightUpCells(Point center, Point range, GameState.Turn turn, int flag, Grid.FXState state = Grid.FXState.MoveCell) {
 		MapContainer mc = MapContainer.GetInstance();
@@ -577,7 +591,7 @@ public class SceneController : MonoBehaviour {
 		bool ignoreGeo = (flag & (int)GridSelectionFlag.IgnoreGeoLimit) != 0;
 		foreach (Grid g in mc.Grids) {
 			int d = g.pos.ManhattanDistance(center);
-			if (d >= range.Min && d <= range.Max && (ignoreGeo || g.Height - height <= 0.51f)) {
+			if (d >= range.Min && d <= range.Max && g.CanPass && (ignoreGeo || g.Height - height <= 0.51f)) {
 				g.FXGridState = state;
 			}
 		}

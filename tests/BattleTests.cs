@@ -220,7 +220,7 @@ public class BattleTests
             Assert.Equal("False", run.Do("call Unit#2.CanSkillCast 7").Trim());
             // The AI plays a unit of the player's only with its unlimited (fixed) skills.
             Assert.Equal("True", run.Do("call AI.AISkillUsageAllowed Knight_1 7 0").Trim());
-            Assert.Equal("False", run.Do("call AI.AISkillUsageAllowed Knight_1 0 1").Trim());
+            Assert.Equal("False", run.Do("call AI.AISkillUsageAllowed Knight_1 0 2").Trim());
             run.Do(HeroSlashesGoblin);
             Assert.Contains("MoraleCaption [UILabel \"7\"]", run.Do("show panelInfo"));
             string actions = run.Do("click Grid_0_2", "click Grid_0_2", "show panelInfo/actionList");
@@ -246,6 +246,76 @@ public class BattleTests
             Assert.Contains("TurnBanner [UILabel \"Player turn\"]", shown);
             Assert.Contains("TurnCaption [UILabel \"2/8\"]", shown);
             Assert.Contains("MoveCell", run.Do("click Grid_0_1", "show Map"));
+        }
+    }
+
+    [Fact]
+    public void EnemyTurnsGoOnPastTheWallThatTheirSkillsDoNotTarget()
+    {
+        using (Run run = InStage())
+        {
+            // Seed 2: an enemy weighs a skill whose range takes in the wall (2,2), which it cannot aim at.
+            run.Do("call BattleLogic.InitRTable 2 2000");
+            for (int i = 0; i < 3; i++)
+                run.Do("call SceneController.EndTurn", "run 40");
+            Assert.Contains("TurnCaption [UILabel \"4/8\"]", run.Do("show panelInfo"));
+            Assert.DoesNotContain("Exception", run.Log);
+        }
+    }
+
+    [Fact]
+    public void TheFriendChosenOnTheDeployPageStandsAtTheFriendsPlaceAtHisLevelAndThePlayerMovesHim()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            run.Do("click questButton", "run 2", "click QuestSectionCard(Clone)", "run 1", "click 3-1", "run 2",
+                "click U0101", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6");
+            // Mordred's leader, his Mage (300 exp: 312 HP, a level-1 Mage has 300), at the stage's -2 place.
+            Assert.Equal("Mage_3", run.Do("call SceneController.GetUnit 1,2").Trim());
+            Assert.Contains("\"Mage_3 312/312\"", Hp(run, "Mage_3"));
+            run.Do("click Grid_1_2", "click Grid_1_1", "run 3", "click Action_Stay");
+            Assert.Equal("Mage_3", run.Do("call SceneController.GetUnit 1,1").Trim());
+            Assert.Contains("Thumb_Mage_3 [UISprite \"thumb_acted\"]", run.Do("show BattleThumbnail"));
+        }
+    }
+
+    [Fact]
+    public void AGuildDungeonZonesFightFieldsTheCommittedKnightTeam()
+    {
+        using (Run run = new Run())
+        {
+            run.Server.State["users"][0]["guildID"] = "G0001";
+            run.Server.State["users"][0]["guildJob"] = "member";
+            run.Server.State["users"][0]["knightGVETeam"]["kt0"].Add(2003);
+            run.ToLobby();
+            run.Do("run 30", "click knightsGuildButton", "run 1", "click dungeonTab", "run 2", "click dungeonObj(Clone)",
+                "click goButton", "run 5", "call StageMode.ComicClicked", "run 6");
+            // Hero, Knight and Mage, not the quest team's Archer.
+            string shown = run.Do("show UnitPanelLayer");
+            Assert.Contains("Panel_Mage_2", shown);
+            Assert.DoesNotContain("Archer", shown);
+        }
+    }
+
+    [Fact]
+    public void ASongRaisesItsSidesAttackATacticalSkillWaitsForItsCutsceneAndBlinkEndsTheAction()
+    {
+        using (Run run = InStage())
+        {
+            // The Archer's Battle Hymn (+30% attack): the Hero's Slash would do 180, not 131.
+            run.Do("click Grid_0_3", "click Grid_0_3", "click Skill_10", "click Grid_0_1", "click Action_OK", "run 10");
+            Assert.Equal("180", run.Do("call AI.SkillAOEDamage Hero_0 0 2,1 3,1").Trim());
+            run.Do("click Grid_0_1", "click Grid_0_1", "click Skill_12", "click Grid_1_1", "click Action_OK", "run 5");
+            Assert.Contains("Thumb_Hero_0 [UISprite \"thumb_acted\"]", run.Do("show BattleThumbnail"));
+            // The Knight's Pincer Order hits once its cutscene (what its animation would end) is over.
+            run.Do("click Grid_0_2", "click Grid_2_3", "run 3", "click Skill_11", "click Grid_3_3", "click Action_OK", "run 5");
+            Assert.Contains("PincerOrder(Clone) [CutsceneAction]", run.Do("show"));
+            Assert.DoesNotContain("Goblin Shaman_4 Damage", run.Log);
+            run.Do("call CutsceneAction.OnFinish", "run 10");
+            Assert.Contains("[Battle] Goblin Shaman_4 Damage -292", run.Log);
+            // The singer, not hit meanwhile, keeps singing or stops at its next action.
+            Assert.Contains("Action_KeepSinging", run.Do("run 40", "click Grid_0_3", "click Grid_0_3", "show panelInfo/actionList"));
         }
     }
 
