@@ -151,8 +151,9 @@ public class PreviewTests
         using (Run run = new Run(ownAssets: true))
         {
             run.ToLobby();
-            // The stage noted by the server has been started (its AP paid).
-            run.Server.State["users"][0]["stageCache"]["confirmed"] = true;
+            // A stage begun from the quest pages (its AP paid) and left.
+            run.Do("click questButton", "run 2", "click QuestSectionCard(Clone)#1", "run 1", "click 3-1", "run 2", "click goButton", "run 5",
+                "call StageMode.ComicClicked", "run 6", "load UISystem", "run 10");
             run.Do(OpenOldRoad);
             Assert.Equal("Hero_0", run.Do("call SceneController.GetUnit 0,1").Trim());
             run.Do("click Grid_0_1", "run 0.1");
