@@ -169,10 +169,10 @@ public class BaseLobbyMode : MonoBehaviour {
 			yield break;
 		}
 		ActivityList list = JsonMapper.ToObject<ActivityList>(SRO.Result);
-		ClientData.instance.activityInfos = list.activityInfos ?? new ActivityInfo[0];
-		ClientData.instance.marqueeInfos = list.marqueeInfos ?? new MarqueeInfo[0];
-		ClientData.instance.webAnnoURLs = list.webAnnoURLs ?? new Dictionary<string, string>();
-		ClientData.instance.activityData = list.activityData ?? new List<ClientData.ActivityDataObject>();
+		ClientData.instance.activityInfos = list.activityInfos;
+		ClientData.instance.marqueeInfos = list.marqueeInfos;
+		ClientData.instance.webAnnoURLs = list.webAnnoURLs;
+		ClientData.instance.activityData = list.activityData;
 	}
 
 	private class ActivityList {
@@ -430,7 +430,7 @@ public class BaseLobbyMode : MonoBehaviour {
 	public void OpenFilterPage(List<int> rares, List<int> values, bool noShowLv, bool noShowNotHave, UIFilterPage.NeedUpdate callback, List<int> showValues = null) {
 		UIFilterPage page = UIFrameManager.GetPageFromURL(filterPageURL) as UIFilterPage;
 		if (page != null) {
-			page.SetUp(rares, values, noShowLv, noShowNotHave, callback, showValues ?? new List<int>());
+			page.SetUp(rares, values, noShowLv, noShowNotHave, callback, showValues != null ? showValues : new List<int>());
 		}
 	}
 

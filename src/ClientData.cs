@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using LitJson;
 
 /// <summary>
@@ -238,31 +237,31 @@ public class ClientData {
 	/// </summary>
 	public void SetupMasterData() {
 		AssetManager assets = AssetManager.GetInstance();
-		unitDataList = Parse<UnitDataObject[]>(assets.LoadTXT("StaticData/Unit.txt")) ?? new UnitDataObject[0];
+		unitDataList = Parse<UnitDataObject[]>(assets.LoadTXT("StaticData/Unit.txt"));
 		unitData = new Dictionary<int, UnitDataObject>();
 		foreach (UnitDataObject u in unitDataList) {
 			unitData[u.id] = u;
 		}
-		levelInfos = Parse<LevelInfoObject[]>(assets.LoadTXT("StaticData/LevelInfo.txt")) ?? new LevelInfoObject[0];
+		levelInfos = Parse<LevelInfoObject[]>(assets.LoadTXT("StaticData/LevelInfo.txt"));
 		promotions = new Dictionary<int, UnitPromotionObject>();
-		foreach (UnitPromotionObject p in Parse<UnitPromotionObject[]>(assets.LoadTXT("StaticData/UnitPromotion.txt")) ?? new UnitPromotionObject[0]) {
+		foreach (UnitPromotionObject p in Parse<UnitPromotionObject[]>(assets.LoadTXT("StaticData/UnitPromotion.txt"))) {
 			promotions[p.id] = p;
 		}
-		StaticClassData = Parse<ClassObject[]>(assets.LoadTXT("StaticData/Class.txt")) ?? new ClassObject[0];
-		guildBuildingData = Parse<List<GuildBuilding>>(assets.LoadTXT("StaticData/GuildBuilding.txt")) ?? new List<GuildBuilding>();
-		StaticRuleConfig = Parse<Dictionary<string, string>>(assets.LoadTXT("StaticData/RuleConfig.txt")) ?? new Dictionary<string, string>();
-		extIconsMap = Parse<ExtIconsMap>(assets.LoadTXT("StaticData/ExtIconsMap.txt")) ?? new ExtIconsMap();
+		StaticClassData = Parse<ClassObject[]>(assets.LoadTXT("StaticData/Class.txt"));
+		guildBuildingData = Parse<List<GuildBuilding>>(assets.LoadTXT("StaticData/GuildBuilding.txt"));
+		StaticRuleConfig = Parse<Dictionary<string, string>>(assets.LoadTXT("StaticData/RuleConfig.txt"));
+		extIconsMap = Parse<ExtIconsMap>(assets.LoadTXT("StaticData/ExtIconsMap.txt"));
 		weaponDesignTable = WeaponDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Weapon_C.json"));
 		weaponCostDesignTable = WeaponCostDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponCost.json"));
 		weaponLvUpDesignTable = WeaponLvUpDesignTable.ParseDesignData(assets.LoadTXT("StaticData/WeaponLvUp.json"));
 		constDesignTable = ConstDesignTable.ParseDesignData(assets.LoadTXT("StaticData/Const.json"));
 		guildDungeonDesignTable = GuildDungeonDesignTable.ParseDesignData(assets.LoadTXT("StaticData/GuildDungeon.json"));
 		guildSetting = Parse<KnightsGuildSetting>(assets.LoadTXT("StaticData/GuildSetting.txt"));
-		guildAchievements = Parse<List<GuildAchievement>>(assets.LoadTXT("StaticData/GuildAchievement.txt")) ?? new List<GuildAchievement>();
-		guildLevelUps = Parse<List<KnightsGuildLevelUp>>(assets.LoadTXT("StaticData/GuildLevelUp.txt")) ?? new List<KnightsGuildLevelUp>();
+		guildAchievements = Parse<List<GuildAchievement>>(assets.LoadTXT("StaticData/GuildAchievement.txt"));
+		guildLevelUps = Parse<List<KnightsGuildLevelUp>>(assets.LoadTXT("StaticData/GuildLevelUp.txt"));
 		masterDataSwitcher = Parse<MasterDataSwitcher>(assets.LoadTXT("StaticData/MasterDataSwitcher.txt"));
-		itemEffects = Parse<List<ItemEffectInfo>>(assets.LoadTXT("StaticData/ItemEffect.txt")) ?? new List<ItemEffectInfo>();
-		giftBoxes = Parse<List<GiftBoxContent>>(assets.LoadTXT("StaticData/GiftBox.txt")) ?? new List<GiftBoxContent>();
+		itemEffects = Parse<List<ItemEffectInfo>>(assets.LoadTXT("StaticData/ItemEffect.txt"));
+		giftBoxes = Parse<List<GiftBoxContent>>(assets.LoadTXT("StaticData/GiftBox.txt"));
 	}
 
 	public static MasterDataSwitcher GetMasterData() {
@@ -488,7 +487,15 @@ public class ClientData {
 		else if (key == "UnitElem") {
 			rank = u => u.GetPropertyByStr(key);
 		}
-		return owned.Where(u => filter == null || filter(u.id)).OrderBy(u => team.Contains(u.id) ? 0 : 1).ThenBy(rank).Select(u => u.id).ToList();
+		List<UnitObject> picked = owned.FindAll(u => filter == null || filter(u.id));
+		picked.Sort((a, b) => {
+			int order = (team.Contains(a.id) ? 0 : 1).CompareTo(team.Contains(b.id) ? 0 : 1);
+			if (order == 0) {
+				order = rank(a).CompareTo(rank(b));
+			}
+			return order != 0 ? order : owned.IndexOf(a).CompareTo(owned.IndexOf(b));
+		});
+		return picked.ConvertAll(u => u.id);
 	}
 
 	/// <summary>
@@ -655,9 +662,12 @@ public class ClientData {
 	public static UnitDataObject GetPropData(int id) {
 		if (propData == null) {
 			propData = new Dictionary<int, UnitDataObject>();
-			foreach (UnitDataObject p in Parse<UnitDataObject[]>(AssetManager.GetInstance().LoadTXT("StaticData/Prop.txt")) ?? new UnitDataObject[0]) {
-				p.isProp = true;
-				propData[p.id] = p;
+			UnitDataObject[] props = Parse<UnitDataObject[]>(AssetManager.GetInstance().LoadTXT("StaticData/Prop.txt"));
+			if (props != null) {
+				foreach (UnitDataObject p in props) {
+					p.isProp = true;
+					propData[p.id] = p;
+				}
 			}
 		}
 		UnitDataObject prop;

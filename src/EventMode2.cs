@@ -43,7 +43,7 @@ public class EventMode2 : MonoBehaviour {
 	public void jump(int index) {
 		count = Mathf.Clamp(index, 0, EventQueue.Count - 1) + 1;
 		EventNode node = EventQueue[count - 1];
-		NameLabel.text = node.name ?? string.Empty;
+		NameLabel.text = node.name != null ? node.name : string.Empty;
 		MessageInput.value = node.message;
 	}
 

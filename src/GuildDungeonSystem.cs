@@ -150,7 +150,9 @@ public class GuildDungeonSystem {
 	/// A call for the player in the player's guild.
 	/// </summary>
 	private IEnumerator Call(string name, Dictionary<string, object> param, ServerResponseObject SRO) {
-		param = param ?? new Dictionary<string, object>();
+		if (param == null) {
+			param = new Dictionary<string, object>();
+		}
 		param.Add("UID", ClientData.instance.UserData.UID);
 		param.Add("guildID", ClientData.instance.UserData.guildID);
 		return ServerUtil.RESTCall(name, param, SRO);

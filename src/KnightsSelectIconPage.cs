@@ -18,7 +18,10 @@ public class KnightsSelectIconPage : UIFramePage {
 	/// Lists one icon for each unit the player has met, named after the unit's id.
 	/// </summary>
 	public override void OnOpen(string[] param) {
-		List<UnitLibraryObj> units = ClientData.instance.UserData.unitsLibrary ?? new List<UnitLibraryObj>();
+		List<UnitLibraryObj> units = ClientData.instance.UserData.unitsLibrary;
+		if (units == null) {
+			units = new List<UnitLibraryObj>();
+		}
 		while (iconGrid.transform.childCount < units.Count) {
 			GameObject go = Instantiate(iconPrefab) as GameObject;
 			go.transform.parent = iconGrid.transform;

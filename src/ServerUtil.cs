@@ -16,7 +16,7 @@ public class ServerUtil {
 	/// </summary>
 	public static IEnumerator RESTCall(string method, Dictionary<string, object> param, ServerResponseObject SRO) {
 		string url = SystemConfig.instance.global["game_server_url"] + method;
-		byte[] body = Encoding.UTF8.GetBytes(JsonMapper.ToJson(param ?? new Dictionary<string, object>()));
+		byte[] body = Encoding.UTF8.GetBytes(JsonMapper.ToJson(param != null ? param : new Dictionary<string, object>()));
 		Dictionary<string, string> headers = new Dictionary<string, string>();
 		headers.Add("Content-Type", "application/json");
 		WWW www = new WWW(url, body, headers);
@@ -43,7 +43,7 @@ public class ServerUtil {
 		}
 		SRO.IsDisconnect = false;
 		SRO.IsFailed = !reply.IsSuccess;
-		SRO.Result = reply.msg ?? string.Empty;
+		SRO.Result = reply.msg != null ? reply.msg : string.Empty;
 	}
 
 	/// <summary>

@@ -21,7 +21,10 @@ public class ShareKnightTeamListPage : MonoBehaviour {
 	/// Shows the dungeon's knight team teamIdx.
 	/// </summary>
 	public void RefreshCards(int teamIdx) {
-		List<int> team = ClientData.instance.UserData.GetKnightGVETeamList(teamIdx) ?? new List<int>();
+		List<int> team = ClientData.instance.UserData.GetKnightGVETeamList(teamIdx);
+		if (team == null) {
+			team = new List<int>();
+		}
 		for (int i = 0; i < teammateCards.Count; i++) {
 			teammateCards[i].Setup(i < team.Count ? team[i] : -1, UnitCardType.onlyhead);
 		}

@@ -694,7 +694,7 @@ public class ShopContent : MonoBehaviour
 
         if (bActivityShop)
         {
-            // The confirm text shows the undiscounted listed price times the count; for plain shop
+            // The confirm text shows the price charged (a sale's price) times the count; for plain shop
             // items paid in items or skills activityPrice stays 0.
             BaseLobbyMode.instance.OpenMsg(Caption.Get("KarmaPurchaseItem"), string.Format(Caption.Get("KarmaBuyCaption"), activityPrice * purchaseCount, currencyStr),
             (GameObject go) =>

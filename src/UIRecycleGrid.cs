@@ -29,7 +29,11 @@ public class UIRecycleGrid : UIGrid {
 		List<UIRecycleScrollViewItem> list = new List<UIRecycleScrollViewItem>();
 		foreach (Transform t in transform) {
 			if (includeInactive || t.gameObject.activeSelf) {
-				list.Add(t.GetComponent<UIRecycleScrollViewItem>() ?? t.gameObject.AddComponent<UIRecycleScrollViewItem>());
+				UIRecycleScrollViewItem item = t.GetComponent<UIRecycleScrollViewItem>();
+				if (item == null) {
+					item = t.gameObject.AddComponent<UIRecycleScrollViewItem>();
+				}
+				list.Add(item);
 			}
 		}
 		return list;

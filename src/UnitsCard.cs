@@ -71,7 +71,7 @@ public class UnitsCard : UnitCard {
 		headSprite.spriteName = unitID.ToString();
 		UnitDataObject data = ClientData.GetUnitData(unitID);
 		UserDataObject user = string.IsNullOrEmpty(UID) ? ClientData.instance.UserData : ClientData.instance.GetUserDataWithUID(UID);
-		UnitObject unit = unitObj ?? (user != null ? user.GetUnitObjByID(unitID) : null);
+		UnitObject unit = unitObj != null ? unitObj : (user != null ? user.GetUnitObjByID(unitID) : null);
 		BorderSprite.spriteName = GetCircleBorderName(data != null ? data.rare : 0);
 		NameLabel.text = type == UnitCardType.onlyhead ? string.Empty : Caption.Get("unit_" + unitID);
 		LvLabel.text = type == UnitCardType.onlyhead || unit == null ? string.Empty : "Lv." + unit.GetLv();

@@ -9,7 +9,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredInt(int v) { return new ObscuredInt(v); }
         public static implicit operator int(ObscuredInt v) { return v.value; }
         public static ObscuredInt operator --(ObscuredInt v) { return new ObscuredInt(v.value - 1); }
-        public static ObscuredInt operator ++(ObscuredInt v) { return new ObscuredInt(v.value + 1); }
         public override string ToString() { return value.ToString(); }
     }
 

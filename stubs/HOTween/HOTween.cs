@@ -12,7 +12,6 @@ namespace Holoville.HOTween.Core
 {
     public class TweenEvent
     {
-        public object[] parms;
     }
 }
 
@@ -45,7 +44,6 @@ namespace Holoville.HOTween
     public static class TweenDelegate
     {
         public delegate void TweenCallback();
-        public delegate void TweenCallbackWParms(Core.TweenEvent p_callbackData);
     }
 
     public class TweenParms
@@ -171,9 +169,6 @@ namespace Holoville.HOTween
             foreach (Tweener t in all) t.Finish();
             return all.Count;
         }
-
-        public static int Kill() { int n = tweens.Count; tweens.Clear(); return n; }
-        public static int Kill(object target) { return tweens.RemoveAll(t => t.target == target); }
 
         internal static void Step(float dt)
         {

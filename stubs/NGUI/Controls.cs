@@ -9,15 +9,10 @@ public class UIWidgetContainer : MonoBehaviour { }
 public class UIButtonColor : UIWidgetContainer
 {
     public enum State { Normal, Hover, Pressed, Disabled }
-    public GameObject tweenTarget;
     public Color hover = Color.white;
     public Color pressed = Color.grey;
-    public Color disabledColor = Color.grey;
-    public float duration = 0.2f;
     public State state { get; set; }
     public Color defaultColor { get; set; } = Color.white;
-    public void ResetDefaultColor() { }
-    public virtual void SetState(State s, bool instant) { state = s; }
 }
 
 /// <summary>A disabled button (isEnabled false) takes no click.</summary>
@@ -26,9 +21,6 @@ public class UIButton : UIButtonColor
     public static UIButton current;
     [SerializeField] bool mEnabled = true;
     public List<EventDelegate> onClick = new List<EventDelegate>();
-    public bool dragHighlight;
-    public string hoverSprite, pressedSprite, disabledSprite;
-    [SerializeField] string mNormalSprite = "";
 
     public bool isEnabled
     {
@@ -41,23 +33,6 @@ public class UIButton : UIButtonColor
             state = value ? State.Normal : State.Disabled;
         }
     }
-    public string normalSprite
-    {
-        get { return mNormalSprite; }
-        set
-        {
-            mNormalSprite = value;
-            UISprite sprite = GetComponent<UISprite>();
-            if (sprite != null) sprite.spriteName = value;
-        }
-    }
-}
-
-public class UIImageButton : MonoBehaviour
-{
-    public UISprite target;
-    public string normalSprite = "", hoverSprite = "", pressedSprite = "", disabledSprite = "";
-    public bool isEnabled { get; set; } = true;
 }
 
 public class UIToggle : UIWidgetContainer
@@ -87,7 +62,6 @@ public class UIToggle : UIWidgetContainer
             current = previous;
         }
     }
-    public bool isChecked { get { return value; } set { this.value = value; } }
 
     void Awake() { if (startsActive) mIsActive = true; }
     void OnClick() { if (enabled && (!mIsActive || optionCanBeNone || group == 0)) value = !value; }
@@ -96,19 +70,9 @@ public class UIToggle : UIWidgetContainer
 /// <summary>Text input: the host's set types into it (value), which calls onChange.</summary>
 public class UIInput : MonoBehaviour
 {
-    public enum InputType { Standard, AutoCorrect, Password }
-    public enum Validation { None, Integer, Float, Alphanumeric, Username, Name }
-    public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
-
     public static UIInput current;
-    public static UIInput selection;
     public UILabel label;
-    public InputType inputType;
-    public Validation validation;
-    public KeyboardType keyboardType;
     public int characterLimit;
-    public string savedAs = "";
-    public Color activeTextColor = Color.white;
     public List<EventDelegate> onSubmit = new List<EventDelegate>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
     [SerializeField] string mValue = "";
@@ -140,8 +104,6 @@ public class UIInput : MonoBehaviour
         EventDelegate.Execute(onSubmit);
         current = previous;
     }
-    public void RemoveFocus() { isSelected = false; }
-    public void UpdateLabel() { if (label != null) label.text = mValue == "" ? mDefaultText : mValue; }
 }
 
 public class UIPopupList : UIWidgetContainer
@@ -151,11 +113,7 @@ public class UIPopupList : UIWidgetContainer
     public List<object> itemData = new List<object>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
     public UILabel textLabel;
-    public UIAtlas atlas;
     [SerializeField] string mSelectedItem = "";
-
-    public bool isOpen { get { return false; } }
-    public object data { get { int i = items.IndexOf(mSelectedItem); return i >= 0 && i < itemData.Count ? itemData[i] : null; } }
     public string value
     {
         get { return mSelectedItem; }
@@ -170,24 +128,17 @@ public class UIPopupList : UIWidgetContainer
             current = previous;
         }
     }
-    public string selection { get { return value; } set { this.value = value; } }
     public void Clear() { items.Clear(); itemData.Clear(); }
     public void AddItem(string text) { items.Add(text); itemData.Add(null); }
-    public void AddItem(string text, object data) { items.Add(text); itemData.Add(data); }
     public void RemoveItem(string text) { int i = items.IndexOf(text); if (i >= 0) { items.RemoveAt(i); itemData.RemoveAt(i); } }
     public void Close() { }
 }
 
 public class UIProgressBar : UIWidgetContainer
 {
-    public enum FillDirection { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
     public static UIProgressBar current;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     public int numberOfSteps;
-    public FillDirection fillDirection;
-    public UIWidget foregroundWidget;
-    public UIWidget backgroundWidget;
-    public UIWidget thumb;
     [SerializeField] float mValue = 1f;
 
     public float value
@@ -204,18 +155,12 @@ public class UIProgressBar : UIWidgetContainer
             current = previous;
         }
     }
-    public float alpha { get; set; } = 1f;
-    public void ForceUpdate() { }
 }
 
 public class UISlider : UIProgressBar
 {
-    public float sliderValue { get { return value; } set { this.value = value; } }
 }
 
 public class UIScrollBar : UIProgressBar
 {
-    [SerializeField] float mSize = 1f;
-    public float barSize { get { return mSize; } set { mSize = Mathf.Clamp01(value); } }
-    public float scrollValue { get { return value; } set { this.value = value; } }
 }

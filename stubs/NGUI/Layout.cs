@@ -15,11 +15,8 @@ public class UIGrid : UIWidgetContainer
     public int maxPerLine;
     public float cellWidth = 200f;
     public float cellHeight = 200f;
-    public bool animateSmoothly;
     public bool hideInactive = true;
-    public bool keepWithinPanel;
     public bool cullUnseen;
-    public bool sorted { get { return sorting == Sorting.Alphabetic; } set { sorting = value ? Sorting.Alphabetic : Sorting.None; } }
     public OnReposition onReposition;
     public Comparison<Transform> onCustomSort;
     [NonSerialized] bool mReposition;
@@ -46,20 +43,12 @@ public class UIGrid : UIWidgetContainer
         List<Transform> list = GetChildList();
         return index < list.Count ? list[index] : null;
     }
-    public int GetIndex(Transform t) { return GetChildList().IndexOf(t); }
     public void AddChild(Transform t) { AddChild(t, true); }
     public void AddChild(Transform t, bool sort)
     {
         if (t == null) return;
         t.parent = transform;
         if (sort) Reposition();
-    }
-    public bool RemoveChild(Transform t)
-    {
-        if (t == null || t.parent != transform) return false;
-        t.parent = null;
-        Reposition();
-        return true;
     }
 
     /// <summary>Places each child in its cell: x along a line, y down the lines (or the reverse when vertical).</summary>
@@ -94,7 +83,6 @@ public class UITable : UIWidgetContainer
     public bool sorting;
     public UIGrid.OnReposition onReposition;
     [NonSerialized] bool mReposition;
-    public bool repositionNow { get { return mReposition; } set { if (value) { mReposition = true; enabled = true; } } }
     void Update() { if (mReposition) Reposition(); }
     public List<Transform> GetChildList()
     {
@@ -120,23 +108,12 @@ public class UITable : UIWidgetContainer
 public class UIScrollView : MonoBehaviour
 {
     public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
-    public enum DragEffect { None, Momentum, MomentumAndSpring }
-    public delegate void OnDragNotification();
 
     public Movement movement = Movement.Horizontal;
-    public DragEffect dragEffect = DragEffect.MomentumAndSpring;
-    public bool restrictWithinPanel = true;
-    public bool disableDragIfFits;
-    public Vector2 customMovement = new Vector2(1f, 0f);
     public UIScrollBar horizontalScrollBar;
     public UIScrollBar verticalScrollBar;
-    public OnDragNotification onDragStarted, onDragFinished, onMomentumMove, onStoppedMoving;
-    public Vector3 currentMomentum = Vector3.zero;
 
     public bool isDragging { get; private set; }
-    public UIPanel panel { get { return GetComponent<UIPanel>(); } }
-    public bool canMoveHorizontally { get { return movement != Movement.Vertical; } }
-    public bool canMoveVertically { get { return movement != Movement.Horizontal; } }
 
     /// <summary>Back to the start of the content.</summary>
     public void ResetPosition()
@@ -149,59 +126,10 @@ public class UIScrollView : MonoBehaviour
         if (horizontalScrollBar != null) horizontalScrollBar.value = x;
         if (verticalScrollBar != null) verticalScrollBar.value = y;
     }
-    public void MoveRelative(Vector3 relative) { transform.localPosition += relative; }
-    public void MoveAbsolute(Vector3 absolute) { transform.localPosition += absolute; }
-    public void UpdatePosition() { }
-    public void UpdateScrollbars() { }
-    public void UpdateScrollbars(bool recalculateBounds) { }
-    public void InvalidateBounds() { }
-    public bool RestrictWithinBounds(bool instant) { return false; }
-    public void DisableSpring() { }
-    public void Scroll(float delta) { }
-    public Bounds bounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }
-}
-
-public class UIDragScrollView : MonoBehaviour
-{
-    public UIScrollView scrollView;
 }
 
 public class UICenterOnChild : MonoBehaviour
 {
     public delegate void OnCenterCallback(GameObject centeredObject);
-    public float springStrength = 8f;
-    public float nextPageThreshold;
-    public SpringPanel.OnFinished onFinished;
     public OnCenterCallback onCenter;
-    public GameObject centeredObject { get; private set; }
-
-    /// <summary>Centers the first active child (NGUI picks the one nearest the panel's centre).</summary>
-    public void Recenter()
-    {
-        foreach (Transform t in transform)
-            if (t.gameObject.activeSelf) { CenterOn(t); return; }
-    }
-    public void CenterOn(Transform target)
-    {
-        centeredObject = target != null ? target.gameObject : null;
-        if (onCenter != null) onCenter(centeredObject);
-        if (onFinished != null) onFinished();
-    }
-}
-
-public class SpringPanel : MonoBehaviour
-{
-    public delegate void OnFinished();
-    public Vector3 target = Vector3.zero;
-    public float strength = 10f;
-    public OnFinished onFinished;
-    public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
-    {
-        SpringPanel sp = go.GetComponent<SpringPanel>() ?? go.AddComponent<SpringPanel>();
-        sp.target = pos;
-        sp.strength = strength;
-        go.transform.localPosition = pos;
-        if (sp.onFinished != null) sp.onFinished();
-        return sp;
-    }
 }

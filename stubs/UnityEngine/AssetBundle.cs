@@ -28,9 +28,6 @@ namespace UnityEngine
             }
             catch (InvalidDataException) { Debug.LogError("The AssetBundle can't be loaded: not a bundle"); return null; }
         }
-        public static AssetBundle LoadFromMemory(byte[] binary) { return CreateFromMemoryImmediate(binary); }
-        public static AssetBundle CreateFromFile(string path) { return File.Exists(path) ? CreateFromMemoryImmediate(File.ReadAllBytes(path)) : null; }
-        public static AssetBundle LoadFromFile(string path) { return CreateFromFile(path); }
 
         string Key(string name)
         {
@@ -38,8 +35,6 @@ namespace UnityEngine
             return entries.Keys.FirstOrDefault(k => Path.GetFileNameWithoutExtension(k).Equals(Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase)
                 && (Path.GetDirectoryName(name) == "" || k.StartsWith(Path.GetDirectoryName(name).Replace('\\', '/'), StringComparison.OrdinalIgnoreCase)));
         }
-
-        public bool Contains(string name) { return Key(name) != null; }
         public Object Load(string name) { return Load(name, typeof(Object)); }
         public Object Load(string name, Type type)
         {
@@ -47,17 +42,10 @@ namespace UnityEngine
             if (key == null) return null;
             return Make(key, type);
         }
-        public Object LoadAsset(string name) { return Load(name); }
-        public Object LoadAsset(string name, Type type) { return Load(name, type); }
-        public T LoadAsset<T>(string name) where T : Object { return Load(name, typeof(T)) as T; }
-        public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = Load(name, type), done = true }; }
-        public Object[] LoadAll() { return LoadAll(typeof(Object)); }
         public Object[] LoadAll(Type type)
         {
             return entries.Keys.Select(k => Make(k, type)).Where(o => o != null && type.IsInstanceOfType(o)).ToArray();
         }
-        public Object mainAsset { get { return entries.Count > 0 ? Make(entries.Keys.First(), typeof(Object)) : null; } }
-        public string[] GetAllAssetNames() { return entries.Keys.ToArray(); }
         public void Unload(bool unloadAllLoadedObjects) { }
 
         Object Make(string key, Type type)
@@ -67,10 +55,5 @@ namespace UnityEngine
                 return new TextAsset(entries[key]) { name = Path.GetFileNameWithoutExtension(key) };
             return Resources.Typed(kind, type, Path.GetFileNameWithoutExtension(key));
         }
-    }
-
-    public class AssetBundleRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Component, Behaviour and MonoBehaviour: the lifecycle calls are made by
-// the stand-in's frame loop (UnityStandIn.Player); coroutines and Invoke run in virtual time.
+// the stand-in's frame loop (UnityStandIn.Player); coroutines run in virtual time.
 using System;
 using System.Collections;
 using UnityStandIn;
@@ -14,8 +14,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner.transform; } }
         public override string name { get { return owner != null ? owner.name : base.name; } set { if (owner != null) owner.name = value; else base.name = value; } }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
         public Animation animation { get { return GetComponent<Animation>(); } }
@@ -23,21 +21,15 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
-        public Component GetComponent(string type) { return owner.GetComponent(type); }
-        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-        public bool CompareTag(string t) { return owner.CompareTag(t); }
         public void SendMessage(string methodName) { owner.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
         public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, options); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.BroadcastMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -56,13 +48,10 @@ namespace UnityEngine
                     Player.Call(this, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled { get { return isEnabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine); }
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
         public Coroutine StartCoroutine(string methodName, object value)
@@ -71,16 +60,8 @@ namespace UnityEngine
             return r is IEnumerator e ? StartCoroutine(e) : null;
         }
         public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
-        public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
         public void StopCoroutine(string methodName) { Coroutines.StopNamed(this, methodName); }
         public void StopAllCoroutines() { Coroutines.StopAll(this); }
-
-        public void Invoke(string methodName, float time) { Player.Schedule(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Player.Schedule(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Player.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Player.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return Player.IsInvoking(this, methodName); }
-        public bool IsInvoking() { return Player.IsInvoking(this, null); }
 
         public static void print(object message) { Debug.Log(message); }
     }

@@ -18,10 +18,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] types) : this(name, false)
-        {
-            foreach (Type t in types) AddComponent(t);
-        }
         internal GameObject(string name, bool asset)
         {
             this.name = name;
@@ -50,7 +46,6 @@ namespace UnityEngine
         [Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -77,12 +72,6 @@ namespace UnityEngine
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c)) return c;
             if (placeholder && !destroyed && Placeholders.CanAdd(type)) return Player.AddComponent(this, type, true);
-            return null;
-        }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (c.GetType().Name == type) return c;
             return null;
         }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
@@ -130,27 +119,9 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (Transform t = tr; t != null; t = t.parent) Messages.Send(t.gameObject, methodName, value);
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (GameObject go in tr.Walk().ToList())
-                if (go.activeInHierarchy) Messages.Send(go, methodName, value);
-        }
 
         /// <summary>An active object by name, or by path ("A/B", "/Root/B").</summary>
         public static GameObject Find(string name) { return Player.FindActive(name); }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return Player.AllActiveObjects().FirstOrDefault(g => g.tag == tag);
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Player.AllActiveObjects().Where(g => g.tag == tag).ToArray();
-        }
     }
 
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }

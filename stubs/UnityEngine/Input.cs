@@ -17,15 +17,6 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
 
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-    public struct Touch
-    {
-        public int fingerId;
-        public Vector2 position;
-        public Vector2 deltaPosition;
-        public TouchPhase phase;
-    }
-
     public static class Input
     {
         internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
@@ -34,17 +25,6 @@ namespace UnityEngine
         static bool Pressed(KeyCode key) { return downFrame == Player.frameCount && down.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return Pressed(key); }
         public static bool GetKeyUp(KeyCode key) { return Pressed(key); }
-        public static bool GetKey(KeyCode key) { return Pressed(key); }
-        public static bool GetKeyDown(string name) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static float GetAxis(string axis) { return 0f; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int i) { return default(Touch); }
-        public static bool anyKeyDown { get { return downFrame == Player.frameCount && down.Count > 0; } }
-        public static bool multiTouchEnabled { get; set; }
     }
 }
 

@@ -1,5 +1,5 @@
 // Part of the Unity stand-in: finds the methods Unity calls by name (the magic methods,
-// SendMessage, Invoke), of any access and in base classes too.
+// SendMessage), of any access and in base classes too.
 using System;
 using System.Collections.Generic;
 using System.Linq;

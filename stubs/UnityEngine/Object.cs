@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public virtual string name { get { return objName; } set { objName = value; } }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return id; }
         public override int GetHashCode() { return id; }
         public override bool Equals(object other) { return (other == null || other is Object) && this == (Object)other; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
@@ -48,7 +47,6 @@ namespace UnityEngine
             Player.Destroy(obj, false);
         }
         public static void DestroyImmediate(Object obj) { if (!ReferenceEquals(obj, null) && !obj.destroyed) Player.Destroy(obj, true); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -86,9 +84,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tip) { } }
     [AttributeUsage(AttributeTargets.Method)] public class ContextMenu : Attribute { public ContextMenu(string item) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute
@@ -96,6 +91,4 @@ namespace UnityEngine
         public Type m_Type0;
         public RequireComponent(Type type) { m_Type0 = type; }
     }
-    [AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
 }

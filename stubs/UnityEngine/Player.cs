@@ -1,5 +1,5 @@
 // The stand-in's own engine loop, in place of the Unity player: virtual time, the frame
-// (FixedUpdate as often as the fixed step fits, Start, Update, coroutines, Invoke, LateUpdate, end
+// (FixedUpdate as often as the fixed step fits, Start, Update, coroutines, delayed destruction, LateUpdate, end
 // of frame, scene loads, destruction), the lifecycle calls, and the scenes that the host registers.
 // Only the host calls this namespace.
 using System;
@@ -32,7 +32,7 @@ namespace UnityStandIn
         static readonly List<Action> pendingLoads = new List<Action>();
         internal static string loadedScene = "";
 
-        class Timer { public MonoBehaviour owner; public string method; public Action action; public double at; public float repeat; }
+        class Timer { public Action action; public double at; }
 
         /// <summary>Registers a scene's loader; the first registered is scene 0.</summary>
         public static void RegisterScene(string name, Action loader)
@@ -40,7 +40,6 @@ namespace UnityStandIn
             if (!loaders.ContainsKey(name)) sceneOrder.Add(name);
             loaders[name] = loader;
         }
-        public static IList<string> Scenes { get { return sceneOrder; } }
         public static IEnumerable<GameObject> Roots { get { return roots.ToList(); } }
         public static string DataPath = AppContext.BaseDirectory;
         public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "player-data");
@@ -120,8 +119,6 @@ namespace UnityStandIn
         /// <summary>Adds a component as the scene or a prefab holds it: its unwritten fields become placeholders.</summary>
         public static T Add<T>(GameObject go) where T : Component { return (T)AddComponent(go, typeof(T), true); }
         public static Component Add(GameObject go, Type type) { return AddComponent(go, type, true); }
-        /// <summary>Marks an object as a placeholder: it answers GetComponent and Find by adding what it lacks.</summary>
-        public static void MarkPlaceholder(GameObject go) { go.placeholder = true; }
 
         internal static void Activated(GameObject go)
         {
@@ -179,7 +176,7 @@ namespace UnityStandIn
             {
                 if (active && b.awoken && b.enabled) Call(b, "OnDisable");
                 if (b.awoken) Call(b, "OnDestroy");
-                if (b is MonoBehaviour mb) { Coroutines.StopAll(mb); CancelInvoke(mb, null); }
+                if (b is MonoBehaviour mb) Coroutines.StopAll(mb);
                 behaviours.Remove(b);
             }
             c.destroyed = true;
@@ -206,21 +203,9 @@ namespace UnityStandIn
             return first;
         }
 
-        // ---- timers and Invoke ---------------------------------------------------------------
+        // ---- timers --------------------------------------------------------------------------
 
-        internal static void Schedule(MonoBehaviour owner, string method, float delay, float repeat)
-        {
-            timers.Add(new Timer { owner = owner, method = method, at = time + Math.Max(0f, delay), repeat = repeat });
-        }
-        internal static void Later(float delay, Action action) { timers.Add(new Timer { action = action, at = time + delay, repeat = -1f }); }
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            timers.RemoveAll(t => t.owner == (object)owner && (method == null || t.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return timers.Any(t => t.owner == (object)owner && (method == null || t.method == method));
-        }
+        internal static void Later(float delay, Action action) { timers.Add(new Timer { action = action, at = time + delay }); }
 
         // ---- scenes --------------------------------------------------------------------------
 
@@ -283,10 +268,8 @@ namespace UnityStandIn
                 foreach (Timer t in timers.ToList())
                 {
                     if (t.at > time + 1e-9 || !timers.Contains(t)) continue;
-                    if (t.repeat > 0f) t.at += t.repeat; else timers.Remove(t);
-                    if (t.action != null) { t.action(); continue; }
-                    if (!t.owner) { timers.Remove(t); continue; }
-                    if (t.owner.gameObject.activeInHierarchy || t.repeat <= 0f) Call(t.owner, t.method);
+                    timers.Remove(t);
+                    t.action();
                 }
                 foreach (Behaviour b in behaviours.ToList())
                     if (b && b.enabled && b.started && b.gameObject.activeInHierarchy) Call(b, "LateUpdate");
@@ -312,16 +295,6 @@ namespace UnityStandIn
             int frames = (int)Math.Ceiling(seconds / FrameStep - 1e-6);
             for (int i = 0; i < frames; i++) Frame();
         }
-
-        /// <summary>Runs the loop until the condition holds or the virtual time runs out.</summary>
-        public static bool RunUntil(Func<bool> condition, float maxSeconds)
-        {
-            double end = time + maxSeconds;
-            while (!condition()) { if (time >= end) return false; Frame(); }
-            return true;
-        }
-
-        public static float CurrentTime { get { return (float)time; } }
 
         /// <summary>An empty world: no objects, time 0, no scenes; the data folder as given.</summary>
         public static void Reset(string persistentDataPath)

@@ -16,76 +16,37 @@ namespace UnityEngine
     {
         public static float time { get { return (float)Player.time; } }
         public static float deltaTime { get { return Player.FrameStep * timeScale; } }
-        public static float unscaledDeltaTime { get { return Player.FrameStep; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup { get { return (float)Player.realTime; } }
-        public static float unscaledTime { get { return (float)Player.realTime; } }
-        public static float timeSinceLevelLoad { get { return (float)Player.time; } }
         public static int frameCount { get { return Player.frameCount; } }
         public static float timeScale { get; set; } = 1f;
     }
-
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-    public enum SystemLanguage { Chinese = 6, English = 10, Japanese = 22, Unknown = 42 }
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 
     public static class Application
     {
         public static string persistentDataPath { get { return Player.PersistentDataPath; } }
-        public static string temporaryCachePath { get { return Player.PersistentDataPath; } }
         /// <summary>The project's assets folder (the host's data folder), with no separator at its end.</summary>
         public static string dataPath { get { return Player.DataPath.TrimEnd('/', '\\'); } }
-        public static string streamingAssetsPath { get { return Path.Combine(Player.DataPath, "StreamingAssets"); } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static string version { get { return "1.0"; } }
-        public static string bundleIdentifier { get { return "player"; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.Japanese; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static int targetFrameRate { get; set; } = 30;
-        public static bool runInBackground { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; }
-        public static string loadedLevelName { get { return Player.loadedScene; } }
-        public static int loadedLevel { get { return Player.Scenes.IndexOf(Player.loadedScene); } }
-        public static int levelCount { get { return Player.Scenes.Count; } }
-        public static bool isLoadingLevel { get { return false; } }
 
         public static void LoadLevel(string name) { Player.RequestLoad(name, false); }
         public static void LoadLevel(int index) { Player.RequestLoad(Player.SceneName(index), false); }
         public static void LoadLevelAdditive(string name) { Player.RequestLoad(name, true); }
-        public static void LoadLevelAdditive(int index) { Player.RequestLoad(Player.SceneName(index), true); }
-        public static AsyncOperation LoadLevelAsync(string name) { return Player.RequestLoad(name, false); }
-        public static AsyncOperation LoadLevelAsync(int index) { return Player.RequestLoad(Player.SceneName(index), false); }
         public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Player.RequestLoad(name, true); }
-        public static AsyncOperation LoadLevelAdditiveAsync(int index) { return Player.RequestLoad(Player.SceneName(index), true); }
 
         /// <summary>No browser here: prints the address it would open.</summary>
         public static void OpenURL(string url) { Player.Log.WriteLine("[OpenURL] " + url); }
-        public static void Quit() { Player.Log.WriteLine("[Quit]"); }
-        public static void ExternalCall(string function, params object[] args) { }
     }
 
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
         public static void Log(object message) { Write("Log", message); }
         public static void Log(object message, Object context) { Write("Log", message); }
         public static void LogWarning(object message) { Write("Warning", message); }
-        public static void LogWarning(object message, Object context) { Write("Warning", message); }
         public static void LogError(object message) { Write("Error", message); }
-        public static void LogError(object message, Object context) { Write("Error", message); }
-        public static void LogException(Exception e) { Write("Exception", e.GetType().Name + ": " + e.Message); }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float duration) { }
-        public static void DrawRay(Vector3 a, Vector3 dir) { }
-        public static void DrawRay(Vector3 a, Vector3 dir, Color c) { }
-        public static void Break() { }
 
         static void Write(string kind, object message)
         {
@@ -108,26 +69,10 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { prefs[key] = new JsonData(value); Save(); }
-        public static void SetFloat(string key, float value) { prefs[key] = new JsonData((double)value); Save(); }
-        public static void SetString(string key, string value) { prefs[key] = new JsonData(value); Save(); }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue)
         {
             return prefs.TryGetValue(key, out JsonData v) && v.IsInt ? (int)v : defaultValue;
         }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue)
-        {
-            return prefs.TryGetValue(key, out JsonData v) && v.IsDouble ? (float)(double)v : defaultValue;
-        }
-        public static string GetString(string key) { return GetString(key, ""); }
-        public static string GetString(string key, string defaultValue)
-        {
-            return prefs.TryGetValue(key, out JsonData v) && v.IsString ? (string)v : defaultValue;
-        }
-        public static bool HasKey(string key) { return prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { prefs.Remove(key); Save(); }
-        public static void DeleteAll() { prefs.Clear(); Save(); }
         public static void Save()
         {
             JsonData all = new JsonData();
@@ -140,8 +85,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", "" };
-
         /// <summary>An asset from a Resources folder of the data folder (Resources/, or one a folder
         /// down such as Bundles/Resources/: Unity reads them all as one), found by its path without extension:
         /// a text file gives a TextAsset; a blank art file (.png, .ogg, .prefab...) a blank asset of its
@@ -159,10 +102,6 @@ namespace UnityEngine
             if (kind != null && kind != typeof(TextAsset)) return Typed(kind, type ?? typeof(Object), name);
             return Blank(type ?? typeof(GameObject), name);
         }
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
-        public static Object[] LoadAll(string path) { return new Object[0]; }
-        public static Object[] LoadAll(string path, Type type) { return new Object[0]; }
-        public static void UnloadAsset(Object asset) { }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
 
         static string Find(string path)
@@ -229,22 +168,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get { return 1280; } }
-        public static int height { get { return 720; } }
-        public static float dpi { get { return 160f; } }
         public static int sleepTimeout { get; set; }
-        public static bool fullScreen { get; set; }
-        public static ScreenOrientation orientation { get; set; }
-        public static void SetResolution(int w, int h, bool full) { }
     }
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, LandscapeLeft = 3, AutoRotation = 5 }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
-    public static class SystemInfo
-    {
-        public static string deviceUniqueIdentifier { get { return "standin-device"; } }
-        public static string deviceModel { get { return "Stand-in"; } }
-        public static string operatingSystem { get { return "Linux"; } }
-        public static int systemMemorySize { get { return 4096; } }
-    }
+    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 }

@@ -22,7 +22,6 @@ namespace UnityEngine
             get { return parentTr; }
             set { SetParent(value, true); }
         }
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == parentTr) return;
@@ -48,17 +47,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
-        public int GetSiblingIndex() { return parentTr != null ? parentTr.children.IndexOf(this) : 0; }
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTr == null) return;
-            parentTr.children.Remove(this);
-            parentTr.children.Insert(Math.Max(0, Math.Min(index, parentTr.children.Count)), this);
-        }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentTr) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (Transform c in new List<Transform>(children)) c.parent = null; }
 
         /// <summary>A child by name or path ("a/b"); a placeholder makes what it lacks.</summary>
         public Transform Find(string path)
@@ -78,7 +66,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) { return Find(path); }
 
         internal IEnumerable<GameObject> Walk()
         {
@@ -108,22 +95,17 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 s = lossyScale;
             Vector3 d = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y, s.z == 0 ? 0 : d.z / s.z);
         }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void Translate(Vector3 t) { Translate(t, Space.Self); }
         public void Translate(Vector3 t, Space relativeTo) { position += relativeTo == Space.Self ? rotation * t : t; }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
         public void Rotate(Vector3 euler, Space relativeTo)
         {
@@ -131,7 +113,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRot = localRot * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
@@ -139,7 +120,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRot = localRot * q;
             else rotation = q * rotation;
         }
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {

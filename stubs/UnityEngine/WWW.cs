@@ -22,8 +22,6 @@ namespace UnityEngine
         public string url { get; private set; }
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
@@ -73,18 +71,10 @@ namespace UnityEngine
 
         public bool isDone { get { Wait(); return true; } }
         public float progress { get { Wait(); return 1f; } }
-        public float uploadProgress { get { Wait(); return 1f; } }
         public string error { get { Wait(); return err; } }
         public byte[] bytes { get { Wait(); return body; } }
-        public int bytesDownloaded { get { Wait(); return body.Length; } }
         public string text { get { Wait(); return new UTF8Encoding(false).GetString(body).TrimStart('\uFEFF'); } }
-        public Dictionary<string, string> responseHeaders { get { Wait(); return headers; } }
         public Texture2D texture { get { Wait(); return new Texture2D(2, 2) { name = Path.GetFileName(url) }; } }
-        public Texture2D textureNonReadable { get { return texture; } }
-        public AudioClip audioClip { get { return GetAudioClip(false); } }
-        public AudioClip GetAudioClip(bool threeD) { Wait(); return new AudioClip { name = Path.GetFileNameWithoutExtension(url) }; }
-        public AudioClip GetAudioClip(bool threeD, bool stream) { return GetAudioClip(threeD); }
-        public void LoadImageIntoTexture(Texture2D tex) { Wait(); }
         public AssetBundle assetBundle
         {
             get
@@ -95,31 +85,5 @@ namespace UnityEngine
             }
         }
         public void Dispose() { }
-
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? "").Replace("+", " ")); }
-        public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
-    }
-
-    public sealed class WWWForm
-    {
-        readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-        public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-        public void AddField(string fieldName, int value) { AddField(fieldName, value.ToString()); }
-        public void AddBinaryData(string fieldName, byte[] contents) { AddField(fieldName, Convert.ToBase64String(contents)); }
-        public Dictionary<string, string> headers
-        {
-            get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
-        }
-        public byte[] data
-        {
-            get
-            {
-                List<string> parts = new List<string>();
-                foreach (var kv in fields) parts.Add(Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value));
-                return Encoding.UTF8.GetBytes(string.Join("&", parts));
-            }
-        }
     }
 }
