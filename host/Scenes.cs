@@ -226,11 +226,7 @@ public static class Scenes
         transfer.PromoteCardPrefab = Prefab<PromotionCard>(transfer, "PromotionCard");
         transfer.BeforeUnitsCard.transform.parent = transfer.UnitBefore.transform;
         transfer.AfterUnitsCard.transform.parent = transfer.UnitAfter.transform;
-        ButtonController back = Child<ButtonController>(transfer, "BackButton");
-        back.location = transfer;
-        back.goURL = detail.URL;
-        Set(back, "useBackKey", true);
-        On(back.gameObject, back, "OnIconClick");
+        Back(transfer, detail.URL);
 
         ManageFriendsPage friends = Page<ManageFriendsPage>(root, "ManageFriendsPage", "/managefriendspage/");
         UnityEngine.Object.Destroy(friends.friendCardPrefab);
@@ -306,11 +302,7 @@ public static class Scenes
     /// <summary>A page's back button to that URL, closing the page, also on the back key.</summary>
     static void Back(UIFramePage page, string url)
     {
-        ButtonController back = Child<ButtonController>(page, "BackButton");
-        back.location = page;
-        back.goURL = url;
-        Set(back, "useBackKey", true);
-        On(back.gameObject, back, "OnIconClick");
+        BackButton(page).goURL = url;
     }
 
     /// <summary>
@@ -759,12 +751,13 @@ public static class Scenes
     }
 
     /// <summary>A page's back button: to the home page, closing the page, also on the back key.</summary>
-    static void BackButton(UIFramePage page)
+    static ButtonController BackButton(UIFramePage page)
     {
         ButtonController back = Child<ButtonController>(page, "BackButton");
         back.location = page;
         Set(back, "useBackKey", true);
         On(back.gameObject, back, "OnIconClick");
+        return back;
     }
 
     static T Get<T>(object target, string field)
