@@ -182,7 +182,7 @@ public static class Scenes
     /// SelectListPageVer2, one pick, back to the backpack), each with its grid in its scroll view,
     /// its sort and filter buttons, the right page and its back button; the unit detail page
     /// ("/unitdetailpage/ID", its transfer button) and the promotion page over it
-    /// ("/transferpage/"), which shares the detail page's unit card; the friends page
+    /// ("/transferpage/", its commit button promotes), which shares the detail page's unit card; the friends page
     /// ("/managefriendspage/friends" or ".../requests") with its card prefab.
     /// </summary>
     static void Units(GameObject root, SwitchContentPage right)
@@ -212,6 +212,8 @@ public static class Scenes
             page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/units";
             page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/unit";
             page.sortBtn.location = page.filterBtn.location = null;
+            Opener(page.sortBtn, page, "Sorting", "SortingPage");
+            Opener(page.filterBtn, page, "OpenFilterPage", "FilterPage");
         }
 
         UnitDetailPage detail = Page<UnitDetailPage>(root, "UnitDetailPage", "/unitdetailpage/");
@@ -226,6 +228,7 @@ public static class Scenes
         transfer.PromoteCardPrefab = Prefab<PromotionCard>(transfer, "PromotionCard");
         transfer.BeforeUnitsCard.transform.parent = transfer.UnitBefore.transform;
         transfer.AfterUnitsCard.transform.parent = transfer.UnitAfter.transform;
+        On(transfer.CommitButton.gameObject, transfer, "ClickPromotion");
         Back(transfer, detail.URL);
 
         ManageFriendsPage friends = Page<ManageFriendsPage>(root, "ManageFriendsPage", "/managefriendspage/");
@@ -307,7 +310,8 @@ public static class Scenes
 
     /// <summary>
     /// The backpack: its tab page ("/backpackpage/", with the back button) and one BackpackPage a
-    /// tab (skills, items, weapons), each with its sort and filter buttons and, for the recycling
+    /// tab (skills, items, weapons), each with its sort and filter buttons, its cards (a skill or
+    /// item card's click chooses it, a weapon card's opens its detail) and, for the recycling
     /// grids, the grid inside its scroll view with a scroll bar. The right page's "backpack"
     /// content holds the chosen skill's or item's labels, the AP card and the use button.
     /// </summary>
@@ -334,6 +338,11 @@ public static class Scenes
             page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/" + kind[2];
             page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/" + kind[3];
             page.sortBtn.location = page.filterBtn.location = null;
+            Opener(page.sortBtn, page, "Sorting", "SortingPage");
+            Opener(page.filterBtn, page, k == 2 ? "FilterWeapon" : "FilterSkill", "FilterPage");
+            if (k == 2) On(page.scPrefab, page, "clickWeaponDetail", new EventDelegate.Parameter(page.scPrefab.GetComponent<WeaponsCard>(), null));
+            else On(page.scPrefab, page, "SelectCard", new EventDelegate.Parameter(page.scPrefab, null));
+            On(page.icPrefab, page, "SelectCard", new EventDelegate.Parameter(page.icPrefab, null));
             page.recycleGrid.transform.parent = page.recycleScrollView.transform;
             page.recycleScrollView.verticalScrollBar = Child<UIScrollBar>(page.recycleScrollView, "ScrollBar");
             page.recycleScrollView.verticalScrollBar.value = 0f;
@@ -342,12 +351,15 @@ public static class Scenes
         content.transform.parent = right.transform;
         foreach (Component c in new Component[] { right.backpackNameLabel, right.backpackInfoLabel, right.backpackNumLabel, right.apRecoverCard, right.apLabel, right.useButton.transform })
             c.transform.parent = content.transform;
+        On(right.useButton, right, "UseBackpackItem");
     }
 
     /// <summary>
     /// The weapon detail page with its label rows (7 attributes, 3 tip costs), its 5 reform and 3
-    /// enchant slots, its tip (closed) holding the tip's parts, its skill panel closed, its back
-    /// button (CheckGoBack; the back key to the backpack); its status page ("/weapondetailstatus/");
+    /// enchant slots (a reform slot's three attribute buttons, an enchant slot's button), its tab,
+    /// reset, lock, owner (go equip) and next/previous buttons, its tip (closed) holding the tip's
+    /// parts (the cost part with its text, OK and no; the enchant result with keep and revert),
+    /// its skill panel closed, its back button (CheckGoBack; the back key to the backpack); its status page ("/weapondetailstatus/");
     /// the equip page with its unit card (a click equips the weapon on that unit).
     /// </summary>
     static void WeaponDetail(GameObject root)
@@ -359,8 +371,9 @@ public static class Scenes
         detail.EnchantLists = Rows<UIEnchantList>(detail.EnchantPage, "Enchant", 3);
         detail.tipCostNameLabel = Rows<UILabel>(detail.tipPowerupPage, "CostName", 3);
         detail.tipCostNumLabel = Rows<UILabel>(detail.tipPowerupPage, "CostNum", 3);
-        foreach (Component c in new Component[] { detail.tipPowerupPage.transform, detail.tipEnchantPage.transform, detail.tipTiltleLabel, detail.tipContentLabel })
+        foreach (Component c in new Component[] { detail.tipPowerupPage.transform, detail.tipEnchantPage.transform, detail.tipTiltleLabel })
             c.transform.parent = detail.tipPage.transform;
+        detail.tipContentLabel.transform.parent = detail.tipPowerupPage.transform;
         detail.tipEnchantAttrOldLabel.transform.parent = detail.tipEnchantAttrNewLabel.transform.parent = detail.tipEnchantPage.transform;
         detail.tipPage.SetActive(false);
         detail.skillDetailObj.gameObject.SetActive(false);
@@ -369,6 +382,23 @@ public static class Scenes
         back.goURL = "/backpackpage/";
         Set(back, "useBackKey", true);
         On(detail.backButton, detail, "CheckGoBack");
+        string[][] buttons = { new[] { "statusTab", "SetUpStatus" }, new[] { "reformTab", "SetUpReform" }, new[] { "enchantTab", "SetUpEnchant" } };
+        foreach (string[] b in buttons)
+            On(Child<UIButton>(detail, b[0]).gameObject, detail, b[1]);
+        foreach (UIReformList reform in detail.Reformlists)
+            for (int i = 0; i < 3; i++)
+                On(Child<UIButton>(reform.buttons.transform, "attr" + (i + 1) + "Button").gameObject, detail, "ClickReformButton", new EventDelegate.Parameter(i), new EventDelegate.Parameter(reform, "type" + (i + 1)));
+        foreach (UIEnchantList enchant in detail.EnchantLists)
+            On(enchant.button, detail, "ClickEnchantButton", new EventDelegate.Parameter(enchant, "index"));
+        On(detail.resetAllReformButton, detail, "ClickAllReformButton");
+        On(detail.lockPic.gameObject, detail, "LockThisWeapon");
+        On(detail.ownerButton.gameObject, detail, "OnClickGoEquip");
+        On(detail.PrevBtn.gameObject, detail, "GoToPrevious");
+        On(detail.NextBtn.gameObject, detail, "GoToNext");
+        On(Child<UIButton>(detail.tipPowerupPage.transform, "tipOkButton").gameObject, detail, "OnClickTipOk");
+        On(Child<UIButton>(detail.tipPowerupPage.transform, "tipNoButton").gameObject, detail, "OnClickTipNo");
+        On(Child<UIButton>(detail.tipEnchantPage.transform, "keepButton").gameObject, detail, "enchantTipYes");
+        On(Child<UIButton>(detail.tipEnchantPage.transform, "revertButton").gameObject, detail, "enchantTipNo");
         Page<UIFramePage>(root, "WeaponDetailStatus", "/weapondetailstatus/");
         EquipWeaponPage equip = Page<EquipWeaponPage>(root, "EquipWeaponPage", "/equipweaponpage/");
         UnityEngine.Object.Destroy(equip.unitCardPrefab);
@@ -669,7 +699,7 @@ public static class Scenes
         On(Child<UIButton>(page, "searchButton").gameObject, page, "OpenGuildSearchPage");
         sort.location = null;
         sort.goURL = BaseLobbyMode.sortingPageURL + "/guilds";
-        On(sort.gameObject, page, "Sorting");
+        Opener(sort, page, "Sorting", "SortingPage");
         scrollbar.onChange.Add(new EventDelegate(page, "OnScrollbarValueChange"));
     }
 
@@ -748,6 +778,17 @@ public static class Scenes
             buttons.Add(b);
         }
         return buttons;
+    }
+
+    /// <summary>
+    /// A list's button that opens the sorting or filter page through the list's handler and points
+    /// that page's back button at the list.
+    /// </summary>
+    static void Opener(ButtonController button, UIFramePage list, string method, string page)
+    {
+        On(button.gameObject, list, method);
+        ButtonController back = list.transform.parent.Find(page + "/BackButton").GetComponent<ButtonController>();
+        On(button.gameObject, back, "SetGoURL", new EventDelegate.Parameter(list, "URL"));
     }
 
     /// <summary>A page's back button: to the home page, closing the page, also on the back key.</summary>
@@ -860,7 +901,7 @@ public static class Scenes
     /// <summary>
     /// The event editor: EventEditor with its file list (the search's results, "skillPanel") and the
     /// script's line list ("dialogPanel", each line a DialogCard), both made from item prefabs; the
-    /// search input looks for files as it is typed into.
+    /// search input looks for files as it is typed into; no preview (em) until a file is opened.
     /// </summary>
     static void EventEditorScene()
     {
@@ -870,6 +911,8 @@ public static class Scenes
         DialogListPanel dialogs = Player.Add<DialogListPanel>(editor.dialogPanel);
         Player.Add<DialogCard>(dialogs.itemPrefab);
         dialogs.itemPrefab.SetActive(false);
+        UnityEngine.Object.Destroy(editor.em.gameObject);
+        editor.em = null;
     }
 
     /// <summary>

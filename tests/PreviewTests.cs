@@ -227,7 +227,9 @@ public class PreviewTests
     {
         using (Run run = new Run(ownAssets: true))
         {
-            run.Do("load EventEditor", "run 0.1", "set EventEditor.InputSearch 1_");
+            // With no file open, add, remove and save do nothing.
+            Assert.Equal("", run.Do("load EventEditor", "run 0.1", "call EventEditor.add", "call EventEditor.remove", "call EventEditor.save"));
+            run.Do("set EventEditor.InputSearch 1_");
             string files = run.Do("show skillPanel");
             Assert.Contains("1_1b [UILabel \"1_1b\"", files);
             Assert.Contains("1_2a [UILabel \"1_2a\"", files);

@@ -42,7 +42,7 @@ public class UnitTests
             Assert.Contains("IdentitySprite [UISprite \"leader\"]", shown);
             Assert.Contains("IdentitySprite [UISprite \"friend\"]", shown);
             // By attack, highest first, the team's members before the others.
-            run.Do("call SelectListPage.Sorting", "run 1", "click UnitGrid/Attack", "run 1");
+            run.Do("click SelectUnitPage/sortBtn", "run 1", "click UnitGrid/Attack", "run 1");
             Assert.Equal("1000 2001 5001 2003 ", Cards(run, "SelectUnitPage"));
             Assert.Contains("sortKeyLabel [UILabel \"Attack\"]", run.Do("show SelectUnitPage"));
             run.Do("click SelectUnitPage/TheScroll/TheGrid/000001", "click SelectUnitPage/TheScroll/TheGrid/000002");
@@ -110,7 +110,7 @@ public class UnitTests
     {
         using (Run run = Open("/backpackpage/"))
         {
-            run.Do("call TabPage.openTabB", "run 1", "call SwitchContentPage.SetupBackpackContent 19 Item BackpackItemPage", "call SwitchContentPage.UseBackpackItem", "run 1");
+            run.Do("call TabPage.openTabB", "run 1", "click ItemCard(Clone)#4", "click useButton", "run 1");
             Assert.Contains("titleLabel [UILabel \"Use Bronze Key\"]", run.Do("show UseKeyPage"));
             Assert.Contains("limitLabel [UILabel \"+1\"]", run.Do("show UseKeyPage/TheScroll/TheGrid/000001"));
             run.Do("click UseKeyPage/TheScroll/TheGrid/000001", "call SelectListPageVer2.BreakUnitLimit");
@@ -137,7 +137,7 @@ public class UnitTests
             Assert.Contains("NameLabel [UILabel \"Crest of Valor\"]\n      NumLabel [UILabel \"5/5\"]", shown);
             Assert.Contains("NameLabel [UILabel \"Gold\"]\n      NumLabel [UILabel \"5000/1000\"]", shown);
             Assert.Contains("NameLabel [UILabel \"Paladin\"]", shown);
-            shown = run.Do("call TransferPage.ClickPromotion", "click okButton", "run 2", "show");
+            shown = run.Do("click CommitButton", "click okButton", "run 2", "show");
             Assert.Contains("messageLabel [UILabel \"The unit was promoted.\"]", shown);
             // The queued cutscene plays; a click on its only line closes it.
             Assert.Contains("MessageInput [UIInput \"Something big moves behind the hill.\"]", shown);

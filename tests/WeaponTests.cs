@@ -4,7 +4,7 @@ using Xunit;
 /// <summary>The backpack, item use, the weapon detail and equip pages, and the weapon rules.</summary>
 public class WeaponTests
 {
-    const string Tip = "call WeaponDetailPage.OnClickTipOk";
+    const string Tip = "click tipOkButton";
 
     /// <summary>The lobby, then the backpack's weapons tab.</summary>
     static Run Weapons()
@@ -20,7 +20,7 @@ public class WeaponTests
     static Run Detail()
     {
         Run run = Weapons();
-        run.Do("call BackpackPage.clickWeaponDetail WeaponCard(Clone)", "run 1");
+        run.Do("click WeaponCard(Clone)", "run 1");
         return run;
     }
 
@@ -73,12 +73,17 @@ public class WeaponTests
     {
         using (Run run = Weapons())
         {
-            run.Do("call BackpackPage.Sorting", "run 1", "click WeaponGrid/Level", "run 1");
+            run.Do("click BackpackWeaponPage/sortBtn", "run 1", "click WeaponGrid/Level", "run 1");
             Assert.Equal("iron_sword 5;iron_sword 3;iron_mace 1;", Cards(run));
             Assert.Contains("sortKeyLabel [UILabel \"Lv\"]", run.Do("show BackpackWeaponPage"));
-            run.Do("call BackpackPage.Sorting", "run 1", "click WeaponGrid/Rare", "run 1");
+            // Back from the sorting page returns to the list beneath it, not to the home page.
+            string shown = run.Do("call UIFrameManager.CloseURL /homepage", "click BackpackWeaponPage/sortBtn", "run 1", "click SortingPage/BackButton", "run 1", "show");
+            Assert.Contains("BackpackWeaponPage [BackpackPage]", shown);
+            Assert.DoesNotContain("SortingPage [", shown);
+            Assert.DoesNotContain("HomePage [", shown);
+            run.Do("click BackpackWeaponPage/sortBtn", "run 1", "click WeaponGrid/Rare", "run 1");
             Assert.Equal("iron_mace 1;iron_sword 5;iron_sword 3;", Cards(run));
-            string filter = run.Do("call BackpackPage.FilterWeapon", "run 1", "show FilterPage/forWeaponType");
+            string filter = run.Do("click BackpackWeaponPage/filterBtn", "run 1", "show FilterPage/forWeaponType");
             // Only the types of the tab's label (with shield: sword 11, mace 12) are offered.
             Assert.Contains("WeaponType1 [UIButton, FilterBtnValue]", filter);
             Assert.DoesNotContain("WeaponType2", filter);
@@ -124,7 +129,7 @@ public class WeaponTests
             string shown = run.Do("call TabPage.openTabB", "run 1", "show SwitchContentPage");
             Assert.Contains("bgSprite [UISprite \"board_00\"]", shown);
             Assert.Contains("apLabel [UILabel \"AP 30/34\"]", shown);
-            shown = run.Do("call SwitchContentPage.UseBackpackItem", "run 1", "show SwitchContentPage");
+            shown = run.Do("click ItemCard(Clone)#2", "click ItemCard(Clone)", "click useButton", "run 1", "show SwitchContentPage");
             Assert.Contains("apLabel [UILabel \"AP 50/34\"]", shown);
             Assert.Contains("backpackNumLabel [UILabel \"x2\"]", shown);
             Assert.Equal("\"50\"", run.Holds("users.0.AP"));
@@ -146,33 +151,35 @@ public class WeaponTests
             Assert.Contains("AttributeNum0 [UILabel \"24  (24)\"]", shown);
             Assert.Contains("expNumLabel [UILabel \"20/50\"]", shown);
             // Reform the first slot on attack: 500 gold and an iron ore; attack +5%.
-            run.Do("call WeaponDetailPage.SetUpReform");
+            run.Do("click reformTab");
             run.ClickThrough();
-            shown = run.Do("call WeaponDetailPage.ClickReformButton 0 3", "show tipPage");
+            shown = run.Do("click attr1Button", "show tipPage");
             Assert.Contains("CostNum0 [UILabel \"5000/500\"]", shown);
-            run.Do(Tip, "run 1", "call WeaponDetailPage.SetUpStatus");
+            run.Do(Tip, "run 1", "click statusTab");
             Assert.Contains("AttributeNum0 [UILabel \"[FFD78E]25[-]  (24[FFABAB]+1[-])\"]", run.Do("show StatusPage"));
             Assert.Equal("[0]", run.Holds("users.0.weapons.0.reform"));
             Assert.Equal("4500", run.Holds("users.0.gold"));
             // Reset the reforms for 1000 gold.
-            run.Do("call WeaponDetailPage.ClickAllReformButton", Tip, "run 1");
+            run.Do("click reformTab", "click resetAllReformButton", Tip, "run 1");
             Assert.Equal("[]", run.Holds("users.0.weapons.0.reform"));
             Assert.Equal("3500", run.Holds("users.0.gold"));
             // Enchant: the mithril is missing, so 30 gems pay for it; the new enchant is kept.
-            run.Do("call WeaponDetailPage.SetUpEnchant");
+            run.Do("click enchantTab");
             run.ClickThrough();
-            run.Do("call WeaponDetailPage.ClickEnchantButton 0", Tip, "run 1", Tip, "run 1");
-            Assert.Contains("tipEnchantAttrNewLabel [UILabel \"Defence +5\"]", run.Do("show tipPage"));
-            run.Do("call WeaponDetailPage.enchantTipYes", "run 1");
+            run.Do("click Enchant0/button", Tip, "run 1", Tip, "run 1");
+            shown = run.Do("show tipPage");
+            Assert.Contains("tipEnchantAttrNewLabel [UILabel \"Defence +5\"]", shown);
+            Assert.DoesNotContain("tipContentLabel", shown);
+            run.Do("click keepButton", "run 1");
             Assert.Contains("valueLabel [UILabel \"Defence +5\"]", run.Do("show EnchantPage/Enchant0"));
             Assert.Equal("{\"type\":4,\"value\":5}", run.Holds("users.0.weapons.0.enchant.0"));
             Assert.Equal("20", run.Holds("users.0.gem"));
             // Lock and unlock, then equip on the knight: the owner shows and the weapon leaves the bag.
-            Assert.Contains("lock_on", run.Do("call WeaponDetailPage.LockThisWeapon", "run 1", "show lockPic"));
+            Assert.Contains("lock_on", run.Do("click lockPic", "run 1", "show lockPic"));
             Assert.Equal("true", run.Holds("users.0.weapons.0.locked"));
-            Assert.Contains("lock_off", run.Do("call WeaponDetailPage.LockThisWeapon", "run 1", "show lockPic"));
+            Assert.Contains("lock_off", run.Do("click lockPic", "run 1", "show lockPic"));
             Assert.Equal("false", run.Holds("users.0.weapons.0.locked"));
-            run.Do("call WeaponDetailPage.OnClickGoEquip", "click Unit2001", "run 1");
+            run.Do("click ownerButton", "click Unit2001", "run 1");
             Assert.Contains("ownerLabel [UILabel \"Owner:Knight\"]", run.Do("show WeaponDetailPage"));
             Assert.Contains("\"uuid\":\"W001\"", run.Holds("users.0.equipments.2001.1"));
         }

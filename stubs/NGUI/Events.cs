@@ -11,18 +11,21 @@ public class EventDelegate
 {
     public delegate void Callback();
 
-    /// <summary>An argument of the call: obj itself, or its field or property of that name, read at the call.</summary>
+    /// <summary>An argument of the call: a value given, or obj itself, or its field or property of that name, read at the call.</summary>
     [Serializable]
     public class Parameter
     {
         public Object obj;
         public string field;
+        object mValue;
         public Parameter() { }
         public Parameter(Object obj, string field) { this.obj = obj; this.field = field; }
+        public Parameter(object val) { mValue = val; }
         public object value
         {
             get
             {
+                if (mValue != null) return mValue;
                 string name = this.field;
                 if (obj == null || string.IsNullOrEmpty(name)) return obj;
                 FieldInfo f = obj.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
