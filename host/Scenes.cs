@@ -66,7 +66,7 @@ public static class Scenes
         sorting.SkillGrid.transform.parent = sorting.ForSkills.transform;
         sorting.WeaponGrid.transform.parent = sorting.ForWeapons.transform;
         sorting.GuildGrid.transform.parent = sorting.ForGuilds.transform;
-        BackButton(sorting);
+        Back(sorting, Beneath);
 
         UIFilterPage filter = Page<UIFilterPage>(root, "FilterPage", "/filterpage");
         Set(filter, "rareButtons", Filters(filter, filter, "Rare", 1, 5, (v, i) => v.rare = i));
@@ -81,7 +81,7 @@ public static class Scenes
             On(Get<UIButton>(filter, lv).gameObject, filter, "OnClickNotShowLvButton");
         On(Get<UIButton>(filter, "notShowNotHaveButton").gameObject, filter, "OnClickNotShowNotHaveButton");
         On(Child<UIButton>(filter, "closeButton").gameObject, filter, "OnClickClose");
-        BackButton(filter);
+        Back(filter, Beneath);
 
         Backpack(root, right);
         WeaponDetail(root);
@@ -212,8 +212,8 @@ public static class Scenes
             page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/units";
             page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/unit";
             page.sortBtn.location = page.filterBtn.location = null;
-            Opener(page.sortBtn, page, "Sorting", "SortingPage");
-            Opener(page.filterBtn, page, "OpenFilterPage", "FilterPage");
+            On(page.sortBtn.gameObject, page, "Sorting");
+            On(page.filterBtn.gameObject, page, "OpenFilterPage");
         }
 
         UnitDetailPage detail = Page<UnitDetailPage>(root, "UnitDetailPage", "/unitdetailpage/");
@@ -302,6 +302,12 @@ public static class Scenes
         Back(preview, deploy.URL);
     }
 
+    /// <summary>
+    /// The lobby's background ("/bgpage", with the home page's part, which also closes the
+    /// connecting page): a back button to it closes its page over the one beneath, which stays as it is.
+    /// </summary>
+    const string Beneath = "/bgpage/homepage";
+
     /// <summary>A page's back button to that URL, closing the page, also on the back key.</summary>
     static void Back(UIFramePage page, string url)
     {
@@ -338,8 +344,8 @@ public static class Scenes
             page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/" + kind[2];
             page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/" + kind[3];
             page.sortBtn.location = page.filterBtn.location = null;
-            Opener(page.sortBtn, page, "Sorting", "SortingPage");
-            Opener(page.filterBtn, page, k == 2 ? "FilterWeapon" : "FilterSkill", "FilterPage");
+            On(page.sortBtn.gameObject, page, "Sorting");
+            On(page.filterBtn.gameObject, page, k == 2 ? "FilterWeapon" : "FilterSkill");
             if (k == 2) On(page.scPrefab, page, "clickWeaponDetail", new EventDelegate.Parameter(page.scPrefab.GetComponent<WeaponsCard>(), null));
             else On(page.scPrefab, page, "SelectCard", new EventDelegate.Parameter(page.scPrefab, null));
             On(page.icPrefab, page, "SelectCard", new EventDelegate.Parameter(page.icPrefab, null));
@@ -699,7 +705,7 @@ public static class Scenes
         On(Child<UIButton>(page, "searchButton").gameObject, page, "OpenGuildSearchPage");
         sort.location = null;
         sort.goURL = BaseLobbyMode.sortingPageURL + "/guilds";
-        Opener(sort, page, "Sorting", "SortingPage");
+        On(sort.gameObject, page, "Sorting");
         scrollbar.onChange.Add(new EventDelegate(page, "OnScrollbarValueChange"));
     }
 
@@ -778,17 +784,6 @@ public static class Scenes
             buttons.Add(b);
         }
         return buttons;
-    }
-
-    /// <summary>
-    /// A list's button that opens the sorting or filter page through the list's handler and points
-    /// that page's back button at the list.
-    /// </summary>
-    static void Opener(ButtonController button, UIFramePage list, string method, string page)
-    {
-        On(button.gameObject, list, method);
-        ButtonController back = list.transform.parent.Find(page + "/BackButton").GetComponent<ButtonController>();
-        On(button.gameObject, back, "SetGoURL", new EventDelegate.Parameter(list, "URL"));
     }
 
     /// <summary>A page's back button: to the home page, closing the page, also on the back key.</summary>

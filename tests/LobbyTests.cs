@@ -83,8 +83,8 @@ public class LobbyTests
         using (Run run = new Run())
         {
             run.ToLobby();
-            string shown = run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /sortingpage/units", "click SortingPage/BackButton", "run 0.6", "show");
-            Assert.DoesNotContain("SortingPage", shown);
+            string shown = run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /giftpanel", "run 1", "click GiftPanel/BackButton", "run 0.6", "show");
+            Assert.DoesNotContain("GiftPanel", shown);
             Assert.Contains("HomePage [HomePage]", shown);
             // A back button to a URL (the unit list's, to the team page; the promotion page's, to the unit's detail).
             shown = run.Do("call UIFrameManager.GoURL /editteampage/", "run 1", "click Slot2", "run 1", "click SelectUnitPage/backButton", "run 0.6", "show");
@@ -93,10 +93,10 @@ public class LobbyTests
             shown = run.Do("call UIFrameManager.GoURL /unitdetailpage/2001", "run 1", "click transferButton", "run 1", "click TransferPage/BackButton", "run 0.6", "show");
             Assert.DoesNotContain("TransferPage", shown);
             Assert.Contains("UnitDetailPage [UnitDetailPage]", shown);
-            run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /sortingpage/units", "call BaseLobbyMode.OpenMsg Note Hello null");
-            Assert.Contains("SortingPage [UISortingPage]", run.Do("call Keyboard.Press Escape", "run 0.6", "show"));
+            run.Do("call BaseLobbyMode.CloseHomePage", "call UIFrameManager.GoURL /giftpanel", "run 1", "call BaseLobbyMode.OpenMsg Note Hello null");
+            Assert.Contains("GiftPanel [GiftPanel]", run.Do("call Keyboard.Press Escape", "run 0.6", "show"));
             shown = run.Do("click okButton", "call Keyboard.Press Escape", "run 0.6", "show");
-            Assert.DoesNotContain("SortingPage", shown);
+            Assert.DoesNotContain("GiftPanel", shown);
             Assert.Contains("HomePage [HomePage]", shown);
         }
     }

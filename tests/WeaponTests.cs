@@ -76,11 +76,12 @@ public class WeaponTests
             run.Do("click BackpackWeaponPage/sortBtn", "run 1", "click WeaponGrid/Level", "run 1");
             Assert.Equal("iron_sword 5;iron_sword 3;iron_mace 1;", Cards(run));
             Assert.Contains("sortKeyLabel [UILabel \"Lv\"]", run.Do("show BackpackWeaponPage"));
-            // Back from the sorting page returns to the list beneath it, not to the home page.
+            // Back from the sorting page closes it over the list beneath, not going to the home page.
             string shown = run.Do("call UIFrameManager.CloseURL /homepage", "click BackpackWeaponPage/sortBtn", "run 1", "click SortingPage/BackButton", "run 1", "show");
             Assert.Contains("BackpackWeaponPage [BackpackPage]", shown);
             Assert.DoesNotContain("SortingPage [", shown);
             Assert.DoesNotContain("HomePage [", shown);
+            Assert.DoesNotContain("ConnectingPage", shown);
             run.Do("click BackpackWeaponPage/sortBtn", "run 1", "click WeaponGrid/Rare", "run 1");
             Assert.Equal("iron_mace 1;iron_sword 5;iron_sword 3;", Cards(run));
             string filter = run.Do("click BackpackWeaponPage/filterBtn", "run 1", "show FilterPage/forWeaponType");
