@@ -364,6 +364,25 @@ public class GuildMemberTests
     }
 
     [Fact]
+    public void TwoDungeonTriesInARowEachFightTheZonesStageAtNoAP()
+    {
+        using (Run run = new Run())
+        {
+            Seat(run, "member");
+            Tab(run, "dungeonTab");
+            run.Do("click dungeonObj(Clone)", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6",
+                "call StageMode.OpenMenu", "call StageMode.Exit", "click okButton", "run 6");
+            string shown = run.Do("run 30", "click knightsGuildButton", "run 1", "click dungeonTab", "run 2",
+                "click dungeonObj(Clone)", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6", "show");
+            Assert.Contains("TurnBanner [UILabel \"Player turn\"]", shown);
+            Assert.DoesNotContain("MessageBox", shown);
+            Assert.Equal("{\"areaID\":3,\"stageID\":1,\"difficulty\":0,\"cost\":0,\"gold\":0,\"exp\":0,\"confirmed\":true,\"chest\":[]}", run.Holds("users.0.stageCache"));
+            Assert.Equal("\"30\"", run.Holds("users.0.AP"));
+            Assert.Equal("1", run.Holds("users.0.DP"));
+        }
+    }
+
+    [Fact]
     public void ManagingAMemberFollowsTheGuildJobOnTheClientAndTheServer()
     {
         using (Run run = new Run())

@@ -1,7 +1,8 @@
 // Stand-in for the game's server: a guild's dungeon (guildDungeons of its state: zones with their
 // boss's hp), the members' damage to it (dungeonDamage), its booty (booty: stock and the members
 // waiting for each; bootyLogs: who got what) and the players' knight teams for it. Entering a zone
-// takes one of the player's tries a day (DP, guildRules.dungeonTries to start with).
+// takes one of the player's tries a day (DP, guildRules.dungeonTries to start with) and notes the
+// zone's stage (GuildDungeon.json of the game's design tables) as the stage being played, at no AP.
 using System.Collections.Generic;
 using LitJson;
 
@@ -96,7 +97,7 @@ namespace GameServer
             return ArrayOf(stock).ToJson();
         }
 
-        /// <summary>Enters an open zone of the player's guild with a knight team that has units, for one try.</summary>
+        /// <summary>Enters an open zone of the player's guild with a knight team that has units, for one try: its stage is noted.</summary>
         [Call]
         string EnterDungeon(JsonData req)
         {
@@ -111,6 +112,13 @@ namespace GameServer
                 throw new Refused("TeamSizeCanNotBeZero");
             user["DP"] = Tries(user) - 1;
             user["dungeonUID"] = (string)zone["uuid"];
+            JsonData design = Row(Table("GuildDungeon.json"), "id", (int)zone["dungeonID"]), stage = Obj();
+            stage["areaID"] = (int)design["PVE_quest_id"];
+            stage["stageID"] = (int)design["PVE_stage_id"];
+            foreach (string key in new[] { "difficulty", "cost", "gold", "exp" }) stage[key] = 0;
+            stage["confirmed"] = false;
+            stage["chest"] = Arr();
+            user["stageCache"] = stage;
             return "ok";
         }
 
