@@ -147,6 +147,7 @@ public class UnitTests
             Assert.Contains("headSprite [UISprite \"2004\"]", run.Do("show EditTeamPage/teamGrid/Slot1"));
             Assert.Equal("{\"id\":2004,\"exp\":0,\"limit\":0,\"skill1\":0,\"skill2\":-1,\"skill3\":-1,\"weapon\":\"W010\"}", run.Holds("users.0.units.1"));
             Assert.Equal("[1000,2004,2002]", Team(run));
+            Assert.Equal("[1000,2004]", run.Holds("users.0.knightGVETeam.kt0"));
             Assert.Equal("4000", run.Holds("users.0.gold"));
             Assert.Equal("[{\"id\":1,\"num\":3},{\"id\":2,\"num\":9},{\"id\":4,\"num\":0},{\"id\":19,\"num\":5}]", run.Holds("users.0.items"));
             Assert.Contains("W010", run.Holds("users.0.equipments.2004"));

@@ -111,7 +111,7 @@ namespace GameServer
 
         /// <summary>
         /// Promotes the unit "unitId" to the unit its promotion names (level 1, no limit breaks), in its
-        /// place in the teams and with its weapons too. It needs all its limit breaks, and the promotion's items (one of each
+        /// place in the teams (the knight teams too) and with its weapons too. It needs all its limit breaks, and the promotion's items (one of each
         /// listed; of the break-through stones, item 17 for the first count and items 3 to 8 for the
         /// others) and currencies, which it takes.
         /// </summary>
@@ -140,8 +140,10 @@ namespace GameServer
             unit["id"] = promoted;
             unit["exp"] = 0;
             unit["limit"] = 0;
-            foreach (string t in user["team"].Keys)
-                for (int i = 0; i < user["team"][t].Count; i++) if ((int)user["team"][t][i] == id) user["team"][t][i] = promoted;
+            foreach (string teams in new[] { "team", "knightGVETeam" })
+                if (user.ContainsKey(teams))
+                    foreach (string t in user[teams].Keys)
+                        for (int i = 0; i < user[teams][t].Count; i++) if ((int)user[teams][t][i] == id) user[teams][t][i] = promoted;
             if (user["equipments"].ContainsKey(id.ToString()))
             {
                 user["equipments"][promoted.ToString()] = user["equipments"][id.ToString()];
