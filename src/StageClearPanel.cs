@@ -20,12 +20,12 @@ public class StageClearPanel : MonoBehaviour {
 	public UILabel TimeLabel;
 
 	/// <summary>
-	/// Every unit the player's side brought, fallen ones at 0.
+	/// Every unit of the player's own that the player's side brought (not a borrowed one), fallen ones at 0.
 	/// </summary>
 	public static List<RemainedHP> GetAllRemainedHPList() {
 		List<RemainedHP> list = new List<RemainedHP>();
 		foreach (Unit u in SceneController.GetInstance().FieldUnits) {
-			if (u != null && u.Team == 0) {
+			if (u != null && u.Team == 0 && !u.isBorrowed) {
 				RemainedHP r = new RemainedHP();
 				r.unitID = u.UnitID;
 				r.hp = Mathf.Max(0, (int)u.HP);

@@ -281,6 +281,24 @@ public class BattleTests
     }
 
     [Fact]
+    public void AWinWithABorrowedFriendGivesNoExperienceToThePlayersOwnUnitOfItsId()
+    {
+        using (Run run = new Run())
+        {
+            run.ToLobby();
+            run.Do("click questButton", "run 2", "click QuestSectionCard(Clone)", "run 1", "click 3-1", "run 2",
+                "click U0101", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6", "call BattleLogic.InitRTable 1 2000");
+            run.Do(HeroSlashesGoblin);
+            run.Do("click Grid_0_2", "click Grid_2_3", "run 3", "click Skill_0", "click Grid_3_3", "click Action_OK", "run 15");
+            run.Do("click Grid_0_3", "click Grid_1_1", "run 3", "click Skill_6", "click Grid_3_1", "click Action_OK", "run 15");
+            Assert.Contains("TitleLabel [UILabel \"Stage clear\"]", run.Do("show UIBattleResultScene"));
+            Assert.Equal("1860", run.Holds("users.0.units.0.exp"));
+            // The player's own Mage stayed home; the friend's Mage fought.
+            Assert.StartsWith("{\"id\":2003,\"exp\":0,", run.Holds("users.0.units.3"));
+        }
+    }
+
+    [Fact]
     public void AGuildDungeonZonesFightFieldsTheCommittedKnightTeam()
     {
         using (Run run = new Run())
