@@ -20,5 +20,6 @@ public class SkillBoard : MonoBehaviour {
 
 	public static void Close() {
 		instance.gameObject.SetActive(false);
+		TotalComboPanel.GetInstance().EndChain();
 	}
 }

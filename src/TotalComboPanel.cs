@@ -7,7 +7,6 @@ public class TotalComboPanel : MonoBehaviour {
 	private static TotalComboPanel instance;
 	public UILabel TotalLabel;
 	private int total;
-	private float shownAt;
 
 	void Awake() {
 		instance = this;
@@ -18,14 +17,17 @@ public class TotalComboPanel : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Adds a hit's damage; a chain more than 3 seconds after the last hit starts again.
+	/// Adds a hit's damage to the chain's total.
 	/// </summary>
 	public void UpdateCount(int damage) {
-		if (Time.time - shownAt > 3f) {
-			total = 0;
-		}
 		total += damage;
-		shownAt = Time.time;
 		TotalLabel.text = total.ToString();
+	}
+
+	/// <summary>
+	/// The chain is over (its action's skill board closes): the next hit starts a new total.
+	/// </summary>
+	public void EndChain() {
+		total = 0;
 	}
 }
