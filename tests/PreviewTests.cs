@@ -122,6 +122,21 @@ public class PreviewTests
     }
 
     [Fact]
+    public void AfterTheDownloadsTheEditorTakesItsUnitsAndAVillageAreaItsTilesFromTheBundles()
+    {
+        using (Run run = new Run(ownAssets: true))
+        {
+            run.ToLobby();
+            run.Do(OpenOldRoad);
+            run.Do(Select(2, 1));
+            Assert.Contains("4001(Clone)", run.Do("set StagePreviewMode.assertLabel 4001", "call Keyboard.Press E", "show TileRoot"));
+            run.Do("set StagePreviewMode.InputAreaId 12", "set StagePreviewMode.InputStageId 1", "call StagePreviewMode.ChangeStagePreview", "click YES");
+            Assert.Contains("t1_3_3", run.Do("click EditPanel/NewPanelPrefab/createButton", "run 3", "show TileRoot"));
+            Assert.Contains("Load Asset Bundle: Tiles_Village.sheenaAssetBundle", run.Log);
+        }
+    }
+
+    [Fact]
     public void RoadPiecesFollowTheRoadCellsBesideThemAtTheSameHeight()
     {
         using (Run run = Editor())
