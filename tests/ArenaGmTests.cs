@@ -39,7 +39,7 @@ public class ArenaGmTests
             Assert.Equal("80/100", Label(shown, "ourDefenceLabel"));
             Assert.Equal("Round Table", Label(shown, "enemyNameLabel"));
             Assert.Equal("20", Label(shown, "enemyScoreLabel"));
-            Assert.Equal("Enemies: 12", Label(shown, "enemyNumLabel"));
+            Assert.Equal("Enemies: 3", Label(shown, "enemyNumLabel"));
             // The arena's hour, from the server's first arena call (its clock runs on the game's time).
             Assert.Matches("^(01:00:00|00:59:5[89])$", Label(shown, "leftTimeLabel"));
             // Only the player's guild's chat; the log of both guilds, each line marked by its side.

@@ -10,6 +10,7 @@ public class GuildMemberTests
     {
         run.Server.State["users"][0]["guildID"] = "G0001";
         run.Server.State["users"][0]["guildJob"] = job;
+        run.Server.State["guilds"][0]["memberAmount"] = 4;
         if (job == "president")
         {
             run.Server.State["users"][1]["guildJob"] = "member";
@@ -86,7 +87,7 @@ public class GuildMemberTests
             shown = run.Do("click manageMsg/NoButton", "run 1", "show itemGrid");
             Assert.DoesNotContain("Kay", shown);
             Assert.Equal("\"\"", run.Holds("users.6.guildID"));
-            Assert.Equal("11", run.Holds("guilds.0.memberAmount"));
+            Assert.Equal("3", run.Holds("guilds.0.memberAmount"));
             shown = run.Do("click memberCardPrefab(Clone)002", "show manageMsg/YesButton", "click manageMsg/YesButton", "run 2", "show itemGrid");
             Assert.Contains("Label [UILabel \"Make member\"]", shown);
             Assert.Contains("nameLabel [UILabel \"Bedivere(Member)\"]", shown);
@@ -170,7 +171,7 @@ public class GuildMemberTests
             Assert.Contains("messageLabel [UILabel \"The player joined the guild.\"]", shown);
             Assert.DoesNotContain("applyCardPrefab(Clone)001", shown);
             Assert.Equal("\"G0001\"", run.Holds("users.7.guildID"));
-            Assert.Equal("13", run.Holds("guilds.0.memberAmount"));
+            Assert.Equal("5", run.Holds("guilds.0.memberAmount"));
             shown = run.Do("click okButton", "click applyCardPrefab(Clone)002/checkBox", "click declineButton", "run 1", "show");
             Assert.Contains("messageLabel [UILabel \"The request was refused.\"]", shown);
             Assert.DoesNotContain("applyCardPrefab(Clone)002", shown);

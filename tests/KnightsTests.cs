@@ -134,7 +134,7 @@ public class KnightsTests
             ToGuilds(run);
             string shown = run.Do("click listViewButton", "run 1", "show itemGrid");
             Assert.Contains("nameLabel [UILabel \"Round Table\"]", shown);
-            Assert.Contains("infoLabel [UILabel \"Leader：Percival\\nMembers：5/20\\nAim：Leisure\\nJoining：By request\"]", shown);
+            Assert.Contains("infoLabel [UILabel \"Leader：Percival\\nMembers：1/20\\nAim：Leisure\\nJoining：By request\"]", shown);
             Assert.Contains("commentLabel [UILabel \"Not hiring.\"]\n    applyButton [UIButton disabled, Collider]\n    applyLabel [UILabel \"Not hiring\"]", shown);
             shown = run.Do("click searchButton", "call GuildSearchPage.ChangeJoin Review", "call GuildSearchPage.ChangeDirection Leisure",
                 "show guildSearchPage/joinLabel", "click YesButton", "run 1", "show itemGrid");
@@ -185,7 +185,7 @@ public class KnightsTests
             // Round Table is open to all: the player joins and the frame shows the player's guild.
             shown = run.Do("click okButton", "click knightInfoPrefab(Clone)1/applyButton", "click YesButton", "run 2", "show");
             Assert.Contains("messageLabel [UILabel \"You joined the guild.\"]", shown);
-            Assert.Contains("memberLabel [UILabel \"Members：13/20\"]", shown);
+            Assert.Contains("memberLabel [UILabel \"Members：4/20\"]", shown);
             Assert.DoesNotContain("KnightsListViewPage", shown);
             Assert.Equal("\"G0001\"", run.Holds("users.0.guildID"));
             Assert.Equal("\"member\"", run.Holds("users.0.guildJob"));
@@ -202,7 +202,7 @@ public class KnightsTests
             string shown = run.Do("click listViewButton", "run 1", "click knightInfoPrefab(Clone)2/applyButton", "click YesButton", "run 1", "show MessageBox");
             Assert.Contains("messageLabel [UILabel \"That guild is full.\"]", shown);
             Assert.DoesNotContain("U0001", run.Holds("guildRequests"));
-            Assert.Equal("20", run.Holds("guilds.1.memberAmount"));
+            Assert.Equal("1", run.Holds("guilds.1.memberAmount"));
         }
     }
 
