@@ -84,10 +84,14 @@ public class QuestTests
     {
         using (Run run = new Run())
         {
+            // Prologue: its one level cleared (questComplete 0: [1, 1]). Old Ruins: four levels of
+            // twelve cleared, its six stages passed (2: [4, 1, 1, 1, 1] and two more; the device has
+            // asked for feedback at 2-6 already).
+            run.Server.State["users"][0]["questComplete"]["2"].Add(1);
+            run.Server.State["users"][0]["questComplete"]["2"].Add(1);
+            run.Do("call ClientFlag.Set QuestPass 1");
             run.ToLobby();
             run.Do(ToQuests);
-            // Prologue: its one level cleared (questComplete 0: [1, 1]). Old Ruins: four levels of
-            // eight cleared, its four stages passed (2: [4, 1, 1, 1, 1]).
             run.Do("click completeBtn", "run 1");
             Assert.Equal("Border Village,Old Ruins", Chapters(run, "QuestMAINPage"));
             Assert.Contains("completeCheckSprite [UISprite]", run.Do("show QuestMAINPage"));
@@ -225,7 +229,7 @@ public class QuestTests
             // Back in the lobby, the quest pages closed: Border Village cleared opens Dark Forest.
             shown = run.Do("call StageClearPanel.OnClickOK", "run 3", "show");
             Assert.DoesNotContain("QuestPanel", shown);
-            Assert.Equal("{\"0\":1,\"2\":4,\"3\":1}", run.Holds("users.0.questProgress"));
+            Assert.Equal("{\"0\":1,\"2\":6,\"3\":1}", run.Holds("users.0.questProgress"));
             run.Do(ToQuests);
             Assert.Equal("Dark Forest,Border Village,Old Ruins,Prologue", Chapters(run, "QuestMAINPage"));
             Assert.Contains("3-1 [UILabel \"3-1\", UIEventListener]\n      passedSprite", run.Do("click QuestSectionCard(Clone)#2", "run 1", "show QuestStagePage"));
