@@ -112,13 +112,8 @@ namespace GameServer
                 throw new Refused("TeamSizeCanNotBeZero");
             user["DP"] = Tries(user) - 1;
             user["dungeonUID"] = (string)zone["uuid"];
-            JsonData design = Row(Table("GuildDungeon.json"), "id", (int)zone["dungeonID"]), stage = Obj();
-            stage["areaID"] = (int)design["PVE_quest_id"];
-            stage["stageID"] = (int)design["PVE_stage_id"];
-            foreach (string key in new[] { "difficulty", "cost", "gold", "exp" }) stage[key] = 0;
-            stage["confirmed"] = false;
-            stage["chest"] = Arr();
-            user["stageCache"] = stage;
+            JsonData design = Row(Table("GuildDungeon.json"), "id", (int)zone["dungeonID"]);
+            NoteStage(user, (int)design["PVE_quest_id"], (int)design["PVE_stage_id"], 0, 0, 0, 0);
             return "ok";
         }
 

@@ -23,23 +23,30 @@ namespace GameServer
             int index = Int(req, "stageID"), diff = Int(req, "difficulty");
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", "StaticData", "QuestData", area + ".txt");
             JsonData quests = File.Exists(file) ? JsonMapper.ToObject(File.ReadAllText(file)) : Arr();
-            JsonData quest = null, stage = Obj();
+            JsonData quest = null;
             foreach (JsonData q in quests) if (q.ContainsKey("id") && Int(q, "id") == index) quest = q;
             if (quest == null) throw new Refused("error_NoStage");
             JsonData progress = user["questProgress"];
             if (index > (progress.ContainsKey(area) ? Int(progress, area) : 0) + 1) return "error_StageLocked";
             int cost = quest.ContainsKey("cost") ? Int(quest, "cost") : 0;
             if (int.Parse((string)user["AP"]) < cost) return "error_NotEnoughAP";
-            stage["areaID"] = int.Parse(area);
+            return Json(NoteStage(user, int.Parse(area), index, diff, cost, AtDifficulty(quest, "rewardGolds", diff), AtDifficulty(quest, "exps", diff)));
+        }
+
+        /// <summary>Notes the stage as the one the player plays (stageCache), not yet confirmed.</summary>
+        static JsonData NoteStage(JsonData user, int area, int index, int diff, int cost, int gold, int exp)
+        {
+            JsonData stage = Obj();
+            stage["areaID"] = area;
             stage["stageID"] = index;
             stage["difficulty"] = diff;
             stage["cost"] = cost;
-            stage["gold"] = AtDifficulty(quest, "rewardGolds", diff);
-            stage["exp"] = AtDifficulty(quest, "exps", diff);
+            stage["gold"] = gold;
+            stage["exp"] = exp;
             stage["confirmed"] = false;
             stage["chest"] = Arr();
             user["stageCache"] = stage;
-            return Json(stage);
+            return stage;
         }
 
         static int AtDifficulty(JsonData quest, string key, int diff)
