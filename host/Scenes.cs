@@ -316,10 +316,11 @@ public static class Scenes
 
     /// <summary>
     /// The backpack: its tab page ("/backpackpage/", with the back button) and one BackpackPage a
-    /// tab (skills, items, weapons), each with its sort and filter buttons, its cards (a skill or
-    /// item card's click chooses it, a weapon card's opens its detail) and, for the recycling
-    /// grids, the grid inside its scroll view with a scroll bar. The right page's "backpack"
-    /// content holds the chosen skill's or item's labels, the AP card and the use button.
+    /// tab (skills, items, weapons), each with its sort and filter buttons (the items' open
+    /// nothing), its cards (a skill or item card's click chooses it, a weapon card's opens its
+    /// detail) and, for the recycling grids, the grid inside its scroll view with a scroll bar. The
+    /// right page's "backpack" content holds the chosen skill's or item's labels, the AP card and the
+    /// use button.
     /// </summary>
     static void Backpack(GameObject root, SwitchContentPage right)
     {
@@ -327,7 +328,7 @@ public static class Scenes
         tabs.tabURLs = new[] { "/backpackskillpage/", "/backpackitempage/", "/backpackweaponpage/" };
         BackButton(tabs);
         string[][] kinds = { new[] { "BackpackSkillPage", "/backpackskillpage/", "skills", "skill" },
-            new[] { "BackpackItemPage", "/backpackitempage/", "skills", "skill" },
+            new[] { "BackpackItemPage", "/backpackitempage/", null, null },
             new[] { "BackpackWeaponPage", "/backpackweaponpage/", "weapons", "weapon" } };
         for (int k = 0; k < kinds.Length; k++)
         {
@@ -341,8 +342,9 @@ public static class Scenes
             page.RootTabPage = tabs;
             page.RightPage = right;
             page.GoBackBtn = tabs.GetComponentInChildren<ButtonController>(true);
-            page.sortBtn.goURL = BaseLobbyMode.sortingPageURL + "/" + kind[2];
-            page.filterBtn.goURL = BaseLobbyMode.filterPageURL + "/" + kind[3];
+            // The items page has no sorting or filter: its buttons name no such page, so a click does nothing.
+            page.sortBtn.goURL = kind[2] == null ? "" : BaseLobbyMode.sortingPageURL + "/" + kind[2];
+            page.filterBtn.goURL = kind[3] == null ? "" : BaseLobbyMode.filterPageURL + "/" + kind[3];
             page.sortBtn.location = page.filterBtn.location = null;
             On(page.sortBtn.gameObject, page, "Sorting");
             On(page.filterBtn.gameObject, page, k == 2 ? "FilterWeapon" : "FilterSkill");
@@ -502,8 +504,9 @@ public static class Scenes
     /// <summary>
     /// A member's guild pages: the group page (members, requests to join, chat board), the buildings
     /// and the dungeon, shown by the frame's tab bar (infoTab, groupTab, buildTab, dungeonTab), each
-    /// tab closing the other tabs' pages (and the frame's back button all of them); the cards' and
-    /// pages' buttons wired to their handlers as the prefabs have them.
+    /// tab closing the other tabs' pages (and the frame's back button all of them) and making its own
+    /// the frame's ActiveTab, which closes with the frame; the cards' and pages' buttons wired to their
+    /// handlers as the prefabs have them.
     /// </summary>
     static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info, HomePage home)
     {
@@ -517,6 +520,8 @@ public static class Scenes
             UIButton button = Child<UIButton>(tab.tabBar.transform, tabs[System.Array.IndexOf(pages, page)]);
             foreach (UIFramePage other in pages) if (other != page) Closer(button.gameObject, other);
             Go(button.gameObject, null, page.URL);
+            UIFramePage shown = page;
+            button.onClick.Add(new EventDelegate(delegate { tab.ActiveTab = shown; }));
         }
         foreach (UIFramePage other in pages) if (other != info) Closer(tab.backButton.gameObject, other);
 

@@ -184,7 +184,13 @@ public class BaseLobbyMode : MonoBehaviour {
 
 	// ---- pages -------------------------------------------------------------------------------
 
+	/// <summary>
+	/// Leaves the pages open (a guild frame and its tab, a shop) for the home page.
+	/// </summary>
 	public void GoHomePage() {
+		foreach (UIFramePage page in GetComponentsInChildren<UIFramePage>()) {
+			UIFrameManager.CloseURL(page.URL);
+		}
 		UIFrameManager.GoURL(homePageURL);
 	}
 

@@ -123,6 +123,12 @@ public class GuildMemberTests
                 Assert.Contains("nameLabel [UILabel \"Gareth(Member)\"]", shown);
                 Assert.DoesNotContain("Kay", shown);
                 Assert.Equal("\"\"", run.Holds("users.6.guildID"));
+                // His treasury gives its gift once, as a member's does.
+                run.Do("click buildTab", "run 2");
+                run.ClickThrough();
+                run.Do("click 00000501/donateButton", "run 1", "click getItemPanel", "run 0.1", "click getItemPanel", "run 3");
+                Assert.Equal("[{\"id\":1,\"num\":1}]", run.Holds("users.1.items"));
+                Assert.Contains("The gift is not ready yet.", run.Do("click 00000501/donateButton", "run 1", "show MessageBox"));
             }
         }
         finally { Directory.Delete(dir, true); }
@@ -373,8 +379,10 @@ public class GuildMemberTests
             Tab(run, "dungeonTab");
             run.Do("click dungeonObj(Clone)", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6",
                 "call StageMode.OpenMenu", "call StageMode.Exit", "click okButton", "run 6");
-            string shown = run.Do("run 30", "click knightsGuildButton", "run 1", "click dungeonTab", "run 2",
-                "click dungeonObj(Clone)", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6", "show");
+            // The fight closed the guild frame and its tab: the zones are listed once again.
+            string shown = run.Do("run 30", "click knightsGuildButton", "run 1", "click dungeonTab", "run 2", "show KnightDungeonPage");
+            Assert.Equal(2, shown.Split("dungeonObj(Clone)").Length - 1);
+            shown = run.Do("click dungeonObj(Clone)", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6", "show");
             Assert.Contains("TurnBanner [UILabel \"Player turn\"]", shown);
             Assert.DoesNotContain("MessageBox", shown);
             Assert.Equal("{\"areaID\":3,\"stageID\":1,\"difficulty\":0,\"cost\":0,\"gold\":0,\"exp\":0,\"confirmed\":true,\"chest\":[]}", run.Holds("users.0.stageCache"));

@@ -49,6 +49,11 @@ public class WeaponTests
             Assert.Contains("NameLabel [UILabel \"AP Potion\"]", items);
             Assert.Contains("NameLabel [UILabel \"Iron Ore\"]", items);
             Assert.Contains("backpackNameLabel [UILabel \"AP Potion\"]", run.Do("show SwitchContentPage"));
+            // The items have no sorting nor filter: their buttons open nothing.
+            string none = run.Do("click BackpackItemPage/sortBtn", "click BackpackItemPage/filterBtn", "run 1", "show");
+            Assert.DoesNotContain("Exception", none);
+            Assert.DoesNotContain("FilterPage [", none);
+            Assert.DoesNotContain("SortingPage [", none);
         }
     }
 
