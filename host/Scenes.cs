@@ -504,9 +504,8 @@ public static class Scenes
     /// <summary>
     /// A member's guild pages: the group page (members, requests to join, chat board), the buildings
     /// and the dungeon, shown by the frame's tab bar (infoTab, groupTab, buildTab, dungeonTab), each
-    /// tab closing the other tabs' pages (and the frame's back button all of them) and making its own
-    /// the frame's ActiveTab, which closes with the frame; the cards' and pages' buttons wired to their
-    /// handlers as the prefabs have them.
+    /// tab closing the other tabs' pages (and the frame's back button all of them); the cards' and
+    /// pages' buttons wired to their handlers as the prefabs have them.
     /// </summary>
     static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info, HomePage home)
     {
@@ -520,8 +519,6 @@ public static class Scenes
             UIButton button = Child<UIButton>(tab.tabBar.transform, tabs[System.Array.IndexOf(pages, page)]);
             foreach (UIFramePage other in pages) if (other != page) Closer(button.gameObject, other);
             Go(button.gameObject, null, page.URL);
-            UIFramePage shown = page;
-            button.onClick.Add(new EventDelegate(delegate { tab.ActiveTab = shown; }));
         }
         foreach (UIFramePage other in pages) if (other != info) Closer(tab.backButton.gameObject, other);
 
