@@ -504,7 +504,8 @@ public static class Scenes
     /// <summary>
     /// A member's guild pages: the group page (members, requests to join, chat board), the buildings
     /// and the dungeon, shown by the frame's tab bar (infoTab, groupTab, buildTab, dungeonTab), each
-    /// tab closing the other tabs' pages (and the frame's back button all of them); the cards' and
+    /// tab closing the other tabs' pages and its own, which it opens again (and the frame's back
+    /// button all of them); the cards' and
     /// pages' buttons wired to their handlers as the prefabs have them.
     /// </summary>
     static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info, HomePage home)
@@ -518,7 +519,7 @@ public static class Scenes
         {
             UIButton button = Child<UIButton>(tab.tabBar.transform, tabs[System.Array.IndexOf(pages, page)]);
             foreach (UIFramePage other in pages) if (other != page) Closer(button.gameObject, other);
-            Go(button.gameObject, null, page.URL);
+            Go(button.gameObject, page, page.URL);
         }
         foreach (UIFramePage other in pages) if (other != info) Closer(tab.backButton.gameObject, other);
 
@@ -565,7 +566,8 @@ public static class Scenes
     /// buttons (rankButton, rewardButton, recordButton, infoButton, each part's closeButton; on the
     /// team list teamBackButton, questInfoButton, goButton and the team tabs tabA to tabC, each
     /// choosing its team on the SecondTabSwitcher and showing it), and the team list's six cards,
-    /// each a place of the team that a click fills from the unit list ("/selectknightlist/"); the
+    /// each a place of the team that a click fills from the unit list ("/selectknightlist/", opened
+    /// over the page, whose zones stay behind it); the
     /// knight team's stage preview (BaseLobbyMode.questKnightInfoPageURL) with its six cards.
     /// </summary>
     static void Dungeon(GameObject root, KnightDungeonPage dungeon, HomePage home)
@@ -614,7 +616,7 @@ public static class Scenes
         {
             UnitsCard card = Child<UnitsCard>(team, "teammate" + i);
             On(card.gameObject, dungeon, "SelectTeammate", new EventDelegate.Parameter(card, null));
-            Go(card.gameObject, dungeon, select.URL);
+            Go(card.gameObject, null, select.URL);
             team.teammateCards.Add(card);
         }
 

@@ -512,14 +512,15 @@ public class ClientData {
 	}
 
 	/// <summary>
-	/// The player's own data for the player's UID, else that player's data as last fetched, or null.
+	/// That player's data as last fetched (the player's own too, as a list fetched it), else the
+	/// player's own data for the player's UID, or null.
 	/// </summary>
 	public UserDataObject GetUserDataWithUID(string uid) {
-		if (UserData != null && UserData.UID == uid) {
-			return UserData;
-		}
 		UserDataObject u;
-		return uid != null && userDataCache.TryGetValue(uid, out u) ? u : null;
+		if (uid != null && userDataCache.TryGetValue(uid, out u)) {
+			return u;
+		}
+		return UserData != null && UserData.UID == uid ? UserData : null;
 	}
 
 	/// <summary>

@@ -147,6 +147,8 @@ public class GuildMemberTests
                 "call KnightsMemberListPage.SubmitMsgLabel memberCardPrefab(Clone)003", "run 1", "show memberCardPrefab(Clone)003");
             Assert.Contains("msgLabel [UILabel \"Round and round.\"]", shown);
             Assert.Equal("\"Round and round.\"", run.Holds("users.0.selfIntro"));
+            // Shown again within the frame's 30 s, the list's fetch brings it to the own card.
+            Assert.Contains("msgLabel [UILabel \"Round and round.\"]", run.Do("click chatRoomTab", "run 1", "click memberListTab", "run 2", "show memberCardPrefab(Clone)003"));
             shown = run.Do("click memberCardPrefab(Clone)004/addFriendButton", "show InputMsg");
             Assert.Contains("titleLabel [UILabel \"Befriend Kay(Member) (Lv.10)?\"]", shown);
             shown = run.Do("set MessagePage.InputBox \"Cook for me?\"", "click YesButton", "run 1", "show MessageBox");
@@ -335,6 +337,10 @@ public class GuildMemberTests
             Assert.Contains("teammate1 [UnitsCard, UIButton, ButtonController]\n      headSprite [UISprite \"2001\"]", shown);
             shown = run.Do("click teammate2", "run 1", "click unit003", "run 2", "show teamListPage");
             Assert.Contains("teammate2 [UnitsCard, UIButton, ButtonController]\n    headSprite [UISprite \"2003\"]", shown);
+            // The unit list opened over the page: the team list's back shows its zones, one is picked again.
+            shown = run.Do("click teamBackButton", "run 1", "show KnightDungeonPage/InfoGrid");
+            Assert.Equal(2, shown.Split("dungeonObj(Clone)").Length - 1);
+            run.Do("click dungeonObj(Clone)");
             // The stage's preview, with the team.
             shown = run.Do("click questInfoButton", "run 0.5", "show QuestKnightInfoPage");
             Assert.Contains("Turnlabel [UILabel \"8\"]", shown);
@@ -355,6 +361,8 @@ public class GuildMemberTests
         {
             Seat(run, "member");
             Tab(run, "dungeonTab");
+            // The tab clicked again while shown lists its zones once.
+            Assert.Equal(2, run.Do("click dungeonTab", "run 2", "click dungeonTab", "run 2", "show KnightDungeonPage/InfoGrid").Split("dungeonObj(Clone)").Length - 1);
             // The extra zone is closed: picking it does nothing.
             Assert.DoesNotContain("teamListPage", run.Do("call UIKnightDungeonZoneInfo#2.OnClick", "show KnightDungeonPage"));
             // The second knight team has no units.

@@ -137,6 +137,23 @@ public class PreviewTests
     }
 
     [Fact]
+    public void AfterTheDownloadsACampaignStageTakesItsGrassTilesAndItsEditsAreWrittenBack()
+    {
+        using (Run run = new Run(ownAssets: true))
+        {
+            run.ToLobby();
+            string shown = run.Do("set QuestPassData.AreaID 3", "set QuestPassData.StageID 1", "load StagePreview", "run 3", "show TileRoot");
+            Assert.Contains("t2_2_4", shown);
+            Assert.Contains("Goblin_3", shown);
+            Assert.DoesNotContain("Exception", run.Log);
+            run.Do(Select(1, 0));
+            run.Do("call Keyboard.Press U", "set StagePreviewMode.assertLabel 4002", "call Keyboard.Press E", "call StagePreviewMode.output", "call StagePreviewMode.ChangeStagePreview", "run 3");
+            Assert.Contains("t2_1_0", run.Do("show TileRoot"));
+            Assert.Contains("\"enemys\":[{\"id\":4002,\"x\":1,\"y\":0,", run.Do("call QuestPreviewObject.ForceLoadQuests 3"));
+        }
+    }
+
+    [Fact]
     public void RoadPiecesFollowTheRoadCellsBesideThemAtTheSameHeight()
     {
         using (Run run = Editor())
