@@ -505,8 +505,8 @@ public static class Scenes
     /// A member's guild pages: the group page (members, requests to join, chat board), the buildings
     /// and the dungeon, shown by the frame's tab bar (infoTab, groupTab, buildTab, dungeonTab), each
     /// tab closing the other tabs' pages and its own, which it opens again (and the frame's back
-    /// button all of them); the cards' and
-    /// pages' buttons wired to their handlers as the prefabs have them.
+    /// button all of them); the cards' and pages' buttons wired to their handlers as the prefabs
+    /// have them.
     /// </summary>
     static void Members(GameObject root, KnightsTabPage tab, KnightsInfoPage info, HomePage home)
     {
@@ -567,8 +567,8 @@ public static class Scenes
     /// team list teamBackButton, questInfoButton, goButton and the team tabs tabA to tabC, each
     /// choosing its team on the SecondTabSwitcher and showing it), and the team list's six cards,
     /// each a place of the team that a click fills from the unit list ("/selectknightlist/", opened
-    /// over the page, whose zones stay behind it); the
-    /// knight team's stage preview (BaseLobbyMode.questKnightInfoPageURL) with its six cards.
+    /// over the page, whose zones stay behind it); the knight team's stage preview
+    /// (BaseLobbyMode.questKnightInfoPageURL) with its six cards.
     /// </summary>
     static void Dungeon(GameObject root, KnightDungeonPage dungeon, HomePage home)
     {

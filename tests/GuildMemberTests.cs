@@ -40,6 +40,12 @@ public class GuildMemberTests
         }
     }
 
+    /// <summary>How many zone cards the dungeon page shows.</summary>
+    static int Zones(string shown)
+    {
+        return shown.Split("dungeonObj(Clone)").Length - 1;
+    }
+
     /// <summary>JSON as the run's server holds it (its own LitJson).</summary>
     static dynamic Json(Run run, string json)
     {
@@ -339,7 +345,7 @@ public class GuildMemberTests
             Assert.Contains("teammate2 [UnitsCard, UIButton, ButtonController]\n    headSprite [UISprite \"2003\"]", shown);
             // The unit list opened over the page: the team list's back shows its zones, one is picked again.
             shown = run.Do("click teamBackButton", "run 1", "show KnightDungeonPage/InfoGrid");
-            Assert.Equal(2, shown.Split("dungeonObj(Clone)").Length - 1);
+            Assert.Equal(2, Zones(shown));
             run.Do("click dungeonObj(Clone)");
             // The stage's preview, with the team.
             shown = run.Do("click questInfoButton", "run 0.5", "show QuestKnightInfoPage");
@@ -362,7 +368,7 @@ public class GuildMemberTests
             Seat(run, "member");
             Tab(run, "dungeonTab");
             // The tab clicked again while shown lists its zones once.
-            Assert.Equal(2, run.Do("click dungeonTab", "run 2", "click dungeonTab", "run 2", "show KnightDungeonPage/InfoGrid").Split("dungeonObj(Clone)").Length - 1);
+            Assert.Equal(2, Zones(run.Do("click dungeonTab", "run 2", "click dungeonTab", "run 2", "show KnightDungeonPage/InfoGrid")));
             // The extra zone is closed: picking it does nothing.
             Assert.DoesNotContain("teamListPage", run.Do("call UIKnightDungeonZoneInfo#2.OnClick", "show KnightDungeonPage"));
             // The second knight team has no units.
@@ -389,7 +395,7 @@ public class GuildMemberTests
                 "call StageMode.OpenMenu", "call StageMode.Exit", "click okButton", "run 6");
             // The fight closed the guild frame and its tab: the zones are listed once again.
             string shown = run.Do("run 30", "click knightsGuildButton", "run 1", "click dungeonTab", "run 2", "show KnightDungeonPage");
-            Assert.Equal(2, shown.Split("dungeonObj(Clone)").Length - 1);
+            Assert.Equal(2, Zones(shown));
             shown = run.Do("click dungeonObj(Clone)", "click goButton", "run 5", "call StageMode.ComicClicked", "run 6", "show");
             Assert.Contains("TurnBanner [UILabel \"Player turn\"]", shown);
             Assert.DoesNotContain("MessageBox", shown);
