@@ -273,7 +273,7 @@ public class AI
                     // Lanes: center first, then each side pair outward
                     List<int> lanes = new List<int>();
                     lanes.Add(0);
-                    for (int w = 1; w < width; w++)
+                    for (int w = 1; w <= (width - 1) / 2; w++)
                     {
                         lanes.Add(w);
                         lanes.Add(-w);
@@ -437,6 +437,8 @@ public class AI
         // Use Temp int to get tiles, otherwise modifying the same list will cause out of index
         int tempMoveIdx    = -1;
         int tempMoveIdxByComboScore    = -1;
+        int bestSkillIdxByComboScore   = -1;
+        Point bestSkillTargetPosByComboScore = new Point();
 
         // find best target
         int bestSkillIdx   = -1;
@@ -666,22 +668,24 @@ public class AI
                 minComboScore = numEscapeCombo;
                     
                 tempMoveIdxByComboScore = i;
-                // Both groups write the same skill fields, so the skill recorded is whichever
-                // group updated last, not necessarily the one matching the chosen tile.
-                bestSkillIdx = bestSkill;
-                bestSkillTargetPos = bestSkillTarget;
+                // Each group keeps its own skill fields, so the skill recorded matches the
+                // chosen tile.
+                bestSkillIdxByComboScore = bestSkill;
+                bestSkillTargetPosByComboScore = bestSkillTarget;
             }
         }
 
-        // The index test is > 0, not >= 0. A best tile at index 0 falls through to the next
-        // branch. The fallback also needs at least one reachable tile.
-        if (tempMoveIdx > 0)
+        // The preferred group is used when it has a tile, then the fallback group. The fallback
+        // also needs at least one reachable tile.
+        if (tempMoveIdx >= 0)
         {
             currentNote.moveTo = tempAvailableTiles[tempMoveIdx].pos;
         }
-        else if (tempMoveIdxByComboScore > 0)
+        else if (tempMoveIdxByComboScore >= 0)
         {
             currentNote.moveTo = tempAvailableTiles[tempMoveIdxByComboScore].pos;
+            bestSkillIdx = bestSkillIdxByComboScore;
+            bestSkillTargetPos = bestSkillTargetPosByComboScore;
         }
         else
         {
