@@ -134,11 +134,11 @@ public class ActionCutscene
                         totalDamages[i] += new_info.Damage;
                     }
 
-                    // Records the slot the next info will take. The assault step is driven from it
+                    // Records the target index of this info. The assault step is driven from it
                     // when the skill moves its user.
                     if (skill.SelfMove > 0)
                     {
-                        assultIndex = infos.Count;
+                        assultIndex = i;
                     }
 
                     infos.Add(new_info);
@@ -1080,7 +1080,7 @@ public class ActionCutscene
                 handledUnits.Add(u);
             }
 
-            if (gameState.CurrentSkill.skill.IDName.Contains("Leadlike_"))
+            if (u != null && gameState.CurrentSkill.skill.IDName.Contains("Leadlike_"))
             {
                 u.BeingLead();
             }
