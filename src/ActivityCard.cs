@@ -37,9 +37,13 @@ public class ActivityCard : MonoBehaviour
     public void Setup(ActivityInfo info)
     {
         bannerData = info;
-        // A null info leaves the flags and label from the previous Setup in place.
+        // A null info turns off the web-view route and leaves the other flag and label from the
+        // previous Setup in place.
         if (info == null)
+        {
+            useMore = false;
             return;
+        }
         
 		useMore		= false;
 		useBanner	= false;
