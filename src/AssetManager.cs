@@ -817,9 +817,14 @@ public class AssetManager {
             int limitcount = giftPanel.limitCount[unitID];
             for (int i = 0; i < limitcount; i++) {
                 // The gift event number counts down from limit+1, one per limit step received. For
-                // example, limit 5 and count 2 give _g6 and _g5. GetUnit returning null throws
-                // here, unlike the overload below.
-                filePaths.Add(unitID + "_g" + (ClientData.instance.GetUnit(unitID).limit - i + 1));
+                // example, limit 5 and count 2 give _g6 and _g5. Ids that are not owned units are
+                // skipped, as in the overload below.
+                UnitObject uo = ClientData.instance.GetUnit(unitID);
+                if (uo != null) {
+                    filePaths.Add(unitID + "_g" + (uo.limit - i + 1));
+                } else {
+                    Debug.Log("Weapon in Giftbox");
+                }
             }
         }
         for (int i = 0; i < filePaths.Count; i++) {
@@ -1492,12 +1497,15 @@ public class AssetManager {
 	}
 
     /// <summary>
-    /// Only paths under "BGM/" map to a bundle, with slashes turned into underscores. For example,
-    /// "BGM/Foo/bar" becomes "BGM_Foo_bar.sheenaAssetBundle".
+    /// Only paths under "BGM/" map to a bundle. "BGM/x" becomes "BGM_x.sheenaAssetBundle", and
+    /// deeper paths use the set bundle, so "BGM/Foo/bar" becomes "BGMS_Foo.sheenaAssetBundle".
     /// </summary>
     private string GetBGMBundleName(string path = null) {
         if (string.IsNullOrEmpty(path)) { return string.Empty; }
         if (path.StartsWith("BGM/") == false) { return string.Empty; }
+
+        string[] directoryName = path.Split(new char[] { '/', '\\' }, System.StringSplitOptions.RemoveEmptyEntries);
+        if (directoryName.Length > 2) { return "BGMS_" + directoryName[1] + ".sheenaAssetBundle"; }
 
         path = path.Replace('/', '_');
         path = path + ".sheenaAssetBundle";
