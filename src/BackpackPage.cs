@@ -626,7 +626,7 @@ public class BackpackPage : UIFramePage
             StuffsCard s;
             GameObject obj = null;
             //40個しか作らない。最初の場合は作る
-            if (weaponCards.Count < 40 && weaponCards.Count <= allcount)
+            if (i >= weaponCards.Count && weaponCards.Count < 40)
             {
                 obj = Instantiate(this.scPrefab) as GameObject;
                 s = obj.GetComponent<StuffsCard>();
@@ -787,7 +787,7 @@ public class BackpackPage : UIFramePage
         {
             GameObject obj = null;
             //40個しか作らない。最初の場合は作る
-            if (weaponCards.Count < 40 && weaponCards.Count <= allcount)
+            if (i >= weaponCards.Count && weaponCards.Count < 40)
             {
                 WeaponObject weaponObj = weapons[i];
                 obj = Instantiate(this.scPrefab) as GameObject;
