@@ -25,6 +25,7 @@ public class CutsceneAction : MonoBehaviour
     public bool IsFinished = false;
     public bool IsNoWeapon = false;
     public Animation Actor;
+    private Animation loweredActor;
 
     /// <summary>
     /// Deactivates the object at once. Destroy takes effect only at the end of the frame, so
@@ -222,6 +223,12 @@ public class CutsceneAction : MonoBehaviour
     {
         GameObject go = (GameObject)GameObject.Instantiate(g);
         go.GetComponent<Unit>().enabled = false;
+        if (loweredActor != null && loweredActor == Actor)
+        {
+            Vector3 lowered = Actor.transform.localPosition;
+            Actor.transform.localPosition = new Vector3(lowered.x, lowered.y + 0.3f, lowered.z);
+            loweredActor = null;
+        }
         go.transform.position = Actor.transform.position;
         go.transform.rotation = Actor.transform.rotation;
         go.transform.localScale = Actor.transform.localScale;
@@ -286,10 +293,11 @@ public class CutsceneAction : MonoBehaviour
             // A Horse under the actor lowers it by 0.3 in local space.
             Horse horse = Actor.transform.gameObject.GetComponentInChildren<Horse>();
 
-            if (horse != null)
+            if (horse != null && loweredActor != Actor)
             {
                 Vector3 position = Actor.transform.localPosition;
                 Actor.transform.localPosition = new Vector3(position.x, position.y - 0.3f, position.z);
+                loweredActor = Actor;
             }
 
             Actor.gameObject.AddComponent<FakeUnit>();
