@@ -246,35 +246,53 @@ public class EventEditor : MonoBehaviour{
 		}
 	}
 	
+	private static string escapeJson(string s) {
+		StringBuilder sb = new StringBuilder();
+		foreach (char c in s) {
+			switch (c) {
+				case '"': sb.Append("\\\""); break;
+				case '\\': sb.Append("\\\\"); break;
+				case '\n': sb.Append("\\n"); break;
+				case '\r': sb.Append("\\r"); break;
+				case '\t': sb.Append("\\t"); break;
+				default:
+					if (c < ' ') sb.Append("\\u" + ((int)c).ToString("x4"));
+					else sb.Append(c);
+					break;
+			}
+		}
+		return sb.ToString();
+	}
+
 	/// <summary>
 	/// Builds the JSON array by hand and writes only non-empty fields (faceID only when it is not
-	/// -1). Values are not escaped, so a quote or backslash in a message gives an invalid file.
+	/// -1). String values are escaped so quotes, backslashes and line breaks stay valid JSON.
 	/// </summary>
 	public string getDialogStr() {
 		string str = "[\n";
 		foreach (EventNode node in dialogArr) {
 			str += "{\n";
 			if (node.name != null && node.name != string.Empty)
-				str += "\"name\"" + ":" + "\"" + node.name + "\"" + ",\n";
+				str += "\"name\"" + ":" + "\"" + escapeJson(node.name) + "\"" + ",\n";
 			if (node.message != null && node.message != string.Empty)
-				str += "\"message\"" + ":" + "\"" + node.message + "\"" + ",\n";
+				str += "\"message\"" + ":" + "\"" + escapeJson(node.message) + "\"" + ",\n";
 			if (node.faceID != -1)
 				str += "\"faceID\"" + ":" + (node.faceID) + ",\n";
 			if (node.command != null && node.command != string.Empty)
-				str += "\"command\"" + ":" + "\"" + node.command + "\"" + ",\n";
+				str += "\"command\"" + ":" + "\"" + escapeJson(node.command) + "\"" + ",\n";
 			if (node.param != null && node.param != string.Empty)
-				str += "\"param\"" + ":" + "\"" + node.param + "\"" + ",\n";
+				str += "\"param\"" + ":" + "\"" + escapeJson(node.param) + "\"" + ",\n";
 
 			if (node.music != null && node.music != string.Empty)
-				str += "\"music\"" + ":" + "\"" + node.music + "\"" + ",\n";
+				str += "\"music\"" + ":" + "\"" + escapeJson(node.music) + "\"" + ",\n";
 			if (node.sound != null && node.sound != string.Empty)
-				str += "\"sound\"" + ":" + "\"" + node.sound + "\"" + ",\n";
+				str += "\"sound\"" + ":" + "\"" + escapeJson(node.sound) + "\"" + ",\n";
 			if (node.background != null && node.background != string.Empty)
-				str += "\"background\"" + ":" + "\"" + node.background + "\"" + ",\n";
+				str += "\"background\"" + ":" + "\"" + escapeJson(node.background) + "\"" + ",\n";
 			if (node.preloadCG != null && node.preloadCG != string.Empty)
-				str += "\"preloadCG\"" + ":" + "\"" + node.preloadCG + "\"" + ",\n";
+				str += "\"preloadCG\"" + ":" + "\"" + escapeJson(node.preloadCG) + "\"" + ",\n";
 			if (node.cg != null && node.cg != string.Empty)
-				str += "\"cg\"" + ":" + "\"" + node.cg + "\"" + ",\n";
+				str += "\"cg\"" + ":" + "\"" + escapeJson(node.cg) + "\"" + ",\n";
 
 			// Cuts the last ",\n" from the node. A node with no fields cuts the "{\n" instead.
 			str = str.Substring(0, str.Length - 2);
