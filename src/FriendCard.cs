@@ -174,13 +174,16 @@ public class FriendCard : SNSCardObject
         if (!ClientData.instance.UserData.friends.Contains(UID))
         {
             //使用try set AvatarObject only happend in Search result.
-            if(ao!=null && !isSearchResult)
+            if (FriendNameLabel != null)
             {
-                FriendNameLabel.text = Caption.Get("From") + ao.name + Caption.Get("Request");
-            }
-            else
-            {
-                FriendNameLabel.text = unitName;
+                if(ao!=null && !isSearchResult)
+                {
+                    FriendNameLabel.text = Caption.Get("From") + ao.name + Caption.Get("Request");
+                }
+                else
+                {
+                    FriendNameLabel.text = unitName;
+                }
             }
             if (MsgLabel != null)
                 MsgLabel.text = msg;
@@ -199,7 +202,8 @@ public class FriendCard : SNSCardObject
         }
         else
         {
-            FriendNameLabel.text = unitName;
+            if (FriendNameLabel != null)
+                FriendNameLabel.text = unitName;
             if (MsgLabel != null)
                 MsgLabel.text = string.Empty;
 
