@@ -136,6 +136,12 @@ public class HelpGuildBuildPage : MonoBehaviour
 		materialID = new int[]{-1, -1, -1};
 		// "0" marks an empty slot, and its row stays hidden.
 		materialType = new string[]{"0", "0", "0"};
+		if (_gaveInfo == null) {
+			for (int i = 0 ; i < useObject.Count ; ++i){
+				useObject[i].SetActive(false);
+			}
+			return;
+		}
 		
 		useObject[0].SetActive(_gaveInfo.Material1_Type != "0");
 		materialType[0] = _gaveInfo.Material1_Type;
