@@ -202,8 +202,11 @@ public class HomePage : UIFramePage {
         if (bannerIdxSprites == null) {
             bannerIdxSprites = new List<UISprite>();
         }
-		// Auto-scroll ping-pongs across the banners. With 3 banners it goes 0,1,2,1,0,1... With no
-		// banners the count is 0, so the target index is 0 or -1.
+		// Auto-scroll ping-pongs across the banners. With 3 banners it goes 0,1,2,1,0,1... With one
+		// banner or none there is nowhere to move, so nothing happens.
+		if (bannerIdxSprites.Count <= 1) {
+			return;
+		}
 		if (this.activeBannerIdx + this.autoDirection >= bannerIdxSprites.Count) {
 			this.autoDirection = -1;
 		} else if (this.activeBannerIdx + this.autoDirection < 0) {
