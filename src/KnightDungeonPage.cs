@@ -378,7 +378,7 @@ public class KnightDungeonPage : UIFramePage
 				foreach(GuildDungeonData dun in ClientData.instance.guildDungeon.GetAllGuildDungeonData())
 				{
 					GuildDungeonDesignData dunDesign = ClientData.instance.guildDungeonDesignTable.GetGuildDungeonDesignData(dun.dungeonID);
-					if(ddrdArray[i].dungeonID == dunDesign.id){
+					if(dunDesign != null && ddrdArray[i].dungeonID == dunDesign.id){
 						dunDamageInfo.nameLabel.text = Caption.Get(dunDesign.PVE_quest_name);
 					}
 				}
