@@ -218,8 +218,8 @@ public class KnightsApplyListPage : MonoBehaviour
     }
 
     /// <summary>
-    /// Accepts every checked card, including checked cards hidden by an earlier reply, because the
-    /// loop checks the checkbox only, not whether the card is active.
+    /// Accepts every checked card that is still shown. Cards hidden by an earlier reply are
+    /// skipped, because the loop checks whether the card is active as well as its checkbox.
     /// </summary>
     public void Agree()
     {
@@ -227,7 +227,7 @@ public class KnightsApplyListPage : MonoBehaviour
         List<string> selectedList = new List<string>();
         for (int i = 0; i < applyCardList.Count; ++i)
         {
-            if (applyCardList[i].checkBox.IsChecked == true)
+            if (applyCardList[i].checkBox.IsChecked == true && applyCardList[i].gameObject.activeSelf)
             {
                 selectedList.Add(applyCardList[i].UID);
             }
@@ -254,7 +254,7 @@ public class KnightsApplyListPage : MonoBehaviour
         List<string> selectedList = new List<string>();
         for (int i = 0; i < applyCardList.Count; ++i)
         {
-            if (applyCardList[i].checkBox.IsChecked == true)
+            if (applyCardList[i].checkBox.IsChecked == true && applyCardList[i].gameObject.activeSelf)
             {
                 selectedList.Add(applyCardList[i].UID);
             }
