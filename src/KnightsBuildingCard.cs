@@ -396,7 +396,7 @@ public class KnightsBuildingCard : MonoBehaviour
 		
 		// If parsing fails, date keeps its default value, so the next reward time lies in the past
 		// and the reward shows as collectable.
-		DateTime.TryParseExact(lastTimeStr,"ddd MMM dd yyyy HH:mm:ss GMT+0800 (CST)", System.Globalization.DateTimeFormatInfo.CurrentInfo, System.Globalization.DateTimeStyles.AdjustToUniversal, out date);
+		DateTime.TryParseExact(lastTimeStr,"ddd MMM dd yyyy HH:mm:ss 'GMT+0800 (CST)'", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal, out date);
 		DateTime nextGiftDate = date.AddSeconds(gbData.parameter1);
 		long restData = nextGiftDate.Ticks-now.Ticks;
 		
