@@ -96,7 +96,7 @@ public class KnightsFreeMainPage : UIFramePage {
 			KnightsGuildSetting Setting = ClientData.GetGuildSetting();
 
 			// Requires at least one main unit; with none, masterUnit stays null here.
-			enoughLevel = masterUnit.GetLv() >= Setting.Restricts.level;
+			enoughLevel = masterUnit != null && masterUnit.GetLv() >= Setting.Restricts.level;
 			if (requireLevelLabel != null) {
 				requireLevelLabel.text = "[703315]" + Caption.Get("PlayerLevel") + "：" + (enoughLevel ? string.Empty : "[FF0000]") + Setting.Restricts.level.ToString();
 			}
