@@ -169,8 +169,13 @@ public class KnightsInviteViewPage : UIFramePage
                 List<KnightsGuildObject> guildObjects = JsonMapper.ToObject<List<KnightsGuildObject>>(SRO.Result);
                 foreach (KnightsGuildObject guildObject in guildObjects)
                 {
-                    // loadedItems counts guild entries, including null ones, while only non-null
-                    // guilds add a card, so later indexes from begin can shift.
+                    // loadedItems counts only non-null guild entries, each of which has a card, so
+                    // later indexes from begin stay aligned.
+                    if (guildObject == null)
+                    {
+                        Debug.LogError("Guild Json fault!\n" + SRO.Result);
+                        continue;
+                    }
                     loadedItems++;
                     GameObject go = null;
                     if (loadedItems > infoCardList.Count)
@@ -181,18 +186,12 @@ public class KnightsInviteViewPage : UIFramePage
                         go.name = go.name + loadedItems.ToString();
                     }
 
-                    if (guildObject == null)
+                    presidentIDList.Add(guildObject.leaderID);
+                    if(go != null)
                     {
-                        Debug.LogError("Guild Json fault!\n" + SRO.Result);
-                    }else
-                    {
-                        presidentIDList.Add(guildObject.leaderID);
-                        if(go != null)
-                        {
-                            infoCardList.Add(go.GetComponent<KnightsInfoCard>());
-                        }
-                        guildObjectList.Add(guildObject);
+                        infoCardList.Add(go.GetComponent<KnightsInfoCard>());
                     }
+                    guildObjectList.Add(guildObject);
                 }
             }
             SRO = new ServerResponseObject();
