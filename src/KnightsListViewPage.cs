@@ -21,6 +21,7 @@ public class KnightsListViewPage : UIFramePage {
 	public UILabel SortLabel;
 
 	bool loading = false;
+	Coroutine listLoad;
 
 	public override void OnOpen(string[] param) {
 		// Paging counters reset on every open, so the list always reloads from the first page.
@@ -31,9 +32,9 @@ public class KnightsListViewPage : UIFramePage {
 		UIFramePage knightsTabPage = UIFrameManager.GetPageFromURL("/knightspage/");
 		if (knightsTabPage != null) ((KnightsTabPage)knightsTabPage).ChangeLocation(this, "/knightsfreemain/");
 
-		StopCoroutine("GetKnightsGuildList");
+		if (listLoad != null) StopCoroutine(listLoad);
 		StopCoroutine("GetRecommendedGuilds");
-		StartCoroutine(GetKnightsGuildList(string.Empty, string.Empty, string.Empty));
+		listLoad = StartCoroutine(GetKnightsGuildList(string.Empty, string.Empty, string.Empty));
 
 		base.OnOpen(param);
 	}
@@ -80,9 +81,9 @@ public class KnightsListViewPage : UIFramePage {
 			_direction = guildSearchPage.directionValue;
 		}
 
-		StopCoroutine("GetKnightsGuildList");
+		if (listLoad != null) StopCoroutine(listLoad);
 		StopCoroutine("GetRecommendedGuilds");
-		StartCoroutine(GetKnightsGuildList(_name, _direction, _joinmethod));
+		listLoad = StartCoroutine(GetKnightsGuildList(_name, _direction, _joinmethod));
 	}
 	#endregion Search
 
@@ -176,23 +177,25 @@ public class KnightsListViewPage : UIFramePage {
 		// The next page loads only at the very bottom of the scroll, and only when the list has
 		// not ended and no load is running.
 		if (scrollbar.value >= 1f && !itemsEnd && !loading){
-			// Any running load is stopped by name before the new one starts, so two requests
+			// Any running load is stopped before the new one starts, so two requests
 			// cannot fill the same cards at once.
-			StopCoroutine("GetKnightsGuildList");
+			if (listLoad != null) StopCoroutine(listLoad);
 			StopCoroutine("GetRecommendedGuilds");
 
-			// Paging sends empty filters, so the search fields are cleared and later pages are not
-			// filtered by the last search.
-			StartCoroutine(GetKnightsGuildList(string.Empty, string.Empty, string.Empty));
+			// Paging sends the last search filters, so later pages stay filtered by the last search.
+			listLoad = StartCoroutine(GetKnightsGuildList(searchGuildName, searchDirection, searchJoinMethod));
 		}
 	}
 	
 	public void Recommend() {
 		ButtonSFX.ins.Click();
-		StopCoroutine("GetKnightsGuildList");
+		if (listLoad != null) StopCoroutine(listLoad);
 		StopCoroutine("GetRecommendedGuilds");
+		// Recommended results replace the list as one page, so paging stays off until the next open
+		// or search.
+		itemsEnd = true;
 
-		StartCoroutine(GetRecommendedGuilds());
+		StartCoroutine("GetRecommendedGuilds");
 	}
 
 	IEnumerator GetRecommendedGuilds(){
@@ -215,7 +218,7 @@ public class KnightsListViewPage : UIFramePage {
 			//檢查還有沒有東西可以翻頁，如果沒有的話，試試看從第1頁開始載。
 			if (newResult.Count == 0 && recommendedItems > 0){
 				recommendedItems = 0;
-				StartCoroutine(GetRecommendedGuilds());
+				StartCoroutine("GetRecommendedGuilds");
 				yield break;
 			}
 

@@ -61,6 +61,7 @@ namespace UnityEngine
         }
         public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
         public void StopCoroutine(string methodName) { Coroutines.StopNamed(this, methodName); }
+        public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
         public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
         public static void print(object message) { Debug.Log(message); }
