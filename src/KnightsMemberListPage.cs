@@ -241,6 +241,7 @@ public class KnightsMemberListPage : MonoBehaviour
             e = BaseLobbyMode.instance.OnlyUpdateUserData();
             while (e.MoveNext())
                 yield return e.Current;
+            BaseLobbyMode.instance.CloseConnectingPage();
 
             if (isChangePresident && onChangePresident != null)
             {
@@ -345,6 +346,12 @@ public class KnightsMemberListPage : MonoBehaviour
         {
             Debug.LogWarning("ListGuildMembers failed!!!");
             BaseLobbyMode.instance.OpenMsg(Caption.Get("Error"), "Error " + SRO.Result);
+        }
+        else if (SRO.Result.Length > 5 && SRO.Result.Substring(0, 5) == "error")
+        {
+            Debug.LogWarning(SRO.Result);
+            BaseLobbyMode.instance.OpenMsg(Caption.Get("Error"), Caption.Get(SRO.Result));
+            UIFrameManager.HandleError(SRO.Result);
         }
         else
         {
