@@ -179,7 +179,7 @@ public class PreviewGrid : MonoBehaviour, IPathNode<PreviewGrid>
             {
 				// The callback gets the boss's cell, not the tapped one.
 				if(isActive)
-					SceneController.GetInstance().CallGridCallback(effectExtraPos.X,effectExtraPos.Y);
+					ScenePreviewController.GetInstance().CallGridCallback(effectExtraPos.X,effectExtraPos.Y);
             }
             else
 			{
