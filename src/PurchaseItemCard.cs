@@ -125,6 +125,8 @@ public class PurchaseItemCard : MonoBehaviour
 		}
 		else
 		{
+			UIButton btn = this.gameObject.GetComponent<UIButton>();
+			btn.enabled = true;
 			blackPic.SetActive(false);
 		}
 			
