@@ -108,11 +108,11 @@ public class QuestInfoPage : UIFramePage {
 
 						int idx_form = ((it.x + xxx) * theQuestObj.height + (it.y + yyy));
 
-						// Only the upper bound is checked. break leaves only the inner loop, so
-						// later rows of the square are still tried.
-						if(idx_form >= mapCellObjList.Count){
+						// Cells of the square that fall outside the map are skipped, and the
+						// rest of the square is still tried.
+						if(it.x + xxx < 0 || it.x + xxx >= theQuestObj.width || it.y + yyy < 0 || it.y + yyy >= theQuestObj.height){
 							Debug.LogError("Mis-placed 3x3 unit!");
-							break;
+							continue;
 						}
 						mapCellObjList[idx_form].isEnemy = true;
 						mapCellObjList[idx_form].charaID = 0;
