@@ -66,6 +66,7 @@ public class QuestKnightInfoPage : UIFramePage {
 			// Values above 49 mark a blocking cell; decor can add blocks but never remove them.
 			mapCellObjList[idx].isBlock = theQuestObj.map_element[idx] > 49;
 			mapCellObjList[idx].charaID = 0;
+			mapCellObjList[idx].gameObject.SetActive(true);
 		}
 		
 		for(int idx = cell_obj_cnt; idx < mapCellObjList.Count; idx++)
