@@ -177,7 +177,7 @@ public class QuestSectionCard : MonoBehaviour
 							}
 							
 							tday += 1;
-							while (areaObj.time.weekdays.Contains(tday)) {
+							while (areaObj.time.weekdays.Contains(tday % 7)) {
 								tweek += 1;
 								tday++;
 							}
@@ -188,7 +188,7 @@ public class QuestSectionCard : MonoBehaviour
 					}else {
 						// For a partial-day window, the end is today at hourEnd.
 						eTime = new System.DateTime(cTime.Year, cTime.Month, cTime.Day,
-												   areaObj.time.hourEnd, 0, 0);
+												   0, 0, 0).AddHours(areaObj.time.hourEnd);
 					}
 					
 					System.TimeSpan intervalTime = eTime - cTime; 
