@@ -173,11 +173,11 @@ public class QuestSectionPage : UIFramePage {
         if (recycleScrollView != null)
             recycleScrollView.ResetPosition();
 
-        // This is the last index, not the count. With a single group it is 0, so the cache folder
-        // is not created, yet the loop below still visits index 0.
+        // This is the last index, not the count. With a single group it is 0, and the loop below
+        // still visits index 0.
         int dataSize = QuestGroupObject.GetQuestGroups().Length - 1;
 
-        if (dataSize > 0)
+        if (dataSize >= 0)
         {
             if (images == null)
                 images = new Dictionary<string, Texture2D>();
@@ -298,10 +298,10 @@ public class QuestSectionPage : UIFramePage {
             for (int i = dataSize; i >= 0; --i)
             {
                 GameObject go = null;
-                // New items are created only while there are 40 or fewer and no more than the last
-                // index. After that, existing items are reused in order, and leftover data waits
+                // Existing items are reused in order first. New items are then created only while
+                // there are 40 or fewer and no more than the last index, and leftover data waits
                 // for drag recycling.
-                if (itemList.Count <= 40 && itemList.Count <= dataSize)
+                if (dataSize - i >= itemList.Count && itemList.Count <= 40 && itemList.Count <= dataSize)
                 {
                     go = Instantiate(CardPrefab) as GameObject;
                     recycleGrid.AddChild(go.transform);
