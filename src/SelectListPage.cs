@@ -585,7 +585,7 @@ public class SelectListPage : UIFramePage {
 			GameObject card = null;
 			// New cards are created only while the pool has fewer than 40. Past that, existing
 			// children are reused, and the loop stops once the pool runs out.
-			if( children.Count < 40 && children.Count <= itemCount )
+			if( children.Count < 40 && i >= children.Count )
 			{
 				GameObject prefab = Resources.Load("UI/Prefab/NewUI/UnitCard") as GameObject;
 				card = Instantiate(prefab) as GameObject;
@@ -915,7 +915,7 @@ public class SelectListPage : UIFramePage {
 			{
 				// Moving into an empty slot appends a copy and then removes the old slot. Remove
 				// refuses when the team has one member.
-				teamList.Add(teamList[inTeamIdx]);
+				teamList.Add(sameUnitDifRare ? unitID : teamList[inTeamIdx]);
 				ret = RemoveFromIdx(inTeamIdx);
 			}else
 			{
