@@ -849,9 +849,11 @@ public class StagePreviewMode : MonoBehaviour
 			return;
 		}
 		string type = string.Empty;
+		QuestPreviewObject.UnitSlot oldData = null;
 		if(units[targetX,targetZ] != null){
 			Destroy(units[targetX,targetZ].getObj());
 			type = units[targetX,targetZ].type;
+			oldData = units[targetX,targetZ].data;
 			units[targetX,targetZ] = null;
 		}
 		else{
@@ -866,8 +868,8 @@ public class StagePreviewMode : MonoBehaviour
 		int newId = int.Parse(buildId);
 		
 		if(units[targetX,targetZ] == null){
-			QuestPreviewObject.UnitSlot a = new QuestPreviewObject.UnitSlot();
-			a.id = newId;
+			QuestPreviewObject.UnitSlot a = oldData;
+			if(type == "e") a.id = newId;
 			a.x = targetX;
 			a.y = targetZ;
 			a.dir = 6;
@@ -1077,9 +1079,9 @@ public class StagePreviewMode : MonoBehaviour
 	private void changDecorId(){
 		Decors d = getDecor();
 		if(d != null){
-			Destroy(d.getObj());
 			GameObject newObj = newDecor(assertLabel.value,targetX,targetZ);
 			if(newObj){
+				Destroy(d.getObj());
 				d.setObj(newObj.gameObject);
 				d.id = int.Parse(assertLabel.value.Substring(1));
 				d.getObj().transform.eulerAngles = new Vector3(-90, SceneController.RotationFromDir(d.dir), 0);
@@ -1616,10 +1618,10 @@ public class StagePreviewMode : MonoBehaviour
 	/// <summary>
 	/// Returns the text of one stage object: from the "{" before the first occurrence of name to
 	/// the "}" after the following "conditions". A stage whose id is at least the quest count of
-	/// area 1 runs to the last character, which is not included.
+	/// the current area runs to the last character, which is not included.
 	/// </summary>
 	private string getReplaceString(string temp,string name,int id){
-		QuestPreviewObject[] atemps = QuestPreviewObject.GetQuestObjects(1);
+		QuestPreviewObject[] atemps = QuestPreviewObject.GetQuestObjects(QuestPassData.AreaID);
 		int startIndex = temp.IndexOf(name);
 		
 		startIndex = temp.LastIndexOf("{",startIndex);
