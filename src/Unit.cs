@@ -393,7 +393,8 @@ public partial class Unit : MonoBehaviour {
 						isActived = false;
 					}
 
-					ActivatedStuff();
+					if (!isActived)
+						ActivatedStuff();
 				}
 				else
 				{
@@ -2144,7 +2145,7 @@ public partial class Unit : MonoBehaviour {
 				if (durationMultiplier < equippedBuff.durationMultiplier)
 					equippedBuff.activationTurn = durationMultiplier - equippedBuff.durationMultiplier + sc.gameState.TurnCount;
 				else
-					equippedBuff.activationTurn = equippedBuff.durationMultiplier - durationMultiplier + sc.gameState.TurnCount;
+					equippedBuff.activationTurn = durationMultiplier - equippedBuff.durationMultiplier + sc.gameState.TurnCount;
 			}
 			
 			equippedBuff.hpEffectValue = hpEffValue;
