@@ -279,19 +279,16 @@ public class UserDataObject
 		{
 			if (o.allyUID == allyUID) {
 				int coolDownSec = int.Parse(ClientData.instance.StaticRuleConfig["allyCoolDownSec"]);
-				// Ticks count from year 1, so adding 1969 years shifts the seconds onto a 1970
-				// base, and the 9 hours turn UTC into Japan time. Example: sec 0 gives 1970-01-01
-				// 09:00.
-				DateTime coolDownJapanTime = new DateTime(o.sec * TimeSpan.TicksPerSecond);
-				coolDownJapanTime = coolDownJapanTime.AddYears (1969);
+				// The seconds count from a 1970-01-01 base, and the 9 hours turn UTC into Japan
+				// time. Example: sec 0 gives 1970-01-01 09:00.
+				DateTime coolDownJapanTime = new DateTime(1970, 1, 1).AddTicks(o.sec * TimeSpan.TicksPerSecond);
 				coolDownJapanTime = coolDownJapanTime.AddHours (9);
 				DateTime nowTime = ClientData.GetApproxServerTime(false);
 				
 				TimeSpan span = coolDownJapanTime - nowTime;
 
-				// TimeSpan.Seconds is only the 0 to 59 seconds component, not the total, so spans
-				// over a minute lose their minutes.
-				return span.Seconds + coolDownSec;
+				// TimeSpan.TotalSeconds covers the whole span, truncated to whole seconds.
+				return (int)span.TotalSeconds + coolDownSec;
 			}
 		}
 		return 0;
