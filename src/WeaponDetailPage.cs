@@ -593,6 +593,7 @@ public class WeaponDetailPage : UIFramePage
         // attributes.
         if (lv > 1)
         {
+            AttributeTypeLabel[i].gameObject.SetActive(true);
             AttributeTypeLabel[i].text = Caption.Get("Skill_" + Skill.ComboSkillIndex);
             AttributeNumLabel[i].text =("+" + lv);
             i += 1;
