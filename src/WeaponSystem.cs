@@ -201,7 +201,7 @@ public class WeaponSystem {
 		for(int i = 0; i < ids.Count; ++i) {
 			int index = -1;
 			for(int j = 0; j < tmpWeapons.Count; ++j) {
-				if(tmpWeapons[j].id == ids[i]) {
+				if(tmpWeapons[j].id == ids[i] && !returnWeapons.Contains(tmpWeapons[j].uuid)) {
 					returnWeapons.Add(tmpWeapons[j].uuid);
 					index = j;
 					break;
@@ -1304,6 +1304,10 @@ public class WeaponSystem {
 			// the unit's slot.
 			weapon = GetWeapon(uuid);
 			SetWeapon(null, uuid);
+			List<WeaponObject> unitSlots = GetUnitEquipments(unitID);
+			if(slotIdx < unitSlots.Count && unitSlots[slotIdx] != null) {
+				ClientData.instance.UserData.weapons.Add(unitSlots[slotIdx]);
+			}
 			SetEquipment(weapon, unitID, slotIdx);
 			wro.Done(0, uuid, unitID);
 		} else {
