@@ -223,11 +223,9 @@ public class FriendCard : SNSCardObject
             {
                 //取得時間長度
                 System.DateTime date1 = ClientData.GetApproxServerTime(false);
-                // lastAPUpdate is in milliseconds; ms × 10000 gives ticks counted from year 1.
-                // Adding 1969 years moves that origin to 1970, and adding 9 hours shifts it by a
-                // fixed UTC+9 offset.
-                System.DateTime date22 = new System.DateTime(uObj.lastAPUpdate * 1000L * 10000L);
-                date22 = date22.AddYears(1969);
+                // lastAPUpdate is in seconds, counted from 1970-01-01, and adding 9 hours shifts
+                // it by a fixed UTC+9 offset.
+                System.DateTime date22 = new System.DateTime(1970, 1, 1).AddTicks(uObj.lastAPUpdate * 1000L * 10000L);
                 date22 = date22.AddHours(9);
                 System.TimeSpan ddTotal = new System.TimeSpan(date1.Ticks - date22.Ticks);
                 if (ddTotal.TotalDays >= 1)

@@ -59,11 +59,9 @@ public class KnightsApplyCard : MonoBehaviour
 		if(lastLoginLabel!= null)
 		{
 			DateTime today = ClientData.GetApproxServerTime(false);
-			// lastAPUpdate is read as milliseconds: 1000 times 10000 converts it to 100 ns ticks.
-			// Adding 1969 years moves year-1 based ticks to a 1970 base, and 9 hours shifts the
-			// time zone.
-			DateTime acceptDate = new DateTime(uObj.lastAPUpdate * 1000L* 10000L);
-			acceptDate = acceptDate.AddYears(1969);
+			// lastAPUpdate is read as seconds from 1970-01-01: 1000 times 10000 converts it to
+			// 100 ns ticks, and 9 hours shifts the time zone.
+			DateTime acceptDate = new DateTime(1970, 1, 1).AddTicks(uObj.lastAPUpdate * 1000L* 10000L);
 			acceptDate = acceptDate.AddHours(9);
 			
 			TimeSpan ts = new TimeSpan(today.Ticks - acceptDate.Ticks);

@@ -73,11 +73,9 @@ public class KnightsMemberCard : MonoBehaviour
 		if (lastLoginLabel != null) {
 			System.DateTime finalDateTime = ClientData.GetApproxServerTime();
 			// lastAPUpdate is treated as seconds: seconds * 1000 * 10000 gives 100-ns ticks
-			// counted from year 1, so 3600 becomes 36,000,000,000 ticks, one hour past year 1.
-			System.DateTime serverDateTime = new System.DateTime(uObj.lastAPUpdate*1000*10000);
-			// Adding 1969 years moves the count from year 1 onto 1970, and the next line then adds
-			// 9 hours on top.
-			serverDateTime = serverDateTime.AddYears(1969);
+			// counted from 1970-01-01, so 3600 becomes 36,000,000,000 ticks, one hour past it. The
+			// next line then adds 9 hours on top.
+			System.DateTime serverDateTime = new System.DateTime(1970, 1, 1).AddTicks(uObj.lastAPUpdate*1000*10000);
 			serverDateTime = serverDateTime.AddHours(9f);
 			System.TimeSpan intervalTime = new System.TimeSpan(finalDateTime.Ticks - serverDateTime.Ticks);
 			
