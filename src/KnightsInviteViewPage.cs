@@ -43,16 +43,15 @@ public class KnightsInviteViewPage : UIFramePage
     public UILabel SortLabel;
 
     public GuildSearchPage guildSearchPage;
+    Coroutine inviteLoad;
 
     public override void OnOpen(string[] param)
     {
         loadedItems = 0;
         itemsEnd = false;
 
-        // As in the other calls here, stopping by string name does not halt a run that was started
-        // with an IEnumerator.
-        StopCoroutine("GetInviteKnightsGuild");
-        StartCoroutine(GetInviteKnightsGuild());
+        if (inviteLoad != null) StopCoroutine(inviteLoad);
+        inviteLoad = StartCoroutine(GetInviteKnightsGuild());
         base.OnOpen(param);
     }
 
@@ -74,10 +73,10 @@ public class KnightsInviteViewPage : UIFramePage
     {
         itemsEnd = false;
         loadedItems = 0;
-        StopCoroutine("GetInviteKnightsGuild");
+        if (inviteLoad != null) StopCoroutine(inviteLoad);
         // Search restarts at the first page and sends no limit, so the server decides how many
         // invites to return, then filters the cards on the client.
-        StartCoroutine(GetInviteKnightsGuild(true));
+        inviteLoad = StartCoroutine(GetInviteKnightsGuild(true));
     }
     public void OnScrollbarValueChange()
     {
@@ -85,8 +84,8 @@ public class KnightsInviteViewPage : UIFramePage
         // the end.
         if (scrollbar.value >= 1 && !itemsEnd)
         {
-            StopCoroutine("GetInviteKnightsGuild");
-            StartCoroutine(GetInviteKnightsGuild());
+            if (inviteLoad != null) StopCoroutine(inviteLoad);
+            inviteLoad = StartCoroutine(GetInviteKnightsGuild());
         }
     }
 
