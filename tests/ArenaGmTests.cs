@@ -210,6 +210,9 @@ public class ArenaGmTests
             Gm(run, "sellweapon 3 4");
             Assert.Equal(1, run.Calls("SellWeapon"));
             Assert.Equal("null", run.Holds("users.0.weapons.3"));
+            // Bag weapon 0 (W002) into slot 1: W001, which held it, goes back to the bag.
+            Gm(run, "equip 2001 0 1");
+            Assert.Contains("{\"uuid\":\"W001\"", Gm(run, "weapons"));
             Assert.Contains("WeaponSlot = 25", Gm(run, "expandwslot"));
         }
     }

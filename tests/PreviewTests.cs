@@ -150,6 +150,9 @@ public class PreviewTests
             run.Do("call Keyboard.Press U", "set StagePreviewMode.assertLabel 4002", "call Keyboard.Press E", "call StagePreviewMode.output", "call StagePreviewMode.ChangeStagePreview", "run 3");
             Assert.Contains("t2_1_0", run.Do("show TileRoot"));
             Assert.Contains("\"enemys\":[{\"id\":4002,\"x\":1,\"y\":0,", run.Do("call QuestPreviewObject.ForceLoadQuests 3"));
+            // A stage before the area's last is written back alone: 2-3 keeps 2-4 to 2-6 after it.
+            run.Do("set QuestPassData.AreaID 2", "set QuestPassData.StageID 3", "load StagePreview", "run 3", "call StagePreviewMode.output");
+            Assert.Contains("\"name\":\"2-6\"", run.Do("call QuestPreviewObject.ForceLoadQuests 2"));
         }
     }
 
