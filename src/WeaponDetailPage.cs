@@ -1083,13 +1083,12 @@ public class WeaponDetailPage : UIFramePage
 
         if (wro.ErrorCode == 0)
         {
-			// The reply's first argument is the value before the enchant and the second is the
-			// value after it. The label named attrNewLabel is built from the first and
-			// attrOldLabel from the second, and SetEnchantTip receives them in that crossed order.
-			EnchantData _oldvalue = (EnchantData)wro.Args[0];
-			EnchantData _newvalue = (EnchantData)wro.Args[1];
-			string attrNewLabel = Caption.Get("UnitProp_" + _oldvalue.type) + " +" + _oldvalue.value;
-			string attrOldLabel = Caption.Get("UnitProp_" + _newvalue.type) + " +" + _newvalue.value;
+			// The reply's first argument is the value after the enchant and the second is the
+			// value before it.
+			EnchantData _newvalue = (EnchantData)wro.Args[0];
+			EnchantData _oldvalue = (EnchantData)wro.Args[1];
+			string attrNewLabel = Caption.Get("UnitProp_" + _newvalue.type) + " +" + _newvalue.value;
+			string attrOldLabel = Caption.Get("UnitProp_" + _oldvalue.type) + " +" + _oldvalue.value;
 			
 			SetEnchantTip(attrOldLabel, attrNewLabel);
         }
