@@ -267,26 +267,24 @@ public class TransferPage : UIFramePage
 
         AfterUnitsCard.Setup(promote.promote, UnitCardType.fulldetail, true, false);
 
-        // The variable is reused for the promoted unit's data, so the after cap below comes from
-        // the target unit.
-        beforeUnitDataObj = ClientData.GetUnitData(promote.promote);
+        UnitDataObject afterUnitDataObj = ClientData.GetUnitData(promote.promote);
 		
 		//after promotion, unit is init with limit 0
-		beforeUnitLvLimitObj = UnitsCard.CreateUnitObjectLvLimit(
+		UnitObject afterUnitLvLimitObj = UnitsCard.CreateUnitObjectLvLimit(
 			promote.promote, 
 			1, // lvl 
 			0); // limit
-        AfterUnitsCard.SetAbility(beforeUnitLvLimitObj);
+        AfterUnitsCard.SetAbility(afterUnitLvLimitObj);
 
         if (AfterUnitsCard.LvLabel != null)
         {
-	        AfterUnitsCard.LvLabel.text = "Lv." + beforeUnitLvLimitObj.GetLv();
+	        AfterUnitsCard.LvLabel.text = "Lv." + afterUnitLvLimitObj.GetLv();
 	        AfterUnitsCard.LvLabel.gameObject.SetActive(true);
         }
 
         if (AfterUnitsCard.MaxLvLabel != null)
         {
-            AfterUnitsCard.MaxLvLabel.text = (beforeUnitDataObj.levelCap + (beforeUnitLvLimitObj.limit * 5)).ToString();
+            AfterUnitsCard.MaxLvLabel.text = (afterUnitDataObj.levelCap + (afterUnitLvLimitObj.limit * 5)).ToString();
         }
 
         UnitBefore.SetActive(true);
