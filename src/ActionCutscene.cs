@@ -542,7 +542,7 @@ public class ActionCutscene
         }
 
         // The voice line follows the type of one buff picked at random from the skill and is
-        // spoken by one random struck unit. The first effectType value takes the receiveBuff line,
+        // spoken by one random struck unit. A buff takes the receiveBuff line,
         // and debuff takes the receiveDebuff line.
         if (allyIDBuffDebuff.Count > 0 && skill.buffIDs.Count > 0)
         {
@@ -554,7 +554,7 @@ public class ActionCutscene
 
             if (Buff.GetBuff(buffID) != null && buffedUnit != null)
             {
-                if ((int)Buff.GetBuff(buffID).effectType == 0)
+                if (Buff.GetBuff(buffID).effectType == Buff.EffectType.buff)
                 {
                     CVManager.GetInstance().CVSpeak(SceneController.SpeakEvent.receiveBuff, buffedUnit, string.Empty);
                 }
@@ -1296,7 +1296,7 @@ public class ActionCutscene
             int index = UnityEngine.Random.Range(0, allyIDBuffDebuff.Count);
 
             
-            if (Buff.GetBuff(buffID) != null && (int)Buff.GetBuff(buffID).effectType == 0)
+            if (Buff.GetBuff(buffID) != null && Buff.GetBuff(buffID).effectType == Buff.EffectType.buff)
             {
                 CVManager.GetInstance().CVSpeak(SceneController.SpeakEvent.receiveBuff, SceneController.GetInstance().Units.Find(u => u.UnitID == allyIDBuffDebuff[index]), string.Empty);
                 SceneController.GetInstance().StartCoroutine(SceneController.GetInstance().RandomUnitSpeak(SceneController.SpeakEvent.receiveBuff, allyIDBuffDebuff[index]));
@@ -1582,7 +1582,7 @@ public class ActionCutscene
 
                 if (Buff.GetBuff(buffID) != null && buffedUnit != null && !cvUnitsID.Contains(buffedUnitID))
                 {
-                    if ((int)Buff.GetBuff(buffID).effectType == 0)
+                    if (Buff.GetBuff(buffID).effectType == Buff.EffectType.buff)
                     {
                         CVManager.GetInstance().CVSpeak(SceneController.SpeakEvent.receiveBuff, buffedUnit, string.Empty);
                     }
@@ -1920,7 +1920,7 @@ public class ActionCutscene
 
             if (Buff.GetBuff(buffID) != null && buffedUnit != null && !cvUnitsID.Contains(buffedUnitID))
             {
-                if ((int)Buff.GetBuff(buffID).effectType == 0)
+                if (Buff.GetBuff(buffID).effectType == Buff.EffectType.buff)
                 {
                     CVManager.GetInstance().CVSpeak(SceneController.SpeakEvent.receiveBuff, buffedUnit, string.Empty);
                 }
@@ -2253,7 +2253,7 @@ public class ActionCutscene
             int buffID = currentSkill.buffIDs[UnityEngine.Random.Range(0, currentSkill.buffIDs.Count)];
             int index = UnityEngine.Random.Range(0, allyIDBuffDebuff.Count);
 
-            if (Buff.GetBuff(buffID) != null && (int)Buff.GetBuff(buffID).effectType == 0)
+            if (Buff.GetBuff(buffID) != null && Buff.GetBuff(buffID).effectType == Buff.EffectType.buff)
             {
                 CVManager.GetInstance().CVSpeak(SceneController.SpeakEvent.receiveBuff, SceneController.GetInstance().Units.Find(u => u.UnitID == allyIDBuffDebuff[index]), string.Empty);
                 sc.StartCoroutine(sc.RandomUnitSpeak(SceneController.SpeakEvent.receiveBuff, allyIDBuffDebuff[index]));
@@ -2420,7 +2420,7 @@ public class ActionCutscene
         if (gs.CurrentSkill.skill.buffIDs.Count > 0)
         {
             int buffID = gs.CurrentSkill.skill.buffIDs[UnityEngine.Random.Range(0, gs.CurrentSkill.skill.buffIDs.Count)];
-            if (Buff.GetBuff(buffID) != null && (int)Buff.GetBuff(buffID).effectType == 0)
+            if (Buff.GetBuff(buffID) != null && Buff.GetBuff(buffID).effectType == Buff.EffectType.buff)
             {
                 CVManager.GetInstance().CVSpeak(SceneController.SpeakEvent.receiveBuff, CurrentUnit, string.Empty);
                 sc.StartCoroutine(sc.RandomUnitSpeak(SceneController.SpeakEvent.receiveBuff, CurrentUnit.UnitID));

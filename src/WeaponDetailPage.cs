@@ -713,7 +713,7 @@ public class WeaponDetailPage : UIFramePage
     {
         List<WeaponCostDesignTable.CostData> costMain = new List<WeaponCostDesignTable.CostData>();
         List<WeaponCostDesignTable.CostData> costSub = new List<WeaponCostDesignTable.CostData>();
-        int costID = ClientData.instance.constDesignTable.GetConstValue(13);    // 取得修煉石頭使用公式
+        int costID = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.RESET_REFORM_COST);    // 取得修煉石頭使用公式
         costMain = ClientData.instance.weaponCostDesignTable.GetMainCostData(costID);    // 取得要用來替代的物品
         costSub = ClientData.instance.weaponCostDesignTable.GetSubCostData(costID); // 取得替代物品所需資源
         // If the player has enough of the main items, the request is sent at once. Otherwise the
@@ -760,7 +760,7 @@ public class WeaponDetailPage : UIFramePage
     {
         List<WeaponCostDesignTable.CostData> costMain = new List<WeaponCostDesignTable.CostData>();
         List<WeaponCostDesignTable.CostData> costSub = new List<WeaponCostDesignTable.CostData>();
-        int costID = ClientData.instance.constDesignTable.GetConstValue(13);    // 取得修煉石頭使用公式
+        int costID = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.RESET_REFORM_COST);    // 取得修煉石頭使用公式
         costMain = ClientData.instance.weaponCostDesignTable.GetMainCostData(costID);        // 取得要用來替代的物品
         costSub = ClientData.instance.weaponCostDesignTable.GetSubCostData(costID);     // 取得替代物品所需資源
         List<WeaponCostDesignTable.CostData> allCostList = ClientData.instance.weaponSystem.GetHandledSubCostData(costMain, costSub);
@@ -889,7 +889,7 @@ public class WeaponDetailPage : UIFramePage
     // 按鈕
     public void ClickAllReformButton()
     {
-        int costID = ClientData.instance.constDesignTable.GetConstValue(13);
+        int costID = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.RESET_REFORM_COST);
         WeaponCostDesignTable.CostData[] costMain = ClientData.instance.weaponCostDesignTable.GetMainCostData(costID).ToArray();
         string[] LabelName = new string[3] { string.Empty, string.Empty, string.Empty };
         string[] numStr = new string[3] { string.Empty, string.Empty, string.Empty };
