@@ -2960,7 +2960,7 @@ public class AI
         availableTile.Insert(0, MapContainer.GetInstance().Grids[ego.gridPos.X, ego.gridPos.Y]);
         
         // Prevent out because no targetcell, use invalid pos then
-        Point targetPos = new Point(-2147483647, -2147483647);
+        Point targetPos = new Point(Point.Invalid, Point.Invalid);
         // Temp calc
         for (int i = 0; i < tempList.Count; ++i)
         {

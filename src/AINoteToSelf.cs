@@ -10,10 +10,10 @@ public class AINoteToSelf {
 	public Unit weakestUnit;
 	
 	// a movement destination
-	public Point moveTo = new Point(-2147483647,-2147483647);
+	public Point moveTo = new Point(Point.Invalid,Point.Invalid);
 
 	// a skill to use, and the spot where you want it
-	public Point skillTarget = new Point(-2147483647,-2147483647);
+	public Point skillTarget = new Point(Point.Invalid,Point.Invalid);
 	public int skillToUseIndex = -1;
 	public int singleTargetSkillIndex = -1;
 
@@ -44,15 +44,15 @@ public class AINoteToSelf {
 	}
 
 	public void ClearMove() {
-		// -2147483647 marks "no target"; HasMoveTarget relies on Point.IsValid rejecting it.
-		moveTo.X = moveTo.Y = -2147483647;
+		// Point.Invalid marks "no target"; HasMoveTarget relies on Point.IsValid rejecting it.
+		moveTo.X = moveTo.Y = Point.Invalid;
 	}
 
 	/// <summary>
 	/// Also drops weakestUnit and the single-target index; targetCells and targetUnits are kept.
 	/// </summary>
 	public void ClearSkill() {
-		skillTarget.X = skillTarget.Y = -2147483647;
+		skillTarget.X = skillTarget.Y = Point.Invalid;
 		skillToUseIndex = -1;
 		weakestUnit = null;
 		singleTargetSkillIndex = -1;
