@@ -1024,7 +1024,7 @@ public class WeaponSystem {
 	public IEnumerator ReformWeaponRequest(WeaponResponseObject wro, string uuid, int reformIdx, int attrIdx, int unitID = -1) {
 		WeaponObject weapon = (unitID > -1) ? GetEquipment(uuid, unitID) : GetWeapon(uuid);
 		if(weapon == null) {
-			wro.Done(-5); // 未持有該武器
+			wro.Done(WeaponErrorCode.UuidDontHaveWeapon); // 未持有該武器
 			yield break;
 		}
 
@@ -1037,17 +1037,17 @@ public class WeaponSystem {
 		// validation
 		List<int> idxToBasicAttrList = ClientData.instance.weaponDesignTable.GetIdxToBasicAttrList(weapon.id);
 		if(attrIdx >= idxToBasicAttrList.Count) {
-			wro.Done(-15); // attrIdx超出指定范围
+			wro.Done(WeaponErrorCode.BasicAttrIdxWrong); // attrIdx超出指定范围
 			yield break;
 		}
 		// 检查是否可以添加该次突破
 		if(!CheckWeaponCanReform(weapon, reformIdx)) {
-			wro.Done(-1); // Forge Limit
+			wro.Done(WeaponErrorCode.CantReformWeapon); // Forge Limit
 			yield break;
 		}
 		int costID = ClientData.instance.weaponDesignTable.GetForgeCost(weapon.id, reformIdx);
 		if(costID <= 0) {
-			wro.Done(255); // server error
+			wro.Done(WeaponErrorCode.UnkownError); // server error
 			yield break;
 		}
 		List<WeaponCostDesignTable.CostData> mainCostDataList = ClientData.instance.weaponCostDesignTable.GetMainCostData(costID);
@@ -1061,7 +1061,7 @@ public class WeaponSystem {
 			canCost = CheckWeaponCostEnough(subRealCostDataList);
 		}
 		if(!canCost) {
-			wro.Done(-11); // 材料不足
+			wro.Done(WeaponErrorCode.CostNotEnough); // 材料不足
 			yield break;
 		}
 
@@ -1105,7 +1105,7 @@ public class WeaponSystem {
 	public IEnumerator EnchantWeaponRequest(WeaponResponseObject wro, string uuid, int enchantIdx, int unitID = -1) {
 		WeaponObject weapon = (unitID > -1) ? GetEquipment(uuid, unitID) : GetWeapon(uuid);
 		if(weapon == null) {
-			wro.Done(-5); // 未持有该武器
+			wro.Done(WeaponErrorCode.UuidDontHaveWeapon); // 未持有该武器
 			yield break;
 		}
 
@@ -1116,17 +1116,17 @@ public class WeaponSystem {
 
 		// validation
 		if(!CheckWeaponCanEnchant(weapon, enchantIdx)) {
-			wro.Done(-4); // Enchant Limit
+			wro.Done(WeaponErrorCode.CantEnchantWeapon); // Enchant Limit
 			yield break;
 		}
 
 		WeaponDesignData weaponData = ClientData.instance.weaponDesignTable.GetWeaponDesignData(weapon.id);
 		if(weaponData == null) {
-			wro.Done(255); // server error
+			wro.Done(WeaponErrorCode.UnkownError); // server error
 			yield break;
 		}
 		if(weaponData.replace_cost <= 0) {
-			wro.Done(255); // server error
+			wro.Done(WeaponErrorCode.UnkownError); // server error
 			yield break;
 		}
 		List<WeaponCostDesignTable.CostData> mainCostDataList = ClientData.instance.weaponCostDesignTable.GetMainCostData(weaponData.replace_cost);
@@ -1138,7 +1138,7 @@ public class WeaponSystem {
 			canCost = CheckWeaponCostEnough(subRealCostDataList);
 		}
 		if(!canCost) {
-			wro.Done(-11); // 材料不足
+			wro.Done(WeaponErrorCode.CostNotEnough); // 材料不足
 			yield break;
 		}
 
@@ -1186,11 +1186,11 @@ public class WeaponSystem {
 			string uuid = uuidList[i];
 			WeaponObject weapon = GetWeapon(uuid);
 			if(weapon == null) {
-				wro.Done(-5, new object[] { uuid }); // 未持有该武器
+				wro.Done(WeaponErrorCode.UuidDontHaveWeapon, new object[] { uuid }); // 未持有该武器
 				yield break;
 			}
 			if(weapon.locked) {
-				wro.Done(-18, new object[] { uuid });
+				wro.Done(WeaponErrorCode.WeaponIsLock, new object[] { uuid });
 				yield break;
 			}
 		}
@@ -1267,13 +1267,13 @@ public class WeaponSystem {
 		// validation
 		WeaponObject weapon = GetWeapon(uuid);
 		if(weapon == null) {
-			wro.Done(-5); // 未持有该武器
+			wro.Done(WeaponErrorCode.UuidDontHaveWeapon); // 未持有该武器
 			yield break;
 		}
 
 		// 武器类型装备条件
 		if(!CheckUnitCanEquipWeapon(unitID, uuid)) {
-			wro.Done(-12); // Cannot equip this weapon
+			wro.Done(WeaponErrorCode.UnitCantEquip); // Cannot equip this weapon
 			yield break;
 		}
 
@@ -1287,7 +1287,7 @@ public class WeaponSystem {
 		// validation
 		int equipSlotsLimit = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.EQUIP_SLOT);
 		if(slotIdx >= equipSlotsLimit) {
-			wro.Done(-12); // Cannot equip this weapon 
+			wro.Done(WeaponErrorCode.UnitCantEquip); // Cannot equip this weapon 
 			yield break;
 		}
 
@@ -1326,17 +1326,17 @@ public class WeaponSystem {
 	public IEnumerator ResetReformRequest(WeaponResponseObject wro, string uuid, int unitID = -1) {
 		WeaponObject weapon = (unitID > -1) ? GetEquipment(uuid, unitID) : GetWeapon(uuid);
 		if(weapon == null) {
-			wro.Done(-5); // 未持有该武器
+			wro.Done(WeaponErrorCode.UuidDontHaveWeapon); // 未持有该武器
 			yield break;
 		}
 		// validation
 		if(weapon.reform.Count == 0) {
-			wro.Done(-16); // 该武器无可重置的属性
+			wro.Done(WeaponErrorCode.NotNeedResetReform); // 该武器无可重置的属性
 			yield break;
 		}
 		int costID = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.RESET_REFORM_COST);
 		if(costID <= 0) {
-			wro.Done(255); // server error
+			wro.Done(WeaponErrorCode.UnkownError); // server error
 			yield break;
 		}
 		List<WeaponCostDesignTable.CostData> mainCostDataList = ClientData.instance.weaponCostDesignTable.GetMainCostData(costID);
@@ -1348,7 +1348,7 @@ public class WeaponSystem {
 			canCost = CheckWeaponCostEnough(subRealCostDataList);
 		}
 		if(!canCost) {
-			wro.Done(-11); // 材料不足
+			wro.Done(WeaponErrorCode.CostNotEnough); // 材料不足
 			yield break;
 		}
 
@@ -1388,11 +1388,11 @@ public class WeaponSystem {
 		// validation
 		int amount = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.EXPAND_SLOT_GEM);
 		if(amount <= 0) {
-			wro.Done(255); // server error
+			wro.Done(WeaponErrorCode.UnkownError); // server error
 			yield break;
 		}
 		if(ClientData.instance.UserData.gem < amount) {
-			wro.Done(-11); // 材料不足
+			wro.Done(WeaponErrorCode.CostNotEnough); // 材料不足
 			yield break;
 		}
 
@@ -1427,12 +1427,12 @@ public class WeaponSystem {
 		//     unitid, weapons
         Dictionary<string, List<WeaponObject>> equipments = ClientData.instance.UserData.equipments;
         if(!equipments.ContainsKey(unitID.ToString())) {
-            wro.Done(-13); // 没有该装备
+            wro.Done(WeaponErrorCode.UnitDontHaveEquipment); // 没有该装备
             yield break;
         }
         WeaponObject weapon = equipments[unitID.ToString()].Find(w => w.uuid == uuid);
         if(weapon == null) {
-            wro.Done(-13); // 没有该装备
+            wro.Done(WeaponErrorCode.UnitDontHaveEquipment); // 没有该装备
             yield break;
         }
 
@@ -1463,7 +1463,7 @@ public class WeaponSystem {
 		WeaponObject weapon = (unitID > -1) ? GetEquipment(uuid, unitID) : GetWeapon(uuid);
 
 		if(weapon == null) {
-			wro.Done(-5); // 未持有该武器
+			wro.Done(WeaponErrorCode.UuidDontHaveWeapon); // 未持有该武器
 			yield break;
 		}
 
@@ -1509,13 +1509,13 @@ public class WeaponSystem {
 		// validation
 		WeaponObject weapon = GetWeapon(uuid);
 		if(weapon == null) {
-			wro.Done(-5); // 未持有该武器
+			wro.Done(WeaponErrorCode.UuidDontHaveWeapon); // 未持有该武器
 			yield break;
 		}
 
 		// Asking for the state the weapon is already in is rejected locally without a server call.
 		if(weapon.locked == dolock) {
-			wro.Done(-101); // Server 己处于已锁定/未锁定状态
+			wro.Done(WeaponErrorCode.WeaponLockStateSamewithDoLock); // Server 己处于已锁定/未锁定状态
 			yield break;
 		}
 
