@@ -328,7 +328,7 @@ public class ShopContent : MonoBehaviour
 		activityShopItem = sitem;
 		// Shop type 8 shows a pack, whose card is looked up by iconID instead of id; the purchase
 		// still sends shopID.
-		if (sitem.shopType != 8)
+		if (sitem.shopType != (int)ShopItemType.Pack)
 		{
 			itemID = sitem.id;
 		}
@@ -793,7 +793,7 @@ public class ShopContent : MonoBehaviour
 
 			
 
-			if (activityItem.shopType == 8)
+			if (activityItem.shopType == (int)ShopItemType.Pack)
 			{
 				successResponse = string.Format(Caption.Get("KarmaBuySuccess"), Caption.Get(activityItem.name));
 
