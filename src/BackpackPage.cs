@@ -839,8 +839,8 @@ public class BackpackPage : UIFramePage
     {
         // Indexes past the last weapon return false, which tells the grid that no item exists
         // there.
-        int allcount = weapons.Count - 1;
-        if (index <= allcount)
+        int lastIndex = weapons.Count - 1;
+        if (index <= lastIndex)
         {
             item.gameObject.SetActive(true);
             WeaponObject weaponObj = weapons[index];
@@ -854,8 +854,8 @@ public class BackpackPage : UIFramePage
 
     bool OnRecycleSkillChange(int index, UIRecycleScrollViewItem item)
     {
-        int allcount = skillObjs.Count - 1;
-        if (index <= allcount)
+        int lastIndex = skillObjs.Count - 1;
+        if (index <= lastIndex)
         {
             StuffsCard ss = item.gameObject.GetComponent<StuffsCard>();
             ss.Setup(skillObjs[index], StuffCardType.OnlyIcon, true);

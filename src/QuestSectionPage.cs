@@ -175,9 +175,9 @@ public class QuestSectionPage : UIFramePage {
 
         // This is the last index, not the count. With a single group it is 0, and the loop below
         // still visits index 0.
-        int dataSize = QuestGroupObject.GetQuestGroups().Length - 1;
+        int lastIndex = QuestGroupObject.GetQuestGroups().Length - 1;
 
-        if (dataSize >= 0)
+        if (lastIndex >= 0)
         {
             if (images == null)
                 images = new Dictionary<string, Texture2D>();
@@ -191,7 +191,7 @@ public class QuestSectionPage : UIFramePage {
 
         // First pass: fetch every visible banner before any card is built. A failed download only
         // logs, and that card has no texture.
-        for (int i = dataSize; i >= 0; i--)
+        for (int i = lastIndex; i >= 0; i--)
         {
             QuestGroupObject qgo = QuestGroupObject.GetQuestGroups()[i];
 
@@ -247,7 +247,7 @@ public class QuestSectionPage : UIFramePage {
         {
             // Cards are added from the last group to the first, so the newest group ids come
             // first. The coroutine yields every tenth index to spread out instantiation.
-            for (int i = dataSize; i >= 0; i--)
+            for (int i = lastIndex; i >= 0; i--)
             {
                 QuestGroupObject qgo = QuestGroupObject.GetQuestGroups()[i];
 
@@ -284,9 +284,9 @@ public class QuestSectionPage : UIFramePage {
             List<QuestGroupObject> dataList = new List<QuestGroupObject>(QuestGroupObject.GetQuestGroups());
 
             avalibleQuestGroupList = dataList.FindAll(qgo => IsAvalibleQuest(qgo, questTab, questProgress));
-            dataSize = avalibleQuestGroupList.Count - 1;
+            lastIndex = avalibleQuestGroupList.Count - 1;
             // AllItemCount is set to the last index, not the count.
-            recycleGrid.AllItemCount = dataSize;
+            recycleGrid.AllItemCount = lastIndex;
             recycleGrid.Reposition();
             recycleScrollView.ResetPosition();
 
@@ -295,13 +295,13 @@ public class QuestSectionPage : UIFramePage {
                 itemList[i].gameObject.SetActive(false);
             }
 
-            for (int i = dataSize; i >= 0; --i)
+            for (int i = lastIndex; i >= 0; --i)
             {
                 GameObject go = null;
                 // Existing items are reused in order first. New items are then created only while
                 // there are 40 or fewer and no more than the last index, and leftover data waits
                 // for drag recycling.
-                if (dataSize - i >= itemList.Count && itemList.Count <= 40 && itemList.Count <= dataSize)
+                if (lastIndex - i >= itemList.Count && itemList.Count <= 40 && itemList.Count <= lastIndex)
                 {
                     go = Instantiate(CardPrefab) as GameObject;
                     recycleGrid.AddChild(go.transform);
@@ -310,9 +310,9 @@ public class QuestSectionPage : UIFramePage {
                     recycleGrid.Reposition();
                     itemList = recycleGrid.GetChildList();
                 }
-                else if (dataSize - i < itemList.Count)
+                else if (lastIndex - i < itemList.Count)
                 {
-                    go = itemList[dataSize - i].gameObject;
+                    go = itemList[lastIndex - i].gameObject;
                 }
                 else
                 {
