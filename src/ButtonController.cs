@@ -184,9 +184,9 @@ public class ButtonController : MonoBehaviour
         return URLStruct;
     }
 
-    public void SetGoURL(string gogo)
+    public void SetGoURL(string url)
     {
-        goURL = gogo;
+        goURL = url;
     }
 
     public void CloseSelf()
