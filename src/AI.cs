@@ -824,7 +824,7 @@ public class AI
         if (unit == null || unit.Skills == null || skillID < 0)
             return false;
 
-        if (unit.Team != 0)
+        if (unit.Team != (int)GameState.Turn.Player)
             return true;
 
         if (SceneController.GetInstance().autoUseSkill)

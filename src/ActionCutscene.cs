@@ -1279,7 +1279,7 @@ public class ActionCutscene
         {
             Unit findAllyUnit = sc.GetUnit(g.pos);
             // Units whose Team value is 3 are left out of the voice line pool.
-            if (findAllyUnit != null && findAllyUnit.Team != 3)
+            if (findAllyUnit != null && findAllyUnit.Team != (int)GameState.Turn.Enemy)
             {
                 allyIDBuffDebuff.Add(findAllyUnit.UnitID);
             }
@@ -2410,7 +2410,7 @@ public class ActionCutscene
 
                 u.BeingLead();
 
-                if (u.Team != 3)
+                if (u.Team != (int)GameState.Turn.Enemy)
                 {
                     allyID.Add(u.UnitID);
                 }

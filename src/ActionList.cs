@@ -12,7 +12,7 @@ public class ActionList : MonoBehaviour {
 		if (sc.stageEnded || sc.gameState.CurrentTurn != (int)GameState.Turn.Player) {
 			return false;
 		}
-		if (sc.Units.Exists(u => u.Team == 0 && !u.IsActived)) {
+		if (sc.Units.Exists(u => u.Team == (int)GameState.Turn.Player && !u.IsActived)) {
 			return false;
 		}
 		sc.EndTurn();

@@ -25,7 +25,7 @@ public class BattleThumbnail : MonoBehaviour {
 	}
 
 	public static void Disable(Unit u) {
-		if (u.Team == 0) {
+		if (u.Team == (int)GameState.Turn.Player) {
 			Thumb(u).spriteName = "thumb_down";
 		}
 	}

@@ -24,7 +24,7 @@ public class InitialState : StageInputState {
 
 	private void ClickUnit(int x, int y) {
 		Unit u = sc.GetUnit(new Point(x, y));
-		if (u != null && u.Team == 0 && !u.IsActived) {
+		if (u != null && u.Team == (int)GameState.Turn.Player && !u.IsActived) {
 			SelectUnit(u);
 		}
 	}

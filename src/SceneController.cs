@@ -209,7 +209,7 @@ public class SceneController : MonoBehaviour {
 			u.ownerUID = saved.owner;
 		}
 		foreach (UnitSaveData dead in loadedStageSaveData.DeadUnits) {
-			if (dead.Team == 0) {
+			if (dead.Team == (int)GameState.Turn.Player) {
 				numNonEnemyDeath++;
 			}
 		}
@@ -257,7 +257,7 @@ public class SceneController : MonoBehaviour {
 	/// The camera goes to the next unit of the player's that hasn't acted, else to the field's middle.
 	/// </summary>
 	public void LookAtNext() {
-		Unit next = Units.Find(u => u.Team == 0 && !u.IsActived);
+		Unit next = Units.Find(u => u.Team == (int)GameState.Turn.Player && !u.IsActived);
 		MainCamera.LookAt(next != null ? next.transform.position : new Vector3(quest.width / 2f, 0f, quest.height / 2f));
 	}
 

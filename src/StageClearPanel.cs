@@ -25,7 +25,7 @@ public class StageClearPanel : MonoBehaviour {
 	public static List<RemainedHP> GetAllRemainedHPList() {
 		List<RemainedHP> list = new List<RemainedHP>();
 		foreach (Unit u in SceneController.GetInstance().FieldUnits) {
-			if (u != null && u.Team == 0 && !u.isBorrowed) {
+			if (u != null && u.Team == (int)GameState.Turn.Player && !u.isBorrowed) {
 				RemainedHP r = new RemainedHP();
 				r.unitID = u.UnitID;
 				r.hp = Mathf.Max(0, (int)u.HP);

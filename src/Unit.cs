@@ -381,7 +381,7 @@ public partial class Unit : MonoBehaviour {
 			SceneController sc=SceneController.GetInstance();
 			isActived = value;
 
-			if (Team == 0)
+			if (Team == (int)GameState.Turn.Player)
 			{
 
 				if(value){
@@ -416,7 +416,7 @@ public partial class Unit : MonoBehaviour {
 				{
 					SetColorAndGA(inactiveColor, inactiveGA);
 				}
-				if (!sc.IsCoOp && Team == 0)
+				if (!sc.IsCoOp && Team == (int)GameState.Turn.Player)
 					BattleThumbnail.SetActive(this, isActived);
 
 			}
@@ -1329,7 +1329,7 @@ public partial class Unit : MonoBehaviour {
 				// In co-op the local decrement is overwritten by the count the controller returns.
 				es.Num=sc.ComsumeSkillCoOp(this, id);
 			}
-			else if (Team == 0) {
+			else if (Team == (int)GameState.Turn.Player) {
 				// The shared stock is taken off once, then the new count is copied onto every
 				// other owned Team 0 unit with the same skill so their buttons match. A negative
 				// result leaves their counts alone.
@@ -1340,7 +1340,7 @@ public partial class Unit : MonoBehaviour {
 					{
 						continue;
 					}
-					if(sc.Units[i].Team != 0 || sc.Units[i].isBorrowed) 
+					if(sc.Units[i].Team != (int)GameState.Turn.Player || sc.Units[i].isBorrowed) 
 					{
 						continue;
 					}
@@ -1511,7 +1511,7 @@ public partial class Unit : MonoBehaviour {
 		}
 		godOfWarActivated = false;
 
-		if (Team == 0) {
+		if (Team == (int)GameState.Turn.Player) {
 			if(actionEndingCallback != null)
 					actionEndingCallback();
 			if(!sc.IsCoOp){
@@ -1739,7 +1739,7 @@ public partial class Unit : MonoBehaviour {
 		gridPos.X = moveX;
 		gridPos.Y = moveY;
 
-		if ((gameState.CurrentTurn != 0 || sc.IsCoOp || sc.IsInAutoPlay)) {
+		if ((gameState.CurrentTurn != (int)GameState.Turn.Player || sc.IsCoOp || sc.IsInAutoPlay)) {
 			EnemyAI.unitIsActing=false;
 		}
 
@@ -1909,7 +1909,7 @@ public partial class Unit : MonoBehaviour {
 		if (songBuffsEffect != null) {
 			songBuffsEffect.Clear();
 		}
-		if (u.Team == 0) {
+		if (u.Team == (int)GameState.Turn.Player) {
 			SceneController.GetInstance().numNonEnemyDeath++;
 		}
 		u.gameObject.SetActive(false);
@@ -1944,7 +1944,7 @@ public partial class Unit : MonoBehaviour {
 		if (songBuffsEffect != null) {
 			songBuffsEffect.Clear();
 		}
-		if (u.Team == 0) {
+		if (u.Team == (int)GameState.Turn.Player) {
 			sc.numNonEnemyDeath++;
 		}
 		// The death animation is skipped if one is already playing, or when the game is ending and
@@ -2421,14 +2421,14 @@ public partial class Unit:MonoBehaviour
 		
 		if (ClientData.instance.UserData != null) {
 			//MY UNIT
-			if (Team == 0 && ownerUID == ClientData.instance.UserData.UID ) {
+			if (Team == (int)GameState.Turn.Player && ownerUID == ClientData.instance.UserData.UID ) {
 				UnitObject uo=ClientData.instance.GetUnit(UnitID);
 				Weapon = uo != null && !string.IsNullOrEmpty(uo.weapon) ?
 					ClientData.instance.weaponSystem.GetEquipment(uo.weapon, UnitID) :
 						null;
 			} 
 			// CO-OP or SENKAN-OP
-			else if (Team == 0 || Team == 1) {
+			else if (Team == (int)GameState.Turn.Player || Team == (int)GameState.Turn.Guest) {
 				if (ownerUID != "AI" && Weapon == null) {
 					Weapon = ClientData.instance.weaponSystem.GetUserCacheLeaderEquipment(
 						ownerUID, UnitID);
@@ -2492,7 +2492,7 @@ public partial class Unit:MonoBehaviour
 			if (ud != null)
 				LoadClassConfig(ud._class);	
 		} else {
-			Team = 2;
+			Team = (int)GameState.Turn.Neutral;
 		}
 
 		if (ud == null) {
@@ -2520,7 +2520,7 @@ public partial class Unit:MonoBehaviour
 			UserDataObject uo = ClientData.instance.UserData;
 			UnitObject unit=ClientData.instance.GetUnit (UnitID);
 			//We then put the user's to.
-			if (uo != null && unit!=null && Team == 0) {
+			if (uo != null && unit!=null && Team == (int)GameState.Turn.Player) {
 				int[] thkill=new int[]{unit.skill1, unit.skill2, unit.skill3};
 				for(int i=0; i<thkill.Length; i++){
 					int uoSkill=thkill[i];
@@ -2547,7 +2547,7 @@ public partial class Unit:MonoBehaviour
 				                          -2,
 				                          GetMySkillLv(w.skill)));
 			}
-		}else if (Team == 0 || Team==1) {
+		}else if (Team == (int)GameState.Turn.Player || Team == (int)GameState.Turn.Guest) {
 			WeaponObject w = Weapon != null ? Weapon : null;
 			if (w != null && w.skill >= 0) {
 				EquipSkill findSkill = Skills.Find(delegate (EquipSkill s) { return s.skill.id == w.skill; } );
@@ -2744,7 +2744,7 @@ public partial class Unit:MonoBehaviour
 	int GetMySkillLv(int id) {
 		int Reval_Skill_Lv = -2;
 		// Non-player units and runs without user data get level -2.
-		if (Team != 0 || ClientData.instance.UserData == null) {
+		if (Team != (int)GameState.Turn.Player || ClientData.instance.UserData == null) {
 			Reval_Skill_Lv= -2;
 		} else {
 			SkillObject skillObj =ClientData.instance.UserData.skillObjs.Find(delegate (SkillObject so) { return so.id == id; });
