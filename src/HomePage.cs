@@ -308,8 +308,8 @@ public class HomePage : UIFramePage {
 
 			UserDataObject user = ClientData.instance.UserData;
 			UnitObject mainUnit = null;
-			// Picks the highest-level unit among the player's main units. If the player has none,
-			// mainUnit stays null and the level check below throws.
+			// Picks the highest-level unit among the player's main units. With none, the guild
+			// button stays locked.
 			for (int i = 0; i < user.units.Count; i++) {
 				if(!UnitDataObject.IsMyMainUnit(user.units[i].id)) continue;
 				if(mainUnit == null || mainUnit.GetLv() < user.units[i].GetLv()) {
@@ -317,7 +317,7 @@ public class HomePage : UIFramePage {
 				}
 			}
 			KnightsGuildSetting s = ClientData.GetGuildSetting();
-			if(mainUnit.GetLv() < s.Restricts.enableLevel){
+			if(mainUnit == null || mainUnit.GetLv() < s.Restricts.enableLevel){
 				knightsGuildTip.GetComponent<UILabel>().text = Caption.Get("OpenTips_knights", new string[]{s.Restricts.enableLevel.ToString()});
 				ButtonSwitch(knightsGuildButton, false);
 				ButtonStateTips(knightsGuildTip,true);
