@@ -122,7 +122,7 @@ public class AssetManager {
 	// 全部でのダウンロード率
 	public string GetDLAllProgressStr() {
 		// Floors to one decimal place. For example, 0.12345 shows as "12.3%".
-		return (string)(Mathf.Floor(GetDLProgress() * 1000.0f)/10.0f).ToString() + "%";
+		return (Mathf.Floor(GetDLProgress() * 1000.0f)/10.0f).ToString() + "%";
 	}
 
 	public float GetDLProgress() {

@@ -60,7 +60,7 @@ public class GachaResultCard : MonoBehaviour {
             }
             newSprite.gameObject.SetActive(isNew);
         }
-        else if (type == ObjectType.Skill || (ObjectType) type == ObjectType.Item )
+        else if (type == ObjectType.Skill || type == ObjectType.Item )
         {
             if (type == ObjectType.Skill)
                 skillObj.Setup(id, StuffCardType.OnlyIcon, false );

@@ -100,7 +100,7 @@ public class GachaResultPage : UIFramePage {
                 else
                 {
                     isFull = false;
-                    cardLimit = (int)unitList[itemID];
+                    cardLimit = unitList[itemID];
                 }
   
                 // Only the unit branch checks the index; the other branches assume InitialCards

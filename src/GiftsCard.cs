@@ -114,7 +114,7 @@ public class GiftsCard : MonoBehaviour
 			if(ItemPrefab != null)
 			{
 				ItemCard ic = ItemPrefab.GetComponent<ItemCard>();
-				ic.Setup((int)go.gift.value, StuffCardType.OnlyIcon);
+				ic.Setup(go.gift.value, StuffCardType.OnlyIcon);
 				ItemPrefab.SetActive(true);
 			}
 		}
@@ -124,7 +124,7 @@ public class GiftsCard : MonoBehaviour
 			if(SkillPrefab != null)
 			{
 				StuffsCard sc = SkillPrefab.GetComponent<StuffsCard>();
-				sc.Setup((int)go.gift.value, StuffCardType.OnlyIcon, true);
+				sc.Setup(go.gift.value, StuffCardType.OnlyIcon, true);
 				SkillPrefab.SetActive(true);
 			}
 		}
@@ -158,7 +158,7 @@ public class GiftsCard : MonoBehaviour
 			if(UnitPrefab != null)
 			{
 				UnitsCard uc = UnitPrefab.GetComponent<UnitsCard>();
-				uc.setOnlyHead((int)go.gift.value, false, false, false);
+				uc.setOnlyHead(go.gift.value, false, false, false);
 				UnitPrefab.SetActive(true);
 			}
 		}
@@ -166,12 +166,12 @@ public class GiftsCard : MonoBehaviour
 		{
 			// The weapon design lookup result is dereferenced without a check, so an id missing
 			// from the table stops setup here.
-			WeaponDesignData wd = ClientData.instance.weaponDesignTable.GetWeaponDesignData((int)go.gift.value);
+			WeaponDesignData wd = ClientData.instance.weaponDesignTable.GetWeaponDesignData(go.gift.value);
 			NameLabel.text = Caption.Get("Weapon_" + wd.id.ToString());
 			if(WeaponPrefab != null)
 			{
 				WeaponsCard wc = WeaponPrefab.GetComponent<WeaponsCard>();
-				wc.SetUpById((int)go.gift.value, WeaponCardType.store);
+				wc.SetUpById(go.gift.value, WeaponCardType.store);
 				WeaponPrefab.SetActive(true);
 			}
 		}

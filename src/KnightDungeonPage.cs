@@ -568,20 +568,20 @@ public class KnightDungeonPage : UIFramePage
 					// case.
 					if(rewardItemTypeArray[i] == "skill"){
 						uiRewardInfo.skillCard.gameObject.SetActive(true);
-						uiRewardInfo.skillCard.Setup((int)rewardItemIDArray[i], StuffCardType.OnlyIcon, false);
+						uiRewardInfo.skillCard.Setup(rewardItemIDArray[i], StuffCardType.OnlyIcon, false);
 					}
 					else if(rewardItemTypeArray[i] == "item"){
 						uiRewardInfo.itemCard.gameObject.SetActive(true);
-						uiRewardInfo.itemCard.Setup((int)rewardItemIDArray[i], StuffCardType.OnlyIcon);
+						uiRewardInfo.itemCard.Setup(rewardItemIDArray[i], StuffCardType.OnlyIcon);
 					}
 					else if(rewardItemTypeArray[i].ToLower() == "unit"){
 						uiRewardInfo.unitCard.gameObject.SetActive(true);
-						uiRewardInfo.unitCard.Setup((int)rewardItemIDArray[i], UnitCardType.onlyhead, false, false, string.Empty, null, null);
+						uiRewardInfo.unitCard.Setup(rewardItemIDArray[i], UnitCardType.onlyhead, false, false, string.Empty, null, null);
 					}
 					else if(rewardItemTypeArray[i].ToLower() == "weapon")
 					{
 						uiRewardInfo.weaponCard.gameObject.SetActive(true);
-						uiRewardInfo.weaponCard.SetUpById((int)rewardItemIDArray[i], WeaponCardType.store);
+						uiRewardInfo.weaponCard.SetUpById(rewardItemIDArray[i], WeaponCardType.store);
 					}
 					else{
 						uiRewardInfo.gameObject.SetActive(false);

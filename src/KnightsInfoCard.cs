@@ -55,7 +55,7 @@ public class KnightsInfoCard : MonoBehaviour
 		}
 		
 		int currentMemberAmount = guildObject.memberAmount;
-		int maxMemberAmount = (int)guildObject.maxMemberAmount;
+		int maxMemberAmount = guildObject.maxMemberAmount;
 		string Direction = Caption.Get("Directions" + guildObject.direction);
 		string JoinMethod = Caption.Get("JoinMethods" + guildObject.joinMethod);
 		string announceString = guildObject.hireBoard;

@@ -466,7 +466,7 @@ public class PurchaseThingsPage : UIFramePage
 
 				Skill sk = Skill.GetSkill(sitem.id);
 				// Skills that GetSkill cannot resolve are kept, whatever element tab is selected.
-				if(sk != null) if((int)sk.Element != (int)skillElem) continue;
+				if(sk != null) if(sk.Element != (int)skillElem) continue;
 
 				GenCard(sitem);
 			}
@@ -528,7 +528,7 @@ public class PurchaseThingsPage : UIFramePage
 		}
 		else
 		{
-			((MonoBehaviour)myCardWebView).gameObject.SetActive(false);
+			myCardWebView.gameObject.SetActive(false);
 			myCardWebView.SetVisibility(false, true);
 			data = GameBiller.GetData();
 			if(data == null)

@@ -122,8 +122,8 @@ public class UIFilterPage : UIFramePage {
         // With neither skill nor unit mode set, the weapon type is used as the value.
         int value = 
             filterSkill ? (int)fbValue.skillType :
-            filterUnit ? (int)fbValue.elementType :
-            (int)fbValue.weaponType;
+            filterUnit ? fbValue.elementType :
+            fbValue.weaponType;
         if (values.Contains(value)) {
             values.Remove(value);
         } else {
@@ -294,7 +294,7 @@ public class UIFilterPage : UIFramePage {
                 bool origActive = true;
 
                 if (showValues.Count > 0) {
-                    if (!showValues.Contains((int)fbValue.elementType)) {
+                    if (!showValues.Contains(fbValue.elementType)) {
                         origActive = false;
                     }
                 }
@@ -304,7 +304,7 @@ public class UIFilterPage : UIFramePage {
                     needReposition = true;
                 }
 
-                if (values.Contains((int)fbValue.elementType)) {
+                if (values.Contains(fbValue.elementType)) {
                     uiSprite.spriteName = activeSName;
                 } else {
                     uiSprite.spriteName = normalSName;
@@ -342,7 +342,7 @@ public class UIFilterPage : UIFramePage {
                 bool origActive = true;
 
                 if (showValues.Count > 0) {
-                    if (!showValues.Contains((int)fbValue.weaponType)) {
+                    if (!showValues.Contains(fbValue.weaponType)) {
                         origActive = false;
                     }
                 }
@@ -352,7 +352,7 @@ public class UIFilterPage : UIFramePage {
                     needReposition = true;
                 }
 
-                if (values.Contains((int)fbValue.weaponType)) {
+                if (values.Contains(fbValue.weaponType)) {
                     uiSprite.spriteName = activeSName;
                 } else {
                     uiSprite.spriteName = normalSName;
