@@ -418,7 +418,6 @@ public class AI
     public static void AttackToEscapeCombo(Unit ego)
     {
         SceneController sc   = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
         
         sc.TurnOffCells();
         // LightUpCells marks cells according to CurrentAction, so the action is set to Move first.
@@ -478,9 +477,6 @@ public class AI
             }
         }
         
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         // Lighting is cleared before the loop. Each enemy's pass below lights cells again and
         // reads them.
         sc.TurnOffCells();
@@ -704,7 +700,6 @@ public class AI
     public static void MoveToEscapeCombo(Unit ego)
     {
         SceneController sc = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
         
         sc.TurnOffCells();
         sc.gameState.CurrentAction = GameState.Actions.Move;
@@ -736,9 +731,6 @@ public class AI
         }
 
 
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
 
         for (int i = 0; i < tempAvailableTiles.Count; ++i)
@@ -1359,7 +1351,6 @@ public class AI
         
         // Record for return
         Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
         
         // Goal score
@@ -1658,7 +1649,6 @@ public class AI
         
         // Record for return
         Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
         
         // Goal score
@@ -1843,7 +1833,6 @@ public class AI
     public static void AttackEnemyByDamage(Unit ego)
     {
         SceneController sc = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
 
         sc.TurnOffCells();
         sc.gameState.CurrentAction = GameState.Actions.Move;
@@ -1876,10 +1865,6 @@ public class AI
             }
             return aHpRate.CompareTo(bHpRate);
         });
-        
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         
         // Goal score
         int bestTileIdx = -1;
@@ -2419,7 +2404,6 @@ public class AI
     public static bool EnemyInSightByDamage(Unit ego)
     {
         SceneController sc = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
 
         sc.TurnOffCells();
         sc.gameState.CurrentAction = GameState.Actions.Move;
@@ -2488,9 +2472,6 @@ public class AI
             return aHpRate.CompareTo(bHpRate);
         });
         
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
         
         // Goal score
@@ -2609,7 +2590,6 @@ public class AI
     public static bool EnemyInSight(Unit ego)
     {
         SceneController sc = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
 
         sc.TurnOffCells();
         sc.gameState.CurrentAction = GameState.Actions.Move;
@@ -2693,9 +2673,6 @@ public class AI
             return aHpRate.CompareTo(bHpRate);
         });
         
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
         
         // Goal score

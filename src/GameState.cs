@@ -111,9 +111,7 @@ public class GameState
 	/// </summary>
 	public GameState Clone()
 	{
-		GameState state = null;
-		state = (GameState) MemberwiseClone();
-		return state;
+		return (GameState) MemberwiseClone();
 	}
 	
 	public int TurnCount

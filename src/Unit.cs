@@ -1201,8 +1201,7 @@ public partial class Unit : MonoBehaviour {
 		Vector3 dir = SceneController.GetInstance().MainCamera.transform.forward;
 		dir.y = 0;
 		dir.Normalize();
-		Vector3 NewCameraPos = oPos - dir*0.8f;
-		return NewCameraPos;
+		return oPos - dir*0.8f;
 	}
 
 	public void PopNormalActions(){

@@ -786,8 +786,7 @@ public class WeaponSystem {
 		if(ClientData.instance.UserData.weapons == null) {
 			return null;
 		}
-		WeaponObject weapon = ClientData.instance.UserData.weapons.Find(pd);
-		return weapon;
+		return ClientData.instance.UserData.weapons.Find(pd);
 	}
 
 	/// <summary>
