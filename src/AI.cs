@@ -273,7 +273,7 @@ public class AI
                     // Lanes: center first, then each side pair outward
                     List<int> lanes = new List<int>();
                     lanes.Add(0);
-                    for (int w = 1; w < width; w++)
+                    for (int w = 1; w <= (width - 1) / 2; w++)
                     {
                         lanes.Add(w);
                         lanes.Add(-w);
@@ -418,7 +418,6 @@ public class AI
     public static void AttackToEscapeCombo(Unit ego)
     {
         SceneController sc   = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
         
         sc.TurnOffCells();
         // LightUpCells marks cells according to CurrentAction, so the action is set to Move first.
@@ -437,6 +436,8 @@ public class AI
         // Use Temp int to get tiles, otherwise modifying the same list will cause out of index
         int tempMoveIdx    = -1;
         int tempMoveIdxByComboScore    = -1;
+        int bestSkillIdxByComboScore   = -1;
+        Point bestSkillTargetPosByComboScore = new Point();
 
         // find best target
         int bestSkillIdx   = -1;
@@ -476,9 +477,6 @@ public class AI
             }
         }
         
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         // Lighting is cleared before the loop. Each enemy's pass below lights cells again and
         // reads them.
         sc.TurnOffCells();
@@ -666,22 +664,24 @@ public class AI
                 minComboScore = numEscapeCombo;
                     
                 tempMoveIdxByComboScore = i;
-                // Both groups write the same skill fields, so the skill recorded is whichever
-                // group updated last, not necessarily the one matching the chosen tile.
-                bestSkillIdx = bestSkill;
-                bestSkillTargetPos = bestSkillTarget;
+                // Each group keeps its own skill fields, so the skill recorded matches the
+                // chosen tile.
+                bestSkillIdxByComboScore = bestSkill;
+                bestSkillTargetPosByComboScore = bestSkillTarget;
             }
         }
 
-        // The index test is > 0, not >= 0. A best tile at index 0 falls through to the next
-        // branch. The fallback also needs at least one reachable tile.
-        if (tempMoveIdx > 0)
+        // The preferred group is used when it has a tile, then the fallback group. The fallback
+        // also needs at least one reachable tile.
+        if (tempMoveIdx >= 0)
         {
             currentNote.moveTo = tempAvailableTiles[tempMoveIdx].pos;
         }
-        else if (tempMoveIdxByComboScore > 0)
+        else if (tempMoveIdxByComboScore >= 0)
         {
             currentNote.moveTo = tempAvailableTiles[tempMoveIdxByComboScore].pos;
+            bestSkillIdx = bestSkillIdxByComboScore;
+            bestSkillTargetPos = bestSkillTargetPosByComboScore;
         }
         else
         {
@@ -700,7 +700,6 @@ public class AI
     public static void MoveToEscapeCombo(Unit ego)
     {
         SceneController sc = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
         
         sc.TurnOffCells();
         sc.gameState.CurrentAction = GameState.Actions.Move;
@@ -732,9 +731,6 @@ public class AI
         }
 
 
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
 
         for (int i = 0; i < tempAvailableTiles.Count; ++i)
@@ -820,7 +816,7 @@ public class AI
         if (unit == null || unit.Skills == null || skillID < 0)
             return false;
 
-        if (unit.Team != 0)
+        if (unit.Team != (int)GameState.Turn.Player)
             return true;
 
         if (SceneController.GetInstance().autoUseSkill)
@@ -1355,7 +1351,6 @@ public class AI
         
         // Record for return
         Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
         
         // Goal score
@@ -1654,7 +1649,6 @@ public class AI
         
         // Record for return
         Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
         
         // Goal score
@@ -1839,7 +1833,6 @@ public class AI
     public static void AttackEnemyByDamage(Unit ego)
     {
         SceneController sc = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
 
         sc.TurnOffCells();
         sc.gameState.CurrentAction = GameState.Actions.Move;
@@ -1872,10 +1865,6 @@ public class AI
             }
             return aHpRate.CompareTo(bHpRate);
         });
-        
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         
         // Goal score
         int bestTileIdx = -1;
@@ -2415,7 +2404,6 @@ public class AI
     public static bool EnemyInSightByDamage(Unit ego)
     {
         SceneController sc = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
 
         sc.TurnOffCells();
         sc.gameState.CurrentAction = GameState.Actions.Move;
@@ -2484,9 +2472,6 @@ public class AI
             return aHpRate.CompareTo(bHpRate);
         });
         
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
         
         // Goal score
@@ -2605,7 +2590,6 @@ public class AI
     public static bool EnemyInSight(Unit ego)
     {
         SceneController sc = SceneController.GetInstance();
-        MapContainer mapContainer = MapContainer.GetInstance();
 
         sc.TurnOffCells();
         sc.gameState.CurrentAction = GameState.Actions.Move;
@@ -2689,9 +2673,6 @@ public class AI
             return aHpRate.CompareTo(bHpRate);
         });
         
-        // Record for return
-        Grid backup = mapContainer.GetGrid(ego.gridPos);
-        Grid tempGrid = backup;
         sc.TurnOffCells();
         
         // Goal score
@@ -2956,7 +2937,7 @@ public class AI
         availableTile.Insert(0, MapContainer.GetInstance().Grids[ego.gridPos.X, ego.gridPos.Y]);
         
         // Prevent out because no targetcell, use invalid pos then
-        Point targetPos = new Point(-2147483647, -2147483647);
+        Point targetPos = new Point(Point.Invalid, Point.Invalid);
         // Temp calc
         for (int i = 0; i < tempList.Count; ++i)
         {

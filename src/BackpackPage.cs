@@ -626,7 +626,7 @@ public class BackpackPage : UIFramePage
             StuffsCard s;
             GameObject obj = null;
             //40個しか作らない。最初の場合は作る
-            if (weaponCards.Count < 40 && weaponCards.Count <= allcount)
+            if (i >= weaponCards.Count && weaponCards.Count < 40)
             {
                 obj = Instantiate(this.scPrefab) as GameObject;
                 s = obj.GetComponent<StuffsCard>();
@@ -787,7 +787,7 @@ public class BackpackPage : UIFramePage
         {
             GameObject obj = null;
             //40個しか作らない。最初の場合は作る
-            if (weaponCards.Count < 40 && weaponCards.Count <= allcount)
+            if (i >= weaponCards.Count && weaponCards.Count < 40)
             {
                 WeaponObject weaponObj = weapons[i];
                 obj = Instantiate(this.scPrefab) as GameObject;
@@ -839,8 +839,8 @@ public class BackpackPage : UIFramePage
     {
         // Indexes past the last weapon return false, which tells the grid that no item exists
         // there.
-        int allcount = weapons.Count - 1;
-        if (index <= allcount)
+        int lastIndex = weapons.Count - 1;
+        if (index <= lastIndex)
         {
             item.gameObject.SetActive(true);
             WeaponObject weaponObj = weapons[index];
@@ -854,8 +854,8 @@ public class BackpackPage : UIFramePage
 
     bool OnRecycleSkillChange(int index, UIRecycleScrollViewItem item)
     {
-        int allcount = skillObjs.Count - 1;
-        if (index <= allcount)
+        int lastIndex = skillObjs.Count - 1;
+        if (index <= lastIndex)
         {
             StuffsCard ss = item.gameObject.GetComponent<StuffsCard>();
             ss.Setup(skillObjs[index], StuffCardType.OnlyIcon, true);

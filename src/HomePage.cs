@@ -202,8 +202,11 @@ public class HomePage : UIFramePage {
         if (bannerIdxSprites == null) {
             bannerIdxSprites = new List<UISprite>();
         }
-		// Auto-scroll ping-pongs across the banners. With 3 banners it goes 0,1,2,1,0,1... With no
-		// banners the count is 0, so the target index is 0 or -1.
+		// Auto-scroll ping-pongs across the banners. With 3 banners it goes 0,1,2,1,0,1... With one
+		// banner or none there is nowhere to move, so nothing happens.
+		if (bannerIdxSprites.Count <= 1) {
+			return;
+		}
 		if (this.activeBannerIdx + this.autoDirection >= bannerIdxSprites.Count) {
 			this.autoDirection = -1;
 		} else if (this.activeBannerIdx + this.autoDirection < 0) {
@@ -305,8 +308,8 @@ public class HomePage : UIFramePage {
 
 			UserDataObject user = ClientData.instance.UserData;
 			UnitObject mainUnit = null;
-			// Picks the highest-level unit among the player's main units. If the player has none,
-			// mainUnit stays null and the level check below throws.
+			// Picks the highest-level unit among the player's main units. With none, the guild
+			// button stays locked.
 			for (int i = 0; i < user.units.Count; i++) {
 				if(!UnitDataObject.IsMyMainUnit(user.units[i].id)) continue;
 				if(mainUnit == null || mainUnit.GetLv() < user.units[i].GetLv()) {
@@ -314,7 +317,7 @@ public class HomePage : UIFramePage {
 				}
 			}
 			KnightsGuildSetting s = ClientData.GetGuildSetting();
-			if(mainUnit.GetLv() < s.Restricts.enableLevel){
+			if(mainUnit == null || mainUnit.GetLv() < s.Restricts.enableLevel){
 				knightsGuildTip.GetComponent<UILabel>().text = Caption.Get("OpenTips_knights", new string[]{s.Restricts.enableLevel.ToString()});
 				ButtonSwitch(knightsGuildButton, false);
 				ButtonStateTips(knightsGuildTip,true);

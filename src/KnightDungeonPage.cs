@@ -378,7 +378,7 @@ public class KnightDungeonPage : UIFramePage
 				foreach(GuildDungeonData dun in ClientData.instance.guildDungeon.GetAllGuildDungeonData())
 				{
 					GuildDungeonDesignData dunDesign = ClientData.instance.guildDungeonDesignTable.GetGuildDungeonDesignData(dun.dungeonID);
-					if(ddrdArray[i].dungeonID == dunDesign.id){
+					if(dunDesign != null && ddrdArray[i].dungeonID == dunDesign.id){
 						dunDamageInfo.nameLabel.text = Caption.Get(dunDesign.PVE_quest_name);
 					}
 				}
@@ -568,20 +568,20 @@ public class KnightDungeonPage : UIFramePage
 					// case.
 					if(rewardItemTypeArray[i] == "skill"){
 						uiRewardInfo.skillCard.gameObject.SetActive(true);
-						uiRewardInfo.skillCard.Setup((int)rewardItemIDArray[i], StuffCardType.OnlyIcon, false);
+						uiRewardInfo.skillCard.Setup(rewardItemIDArray[i], StuffCardType.OnlyIcon, false);
 					}
 					else if(rewardItemTypeArray[i] == "item"){
 						uiRewardInfo.itemCard.gameObject.SetActive(true);
-						uiRewardInfo.itemCard.Setup((int)rewardItemIDArray[i], StuffCardType.OnlyIcon);
+						uiRewardInfo.itemCard.Setup(rewardItemIDArray[i], StuffCardType.OnlyIcon);
 					}
 					else if(rewardItemTypeArray[i].ToLower() == "unit"){
 						uiRewardInfo.unitCard.gameObject.SetActive(true);
-						uiRewardInfo.unitCard.Setup((int)rewardItemIDArray[i], UnitCardType.onlyhead, false, false, string.Empty, null, null);
+						uiRewardInfo.unitCard.Setup(rewardItemIDArray[i], UnitCardType.onlyhead, false, false, string.Empty, null, null);
 					}
 					else if(rewardItemTypeArray[i].ToLower() == "weapon")
 					{
 						uiRewardInfo.weaponCard.gameObject.SetActive(true);
-						uiRewardInfo.weaponCard.SetUpById((int)rewardItemIDArray[i], WeaponCardType.store);
+						uiRewardInfo.weaponCard.SetUpById(rewardItemIDArray[i], WeaponCardType.store);
 					}
 					else{
 						uiRewardInfo.gameObject.SetActive(false);

@@ -43,16 +43,15 @@ public class KnightsInviteViewPage : UIFramePage
     public UILabel SortLabel;
 
     public GuildSearchPage guildSearchPage;
+    Coroutine inviteLoad;
 
     public override void OnOpen(string[] param)
     {
         loadedItems = 0;
         itemsEnd = false;
 
-        // As in the other calls here, stopping by string name does not halt a run that was started
-        // with an IEnumerator.
-        StopCoroutine("GetInviteKnightsGuild");
-        StartCoroutine(GetInviteKnightsGuild());
+        if (inviteLoad != null) StopCoroutine(inviteLoad);
+        inviteLoad = StartCoroutine(GetInviteKnightsGuild());
         base.OnOpen(param);
     }
 
@@ -74,10 +73,10 @@ public class KnightsInviteViewPage : UIFramePage
     {
         itemsEnd = false;
         loadedItems = 0;
-        StopCoroutine("GetInviteKnightsGuild");
+        if (inviteLoad != null) StopCoroutine(inviteLoad);
         // Search restarts at the first page and sends no limit, so the server decides how many
         // invites to return, then filters the cards on the client.
-        StartCoroutine(GetInviteKnightsGuild(true));
+        inviteLoad = StartCoroutine(GetInviteKnightsGuild(true));
     }
     public void OnScrollbarValueChange()
     {
@@ -85,8 +84,8 @@ public class KnightsInviteViewPage : UIFramePage
         // the end.
         if (scrollbar.value >= 1 && !itemsEnd)
         {
-            StopCoroutine("GetInviteKnightsGuild");
-            StartCoroutine(GetInviteKnightsGuild());
+            if (inviteLoad != null) StopCoroutine(inviteLoad);
+            inviteLoad = StartCoroutine(GetInviteKnightsGuild());
         }
     }
 
@@ -169,8 +168,13 @@ public class KnightsInviteViewPage : UIFramePage
                 List<KnightsGuildObject> guildObjects = JsonMapper.ToObject<List<KnightsGuildObject>>(SRO.Result);
                 foreach (KnightsGuildObject guildObject in guildObjects)
                 {
-                    // loadedItems counts guild entries, including null ones, while only non-null
-                    // guilds add a card, so later indexes from begin can shift.
+                    // loadedItems counts only non-null guild entries, each of which has a card, so
+                    // later indexes from begin stay aligned.
+                    if (guildObject == null)
+                    {
+                        Debug.LogError("Guild Json fault!\n" + SRO.Result);
+                        continue;
+                    }
                     loadedItems++;
                     GameObject go = null;
                     if (loadedItems > infoCardList.Count)
@@ -181,18 +185,12 @@ public class KnightsInviteViewPage : UIFramePage
                         go.name = go.name + loadedItems.ToString();
                     }
 
-                    if (guildObject == null)
+                    presidentIDList.Add(guildObject.leaderID);
+                    if(go != null)
                     {
-                        Debug.LogError("Guild Json fault!\n" + SRO.Result);
-                    }else
-                    {
-                        presidentIDList.Add(guildObject.leaderID);
-                        if(go != null)
-                        {
-                            infoCardList.Add(go.GetComponent<KnightsInfoCard>());
-                        }
-                        guildObjectList.Add(guildObject);
+                        infoCardList.Add(go.GetComponent<KnightsInfoCard>());
                     }
+                    guildObjectList.Add(guildObject);
                 }
             }
             SRO = new ServerResponseObject();

@@ -593,6 +593,7 @@ public class WeaponDetailPage : UIFramePage
         // attributes.
         if (lv > 1)
         {
+            AttributeTypeLabel[i].gameObject.SetActive(true);
             AttributeTypeLabel[i].text = Caption.Get("Skill_" + Skill.ComboSkillIndex);
             AttributeNumLabel[i].text =("+" + lv);
             i += 1;
@@ -712,7 +713,7 @@ public class WeaponDetailPage : UIFramePage
     {
         List<WeaponCostDesignTable.CostData> costMain = new List<WeaponCostDesignTable.CostData>();
         List<WeaponCostDesignTable.CostData> costSub = new List<WeaponCostDesignTable.CostData>();
-        int costID = ClientData.instance.constDesignTable.GetConstValue(13);    // 取得修煉石頭使用公式
+        int costID = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.RESET_REFORM_COST);    // 取得修煉石頭使用公式
         costMain = ClientData.instance.weaponCostDesignTable.GetMainCostData(costID);    // 取得要用來替代的物品
         costSub = ClientData.instance.weaponCostDesignTable.GetSubCostData(costID); // 取得替代物品所需資源
         // If the player has enough of the main items, the request is sent at once. Otherwise the
@@ -759,7 +760,7 @@ public class WeaponDetailPage : UIFramePage
     {
         List<WeaponCostDesignTable.CostData> costMain = new List<WeaponCostDesignTable.CostData>();
         List<WeaponCostDesignTable.CostData> costSub = new List<WeaponCostDesignTable.CostData>();
-        int costID = ClientData.instance.constDesignTable.GetConstValue(13);    // 取得修煉石頭使用公式
+        int costID = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.RESET_REFORM_COST);    // 取得修煉石頭使用公式
         costMain = ClientData.instance.weaponCostDesignTable.GetMainCostData(costID);        // 取得要用來替代的物品
         costSub = ClientData.instance.weaponCostDesignTable.GetSubCostData(costID);     // 取得替代物品所需資源
         List<WeaponCostDesignTable.CostData> allCostList = ClientData.instance.weaponSystem.GetHandledSubCostData(costMain, costSub);
@@ -888,7 +889,7 @@ public class WeaponDetailPage : UIFramePage
     // 按鈕
     public void ClickAllReformButton()
     {
-        int costID = ClientData.instance.constDesignTable.GetConstValue(13);
+        int costID = ClientData.instance.constDesignTable.GetConstValue((int)GameConstDesignTable.BASIC.RESET_REFORM_COST);
         WeaponCostDesignTable.CostData[] costMain = ClientData.instance.weaponCostDesignTable.GetMainCostData(costID).ToArray();
         string[] LabelName = new string[3] { string.Empty, string.Empty, string.Empty };
         string[] numStr = new string[3] { string.Empty, string.Empty, string.Empty };
@@ -1082,13 +1083,12 @@ public class WeaponDetailPage : UIFramePage
 
         if (wro.ErrorCode == 0)
         {
-			// The reply's first argument is the value before the enchant and the second is the
-			// value after it. The label named attrNewLabel is built from the first and
-			// attrOldLabel from the second, and SetEnchantTip receives them in that crossed order.
-			EnchantData _oldvalue = (EnchantData)wro.Args[0];
-			EnchantData _newvalue = (EnchantData)wro.Args[1];
-			string attrNewLabel = Caption.Get("UnitProp_" + _oldvalue.type) + " +" + _oldvalue.value;
-			string attrOldLabel = Caption.Get("UnitProp_" + _newvalue.type) + " +" + _newvalue.value;
+			// The reply's first argument is the value after the enchant and the second is the
+			// value before it.
+			EnchantData _newvalue = (EnchantData)wro.Args[0];
+			EnchantData _oldvalue = (EnchantData)wro.Args[1];
+			string attrNewLabel = Caption.Get("UnitProp_" + _newvalue.type) + " +" + _newvalue.value;
+			string attrOldLabel = Caption.Get("UnitProp_" + _oldvalue.type) + " +" + _oldvalue.value;
 			
 			SetEnchantTip(attrOldLabel, attrNewLabel);
         }
