@@ -1705,12 +1705,14 @@ public class AssetManager {
                 }
             } else {
                 if (assetBundleName.Contains("_Builtin")) {
-                    // This drives the WWW coroutine synchronously without yielding.
-                    // LoadAssetBundleInStreamingAsset never adds to loadedBundles, so this branch
-                    // then falls through to the return-to-Title path below.
+                    // This drives the WWW coroutine synchronously, waiting for each request it
+                    // yields; a bundle that loads is kept in loadedBundles, one that fails falls
+                    // through to the return-to-Title path below.
                     IEnumerator e = LoadAssetBundleInStreamingAsset(assetBundleName);
                     while (e.MoveNext()) {
-                        ;
+                        while (!downloader.isDone) {
+                            ;
+                        }
                     }
 
                     if (loadedBundles.ContainsKey(assetBundleName) == true) {
@@ -1779,7 +1781,7 @@ public class AssetManager {
     }
 
 	//
-	// DLしてもEnableにならない
+	// Opens a built-in bundle from streaming assets and keeps it in loadedBundles.
 	//
 	public IEnumerator LoadAssetBundleInStreamingAsset(string bundleName) {
 		// ロード
@@ -1787,6 +1789,8 @@ public class AssetManager {
 		yield return downloader;
 		if(downloader.error != null){
 			Debug.LogWarning (bundleName + " load failed! ok?");
+		} else {
+			loadedBundles.Add (bundleName, downloader.assetBundle);
 		}
 	}
 
