@@ -677,6 +677,10 @@ public class ShopContent : MonoBehaviour
 			{
 				activityPrice = activityShopItem.price;
 			}
+			else
+			{
+				activityPrice = itemPrice;
+			}
 		}
 		else
 		{
@@ -694,8 +698,7 @@ public class ShopContent : MonoBehaviour
 
         if (bActivityShop)
         {
-            // The confirm text shows the price charged (a sale's price) times the count; for plain shop
-            // items paid in items or skills activityPrice stays 0.
+            // The confirm text shows the price charged (a sale's price) times the count.
             BaseLobbyMode.instance.OpenMsg(Caption.Get("KarmaPurchaseItem"), string.Format(Caption.Get("KarmaBuyCaption"), activityPrice * purchaseCount, currencyStr),
             (GameObject go) =>
             {

@@ -154,6 +154,23 @@ public class ShopTests
     }
 
     [Fact]
+    public void GoodsPricedInItemsAskForTheirTotalAndChargeTheItem()
+    {
+        using (Run run = new Run())
+        {
+            // The AP Potion for 2 Iron Ore instead of 300 gold.
+            run.Server.State["shop"][0]["priceType"] = 0;
+            run.Server.State["shop"][0]["priceID"] = 2;
+            run.Server.State["shop"][0]["price"] = 2;
+            run.ToLobby();
+            Open(run, "/purchaseitempage/", "call ShopContent.AmountUp");
+            Assert.Contains(Label("messageLabel", "Buy for 4 Iron Ore?"), run.Do("call ShopContent.CommitPurchse", "show MessageBox"));
+            run.Do("click okButton", "run 3");
+            Assert.Equal("6", run.Holds("users.0.items.1.num"));
+        }
+    }
+
+    [Fact]
     public void GachaSaleNeverBringsTheCostBelowOne()
     {
         using (Run run = new Run())
