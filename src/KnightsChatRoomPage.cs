@@ -194,7 +194,7 @@ public class KnightsChatRoomPage : MonoBehaviour {
 
 	/// <summary>
 	/// Reloads up to MaxChatCard posts, waits for their assets to finish preloading, then rebuilds
-	/// the cards; on failure the connecting page is left open.
+	/// the cards; on failure it only closes the connecting page.
 	/// </summary>
 	IEnumerator updateRoom(){
 		BaseLobbyMode.instance.OpenConnectingPage();
@@ -211,6 +211,7 @@ public class KnightsChatRoomPage : MonoBehaviour {
 
 		if(SRO.IsFailed){
 			Debug.Log("ListGuildBoard failed!");
+			BaseLobbyMode.instance.CloseConnectingPage();
 		} else {
 			PostCache = JsonMapper.ToObject<List<GuildBoardMessage>>(SRO.Result);
 
@@ -329,6 +330,7 @@ public class KnightsChatRoomPage : MonoBehaviour {
 			// as the caption key shown to the player.
 			if (SRO.Result.Length > 5 && SRO.Result.Substring(0, 5) == "error") {
 				Debug.LogWarning(SRO.Result);
+				BaseLobbyMode.instance.CloseConnectingPage();
 				BaseLobbyMode.instance.OpenMsg(Caption.Get("Error"), Caption.Get(SRO.Result), null);
 				UIFrameManager.HandleError(SRO.Result);
 			} else {

@@ -234,6 +234,22 @@ public class GuildMemberTests
     }
 
     [Fact]
+    public void ARefusedPostAndAFailedLoadOfTheBoardCloseTheConnectingPage()
+    {
+        using (Run run = new Run())
+        {
+            Seat(run, "member");
+            Tab(run, "groupTab");
+            // Spaces pass the page's check; the server refuses the post as empty.
+            string shown = run.Do("click chatRoomTab", "run 1", "set KnightsChatRoomPage.InputBox \"   \"", "click sendButton", "run 1", "show MessageBox", "show ConnectingPage");
+            Assert.Contains("messageLabel [UILabel \"Please write something.\"]", shown);
+            Assert.Contains("no active object ConnectingPage", shown);
+            shown = run.Do("click okButton", "click memberListTab", "run 1", "server down", "click chatRoomTab", "run 3", "show ConnectingPage");
+            Assert.Contains("no active object ConnectingPage", shown);
+        }
+    }
+
+    [Fact]
     public void BuildingsByCategoryTakeDonationsTowardTheNextLevelAndTheTreasuryGives()
     {
         using (Run run = new Run())
